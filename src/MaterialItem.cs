@@ -1,0 +1,30 @@
+using Toadstool.Rewards;
+using UnityEngine;
+
+[System.Serializable]
+public class MaterialItem : StackableItem
+{
+    /// <summary>
+    /// Material items look up their data and count under the "MaterialItemInfo" key.
+    /// </summary>
+    protected override ItemInfo GetInfo()
+    {
+        return GetInfo("MaterialItemInfo");
+    }
+
+    public override int GetCount()
+    {
+        return GetCount("MaterialItemInfo");
+    }
+
+    protected override string GetIconName()
+    {
+        // The icon name is "IconMaterial" followed by the id, so id 4 uses "IconMaterial4".
+        return "IconMaterial" + id.ToString();
+    }
+
+    public MaterialItem(int id, int stackCount) 
+        : base(id, stackCount)
+    {
+    }
+}

@@ -1,0 +1,66 @@
+using UnityEngine;
+using Mivoza;
+
+/// <summary>
+/// Shows a context popup near the entrance and loads the minigame scene when Select is pressed or
+/// the popup button is used.
+/// </summary>
+public class MinigameEntrance : MonoBehaviour
+{
+    public string minigameSceneName;
+    public string minigameLocationDisplayName;
+    public string enterButtonLabel = "Enter";
+
+    public Vector3 popupLocalPosition;
+    
+    public Transition.Type transitionType;
+
+    protected bool insideTrigger;
+
+    private GameObject enterPopup => ContextMenuBase.instance.gameObject;
+
+    private void Awake()
+    {
+        insideTrigger = false;
+
+        CollisionHelper.OnTriggerEnter(gameObject, other => {
+            if (other.gameObject.CompareTag("Player"))
+            {
+                ContextMenu.Show(transform.position + popupLocalPosition, minigameLocationDisplayName, (enterButtonLabel, Enter));
+                
+                insideTrigger = true;
+            }
+        });
+        CollisionHelper.OnTriggerExit(gameObject, other =>
+        {
+            // The popup may already be gone, for example after it was used. Without it,
+            // insideTrigger is not cleared here.
+            if (other.gameObject.CompareTag("Player") && enterPopup)
+            {
+                Destroy(enterPopup);
+                insideTrigger = false;
+            }
+        });
+    }
+
+    protected virtual void Update()
+    {
+        if (insideTrigger && GameInputManager.GetKeyDown(GameInputManager.Control.Select))
+        {
+            Enter();
+        }
+    }
+
+    private void OnDrawGizmos()
+    {
+        Gizmos.color = Color.yellow;
+        Gizmos.DrawSphere(transform.position + popupLocalPosition, 0.2f);
+    }
+
+    protected virtual void Enter()
+    {
+        // The overworld position is cached before leaving, so the duck can come back to this spot.
+        Overworld.OverworldMainDuck.instance.CachePosition();
+        Transition.ToScene(minigameSceneName, transitionType);
+    }
+}

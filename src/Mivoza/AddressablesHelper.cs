@@ -1,0 +1,7 @@
+namespace Mivoza {
+    /// <summary>
+    /// Empty class with no members or behaviour.
+    /// </summary>
+    public class AddressablesHelper {
+    }
+}
