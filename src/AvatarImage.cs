@@ -1,4 +1,4 @@
-using Duck;
+using static Duck;
 using UnityEngine;
 using Mivoza;
 using UnityEngine.AddressableAssets;

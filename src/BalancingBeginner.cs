@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Evtera.Kat;
-using NiceVibrations;
 using Sirenix.Utilities;
 using TMPro;
 using UnityEngine;

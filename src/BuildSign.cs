@@ -1,10 +1,7 @@
-using DynamicText;
 using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Mivoza;
-using Mivoza.Localization;
-using Mivoza.XPSystem;
 
 public class BuildSign : SignUI
 {

@@ -6,11 +6,8 @@ using JetBrains.Annotations;
 using Mivoza;
 using static Mivoza.Co;
 using static Mivoza.ExtensionMethods;
-using static Mivoza.DOTweenExtended;
-using static Mivoza.StandardObjects;
 using static Mivoza.CollisionHelper;
 using static Mivoza.SFX;
-using static Mivoza.DI;
 
 /// <summary>
 /// Button subclass that layers highlight, scaling, shine, sound and vibration feedback on top of

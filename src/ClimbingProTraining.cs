@@ -7,23 +7,13 @@ using UnityEngine;
 using Mivoza;
 using static Mivoza.RandomExtended;
 using static Mivoza.ExtensionMethods;
-using static Mivoza.DOTweenExtended;
-using static Mivoza.StandardObjects;
-using static Mivoza.Global;
 using static Mivoza.Co;
 using static Mivoza.CameraFinder;
 using static Mivoza.CollisionHelper;
-using static Mivoza.NavigateMenu;
 using static Mivoza.ResourcesCache;
 using static Mivoza.SFX;
-using static Mivoza.ReferenceHelper;
-using static Mivoza.Interface;
-using static Mivoza.TextMeshProExtended;
-using static Mivoza.QuitMenu;
 using static ClimbingPro.DuckControl;
-using static Mivoza.AxisMovement;
 using static SaveData;
-using static Mivoza.DI;
 
 
 /// <summary>

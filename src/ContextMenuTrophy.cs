@@ -1,6 +1,5 @@
 using System;
 using Mivoza;
-using AudioManager;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using TMPro;

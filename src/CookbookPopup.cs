@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
-using Mivoza.PopupManager;
+using static Mivoza.PopupManager;
 
 public class CookbookPopup : Popup
 {

@@ -3,8 +3,7 @@ using UnityEngine.Assertions;
 using TMPro;
 using Mivoza;
 using Cooking;
-using static Cooking.SpritesCooking;
-using Mivoza.PopupManager;
+using static Mivoza.PopupManager;
 
 public class CookingUI : Popup
 {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Mivoza;
 using System;
-using Mivoza.PopupManager;
+using static Mivoza.PopupManager;
 
 public class Countdown : Popup
 {

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using DecalSystem;
-using Memory.Dynamic;
 using UnityEngine;
-using VInspector;
 using Mivoza;
 using static Mivoza.Co;
 using Debug = UnityEngine.Debug;

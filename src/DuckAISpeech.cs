@@ -1,5 +1,4 @@
 using System;
-using DynamicText.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 using Mivoza;

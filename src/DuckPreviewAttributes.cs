@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Mivoza.UI.Slider;
 using Lofelt.NiceVibrations;
 
 public class DuckPreviewAttributes : DuckPreview

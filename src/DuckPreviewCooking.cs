@@ -3,7 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Mivoza;
-using Mivoza.Care.BackendEconomy;
 using static Mivoza.Co;
 
 public class DuckPreviewCooking : DuckPreview

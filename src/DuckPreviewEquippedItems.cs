@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Mivoza;
-using Mivoza.UI.Slider;
 
 public class DuckPreviewEquippedItems : DuckPreview
 {

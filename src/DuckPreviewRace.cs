@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Mivoza.UI.Slider;
 using Mivoza;
 using Sirenix.Utilities;
 using Lofelt.NiceVibrations;

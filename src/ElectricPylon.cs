@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using Mivoza;
-using Mivoza.Debugging;
 using static Mivoza.Co;
 
 public class ElectricPylon : MonoBehaviour

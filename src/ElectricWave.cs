@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
 using Mivoza;
-using Debug = Mivoza.Debugging.Debug;
 
 public class ElectricWave : MonoBehaviour
 {

@@ -1,4 +1,4 @@
-using Mivoza.PopupManager;
+using static Mivoza.PopupManager;
 
 public class EmptyPopup : Popup
 {

@@ -7,12 +7,10 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.SceneManagement;
 using TMPro;
-using ButtonMivoza = Mivoza.ButtonMivoza;
 using ExtensionMethods = Mivoza.ExtensionMethods;
 using UnityEngine.UI;
 using System.Runtime.InteropServices.ComTypes;
 using Mivoza;
-using Mivoza.Scenes;
 using Debug = UnityEngine.Debug;
 
 /// <summary>

@@ -3,8 +3,7 @@ using UnityEngine.UI;
 using UnityEngine;
 using Mivoza;
 using TMPro;
-using Duck;
-using Duck.Avatars;
+using static Duck;
 
 /// <summary>
 /// Popup that raises one randomly chosen skill of a duck by a single grade and shows the grade and

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Mivoza;
 using TMPro;
-using Duck;
+using static Duck;
 using RunningBeginnerTraining;
 
 /// <summary>

@@ -5,7 +5,6 @@ using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 using Mivoza;
-using Mivoza.Flock;
 using static Mivoza.Co;
 using Object = UnityEngine.Object;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using Mivoza;
-using Mivoza.Internal;
 using Random = UnityEngine.Random;
 
 /// <summary>

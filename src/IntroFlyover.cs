@@ -1,6 +1,5 @@
 using Mivoza;
 using UnityEngine;
-using Mivoza.Analytics;
 
 /// <summary>
 /// Drives the flyover scene. The public methods are hooks for timeline or animation events.

@@ -1,7 +1,6 @@
 using UnityEngine.UI;
 using UnityEngine;
 using Mivoza;
-using Mivoza.Internal;
 
 public class InventoryItemAvatar : MonoBehaviour
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine.UI;
 using UnityEngine;
 using Mivoza;
-using Mivoza.Internal;
 using Random = UnityEngine.Random;
 using TMPro;
 

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Mivoza;
-using Mivoza.Debugging;
 using static Music;
 using static SaveData;
 using static Mivoza.Co;

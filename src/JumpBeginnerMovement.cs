@@ -2,11 +2,8 @@ using System;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.SceneManagement;
-using Mivoza.UI;
 using Mivoza;
 using static Mivoza.Co;
-using Debug = Mivoza.Debugging.Debug;
-using UBERDEBUG = Mivoza.Debugging.UBERDEBUG;
 
 [Obsolete]
 public class JumpBeginnerMovement : MonoBehaviour

@@ -2,10 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Mivoza;
-using Mivoza.Bravoto;
 using UnityEngine;
 using ch.sycoforge.Decal;
-using Mivoza.Interfaces;
 using GameAnalyticsSDK;
 
 /// <summary>

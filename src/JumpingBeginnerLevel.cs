@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Mivoza;
-using Mivoza.Bravoto;
 
 /// <summary>
 /// Shared per-level behaviour: the trainer idle, a chest every 30 seconds, death handling and coin

@@ -1,7 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using Mivoza;
-using Mivoza.Bravoto;
 using GameAnalyticsSDK;
 
 /// <summary>

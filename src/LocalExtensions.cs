@@ -1,12 +1,5 @@
-using Toadstool;
-using Toadstool.Dialogue;
-using Toadstool.Home;
-using Toadstool.Management;
-using Toadstool.Overclock;
 using Mivoza;
-using Mivoza.Interactables;
 using UnityEngine;
-using Mivoza.Speedrun;
 public static class LocalExtensions
 {
     /// <summary>

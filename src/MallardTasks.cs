@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Toadstool;
-using Toadstool.Audio;
-using Toadstool.Creatures;
-using Toadstool.UI;
 using UnityEngine;
 using UI.Notifications;
 using Mivoza;

@@ -1,4 +1,3 @@
-using Toadstool.Rewards;
 using UnityEngine;
 
 [System.Serializable]

@@ -1,16 +1,13 @@
 using UnityEngine;
 using ClimbingPro;
-using static Mivoza.StandardObjects;
 using static Mivoza.CameraFinder;
 using static ClimbingPro.ObstacleSpawner;
 using static ClimbingPro.DuckControl;
 using static Mivoza.ExtensionMethods;
-using static Mivoza.ReferenceHelper;
 using static Mivoza.CollisionHelper;
 using System.Linq;
 using JetBrains.Annotations;
 using Sirenix.Utilities;
-using static Mivoza.DOTweenExtended;
 
     /// <summary>
     /// Carries the pet while it stands on the platform and clamps its position so it cannot step

@@ -1,4 +1,3 @@
-using HyperBrawl;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -49,7 +49,7 @@ public class ClimbShoutZone : NpcShoutTrigger
     {
         // Active only while this trainer is ReadyToMeet; every other status removes the zone.
         return SaveData.GetCharacterStatus(SaveData.OverworldCharacter.ClimbingTrainer) !=
-               SaveData.CharacterStatus.ReadyToMeet;
+               SaveData.OverworldCharacterStatus.ReadyToMeet;
     }
 }
 
@@ -58,7 +58,7 @@ public class FlyShoutZone : NpcShoutTrigger
     protected override bool NeverShowIf()
     {
         return SaveData.GetCharacterStatus(SaveData.OverworldCharacter.FlyingTrainer) !=
-               SaveData.CharacterStatus.ReadyToMeet;
+               SaveData.OverworldCharacterStatus.ReadyToMeet;
     }
 }
 
@@ -67,7 +67,7 @@ public class JumpShoutZone : NpcShoutTrigger
     protected override bool NeverShowIf()
     {
         return SaveData.GetCharacterStatus(SaveData.OverworldCharacter.JumpingTrainer) !=
-               SaveData.CharacterStatus.ReadyToMeet;
+               SaveData.OverworldCharacterStatus.ReadyToMeet;
     }
 }
 
@@ -76,7 +76,7 @@ public class NoShoesShoutZone : NpcShoutTrigger
     protected override bool NeverShowIf()
     {
         return SaveData.GetCharacterStatus(SaveData.OverworldCharacter.ShoeShopkeeper) !=
-               SaveData.CharacterStatus.ReadyToMeet;
+               SaveData.OverworldCharacterStatus.ReadyToMeet;
     }
 }
 
@@ -97,6 +97,6 @@ public class SwimIconZone : NpcShoutTrigger
     protected override bool NeverShowIf()
     {
         return SaveData.GetCharacterStatus(SaveData.OverworldCharacter.SwimmingTrainer) !=
-               SaveData.CharacterStatus.ReadyToMeet;
+               SaveData.OverworldCharacterStatus.ReadyToMeet;
     }
 }

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using static Mivoza.ReferenceHelper;
 using static ClimbingPro.DuckControl;
 using static Mivoza.ExtensionMethods;
-using static Mivoza.DOTweenExtended;
-using static Mivoza.StandardObjects;
 using static Mivoza.CollisionHelper;
 
 /// <summary>

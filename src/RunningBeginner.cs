@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Random = UnityEngine.Random;
 using Mivoza;
-using static Mivoza.Resource;
 using TMPro;
 using System;
 

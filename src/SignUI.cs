@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using static Mivoza.Unity;
 using static Mivoza.Co;
 using static Mivoza.ExtensionMethods;
 

@@ -3,7 +3,6 @@ using UnityEngine;
 using Mivoza;
 using static Mivoza.ExtensionMethods;
 using static Mivoza.RandomExtended;
-using static Mivoza.DOTweenExtended;
 using static ClimbingPro.DuckControl;
 using static Mivoza.SFX;
 using static TrainingGame;

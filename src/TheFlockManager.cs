@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Character;
 using Cooking;
 using Introducktion;
 using Lofelt.NiceVibrations;
@@ -12,10 +11,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Mivoza;
-using Mivoza.ScriptableEvents;
-using Mivoza.FX;
-using Mivoza.Sound;
-using Mivoza.Pooling;
 using Unity.VisualScripting;
 using PopupManager = Mivoza.PopupManager;
 using System.Linq;

@@ -2,7 +2,6 @@ using UnityEngine;
 using JetBrains.Annotations;
 using Mivoza;
 using static Mivoza.CollisionHelper;
-using static Mivoza.DOTweenExtended;
 
 /// <summary>
 /// Turns the tile half a revolution about y; while a flip is running, further requests are rejected

@@ -77,7 +77,7 @@ public class TrainingCentre : EnterableFlockObject
 
     public override void Click()
     {
-        if (TheFlockManager.instance.state != FlockManager.State.Regular) return;
+        if (TheFlockManager.instance.state != TheFlockManager.State.Regular) return;
         if (GetLevel() == 1) return;
 
         DuckAI trainerDuck = null;

@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Mivoza;
-using Mivoza.PopupManager;
+using static Mivoza.PopupManager;
 public class TrainingGameOutro : Popup
 {
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Sirenix.OdinInspector;
 using TMPro;
-using DuckType;
 using static Avatar;
 using Mivoza;
 using static Duck;

@@ -1,13 +1,11 @@
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
-using Mivoza.PopupManager;
+using static Mivoza.PopupManager;
 using TMPro;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using Mivoza;
-using Mivoza.Migration;
-using Mivoza.UI.Unipills;
 using Debug = UnityEngine.Debug;
 /// <summary>
 /// This is a thin popup. The preview content comes from the TrainingPreview component, built from

@@ -9,8 +9,7 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
 using Mivoza;
-using Mivoza.PopupManager;
-using Mivoza.UI;
+using static Mivoza.PopupManager;
 using Debug = UnityEngine.Debug;
 
 /// <summary>

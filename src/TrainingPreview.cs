@@ -5,7 +5,6 @@ using TMPro;
 using System;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using DynamicText;
 using static WorldMap;
 using Sirenix.OdinInspector;
 using UnityEngine.AddressableAssets;

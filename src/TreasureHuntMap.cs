@@ -1,9 +1,7 @@
 using Sirenix.OdinInspector;
 using UnityEngine;
-using Mivoza.PopupManager;
+using static Mivoza.PopupManager;
 using Mivoza;
-using Mivoza.Migration;
-using Mivoza.UI.Unipills;
 
 public class TreasureHuntMap : Popup
 {

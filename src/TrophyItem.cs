@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Mivoza.PopupManager;
 using Sirenix.Serialization;
 using Sirenix.OdinInspector;
 

@@ -1,5 +1,4 @@
 using ClimbingBeginner.Grippables;
-using DynamicText.Tags;
 using Lofelt.NiceVibrations;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DingoUnityExtensions;
-using DuckGame;
 using UnityEngine;
 using Mivoza;
 

@@ -109,7 +109,7 @@ namespace Mivoza
 				float distance = DistanceToCameraCentre(gameObject);
 				// Linear falloff. With maxDistance 20 and distance 5, volume is 0.75 × max ×
 				// setting; past maxDistance the value goes negative.
-				clip.volume = maxVolume * Mivoza.SaveData.settings.sfxVolume * (maxDistance - distance) / maxDistance;
+				clip.volume = maxVolume * SaveData.settings.sfxVolume * (maxDistance - distance) / maxDistance;
 			});
 
 			return clip;
@@ -143,7 +143,7 @@ namespace Mivoza
 					clip.Stop();
 					return;
 				}
-				clip.volume = Mivoza.SaveData.settings.sfxVolume * (maxDistance - distance) / maxDistance;
+				clip.volume = SaveData.settings.sfxVolume * (maxDistance - distance) / maxDistance;
 			});
 
 			return clip;
@@ -181,7 +181,7 @@ namespace Mivoza
 		{
 			// Returns null when sound is off, the clip is missing, or loading is in progress;
 			// callers must handle null.
-			if (!Mivoza.SaveData.profile.soundEnabled)
+			if (!SaveData.profile.soundEnabled)
 			{
 				return null;
 			}
@@ -205,7 +205,7 @@ namespace Mivoza
 			player.clip = clip.clip;
 			player.loop = clip.loop;
 			player.pitch = clip.pitch;
-			player.volume = clip.volume * Mivoza.SaveData.settings.sfxVolume;
+			player.volume = clip.volume * SaveData.settings.sfxVolume;
 			player.panStereo = clip.pan;
 
 			clip.source = player;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Mivoza;
-using NiceVibrations;
 using Sirenix.Utilities;
 using UI;
 using UnityEngine.AI;

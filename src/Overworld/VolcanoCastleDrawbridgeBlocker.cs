@@ -1,5 +1,4 @@
 using System.Linq;
-using NiceVibrations;
 using UI;
 using UnityEngine;
 using Mivoza;

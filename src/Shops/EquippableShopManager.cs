@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine.UI;
 using UnityEngine;
 using Mivoza;
-using Duck;
+using static Duck;
 using UnityEngine.EventSystems;
 
 namespace Shops {

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UI.OnScreenMenu;
 using Mivoza;
 using System.Linq;
-using NiceVibrations;
 using UI;
 using Sirenix.Utilities;
 

@@ -1,6 +1,4 @@
 using System.Linq;
-using NiceVibrations;
-using SaveDataAccess;
 using TMPro;
 using UI.OnScreenMenu;
 using UnityEngine;

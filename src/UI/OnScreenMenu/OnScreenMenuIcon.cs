@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
 using Mivoza;
-using Mivoza.Animated;
 using Overworld;
 
 using TMPro;

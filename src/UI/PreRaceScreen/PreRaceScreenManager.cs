@@ -7,7 +7,6 @@ using TMPro;
 using System;
 
 using Mivoza;
-using Mivoza.Animated;
 using UnityEngine.VFX;
 using System.Linq;
 using Overworld;

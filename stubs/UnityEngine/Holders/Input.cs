@@ -1,0 +1,36 @@
+// Stand-in for UnityEngine's legacy Input and KeyCode (plain: nothing is ever pressed, the mouse sits at zero).
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None,
+        Backspace, Return, Escape, Space, Plus, Minus,
+        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A, B, D, E, G, H, I, M, P, Q, S, W,
+        Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
+        KeypadMinus, KeypadPlus, KeypadEnter,
+        UpArrow, DownArrow, RightArrow, LeftArrow,
+        Mouse0, Mouse1,
+        JoystickButton0, JoystickButton1, JoystickButton2, JoystickButton3, JoystickButton4, JoystickButton5,
+        JoystickButton6, JoystickButton7, JoystickButton8, JoystickButton9, JoystickButton10, JoystickButton11,
+        JoystickButton12, JoystickButton13, JoystickButton14, JoystickButton15, JoystickButton16, JoystickButton17,
+        JoystickButton18, JoystickButton19,
+    }
+
+    public static partial class Input
+    {
+        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePositionDelta => Vector3.zero;
+        public static Vector2 mouseScrollDelta => Vector2.zero;
+        public static string inputString => "";
+        public static bool anyKeyDown => false;
+        public static bool GetKey(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonUp(int button) => false;
+        public static float GetAxis(string axisName) => 0f;
+        public static float GetAxisRaw(string axisName) => 0f;
+    }
+}
