@@ -34,6 +34,10 @@ public class ContextMenuBase : MonoBehaviour
         canvas = GetComponent<Canvas>();
     }
 
+    public virtual void Start()
+    {
+    }
+
     internal virtual void Init(Vector3 worldPosition, HouseFlockObject houseFlockObject)
     {
     }

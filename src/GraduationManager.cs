@@ -35,7 +35,7 @@ public class GraduationManager : MonoBehaviour
 
     public GameObject hatPrefab;
 
-    public void Init(Duck.Duck duck)
+    public void Init(Duck duck)
     {
         SFX.PlayClip(sound);
 
@@ -45,7 +45,7 @@ public class GraduationManager : MonoBehaviour
         AvatarImage.GetDuckGraduation(duck.appearance, Instantiate(hatPrefab), (texture, avatar) =>
         {
             GetComponentInChildren<RawImage>().texture = texture;
-            avatar.duckAnimation.Idle(DuckAnimation.Direction.SouthEast, Duck.Avatars.DuckAnimation.RandomIdleType());
+            avatar.duckAnimation.Idle(DuckAnimation.Direction.SouthEast, DuckAnimation.RandomIdleType());
         });
 
         var skill = GetSkill(duck);
@@ -82,10 +82,10 @@ public class GraduationManager : MonoBehaviour
     /// fewer than 1000 attempts have been made. Attempts is never reset, so it counts across every
     /// Init on this instance.
     /// </summary>
-    Stats.Skill GetSkill(Duck.Duck duck)
+    Skill GetSkill(Duck duck)
     {
         attempts++;
-        var skill = (Stats.Skill)UnityEngine.Random.Range(0, 7);
+        var skill = (Skill)UnityEngine.Random.Range(0, 7);
 
         if(duck.stats.GetStat(skill).grade == Stats.Grade.S || (duck.stats.GetStat(skill).skillPoints <= 0 && attempts < 1000))
         {

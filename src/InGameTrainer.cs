@@ -10,7 +10,7 @@ using RunningBeginnerTraining;
 /// </summary>
 public class InGameTrainer : MonoBehaviour
 {
-    public Stats.Skill skill;
+    public Skill skill;
     public Transform head;
     public RectTransform bubbleContainer;
     public TextMeshProUGUI bubbleText;
@@ -41,12 +41,12 @@ public class InGameTrainer : MonoBehaviour
         Debug.Log("idle");
         animator.Play("IdleBob");
 
-        if (skill == Stats.Skill.Energy)
+        if (skill == Skill.Energy)
         {
             bubbleText.text = "I wonder if you can make it up these muddy stairs";
         }
 
-        if (skill == Stats.Skill.Running)
+        if (skill == Skill.Running)
         {
             // The running message follows the main duck's running level. At level 4 and above it
             // gives a rotating quote.
@@ -73,23 +73,23 @@ public class InGameTrainer : MonoBehaviour
         }
 
 
-        if (skill == Stats.Skill.Swimming)
+        if (skill == Skill.Swimming)
         {
             bubbleText.text = WackyQuote();
 
         }
-        if(skill == Stats.Skill.Flying)
+        if(skill == Skill.Flying)
         {
             bubbleText.text = SarcyQuote();
         }
 
-        if(skill == Stats.Skill.Climbing)
+        if(skill == Skill.Climbing)
         {
             bubbleText.text = CrazyQuote();
             animator.Play("ClimbIdle");
 
         }
-        if(skill == Stats.Skill.Balancing)
+        if(skill == Skill.Balancing)
         {
             bubbleText.text = CattyQuote();
 
@@ -113,7 +113,7 @@ public class InGameTrainer : MonoBehaviour
         // Energy trainer: the bubble shows when the mouse ray, at the trainer's distance from the
         // camera, comes within sqrt 5 units of it in the free camera state. Popups, context menus
         // and canShowBubble all force it off.
-        if (skill == Stats.Skill.Energy)
+        if (skill == Skill.Energy)
         {
             var distance = Vector3.Distance(CameraFinder.main.transform.position, transform.position);
             var mouseOverDuckPos = CameraFinder.main.ScreenPointToRay(Input.mousePosition).GetPoint(distance);
@@ -141,7 +141,7 @@ public class InGameTrainer : MonoBehaviour
             }
         }
 
-        if (skill == Stats.Skill.Running)
+        if (skill == Skill.Running)
         {
             var pos = DuckControl.instance.rigidbody.position;
             // The check uses sqrMagnitude, so the range is about 2.24 units. swimmingTalkRange
@@ -156,7 +156,7 @@ public class InGameTrainer : MonoBehaviour
             }
         }
 
-        if (skill == Stats.Skill.Swimming)
+        if (skill == Skill.Swimming)
         {
             var pos = SwimmingBeginnerTraining.DuckControl.instance.rigidbody.position;
             showingBubble = (pos - transform.position).sqrMagnitude < swimmingTalkRange;
@@ -168,13 +168,13 @@ public class InGameTrainer : MonoBehaviour
         }
 
         // ONLY FOR FLYING - IF THE MOVING DUCK GOES OFF SCREEN FAST, TIPS WILL SPIN UNNATURALLY
-        if (skill == Stats.Skill.Flying && !CameraFinder.PointIsOnScreenPerspective(transform.position))
+        if (skill == Skill.Flying && !CameraFinder.PointIsOnScreenPerspective(transform.position))
         {
             // Child 1 is flipped to face the flying duck only while the trainer is off screen.
             transform.GetChild(1).SetScaleX(-Mathf.Sign(FlyingBeginner.FlyingBeginnerMovement.instance.duckAvatar.transform.position.x - transform.position.x));
         }
 
-        if (skill == Stats.Skill.Climbing)
+        if (skill == Skill.Climbing)
         {
             var pos = ClimbingBeginner.ClimbingBeginnerDuck.instance.body.position;
             showingBubble = (pos.y - transform.position.y).Abs() < 3;

@@ -1,3 +1,4 @@
+using UnityEngine;
 using UI;
 using UnityEngine.UI;
 using Mivoza;

@@ -1,7 +1,6 @@
 using GameAnalyticsSDK;
 using UnityEngine;
 using UnityEngine.SocialPlatforms.Impl;
-using static UnityEngine.Rendering.DebugUI;
 using System.Collections.Generic;
 using System.Linq;
 using System;

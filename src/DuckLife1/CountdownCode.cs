@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace DuckLife1
+{
+    public class CountdownCode : MonoBehaviour
+    {
+    }
+}

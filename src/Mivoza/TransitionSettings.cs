@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Mivoza
+{
+    public class TransitionSettings : ScriptableObject
+    {
+    }
+}

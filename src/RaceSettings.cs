@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+public class RaceSettings : MonoBehaviour
+{
+    [Serializable]
+    public class Settings
+    {
+    }
+}
