@@ -30,7 +30,9 @@ public class AbstractUpgrade
     {
         Rusty,
         Hardwood,
-        Gold
+        Gold,
+        // the grade a tool has before it is upgraded
+        None = Rusty
     }
     
     public bool useAbstractClass;

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using Mivoza;
 
 public class AreaSettings : MonoBehaviour
 {

@@ -1162,7 +1162,7 @@ public class Avatar : MonoBehaviour
         Mivoza.Co.WaitUntil(condition).Then(ResetExpression);
     }
 
-    public void Straining(float duration)
+    public void Straining(float duration = 1f)
     {
         ForceStraining(duration);
     }

@@ -3,6 +3,7 @@ using UnityEngine;
 using Mivoza;
 using UnityEngine.AddressableAssets;
 using System;
+using System.Collections.Generic;
 
 public class AvatarImage : MonoBehaviour
 {
@@ -12,7 +13,18 @@ public class AvatarImage : MonoBehaviour
     /// Still head portrait rendered into a size×size texture (default 128). The callback runs
     /// asynchronously after the helper loads.
     /// </summary>
-    public static void GetDuckHeadShot(Appearance appearance, Action<Texture> then, int size = 128, bool isSleepy = false, bool zoomOut = false){
+    private static readonly Dictionary<string, Texture> headShots = new Dictionary<string, Texture>();
+
+    /// <summary>
+    /// Kept per look, so the same head is rendered once; cache: false renders afresh and keeps nothing.
+    /// </summary>
+    public static void GetDuckHeadShot(Appearance appearance, Action<Texture> then, int size = 128, bool asleep = false, bool zoomOut = false, bool cache = true){
+        string key = JsonUtility.ToJson(appearance) + size + asleep + zoomOut;
+        if (cache && headShots.TryGetValue(key, out Texture cached) && cached) {
+            then?.Invoke(cached);
+            return;
+        }
+        if (cache) then = (Action<Texture>)(texture => headShots[key] = texture) + then;
         Addressables.InstantiateAsync("Avatar Image Helper").Completed += (handle) => {
             GameObject obj = handle.Result;
             // Random placement up to 1000 units per axis keeps several helpers spawned at once
@@ -37,7 +49,7 @@ public class AvatarImage : MonoBehaviour
 
             // Pushes the water line far below the avatar so no part of it is drawn as submerged.
             avatar.SetWaterLine(-999999);
-            if(isSleepy){
+            if(asleep){
                 // The inner Asleep(0, null) call runs once the first finishes, before the render.
                 avatar.Asleep(0, () => {
                     avatar.Asleep(0, null);
@@ -103,10 +115,10 @@ public class AvatarImage : MonoBehaviour
     }
 
     /// <param name="appearance">Appearance to render</param>
-    /// <param name="then">callback, texthure will be the product, avatar is in case you need it's data, ie. headbone for attaching accessories</param>
+    /// <param name="onGot">callback, texthure will be the product, avatar is in case you need it's data, ie. headbone for attaching accessories</param>
     /// <param name="size">Width and height of the render texture</param>
-    /// <param name="killCondition">Kills the game object and renderer textrue when the condition becomes true</param>
-    public static void GetDuckFullBodyMotion(Appearance appearance, Action<RenderTexture, Avatar> then, int size, Func<bool> killCondition){
+    /// <param name="stopCondition">Kills the game object and renderer textrue when the condition becomes true</param>
+    public static void GetDuckFullBodyMotion(Appearance appearance, Action<RenderTexture, Avatar> onGot, int size = 512, Func<bool> stopCondition = null){
          Addressables.InstantiateAsync("Avatar Image Helper").Completed += (handle) => {
             Debug.Log("instantiated avatar image helper");
             GameObject obj = handle.Result;
@@ -138,12 +150,12 @@ public class AvatarImage : MonoBehaviour
             // Unlike the still renders, the helper is kept alive so the camera keeps drawing the
             // moving avatar into rt.
             Co.WaitForFrames(4).Then(() => {
-                then?.Invoke(rt, avatar);
+                onGot?.Invoke(rt, avatar);
             });
             // Without a kill condition the helper object and render texture are never destroyed or
             // released.
-            if(killCondition != null){
-                Co.WaitUntil(killCondition).Then(() => {
+            if(stopCondition != null){
+                Co.WaitUntil(stopCondition).Then(() => {
                     Destroy(obj);
                     rt.Release();
                 });

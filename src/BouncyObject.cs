@@ -2,6 +2,7 @@ using System;
 using Mivoza;
 using UnityEngine;
 using Co = Mivoza.Co;
+using static Mivoza.Co;
 using Random = UnityEngine.Random;
 
 /// <summary>

@@ -10,7 +10,7 @@ public class BuildingDestroyPopUp : TwoButtonTitle
     /// Refund only changes the message wording. Without cancelBuild the popup asks about
     /// demolishing the item.
     /// </summary>
-    public BuildingDestroyPopUp(bool refund, bool cancelBuild = false)
+    public BuildingDestroyPopUp(bool refund = false, bool cancelBuild = false)
     {
         title = cancelBuild ? "Demolish Upgrade?" : "Demolish?";
         message = cancelBuild ? "Are you sure you want to cancel the upgrade?" + 

@@ -26,7 +26,8 @@ public partial class ConstructionManager : MonoBehaviour
         Idle,
         Moving,
         Building,
-        Waiting
+        Waiting,
+        None = Idle
     }
 
 
@@ -965,7 +966,7 @@ public partial class ConstructionManager : MonoBehaviour
         if (houseToReplace) houseToReplace.SaveFlockObject();
     }
 
-    public static Vector3 ConvertToVector3(Vector2 vector2Int, float y)
+    public static Vector3 ConvertToVector3(Vector2 vector2Int, float y = 0)
     {
         return new Vector3(vector2Int.x, y, vector2Int.y);
     }
@@ -1132,7 +1133,7 @@ public partial class ConstructionManager : MonoBehaviour
         }
     }
 
-    public (int, int) GetTilesData()
+    public (int occupiedTiles, int availableTiles) GetTilesData()
     {
         int effectedTiles = 0;
         int openTiles = 0;

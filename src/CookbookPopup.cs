@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
+using Mivoza;
 using static Mivoza.PopupManager;
 
 public class CookbookPopup : Popup

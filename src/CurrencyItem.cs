@@ -11,6 +11,10 @@ public class CurrencyItem : StackableItem
 	{
 	}
 
+	public CurrencyItem(int id) : base(id, 1)
+	{
+	}
+
 	protected override ItemInfo GetInfo()
 	{
 		return GetInfo("CurrencyInfo");

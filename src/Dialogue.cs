@@ -18,20 +18,23 @@ public class Dialogue : MonoBehaviour
     {
         Show, Skip, SkipIf, End, Goto, GotoIf, SetTextStyle, SetTextStyleSingle, SetMood, SetMoodSingle,
         PlayExpressionAnimation, IncrementNpcDialogueId, Cinematic, GiveSpecialItem,
+        Speak = Show,
     }
 
 #pragma warning disable 0649
 
     public enum TextStyle
     {
-        Normal, Big, Small, Wobble, Slow
+        Normal, Big, Small, Wobble, Slow,
+        Shout = Big
     }
 
     public static TextStyle textStyle;
 
     public enum CinematicAnimation
     {
-        Cut, Smooth
+        Cut, Smooth,
+        Instant = Cut,
     }
     
     public class Instruction
@@ -1409,7 +1412,7 @@ public class Dialogue : MonoBehaviour
     /// is set up 0.35 s plus one frame later, after that destroy, so a freshly created instance
     /// picks it up.
     /// </summary>
-    public static void ShowSimple(string message, Vector2 viewportPosition, float bubbleLocalWidth = 0, Vector3? npcScreenPos = null, TextStyle textStyle = TextStyle.Normal)
+    public static void ShowSimple(string message, Vector2 viewportPosition = default, float bubbleLocalWidth = 0, Vector3? npcScreenPos = null, TextStyle textStyle = TextStyle.Normal)
     {
         bool alreadyShowing = script != null && (instance.bubble.showing || instance.bubble.simple);
         if(alreadyShowing)
@@ -1576,6 +1579,27 @@ public class Dialogue : MonoBehaviour
     public static void EndImmediately()
     {
         EndImmediately(true);
+    }
+
+    /// <summary>
+    /// setRunning passes on as moveDuckMouth; endBlip plays the select blip as the bubble closes.
+    /// </summary>
+    public static void EndImmediately(bool setRunning, bool endBlip, bool destroy = true)
+    {
+        if (endBlip && script != null) SFX.PlayClip(GlobalSFX.select);
+        EndImmediately(setRunning, destroy);
+    }
+
+    /// <summary>
+    /// animateOut false removes the bubble at once instead of after its close animation; endClip
+    /// plays the select blip as it closes.
+    /// </summary>
+    public static void EndImmediately(bool animateOut, bool endClip, bool moveDuckMouth = true, bool destroy = true)
+    {
+        if (script == null) return;
+        if (endClip) SFX.PlayClip(GlobalSFX.select);
+        EndImmediately(moveDuckMouth, destroy && animateOut);
+        if (destroy && !animateOut) Destroy(instance.gameObject);
     }
 
     /// <summary>

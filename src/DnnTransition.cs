@@ -20,7 +20,7 @@ public class DnnTransition : MonoBehaviour
     /// </summary>
     private static bool isTransitioning = false;
 
-    public static void ToScene(string targetScene, bool playSound)
+    public static void ToScene(string targetScene, bool playSound = false)
     {
         if (isTransitioning) return;
 

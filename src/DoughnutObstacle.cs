@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using static Mivoza.ExtensionMethods;
+using static Mivoza.Co;
 
 public class DoughnutObstacle : RunningBeginnerTraining.Obstacle
 {
@@ -95,7 +96,7 @@ public class DoughnutObstacle : RunningBeginnerTraining.Obstacle
         int count = 10000;
         do
         {
-            Vector2 nextDoughnutDirection = AngleToVector(Random.Range(45f, 135f));
+            Vector2 nextDoughnutDirection = Random.Range(45f, 135f).AngleToVector();
             Vector3 direction = new Vector3(nextDoughnutDirection.x, 0, nextDoughnutDirection.y);
             // Centres are one sum of radii apart, so the new ring touches the previous one.
             position = doughnut.transform.localPosition + direction * radii;

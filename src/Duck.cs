@@ -12,6 +12,14 @@ using Mivoza;
 public class Duck
 {
     public enum Skill { Running = 0, Swimming = 1, Flying = 2, Climbing = 3, Jumping = 4, Balancing = 5, Energy = 6 }
+
+    /// <summary>
+    /// Area race ids of the named rival ducks of Spring Meadows, as SaveData.HasDefeatedDuck takes them.
+    /// </summary>
+    public static class Id
+    {
+        public const int Flink = 0, Spranvic = 1;
+    }
     
     [System.Serializable]
     public class Thoughts
@@ -350,6 +358,8 @@ public class Duck
     public class Stats
     {
         public enum Grade { E, D, C, B, A, S }
+
+        public static Color GetSkillColour(Skill skill) => Duck.GetSkillColour(skill);
 
         public Stats()
         {

@@ -541,7 +541,7 @@ public class DuckAI : AIDuckInteractable {
     /// UpdateParts creates the movement and task systems. Movement is only used one frame later,
     /// once the duck is placed.
     /// </summary>
-    public void SpawnDuck(Vector3 position, Duck inDuck, AIGrid spawnedGrid, bool addedFromRecruit) {
+    public void SpawnDuck(Vector3 position, Duck inDuck, AIGrid spawnedGrid, bool addedFromRecruit = false) {
         currentGrid = spawnedGrid;
         var vectorPosition = position.ConvertToVector2Int();
         duckAIMovementControl.SetDuck(inDuck, vectorPosition);
@@ -664,6 +664,12 @@ public class DuckAI : AIDuckInteractable {
         euler.x = 0f;
         euler.z = 0f;
         duckTransform.eulerAngles = euler;
+    }
+
+    /// <summary>
+    /// Only a talkative duck voices thoughts; a plain DuckAI keeps them to itself.
+    /// </summary>
+    public virtual void HaveThought(TalkativeAIDuck.ThoughtType thoughtType, string customText = null, bool showBubble = true, bool checkCooldown = true) {
     }
 
     public void AddNeedData(FlockNeed flockNeed, float value) {

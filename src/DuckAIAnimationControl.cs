@@ -256,7 +256,7 @@ public class DuckAIAnimationControl : MonoBehaviour {
 	/// Plays the run animation for the given duration, then clears the flag and returns to the
 	/// breathe idle.
 	/// </summary>
-	public void ForceRunAnimation(bool faceBackwards, float duration) {
+	public void ForceRunAnimation(bool faceBackwards, float duration = 0.2f) {
 		forcedAnimation = true;
 		animator.speed = 0.75f;
 		animator.CrossFadeInFixedTime(faceBackwards ? "RunBack" : "Run", 0.1f);

@@ -57,6 +57,13 @@ public class DuckAISpeech : MonoBehaviour {
         return talkingToOtherAIDuck;
     }
 
+    /// <summary>
+    /// The thought sprites are listed in ThoughtType order.
+    /// </summary>
+    public Sprite GetThoughtSprite(TalkativeAIDuck.ThoughtType thoughtType) {
+        return thoughts[(int)thoughtType];
+    }
+
     public Transform GetThoughtLocation() {
         return thoughtLocation;
     }

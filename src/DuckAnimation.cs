@@ -21,7 +21,24 @@ public class DuckAnimation : MonoBehaviour {
         South,          // 3 
         SouthWest,      // 4
         NorthWest,      // 5
+        // Other names the callers use for the same six facings.
+        Right = SouthEast,
+        Left = SouthWest,
+        right = SouthEast,
+        left = SouthWest,
+        Up = NorthEast,
+        UpLeft = NorthWest,
+        East = NorthEast,
+        West = NorthWest,
+        NearestRightBack = NorthEast,
+        NearestLeftBack = NorthWest,
+        // Climbing a grate: on its front (camera) side the duck shows its back, on the far side its front.
+        upFront = North,
+        upBack = South,
     }
+
+    public const Direction LEFT = Direction.SouthWest;
+    public const Direction RIGHT = Direction.SouthEast;
 
     public enum SkillLevel {
         Beginner,
@@ -349,7 +366,7 @@ public class DuckAnimation : MonoBehaviour {
         currentAnimationName = newAnimationName;
     }
 
-    public void Idle(Direction direction, IdleType idleType = IdleType.Breathe) {
+    public void Idle(Direction dir, IdleType idleType = IdleType.Breathe) {
         // Waits for the run cycle to be near its loop seam (phase above 0.75 or below 0.15) before
         // switching to idle. When no run clip is playing, the phase reads 0, so this passes at
         // once.
@@ -358,15 +375,15 @@ public class DuckAnimation : MonoBehaviour {
             return normTime > 0.75f || normTime < 0.15f;
         };
         if (idleType == IdleType.Swim) {
-            QueueAnimation(direction, AnimationType.Swim, "SwimBeginner" + DirectionToName(direction), playCondition);
+            QueueAnimation(dir, AnimationType.Swim, "SwimBeginner" + DirectionToName(dir), playCondition);
             return;
         }
         if (idleType == IdleType.GrabCliff) {
-            QueueAnimation(direction, AnimationType.Climb, "Climb", playCondition);
+            QueueAnimation(dir, AnimationType.Climb, "Climb", playCondition);
             return;
         }
-        string newAnimationName = "Idle" + idleType.ToString() + DirectionToName(direction);
-        QueueAnimation(direction, AnimationType.Idle, newAnimationName, playCondition);
+        string newAnimationName = "Idle" + idleType.ToString() + DirectionToName(dir);
+        QueueAnimation(dir, AnimationType.Idle, newAnimationName, playCondition);
     }
 
     /// <summary>
@@ -443,7 +460,7 @@ public class DuckAnimation : MonoBehaviour {
         PlayFlockClip(step, gameObject, 1.3f);
     }
     
-    public void Swim(Vector3 direction, bool pro, bool forceChange = false) {
+    public void Swim(Vector3 direction, bool pro = false, bool forceChange = false) {
         if (direction.x.Abs() + direction.z.Abs() < 0.1f) {
             var newDirection = DirectionToPrettyDirection(currentDirection);
             Swim(newDirection, pro, forceChange);
@@ -451,7 +468,15 @@ public class DuckAnimation : MonoBehaviour {
         Swim(direction.GetDirection(), pro, forceChange);
     }
 
-    public void Swim(Direction direction, bool pro, bool forceChange = false) {
+    /// <summary>
+    /// facingNorth turns the duck to swim away from the camera; toBreathe floats it in place instead.
+    /// </summary>
+    public void Swim(Direction direction, bool pro = false, bool forceChange = false, bool facingNorth = false, bool toBreathe = false) {
+        if (facingNorth) direction = Direction.North;
+        if (toBreathe) {
+            Idle(direction, IdleType.Swim);
+            return;
+        }
         // Pro swim clips have no straight North or South version, so those facings are turned
         // toward the east side.
         if (pro) {
@@ -476,7 +501,7 @@ public class DuckAnimation : MonoBehaviour {
         QueueAnimation(direction, AnimationType.Swim, newAnimationName, playCondition, forceChange);
     }
 
-    public void Fly(Vector3 direction, bool pro) {
+    public void Fly(Vector3 direction, bool pro = false) {
         if (direction.x.Abs() + direction.z.Abs() < 0.1f) {
             var newDirection = DirectionToPrettyDirection(currentDirection);
             Fly(newDirection, pro, true);
@@ -572,7 +597,7 @@ public class DuckAnimation : MonoBehaviour {
         QueueAnimation(direction, AnimationType.Climb, newAnimationName, playCondition);
     }
 
-    public void Jump(Vector3 direction, bool tilt) {
+    public void Jump(Vector3 direction, bool tilt = true) {
         if (direction.x.Abs() + direction.z.Abs() < 0.1f) {
             Direction newDirection = DirectionToPrettyDirection(currentDirection);
             Jump(newDirection, tilt, true);
@@ -581,7 +606,7 @@ public class DuckAnimation : MonoBehaviour {
         }
     }
 
-    public void Jump(Direction direction, bool tilt, bool usePlayCondition = true) {
+    public void Jump(Direction direction, bool tilt = true, bool usePlayCondition = true) {
         // Fix for Jump animations not existing for N and S.
         if (direction == Direction.North) {
             direction = Direction.NorthEast;
@@ -881,7 +906,7 @@ public class DuckAnimation : MonoBehaviour {
     /// of 90 to maxVolume at 20 from the camera centre, then multiplies by a width factor from 0 at
     /// 25 to 1 at 5. Example: a distance of 55 with a width of 5 gives 0.5 times maxVolume.
     /// </summary>
-    public static AudioSource PlayFlockClip(AudioClip clip, GameObject gameObject, float maxVolume) {
+    public static AudioSource PlayFlockClip(AudioClip clip, GameObject gameObject, float maxVolume = 1f) {
         var volume = 1f;
         if (TheFlockManager.instance) {
             volume = SFX.DistanceToCameraCentre(gameObject).InverseLerp(90, 20).Lerp(0, maxVolume);

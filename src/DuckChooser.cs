@@ -59,7 +59,7 @@ public class DuckChooser : MonoBehaviour
     /// Only one chooser exists at a time: if one is alive it is returned unchanged and the
     /// position, height and animation arguments are ignored.
     /// </summary>
-    public static DuckChooser Open(Vector3 localPosition, AnimationType animationType = AnimationType.Cut, float height=940)
+    public static DuckChooser Open(Vector3 localPosition = default, AnimationType animationType = AnimationType.Cut, float height=940)
     {
         if (instance)
         {

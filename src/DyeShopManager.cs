@@ -450,7 +450,7 @@ public class DyeShopManager : MonoBehaviour
         busy = true;
         TransitionChameleonColour(type);
         Dialogue.ShowSimple(dialogue, CameraFinder.main.ScreenToViewportPoint(dialogueBubble.transform.position) - Vector3.one * .5f,
-            700, align: TextStyle.Normal);
+            700, textStyle: TextStyle.Normal);
 
         // Animating talking
         shopkeeperTalkingCoroutine = Wait(.4f)

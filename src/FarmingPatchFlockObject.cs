@@ -39,6 +39,9 @@ public class FarmingPatchFlockObject : InteractiveFlockObject
         Raked,
         Planted,
         Ready,
+        // the names the save code uses for a patch holding a crop
+        Crop = Planted,
+        Removing = Ready,
     }
     
     #endregion

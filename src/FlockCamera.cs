@@ -18,7 +18,8 @@ public class FlockCamera : MonoBehaviour
         Tutorial,
         FishingBeachCave,
         FocusBuilding,
-        Unlocking
+        Unlocking,
+        DefaultDuck = Free
     }
 
     public State state = State.Free;
@@ -195,7 +196,7 @@ public class FlockCamera : MonoBehaviour
         state = State.FishingBeachCave;
     }
 
-    public void ReturnToFreeCamera(float minimumZoom, bool resetPosition, bool quick = false)
+    public void ReturnToFreeCamera(float minimumZoom = 0, bool resetPosition = false, bool quick = false)
     {
         buildMode = false;
 
@@ -279,7 +280,7 @@ public class FlockCamera : MonoBehaviour
     /// <summary>
     /// Returns the zoom from before the lock, so the caller can pass it back to UnlockZoom.
     /// </summary>
-    public float LockZoom(float value)
+    public float LockZoom(float value = 0)
     {
         float prevZoom = zoom;
         zoom = value;
@@ -296,9 +297,9 @@ public class FlockCamera : MonoBehaviour
     void Update()
     {
         // Handles only a debug log; the return values of this check drive nothing else.
-        if (GameInputManager.AnyGamePadPress(true, out KeyCode? key, out int axis))
+        if (GameInputManager.AnyGamePadPress(true, out KeyCode? key, out int axisPressed))
         {
-            Debug.Log("key " + key + " axis " + axis);
+            Debug.Log("key " + key + " axis " + axisPressed);
         }
 
         if (PopupManager.popupShowing)

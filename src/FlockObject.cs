@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using Mivoza;
 using static Mivoza.ExtensionMethods;
+using static Mivoza.Co;
 public class FlockObject : AIDuckInteractable
 {
 	public static int number;
@@ -103,7 +104,7 @@ public class FlockObject : AIDuckInteractable
 	public virtual void ConstructionFinished()
 	{
 		// Starts slightly below zero so the elastic grow-in after 0.05s pops from nothing.
-		SetScaleY(transform, -0.01f);
+		transform.SetScaleY(-0.01f);
 		MeshRenderVisible(true);
 		Co.Wait(0.05f).Animate(0.6f, f =>
 		{

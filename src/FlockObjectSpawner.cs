@@ -86,7 +86,7 @@ public class FlockObjectSpawner : MonoBehaviour
     /// Places a building from a prefab and runs its spawn routine with no build time, no housed
     /// duck (-1) and zeroed crop data.
     /// </summary>
-    public static GameObject SpawnBuilding(GameObject flockObjectPrefab, Vector3Int position, Quaternion rotation, int level, int id, bool forced, bool shake, AIGrid newGrid, bool setBuildTimer = true, bool startBuilding = false)
+    public static GameObject SpawnBuilding(GameObject flockObjectPrefab, Vector3Int position, Quaternion rotation, int level, int id, bool forced, bool shake, AIGrid sourceGridName, bool buildTimerActive = true, bool startBuilding = false, bool playSpawnSound = false)
     {
         if (!spawnedBuildingObject)
         {
@@ -95,8 +95,9 @@ public class FlockObjectSpawner : MonoBehaviour
         GameObject spawnedFlockObject = Instantiate(flockObjectPrefab, position, rotation, spawnedBuildingObject.transform);
         FlockObject spawnedFlockObjectScript = spawnedFlockObject.GetComponent<FlockObject>();
 
-        spawnedFlockObjectScript.UpdateBuildingData(position, level, id, newGrid, false);
-        spawnedFlockObjectScript.SpawnBuilding(0, forced, shake, -1, 0, 0, setBuildTimer, false, 0, 0, startBuilding);
+        spawnedFlockObjectScript.UpdateBuildingData(position, level, id, sourceGridName, false);
+        spawnedFlockObjectScript.SpawnBuilding(0, forced, shake, -1, 0, 0, buildTimerActive, false, 0, 0, startBuilding);
+        if (playSpawnSound) DuckAnimation.PlayFlockClip(GlobalSFX.building, spawnedFlockObject);
         return spawnedFlockObject;
     }
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Mivoza;
 
 /// <summary>
 /// One track piece; joint positions are offsets from the piece's position, unaffected by rotation

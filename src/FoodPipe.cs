@@ -153,11 +153,11 @@ public class FoodPipe : InteractiveFlockObject
             return;
         }
 
-        ContextMenu.Show(transform.position + Vector3.up, name, new ("Fill", () =>
+        ContextMenu.Show(transform.position + Vector3.up, name, ("Fill", () =>
         {
             PopupManager.AddToQueue(new SeedDispenser() { superSeed = superSeed });
         }),
-        new ("Edit", () =>
+        ("Edit", () =>
         {
             OpenEditMenu(transform.position + Vector3.up);
         }));

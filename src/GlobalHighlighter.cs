@@ -128,7 +128,8 @@ public class GlobalHighlighter : MonoBehaviour
     public enum Type
     {
         Mesh,
-        OuterGlow
+        OuterGlow,
+        FullOverlay
     }
 
     /// <summary>Create a global highlighter for use later. Does nothing if one with this type and id already exists.</summary>

@@ -82,6 +82,10 @@ public class Inventory : MonoBehaviour
         return items.Any(i => i.GetType() == item.GetType() && i.id == item.id);
     }
 
+    // Callers that write new(id) mean a special item (the cloud lift gems).
+    public static bool ContainsItem(SpecialItem item) => ContainsItem((InventoryItem)item);
+    public static int RemoveItems(SpecialItem item, int count = 1) => RemoveItems((InventoryItem)item, count);
+
     //replacement for ContainsItem with out var
     public static bool TryFindItem(InventoryItem item, out InventoryItem matchingItem)
     {
@@ -240,7 +244,7 @@ public class Inventory : MonoBehaviour
     /// Removing at least the whole stack deletes the entry and reports the real stack size; a
     /// smaller count just lowers the stack, e.g. a stack of 5 with count 2 leaves 3 and returns 2.
     /// </summary>
-    public static int RemoveItems(InventoryItem item, int count)
+    public static int RemoveItems(InventoryItem item, int count = 1)
     {
         int removed = 0;
         if (item is StackableItem item2)

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Mivoza;
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine.EventSystems;
@@ -113,7 +114,7 @@ public class ItemDisplay : MonoBehaviour
         }
     }
 
-    public void UpdateSprite(Sprite sprite, Material material)
+    public void UpdateSprite(Sprite sprite, Material material = null)
     {
         image.sprite = sprite;
         image.material = material;

@@ -95,7 +95,7 @@ public class ItemGained : MonoBehaviour
             .Unscaled();
     }
 
-    static public void Create(ItemPrice itemPrice, Vector3 worldPosition, bool negative)
+    static public void Create(ItemPrice itemPrice, Vector3 worldPosition, bool negative = true)
     {
         // The sign is passed through to GetQuantity, so costs show as negative popups.
         Create(itemPrice.GetQuantity(negative ? -1 : 1), GetType(itemPrice), worldPosition);

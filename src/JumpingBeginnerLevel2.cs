@@ -233,7 +233,7 @@ public class JumpingBeginnerLevel2 : JumpingBeginnerLevel
                         })
                         .Then(() =>
                         {
-                            secondPole.GetComponentInChildren<Highlighters.DrawHighlight>().RefreshHighlighter();
+                            secondPole.GetComponentInChildren<DrawHighlight>().RefreshHighlighter();
                         });
                 });
             }

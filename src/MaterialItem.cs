@@ -3,6 +3,12 @@ using UnityEngine;
 [System.Serializable]
 public class MaterialItem : StackableItem
 {
+    public static class MaterialType
+    {
+        public const int Lumber = ItemType.Lumber, Flower = ItemType.Flower, Hardwood = ItemType.Hardwood,
+            Gold = ItemType.Gold, Sunflower = ItemType.Sunflower, Ruby = ItemType.Ruby;
+    }
+
     /// <summary>
     /// Material items look up their data and count under the "MaterialItemInfo" key.
     /// </summary>
@@ -24,6 +30,10 @@ public class MaterialItem : StackableItem
 
     public MaterialItem(int id, int stackCount) 
         : base(id, stackCount)
+    {
+    }
+
+    public MaterialItem(int id) : base(id, 1)
     {
     }
 }

@@ -101,7 +101,7 @@ using Sirenix.Utilities;
             {
                 if (EnumMatches(obstacle.tileType, new[] {ExtraTileData.MovingPath, ExtraTileData.Moving}, out _))
                 {
-                    var column = obstacle.gameObject.GetComponentInChildren<Tile>();
+                    var column = obstacle.gameObject.GetComponentInChildren<ClimbingPro.Tile>();
                     if (column && column.startPath != null && column.startPath.gameObject == transform.parent.gameObject)
                     {
                         if (DuckIsInBounds(CreateBounds(obstacle.gameObject.transform.position), 1f))

@@ -53,7 +53,7 @@ public class OverworldChest : MonoBehaviour
 
     void GivePrize()
     {
-        var item = chestId switch
+        InventoryItem item = chestId switch
         {
             ChestId.Toadstool => SpecialItem.TournamentTicketForArea(WorldMap.Area.ToadstoolTowers),
             ChestId.MazeCoins => new CurrencyItem(0, 25),

@@ -97,7 +97,7 @@ public class Piranha : DangerousObject
 
         }
         // The bite timer is capped at 6 s.
-        biteReload = Min(Time.deltaTime + biteReload, biteReloadTimer + 5);
+        biteReload = Mathf.Min(Time.deltaTime + biteReload, biteReloadTimer + 5);
     }
     public void OnDrawGizmos()
     {

@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using TMPro;
 using Mivoza;
 using static Mivoza.ExtensionMethods;
+using static Mivoza.Co;
 using Sirenix.Utilities;
 using Random = UnityEngine.Random;
 
@@ -378,7 +379,7 @@ public class PrizeChest : MonoBehaviour
         }
         if (!prizeBubbleContainer) { return; }
         // Tracks the chest in canvas space, offset by bubbleOffset.
-        prizeBubbleContainer.transform.localPosition = WorldToCanvasPosition(prizeBubbleContainer.GetComponentInParent<Canvas>(), transform.position + bubbleOffset);
+        prizeBubbleContainer.transform.localPosition = prizeBubbleContainer.GetComponentInParent<Canvas>().WorldToCanvasPosition(transform.position + bubbleOffset);
         // Holds the unclamped position to measure how far the clamp moves it.
         var position = prizeBubbleContainer.transform.localPosition;
 

@@ -113,7 +113,7 @@ public class RaceCameraZones : MonoBehaviour
         /// Returns (start, midpoint, end) along the track. With lengths 20 and 30, the second zone
         /// gives (20, 35, 50). A zone not in the list, or with no owner, gives all zeros.
         /// </summary>
-        public (float,float,float) GetDistances()
+        public (float start, float midpoint, float end) GetDistances()
         {
             float total = 0;
             if(!raceCameraZones)

@@ -542,7 +542,7 @@ public class RaceDuck : MonoBehaviour {
         return Race.instance.raceSettings.mainRaceCurve.GetClosestNormalisedDistance(rigidbody.position, raceRoad);
     }
 
-    public (float progress, float end) GetTravelInfo() {
+    public (float distanceTravelled, float end) GetTravelInfo() {
         var raceCurve = Race.instance.raceSettings.mainRaceCurve;
         float start = raceCurve.GetClosestNormalisedDistance(Race.instance.startLine.transform.position) * raceCurve.length;
         float end   = raceCurve.GetClosestNormalisedDistance(Race.instance.finishLine.transform.position) * raceCurve.length;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using static Mivoza.ExtensionMethods;
+using static Mivoza.Co;
 
 /// <summary>
 /// Stacks 8 unit rotating platform segments, reusing the scene's own segment as the first.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Mivoza;
 using UnityEngine.UI;
 
 /// <summary>

@@ -3,6 +3,7 @@ using UnityEngine;
 using Random = UnityEngine.Random;
 using Mivoza;
 using static Mivoza.ExtensionMethods;
+using static Mivoza.Co;
 
 /// <summary>
 /// Builds 8 unit sections of four rows of sliding tiles, each tile moving forward or right between

@@ -5,7 +5,7 @@ public abstract class TattooShopItem : ShopItem
     /// <summary>
     /// Subclasses set this item type.
     /// </summary>
-    protected Shops.TattooShopManager.ItemType bok;
+    protected Shops.TattooShopManager.ItemType itemType;
     protected TattooShopItem(int id) : base(id)
     {
     }

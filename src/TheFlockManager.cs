@@ -52,7 +52,16 @@ public class TheFlockManager : MonoBehaviour
         MenuOpen,
         SeedMenuOpen,
         HudOpen,
-        Animating
+        Animating,
+        // the names the flock objects' clicks use for these states
+        Flock = Idle,
+        Regular = Idle,
+        Normal = Idle,
+        Overworld = Idle,
+        FlockMenu = Idle,
+        Starting = Idle,
+        Constructing = Idle,
+        Directing = DirectMode
     }
 
     public static TheFlockManager instance;
@@ -667,7 +676,7 @@ public class TheFlockManager : MonoBehaviour
     /// Close whatever popup is open
     /// </summary>
     /// <param name="resetState">If true, state will also be reset</param>
-    public void ClosePopUp(bool resetState)
+    public void ClosePopUp(bool resetState = true)
     {
         PopupManager.Close();
         ClosedPopUp(resetState);

@@ -4,6 +4,7 @@ using UnityEngine;
 using Mivoza;
 using Overworld;
 using static Mivoza.ExtensionMethods;
+using static Mivoza.Co;
 
 public class ToadstoolTower : MonoBehaviour
 {

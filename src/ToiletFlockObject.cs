@@ -10,7 +10,10 @@ public class ToiletFlockObject : InteractiveFlockObject
     public enum State
     {
         Working,
-        Broken
+        Broken,
+        // the names the janitor and the AI use for a working toilet
+        Open = Working,
+        Fine = Working
     }
 
     [Space(10)] public float toiletLength = 0;

@@ -81,7 +81,8 @@ public class UpgradeManager : MonoBehaviour
         UpgradeAvailable,
         NotEnoughMaterials,
         UpgradeLocked,
-        Hidden
+        Hidden,
+        Locked = UpgradeLocked
     }
 
     public enum UpgradeUICategory
@@ -94,7 +95,8 @@ public class UpgradeManager : MonoBehaviour
         Tools,
         Misc,
         Diamond,
-        Paths
+        Paths,
+        Decorations = Decoration
     }
 
     public static void SetFocus(UpgradeUICategory upgradeUICategory, int id)
@@ -639,7 +641,7 @@ public class UpgradeManager : MonoBehaviour
             isRefunding, upgradeUIItem.flockObjectScriptable);
     }
 
-    public static int GetObjectMultiplier(FlockObject flockObject, bool isRefunding)
+    public static int GetObjectMultiplier(FlockObject flockObject, bool isRefunding = false)
     {
         return (GetObjectMultiplier(flockObject.flockObjectScriptable.canPurchaseMany, flockObject, isRefunding,
             flockObject.flockObjectScriptable));
@@ -883,8 +885,8 @@ public class UpgradeManager : MonoBehaviour
 
         if (flockObjectScriptable.itemLevels[level].flockObjectPrefab &&
             flockObjectScriptable.itemLevels[level].flockObjectPrefab.TryGetComponent<ResourceFlockObject>(out var resourceFlockObject) &&
-            resourceFlockObject.overworldResource != OverworldResource.None &&
-            SaveData.GetOverworldResourceStatus(resourceFlockObject.overworldResource) == OverworldResourceStatus.None)
+            resourceFlockObject.overworldResource != SaveData.OverworldResource.None &&
+            SaveData.GetOverworldResourceStatus(resourceFlockObject.overworldResource) == SaveData.OverworldResourceStatus.None)
         {
             return UpgradeItemState.Hidden;
         }

@@ -37,7 +37,7 @@ public class UtilityBlock : ScriptableObject
 	/// <summary>
 	/// Evaluates the utility for the first utility item.
 	/// </summary>
-	public float EvaluateUtility(float x, bool useInUseCurve)
+	public float EvaluateUtility(float x, bool useInUseCurve = false)
 	{
 		// Uses only the first item and throws if utilityItems is empty.
 		return utilityItems[0].Evaluate(x, blockInfluence, useInUseCurve);

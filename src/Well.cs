@@ -155,7 +155,7 @@ public class Well : FlockObject
         Co.Animate(0.5f, f => Music.Dip(f.Lerp(1f, 0f)), Co.Ease.Linear).Then(() => RumbleManager.Custom(RumbleManager.quiet, 1f)).Wait(1f).Then(() =>
         {
             RumbleManager.Custom(RumbleManager.loud, 3f);
-            CameraShaker.Shake().SetSettings(allowTweaking: false, 2f, 20f, 0.5f, 1f, 13f, false);
+            CameraShaker.Shake().SetSettings(allowCameraMovement: false, 2f, 20f, 0.5f, 1f, 13f, false);
             FlockCamera.instance.FocusBuilding(transform);
         }).Animate(2f, f => FlockCamera.instance.zoom = f, Co.Ease.Linear).Then(() =>
         {

@@ -86,6 +86,13 @@ namespace Mivoza
         /// </summary>
         public static Routine FixedUpdateObject(GameObject gameObject, Action action) => new Routine().AddEveryStep(Routine.Phase.FixedUpdate, gameObject, action);
 
+        public static float Lerp(float t, float a, float b) => Mathf.Lerp(a, b, t);
+        public static Vector3 Lerp(float t, Vector3 a, Vector3 b) => Vector3.Lerp(a, b, t);
+        public static float LerpUnclamped(float t, float a, float b) => Mathf.LerpUnclamped(a, b, t);
+        public static float InverseLerp(float value, float a, float b) => Mathf.InverseLerp(a, b, value);
+        public static float Clamp(float value, float min, float max) => Mathf.Clamp(value, min, max);
+        public static float Max(float a, float b) => Mathf.Max(a, b);
+
         /// <summary>
         /// The ease as a curve over 0..1, sampled finely enough that Evaluate matches what Animate
         /// passes. A new curve each call, so callers may change its settings.
@@ -197,7 +204,10 @@ namespace Mivoza
             private readonly List<Step> steps = new List<Step>();
             private int current;
             private bool stopped;
-            private bool unscaled;
+            /// <summary>
+            /// Set (or Unscaled()) to run the whole chain on unscaled time.
+            /// </summary>
+            public bool unscaled;
             private bool lateUpdate;
             internal bool scheduled;
 

@@ -353,6 +353,10 @@ namespace Mivoza
             }
         }
         
+        public static int GetLayerMask(this string layerName) => LayerExtensions.GetLayerMask(layerName);
+        public static int GetLayerMask(this string[] layerNames) => LayerExtensions.GetLayerMask(layerNames);
+        public static AudioSource PlayClip(this AudioClip clip) => SFX.PlayClip(clip);
+
         public static void Update(this GameObject gameObject, Action action) => Co.UpdateObject(gameObject, action);
         public static void FixedUpdate(this GameObject gameObject, Action action) => Co.FixedUpdateObject(gameObject, action);
         
@@ -744,12 +748,19 @@ namespace Mivoza
             return segments.Length - 1;
         }
 
-        public static void Billboard(this Transform transform, bool flip = false)
+        public static void Billboard(this Transform transform, bool flip = false, bool adjustHorizontal = false)
         {
+            Quaternion rotation = CameraFinder.main.transform.rotation;
+            // adjustHorizontal turns it towards where the camera stands rather than the way it looks,
+            // keeping the camera's tilt.
+            Vector3 fromCamera = transform.position - CameraFinder.main.transform.position;
+            fromCamera.y = 0;
+            if (adjustHorizontal && fromCamera != Vector3.zero)
+                rotation = Quaternion.LookRotation(fromCamera) * Quaternion.Euler(CameraFinder.main.transform.eulerAngles.x, 0, 0);
             if (flip)
-                transform.rotation = CameraFinder.main.transform.rotation * Quaternion.AngleAxis(180, Vector3.up);
+                transform.rotation = rotation * Quaternion.AngleAxis(180, Vector3.up);
             else
-                transform.rotation = CameraFinder.main.transform.rotation;
+                transform.rotation = rotation;
         }
 
         #region Components
@@ -889,12 +900,16 @@ namespace Mivoza
         public static float InverseLerp(this int value, float a, float b) => Mathf.InverseLerp(a, b, value);
         public static float Remap(this float value, float minIn, float maxIn, float minOut, float maxOut) => (value.InverseLerp(minIn, maxIn)).Lerp(minOut, maxOut);
         public static float Remap(this int value, float minIn, float maxIn, float minOut, float maxOut) => (value.InverseLerp(minIn, maxIn)).Lerp(minOut, maxOut);
+        public static float Remap(this double value, float minIn, float maxIn, float minOut, float maxOut) => ((float)value).Remap(minIn, maxIn, minOut, maxOut);
         public static float InverseLerpUnclamped(this float value, float a, float b) => (value - a) / (b - a);
         public static float InverseLerpUnclamped(this int value, float a, float b) => (value - a) / (b - a);
         
 
         public static Vector2 Lerp(this float i, Vector2 a, Vector2 b) => Vector2.Lerp(a, b, i);
         public static Vector3 Lerp(this float i, Vector3 a, Vector3 b) => Vector3.Lerp(a, b, i);
+
+        public static Vector3 DirectionToCamera(this Vector3 v) => CameraFinder.DirectionToCamera(v);
+        public static float GetVolumeAtPosition(this Vector3 worldPosition, float cameraFocusDistance = 20) => SFX.GetVolumeAtPosition(worldPosition, cameraFocusDistance);
 
         public static Vector3 MoveTowardsCamera(this Vector3 v, float distance)
         {
@@ -914,6 +929,7 @@ namespace Mivoza
             return Quaternion.Lerp(ac, bc, i).eulerAngles;
         }
         public static Color Lerp(this float i, Color a, Color b) => Color.Lerp(a, b, i);
+        public static Color Lerp(this Color a, float i, Color b) => Color.Lerp(a, b, i);
         public static Keyframe Lerp(this float i, Keyframe a, Keyframe b) {
             return new Keyframe(
                 i.Lerp(a.time, b.time),
@@ -932,6 +948,7 @@ namespace Mivoza
         public static Vector3 SmoothDamp(this Vector3 f, int id, Vector3 target, float time) => Vector3.SmoothDamp(f, target, ref smoothDampVector3s[id], time);
         public static Vector2 SmoothDamp(this Vector2 f, int id, Vector2 target, float time) => Vector2.SmoothDamp(f, target, ref smoothDampVector2s[id], time);
         public static int Clamp(this int f, int min, int max) => Mathf.Clamp(f, min, max);
+        public static Vector3 Clamp(this Vector3 v, Vector3 min, Vector3 max) => new Vector3(Mathf.Clamp(v.x, min.x, max.x), Mathf.Clamp(v.y, min.y, max.y), Mathf.Clamp(v.z, min.z, max.z));
         public static int Max(this int f, int max) => Mathf.Max(f, max);
         public static int Min(this int f, int min) => Mathf.Min(f, min);
         public static float Abs(this float value) => Mathf.Abs(value);
@@ -1015,6 +1032,8 @@ namespace Mivoza
         
         public static void SecondsUnscaled(this int seconds, Action action) => Co.Wait(seconds).Then(action).Unscaled();
         public static void SecondsUnscaled(this float seconds, Action action) => Co.Wait(seconds).Then(action).Unscaled();
+        public static Co.Routine Wait(this float seconds) => Co.Wait(seconds);
+        public static Co.Routine Animate(this float duration, Action<float> action, Co.Ease ease = Co.Ease.Linear) => Co.Animate(duration, action, ease);
 
         public static SpriteRenderer GetSpriteRenderer(this GameObject rt) => rt.GetComponent<SpriteRenderer>();
 

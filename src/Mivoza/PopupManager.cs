@@ -389,6 +389,8 @@ namespace Mivoza
                 instance.window.transform.localPosition = Vector2.zero;
                 window = instance.window;
             }
+
+            public void AddToQueue() => PopupManager.AddToQueue(this);
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Mivoza {
       return Object.Instantiate(LoadGameObject(path));
     }
     
-    public static GameObject Instantiate(string path, Transform parent, bool worldPositionStays) {
+    public static GameObject Instantiate(string path, Transform parent, bool worldPositionStays = false) {
       return Object.Instantiate(LoadGameObject(path), parent, worldPositionStays);
     }
   }

@@ -72,10 +72,12 @@ namespace Mivoza
 			playingClips = newPlayingClips;
 		}
 
-		public static AudioSource PlayClip(AudioClip clip, bool playIfLoading = false)
+		public static AudioSource PlayClip(AudioClip clip, bool playIfLoading = false, bool usePitch = false)
 		{
-			return PlayClip(new Clip() { clip = clip }, playIfLoading);
+			return PlayClip(new Clip() { clip = clip, pitch = usePitch ? UnityEngine.Random.Range(0.9f, 1.1f) : 1 }, playIfLoading);
 		}
+
+		public static AudioSource PlayClipOnObject(AudioClip audioClip, GameObject gameObject, float distance) => PlayClipOnObject(audioClip, gameObject, maxDistance: distance);
 
 		public static AudioSource PlayClipOnObject(AudioClip audioClip, GameObject gameObject, float maxDistance = 20, float maxVolume = 1)
 		{

@@ -19,6 +19,8 @@ namespace Mivoza {
       ToAction(() => Game.LoadScene(sceneName), Vector2.one / 2f, cookieSprite, transitionOut);
     }
   
+    public static void ToScene(string sceneName, Vector3 worldPosition) => ToScene(sceneName, worldPosition, Cookie.Race, Transition.defaultType);
+
     public static void ToScene(string sceneName, Vector3 worldPosition, Cookie cookie, Transition.Type transitionOut) {
       Transition.targetScene = sceneName;
       Sprite cookieSprite = GetCookieSprite(cookie);

@@ -90,7 +90,7 @@ namespace Overworld
                 var transform = upperContextMenuLocation;
                 if (atBottom)
                     transform = lowerContextMenuLocation;
-                ContextMenu.Show(transform.position, "Vines", new ("Climb", Climb));
+                ContextMenu.Show(transform.position, "Vines", ("Climb", Climb));
             }, LayerExtensions.GetLayerMask("NPC"));
         }
 

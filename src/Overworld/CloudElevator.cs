@@ -57,7 +57,7 @@ namespace Overworld
             rb.OnMouseUpAsAButton(() =>
             {
                 if (OverworldNpcManager.instance.dialogueInProgress) return;
-                ContextMenu.Show(platform.transform.position, "Cloud Lift", new ("Use", Interact));
+                ContextMenu.Show(platform.transform.position, "Cloud Lift", ("Use", Interact));
             }, LayerExtensions.GetLayerMask("NPC"));
             platformBottomPositionLocal = platform.transform.localPosition;
             // Start position comes from whether the duck's cached position lies in

@@ -50,7 +50,7 @@ namespace Overworld
                     }
                     else
                     {
-                        ContextMenu.ShowWithoutCloseButton((start.transform.position + end.transform.position) / 2f + Vector3.up, "Chasm", new ("Fly", () => Fly(other, true)));
+                        ContextMenu.ShowWithoutCloseButton((start.transform.position + end.transform.position) / 2f + Vector3.up, "Chasm", ("Fly", () => Fly(other, true)));
                     }
                 }
             });
@@ -71,7 +71,7 @@ namespace Overworld
                     }
                     else
                     {
-                        ContextMenu.ShowWithoutCloseButton((start.transform.position + end.transform.position) / 2f + Vector3.up, "Chasm", new ("Fly", () => Fly(other, false)));
+                        ContextMenu.ShowWithoutCloseButton((start.transform.position + end.transform.position) / 2f + Vector3.up, "Chasm", ("Fly", () => Fly(other, false)));
                     }
                 }
             });
@@ -97,7 +97,7 @@ namespace Overworld
             {
                 // Brings the Fly menu back a second after it was closed while the duck is still in
                 // a trigger; the check inside the closure skips it if things changed meanwhile.
-                Co.Wait(1f).Then(() => { if (playerInsideFlyTrigger && !flying && !ContextMenu.isShowing) ContextMenu.ShowWithoutCloseButton((start.transform.position + end.transform.position) / 2f + Vector3.up, "Chasm", new ("Fly", () => Fly(OverworldDuckMovement.instance.rb.GetComponent<Collider>(), !pathReversed))); });
+                Co.Wait(1f).Then(() => { if (playerInsideFlyTrigger && !flying && !ContextMenu.isShowing) ContextMenu.ShowWithoutCloseButton((start.transform.position + end.transform.position) / 2f + Vector3.up, "Chasm", ("Fly", () => Fly(OverworldDuckMovement.instance.rb.GetComponent<Collider>(), !pathReversed))); });
             }
             if (playerInsideFlyTrigger && GameInputManager.GetKeyDown(GameInputManager.Control.Select))
             {

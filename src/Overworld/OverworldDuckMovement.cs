@@ -306,7 +306,7 @@ public class OverworldDuckMovement : MonoBehaviour
         }
     }
 
-    public void ToggleMovement(bool on, bool idle = true)
+    public void ToggleMovement(bool on, bool idle = true, bool instantAnim = false)
     {
         agent.enabled = on;
         if (agent.enabled)
@@ -325,6 +325,7 @@ public class OverworldDuckMovement : MonoBehaviour
             {
                 duckAnimation.Idle(duckAnimation.currentDirection, DuckAnimation.IdleType.Swim);
             }
+            if (instantAnim) duckAnimation.ForceLastAnimation();
             state = State.Disabled;
             hopInProgress = false;
         }
@@ -405,7 +406,7 @@ public class OverworldDuckMovement : MonoBehaviour
         Gizmos.DrawSphere(agent.destination, 0.1f);
     }
 
-    public void SetDestinationAndPerformAction(Vector3 destination, Action onDestinationReached)
+    public void SetDestinationAndPerformAction(Vector3 destination, Action onArrive)
     {
         var pathFound = agent.SetDestination(destination);
         Mivoza.Co.
@@ -427,7 +428,7 @@ public class OverworldDuckMovement : MonoBehaviour
                 path.Add(new PathAction
                 {
                     type = PathActionType.Action,
-                    action = onDestinationReached
+                    action = onArrive
                 });
             }
             else

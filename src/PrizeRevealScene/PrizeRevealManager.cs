@@ -28,7 +28,10 @@ namespace PrizeRevealScene
             Common,
             Uncommon,
             Rare,
-            SuperRare
+            SuperRare,
+            Small = Common,
+            Medium = Uncommon,
+            Large = Rare
         }
 
 

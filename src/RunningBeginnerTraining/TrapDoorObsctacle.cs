@@ -341,7 +341,7 @@ namespace RunningBeginnerTraining
                     var distance = Vector3.Distance(DuckControl.instance.rigidbody.position, p);
                     if (distance < 10)
                     {
-                        SFX.PlayClip(new()
+                        SFX.PlayClip(new SFX.Clip()
                         {
                             clip = splash,
                             volume = distance.InverseLerp(10, 3).Lerp(0, 0.5f),

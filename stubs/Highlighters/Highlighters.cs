@@ -77,7 +77,7 @@ namespace Highlighters_URP
 {
     public partial class HighlightsManagerURP : ScriptableRendererFeature
     {
-        public enum RenderEvent { BeforeTransparents }
+        public enum RenderEvent { BeforeTransparents, AfterTransparents }
 
         static HighlightsManagerURP s_Instance;
 

@@ -47,6 +47,7 @@ namespace UnityEngine
         }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { }
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) { }
         public void CrossFade(string stateName, float normalizedTransitionDuration) { }
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) { }
         public void SetTrigger(string name) => triggers.Add(StringToHash(name));

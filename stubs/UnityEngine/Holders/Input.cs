@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine's legacy Input and KeyCode (plain: nothing is ever pressed, the mouse sits at zero).
+// Stand-in for UnityEngine's legacy Input and KeyCode (plain: nothing is ever pressed, the mouse sits at zero; typed text only
+// when the host types it, see StandIn.Keyboard).
 namespace UnityEngine
 {
     public enum KeyCode
@@ -8,7 +9,7 @@ namespace UnityEngine
         Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         A, B, D, E, G, H, I, M, P, Q, S, W,
         Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-        KeypadMinus, KeypadPlus, KeypadEnter,
+        KeypadMinus, KeypadPlus, KeypadEnter, Equals,
         UpArrow, DownArrow, RightArrow, LeftArrow,
         Mouse0, Mouse1,
         JoystickButton0, JoystickButton1, JoystickButton2, JoystickButton3, JoystickButton4, JoystickButton5,
@@ -22,7 +23,7 @@ namespace UnityEngine
         public static Vector3 mousePosition => Vector3.zero;
         public static Vector3 mousePositionDelta => Vector3.zero;
         public static Vector2 mouseScrollDelta => Vector2.zero;
-        public static string inputString => "";
+        public static string inputString => StandIn.Keyboard.inputString;
         public static bool anyKeyDown => false;
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;

@@ -84,7 +84,10 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public PhysicMaterial sharedMaterial { get; set; }
         public LayerMask excludeLayers { get; set; }
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        // A box's bounds are real (the flock's walkable grid is read from them, unrotated); other shapes are a point.
+        public Bounds bounds => this is BoxCollider box
+            ? new Bounds(transform.TransformPoint(box.center), Vector3.Scale(box.size, transform.lossyScale))
+            : new Bounds(transform.position, Vector3.zero);
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public Vector3 ClosestPoint(Vector3 position) => position;
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
