@@ -1,0 +1,151 @@
+using System.IO;
+using SteamCloudSaving;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Skill = Duck.Skill;
+
+public class ItemsTests
+{
+    public ItemsTests()
+    {
+        Engine.Reset(Path.Combine(Path.GetTempPath(), "items-" + Path.GetRandomFileName()));
+        SaveData.profile = new SaveData.Profile();
+        Inventory.ForceLoad();
+    }
+
+    static T Child<T>(GameObject parent) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.transform.SetParent(parent.transform);
+        return go.AddComponent<T>();
+    }
+
+    static ItemLargeDisplay.DescriptionSection Section(GameObject parent)
+    {
+        var go = new GameObject("Section");
+        go.transform.SetParent(parent.transform);
+        return new ItemLargeDisplay.DescriptionSection { gameObject = go, canvasGroup = go.AddComponent<CanvasGroup>(), description = Child<TextMeshProUGUI>(go) };
+    }
+
+    [Fact]
+    public void TheSmugglerShopSellsAnItemForItsPriceAndRefusesWhatTheCoinsCannotPay()
+    {
+        var root = new GameObject("Smuggler Shop");
+        root.SetActive(false);
+        var shop = root.AddComponent<ItemLargeDisplay>();
+        shop.isSmugglerShop = true;
+        shop.image = Child<Image>(root);
+        shop.iconBackground = new GameObject("Icon Background");
+        shop.itemName = Child<TextMeshProUGUI>(root);
+        shop.inBagText = Child<TextMeshProUGUI>(root);
+        shop.equippedByText = Child<TextMeshProUGUI>(root);
+        shop.useButton = Child<Button>(root);
+        shop.useButton.gameObject.AddComponent<CanvasGroup>();
+        shop.useButtonBlueText = Child<TextMeshProUGUI>(shop.useButton.gameObject);
+        shop.useButtonRedText = Child<TextMeshProUGUI>(shop.useButton.gameObject);
+        shop.normal = Section(root);
+        shop.food = Section(root);
+        shop.equippable = Section(root);
+        shop.otherObjectsToHide = new GameObject[0];
+        root.SetActive(true);
+
+        var seed = new Seed(1);
+        shop.UpdateUI(seed);
+        Engine.RunUntil(() => shop.itemName.text == seed.name, 120);
+        Assert.Equal(15, seed.GetPrice());
+
+        SaveData.profile.coins = 20;
+        shop.BuyButton();
+        Assert.Equal(5, SaveData.profile.coins);
+        Assert.Equal(1, Inventory.GetCount(new Seed(1)));
+        Assert.Equal("1 in bag", shop.inBagText.text);
+
+        shop.BuyButton();
+        Assert.Equal(5, SaveData.profile.coins);
+        Assert.Equal(1, Inventory.GetCount(new Seed(1)));
+    }
+
+    [Fact]
+    public void TheInventoryComesBackFromTheSavedProfile()
+    {
+        Inventory.AddItem(new MaterialItem(MaterialItem.MaterialType.Hardwood, 4));
+        Inventory.AddItem(new MaterialItem(MaterialItem.MaterialType.Hardwood, 3));
+        Inventory.AddItem(new Hat(3) { colourId = 2 });
+        Inventory.AddItem(TrophyItem.CreateTrophy(TrophyItem.Trophy.Fishing));
+        Inventory.Save();
+
+        SaveData.profile = SaveLoadFile.GetProfileFromJson(SaveLoadFile.SendProfileToJson(SaveData.profile));
+        Inventory.ForceLoad();
+
+        Assert.Equal(3, Inventory.GetItems().Count);
+        Assert.Equal(7, Inventory.GetCount(new MaterialItem(MaterialItem.MaterialType.Hardwood)));
+        var hat = Inventory.GetItem<Hat>(3);
+        Assert.Equal(2, hat.colourId);
+        Assert.False(hat.isEquipped);
+        Assert.True(Inventory.ContainsItem(new TrophyItem((int)TrophyItem.Trophy.Fishing, 1)));
+    }
+
+    [Fact]
+    public void WearingAnItemAddsItsLevelsAtTheDucksOwnGrade()
+    {
+        var duck = new Duck();
+        duck.stats.running = new Duck.Stat(20, Duck.Stats.Grade.B);
+        Assert.Equal(0f, duck.GetEquipmentSkillPointsBonus(Skill.Running));
+
+        // Hat 0 gives +1 running and +1 swimming.
+        duck.appearance.hat = new Hat(0);
+        Assert.Equal(1, duck.GetEquipmentLevelBonus(Skill.Running));
+        Assert.Equal(16f, duck.GetEquipmentSkillPointsBonus(Skill.Running));
+        Assert.Equal(10f, duck.GetEquipmentSkillPointsBonus(Skill.Swimming));
+        Assert.Equal(0f, duck.GetEquipmentSkillPointsBonus(Skill.Flying));
+
+        duck.appearance.hat = new Hat();
+        Assert.Equal(0f, duck.GetEquipmentSkillPointsBonus(Skill.Running));
+    }
+
+    [Fact]
+    public void TheLevelCurveRoundsDownAndStopsAtOneHundred()
+    {
+        var stats = new Duck.Stats();
+        Assert.Equal(0, stats.GetLevel(0f));
+        Assert.Equal(0.01f, stats.GetXp(0), 3);
+        Assert.Equal(10, stats.GetLevel(stats.GetXp(10)));
+        Assert.Equal(9, stats.GetLevel(stats.GetXp(10) - 0.02f));
+        Assert.Equal(100, stats.GetLevel(stats.GetXp(100)));
+
+        var stat = new Duck.Stat { level = 150 };
+        Assert.Equal(100, stat.level);
+        Assert.Equal(5225.01f, stat.xp, 2);
+        stat.AddLevel(-200);
+        Assert.Equal(0, stat.level);
+    }
+
+    [Fact]
+    public void TheIntegrityCheckGivesBackOwedItemsAndCapsTheWellTickets()
+    {
+        SaveData.profile.loversSpringChestOpened = true;
+        SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows).beatenTournamentChampion = true;
+        Inventory.IntegrityCheck();
+        Assert.True(Inventory.ContainsItem(new SpecialItem(7)));
+        Assert.Equal(1, Inventory.GetCount(new SpecialItem(0)));
+        Assert.False(Inventory.ContainsItem(new SpecialItem(8)));
+
+        // One champion beaten and no well (level 1) allows 1 - (1 - 2) = 2 well tickets.
+        Inventory.AddItem(new SpecialItem(0, 4));
+        Inventory.IntegrityCheck();
+        Assert.Equal(2, Inventory.GetCount(new SpecialItem(0)));
+    }
+
+    [Fact]
+    public void AnIdPastTheCatalogueGivesThePlaceholderItem()
+    {
+        var hat = new Hat(new Hat(0).GetCount());
+        Assert.Equal("N/A", hat.name);
+        Assert.Equal("Item ID doesnt exist", hat.description);
+        Assert.Equal(0, hat.GetPrice());
+        Assert.Equal("Sunflower Crowns", new SpecialItem(SpecialItemID.SunflowerCrowns).name);
+    }
+}

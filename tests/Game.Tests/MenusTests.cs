@@ -1,0 +1,266 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Introducktion;
+using Mivoza;
+using StandIn;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static GameInputManager;
+
+public class MenusTests
+{
+    const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+
+    public MenusTests()
+    {
+        Engine.Reset(Path.Combine(Path.GetTempPath(), "menus-" + Path.GetRandomFileName()));
+        SaveData.settings = new SaveData.Settings();
+        SaveData.profile = new SaveData.Profile();
+        SaveData.profile.flockDucks = new List<Duck> { Duck.RandomDuck(0) };
+        SaveData.profile.mainDuck = SaveData.profile.flockDucks[0];
+        PopupManager.instance = new GameObject("Popup Manager").AddComponent<PopupManager>();
+    }
+
+    static T Ui<T>(Transform parent = null) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name);
+        if (parent) go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+
+    static void Prefab(string name, GameObject prefab) =>
+        ((Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", Hidden).GetValue(null))[name] = prefab;
+
+    static object Call(object target, string method) =>
+        (target as Type ?? target.GetType()).GetMethod(method, Hidden, Type.EmptyTypes).Invoke(target is Type ? null : target, null);
+
+    static SaveData.Profile Saved()
+    {
+        var first = Duck.RandomDuck(0);
+        first.id = 0;
+        return new SaveData.Profile { flockDucks = new List<Duck> { first } };
+    }
+
+    static void Click(Button button)
+    {
+        // Loading a profile restarts the clock, notifications and AFK services this scene doesn't build; the
+        // profile in play is set first.
+        try { button.onClick.Invoke(); } catch (NullReferenceException) { }
+    }
+
+    [Fact]
+    public void ANewGameTakesTheLowestFreeSlotAndAChosenCardLoadsItsProfile()
+    {
+        SaveData.profile0 = Saved(); SaveData.profile1 = new SaveData.Profile(); SaveData.profile2 = Saved();
+        var clock = new GameObject("TimeManager");
+        clock.SetActive(false);
+        TimeManager.instance = clock.AddComponent<TimeManager>();
+        Ui<UnityEngine.EventSystems.EventSystem>();
+        var title = Ui<TitleScreen>();
+        title.newGame = Ui<ButtonMivoza>().gameObject;
+        title.saveProfiles = Enumerable.Range(0, 3).Select(_ => new TitleScreen.SaveProfile
+        {
+            gameObject = new GameObject("Card"), button = Ui<ButtonMivoza>(), binButton = Ui<ButtonMivoza>(),
+            name = Ui<TextMeshProUGUI>(), progress = Ui<TextMeshProUGUI>(), avatar = Ui<RawImage>(),
+            avatarBg = Ui<Image>(), bottomBg = Ui<Image>()
+        }).ToArray();
+        title.profileContainer = new GameObject("Profiles").transform;
+        title.backToTitleButton = Ui<ButtonMivoza>();
+        title.backToTitleButton.gameObject.AddComponent<CanvasGroup>();
+        title.play = Ui<CanvasGroup>(); title.settings = Ui<CanvasGroup>(); title.discord = Ui<CanvasGroup>(); title.profiles = Ui<CanvasGroup>();
+        title.settings.gameObject.AddComponent<ButtonMivoza>(); title.play.gameObject.AddComponent<ButtonMivoza>();
+        title.whiteCover = Ui<Image>(); title.starburst = Ui<Image>(); title.rainbow = Ui<Image>(); title.logo = Ui<Image>(); title.blackCover = Ui<Image>();
+        Engine.Frame();
+        Assert.True(title.newGame.activeSelf);
+        Assert.False(title.saveProfiles[2].gameObject.activeSelf);
+
+        title.newGame.GetComponent<Button>().onClick.Invoke();
+        var newGame = Assert.IsType<TwoButtonTitle>(PopupManager.instance.popupQueue.Last());
+        try { newGame.rightButtonAction(); } catch (NullReferenceException) { }
+        Assert.Same(SaveData.profile1, SaveData.profile);
+
+        // Cards are packed from the left, so the second card holds the third slot.
+        Click(title.saveProfiles[1].button);
+        Assert.Same(SaveData.profile2, SaveData.profile);
+    }
+
+    [Fact]
+    public void TheBetaGateRefusesAWrongPasswordAndAsksAgain()
+    {
+        var prefab = new GameObject("BetaTest");
+        Ui<ButtonMivoza>(prefab.transform);
+        Ui<TMP_InputField>(prefab.transform);
+        Prefab("BetaTest", prefab);
+        PopupManager.AddToQueue(new BetaTest());
+        Engine.Frame();
+        var window = PopupManager.instance.window;
+        window.GetComponentInChildren<TMP_InputField>().text = "wrong";
+        window.GetComponentInChildren<ButtonMivoza>().onClick.Invoke();
+
+        var queued = PopupManager.instance.popupQueue.ToArray();
+        Assert.Equal("Incorrect password!", Assert.IsType<SingleButtonNoTitle>(queued[0]).message);
+        Assert.IsType<BetaTest>(queued[1]);
+        Assert.Equal(10, BetaTest.GetPassword().Length);
+    }
+
+    static DropdownMivoza Dropdown()
+    {
+        var d = Ui<DropdownMivoza>();
+        d.buttonLabel = Ui<TextMeshProUGUI>(d.transform);
+        d.button = d.buttonLabel.gameObject;
+        d.menuContainer = Ui<RectTransform>(d.transform);
+        d.openMenu = d.menuContainer.gameObject;
+        var option = Ui<DropdownOption>();
+        option.gameObject.AddComponent<RectTransform>();
+        option.label = option.gameObject.AddComponent<TextMeshProUGUI>();
+        option.button = option.gameObject.AddComponent<ButtonMivoza>();
+        d.optionPrefab = option.gameObject;
+        d.separatorLinePrefab = Ui<RectTransform>().gameObject;
+        return d;
+    }
+
+    [Fact]
+    public void SettingsResetToTheirDefaultsAndAreSavedOnClose()
+    {
+        SaveData.settings.textSpeed = 3; SaveData.settings.musicVolume = 0.2f; SaveData.settings.sfxVolume = 0.1f;
+        SaveData.settings.voiceVolume = 0; SaveData.settings.rumble = false; SaveData.settings.antiAliasing = false;
+        var menu = Ui<SettingsManager>();
+        menu.resolutionDropdown = Dropdown(); menu.modeDropdown = Dropdown(); menu.antiAliasingDropdown = Dropdown();
+        menu.vSyncDropdown = Dropdown(); menu.textSpeedDropdown = Dropdown();
+        menu.musicSlider = Ui<Slider>(); menu.sfxSlider = Ui<Slider>(); menu.voicesSlider = Ui<Slider>();
+        menu.exitToTitle = Ui<ButtonMivoza>(); menu.closeButton = Ui<ButtonMivoza>();
+
+        menu.Init(true);
+        Assert.Equal("Fast", menu.textSpeedDropdown.buttonLabel.text);
+        menu.ResetSettings();
+        menu.CloseButton();
+
+        var saved = JsonUtility.FromJson<SaveData.Settings>(PlayerPrefs.GetString("Settings"));
+        Assert.Equal((2, 0.7f, 1f, 1f, true, true),
+            (saved.textSpeed, saved.musicVolume, saved.sfxVolume, saved.voiceVolume, saved.rumble, saved.antiAliasing));
+        Assert.Equal("Normal", menu.textSpeedDropdown.buttonLabel.text);
+
+        // A dropdown choice applies its setting and shows its label; a slider writes its volume.
+        menu.textSpeedDropdown.menuContainer.GetComponentsInChildren<DropdownOption>()[0].button.onClick.Invoke();
+        menu.musicSlider.value = 0.4f;
+        Assert.Equal((1, 0.4f), (SaveData.settings.textSpeed, SaveData.settings.musicVolume));
+        Assert.Equal("Slow", menu.textSpeedDropdown.buttonLabel.text);
+    }
+
+    static List<(KeyCode?, Func<bool>)> Mapping(Control control) =>
+        ((Dictionary<Control, List<(KeyCode?, Func<bool>)>>)typeof(GameInputManager).GetField("keyActionMapping", Hidden).GetValue(null))[control];
+
+    [Fact]
+    public void ARemappedGamepadButtonIsKeptInTheSettingsAndMappedToItsControl()
+    {
+        ResetControllerMapping();
+        SaveData.settings.gamepadSettings.Find(s => s.control == Control.Select).key = KeyCode.JoystickButton5;
+        SaveData.SaveSettings();
+        SaveData.settings = JsonUtility.FromJson<SaveData.Settings>(PlayerPrefs.GetString("Settings"));
+        RefreshControlMapping();
+
+        Assert.Contains(Mapping(Control.Select), m => m.Item1 == KeyCode.JoystickButton5);
+        Assert.DoesNotContain(Mapping(Control.Select), m => m.Item1 == KeyCode.JoystickButton1);
+        Assert.Contains(Mapping(Control.Jump), m => m.Item1 == KeyCode.JoystickButton5);
+        Assert.Contains(Mapping(Control.Select), m => m.Item1 == KeyCode.Space);
+
+        // A saved list that is not the full twelve entries is wiped back to the defaults.
+        SaveData.settings.gamepadSettings.RemoveAt(11);
+        RefreshControlMapping();
+        Assert.Equal(12, SaveData.settings.gamepadSettings.Count);
+        Assert.Contains(Mapping(Control.Select), m => m.Item1 == KeyCode.JoystickButton1);
+    }
+
+    [Fact]
+    public void TheHatchedDuckTakesTheChosenEggsGrades()
+    {
+        var eggs = JsonUtility.FromJson<IntroEggSelectionManager.StarterEggInfos>(
+            ResourcesCache.LoadTextAsset("Introducktion/StarterEggInfos").text);
+        IntroEggSelectionManager.duckGrades = eggs.GetGradesForEgg(1);
+        SaveData.profile.flockDucks.Clear();
+
+        var hatch = Ui<HatchAnimationManager>();
+        hatch.nicknameInputField = Ui<TMP_InputField>();
+        hatch.controls = Ui<CanvasGroup>();
+        hatch.duckAvatarWithAttachedCamera = new GameObject("Avatar");
+        hatch.nicknameInputField.text = "   ";
+        Call(hatch, "LeaveScreen");
+        Assert.Empty(SaveData.profile.flockDucks);
+
+        hatch.nicknameInputField.text = "Puddles";
+        // The duck is recorded before its avatar (a rig this test doesn't build) is animated.
+        Assert.IsType<NullReferenceException>(Assert.Throws<TargetInvocationException>(() => Call(hatch, "LeaveScreen")).InnerException);
+        var duck = Assert.Single(SaveData.profile.flockDucks);
+        Assert.Same(duck, SaveData.profile.mainDuck);
+        Assert.Equal("Puddles", duck.name);
+        Assert.Equal(new[] { Duck.Stats.Grade.D, Duck.Stats.Grade.B, Duck.Stats.Grade.D, Duck.Stats.Grade.E,
+                             Duck.Stats.Grade.E, Duck.Stats.Grade.C, Duck.Stats.Grade.C },
+            new[] { duck.stats.running.grade, duck.stats.swimming.grade, duck.stats.flying.grade, duck.stats.climbing.grade,
+                    duck.stats.jumping.grade, duck.stats.balancing.grade, duck.stats.energy.grade });
+        Assert.Equal(Duck.Stats.Grade.E, new IntroEggSelectionManager.StarterEggInfos
+        {
+            eggInfos = new[] { new IntroEggSelectionManager.StarterEggInfo { running = "a" } }
+        }.GetGradesForEgg(0)[0]);
+    }
+
+    [Fact]
+    public void ALoadingTipIsPickedByTheKindOfSceneAndASeenSetStartsAgain()
+    {
+        Prefab("Loading Tutorial", new GameObject("Loading Tutorial", typeof(LoadingTutorial)));
+        string Tip(string scene)
+        {
+            LoadingTutorial.Show(scene, null);
+            return (string)Call(LoadingTutorial.instance, "PickTutorial");
+        }
+        try
+        {
+            Assert.Equal("Ducks in your *flock* need food and a place to live.", Tip("The Flock"));
+            Assert.Equal("Train your duck to raise its *skill levels*.", Tip("RunningBeginner"));
+            Assert.Equal("Races mix running, swimming and flying.", Tip("Race"));
+            Assert.Equal("Talk to the locals to find *races* and *tasks*.", Tip("Spring Meadows"));
+            SaveData.profile.flockDucks.Add(Duck.RandomDuck(0));
+            Assert.Equal("Each training game raises one *skill*.", Tip("SwimmingPro"));
+
+            Assert.Equal("*Build* new buildings to grow your flock.", Tip("The Flock"));
+            Assert.Equal("Ducks in your *flock* need food and a place to live.", Tip("The Flock"));
+            Assert.Equal(new[] { "p1", "r1", "o1", "n1", "f1" }, SaveData.profile.seenTutorials);
+        }
+        finally { LoadingTutorial.instance = null; }
+    }
+
+    [Fact]
+    public void TheSpeedrunStartsOnAFreshOneDuckProfile()
+    {
+        SaveData.profile0 = SaveData.profile;
+        SpeedrunEvent.SetUp();
+        var duck = Assert.Single(SaveData.profile.flockDucks);
+        Assert.Same(duck, SaveData.profile.mainDuck);
+        Assert.NotSame(SaveData.profile0, SaveData.profile);
+        Assert.True(SpeedrunEvent.speedrunning);
+        SpeedrunEvent.speedrunning = false;
+    }
+
+    [Fact]
+    public void ADeveloperCodeTypedOnTheKeyboardChangesTheProfile()
+    {
+        Call(typeof(DevDaemon), "Init");
+        var duck = SaveData.profile.mainDuck;
+        Keyboard.Type("wixdevrun");
+        Engine.Frame();
+        Assert.Equal(50, duck.stats.running.level);
+
+        // A code may be typed over several frames; one pushed out of the last 20 characters is lost.
+        Keyboard.Type("xxwix"); Engine.Frame();
+        Keyboard.Type("devgradea"); Engine.Frame();
+        Assert.All(SaveData.profile.flockDucks, d => Assert.Equal(Duck.Stats.Grade.A, d.stats.energy.grade));
+        Keyboard.Type("wixdev"); Engine.Frame();
+        Keyboard.Type("abcdefghijklmno"); Engine.Frame();
+        Keyboard.Type("swim"); Engine.Frame();
+        Assert.NotEqual(50, duck.stats.swimming.level);
+    }
+}

@@ -1,0 +1,262 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using FishingBeach;
+using Mivoza;
+using Overworld;
+using StandIn;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class OverworldTests
+{
+    const string Desert = "Dialogue/Overworld/Crystal Desert/PimplesTheClown";
+
+    public OverworldTests()
+    {
+        Engine.Reset(Path.Combine(Path.GetTempPath(), "overworld-" + Path.GetRandomFileName()));
+        SaveData.profile = new SaveData.Profile { currentArea = WorldMap.Area.CrystalDesert };
+        Inventory.ForceLoad();
+        Transition.transitioning = false;
+        ContextMenuBase.instance = null;
+    }
+
+    // Builds a component on an inactive object, so its fields are set before Awake runs on activation.
+    static T Make<T>(Action<T> setup = null, GameObject go = null) where T : Component
+    {
+        go ??= new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        setup?.Invoke(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    static GameObject Go(string name = "go", bool active = true)
+    {
+        var go = new GameObject(name);
+        go.SetActive(active);
+        return go;
+    }
+
+    [Fact]
+    public void AnNpcDialogueFileBecomesInstructionsWhoseActionsAndConditionsActOnTheProfile()
+    {
+        var text = ResourcesCache.LoadTextAsset(Desert + OverworldNpcManager.GetDialogueFileSuffixForNpc("PimplesTheClown"));
+        var steps = SerialisedDialogue.ConvertToInstructions(text);
+
+        Assert.Equal(new[] { Dialogue.MethodName.Show, Dialogue.MethodName.SkipIf, Dialogue.MethodName.Show, Dialogue.MethodName.Show },
+            steps.Select(s => s.methodName));
+        Assert.Equal(new[] { "Let me fly it!", "Not now" }, steps[0].options);
+        Assert.NotNull(steps[0].actions[0]);
+        Assert.Null(steps[0].actions[1]);
+        Assert.Equal(new[] { 0 }, steps[0].moveActionIds);
+        Assert.Equal(new[] { "..." }, steps[2].options);
+
+        // The skip hangs on the area's race 0 being won, read when the step is reached.
+        Assert.Equal(1, steps[1].value);
+        Assert.False(steps[1].condition());
+        SaveData.WinRaceAgainstDuck(new Duck { name = "Sandy" }, 0, false);
+        Assert.True(steps[1].condition());
+        SaveData.profile.currentArea = WorldMap.Area.SpringMeadows;
+        Assert.False(steps[1].condition());
+
+        steps[3].actions[0]();
+        Assert.Equal(10, SaveData.profile.coins);
+    }
+
+    [Fact]
+    public void DialogueRowsCombineActionsAndCheckAtTheTimeTheyRun()
+    {
+        var steps = SerialisedDialogue.ConvertToInstructions(new TextAsset(
+            "Speak|Take these.|Thanks!|GiveCoins-5&&GiveCoins-7\nGotoIf|3|HasCoins-12\nSpeak|Bye|Ok:No|Dance:Print-hi"));
+
+        Assert.False(steps[1].condition());
+        steps[0].actions.Single()();
+        Assert.Equal(12, SaveData.profile.coins);
+        Assert.True(steps[1].condition());
+        Assert.Null(steps[2].actions[0]);            // an unknown action is logged and left out
+        Assert.NotNull(steps[2].actions[1]);
+        Assert.Empty(steps[2].moveActionIds);
+
+        // A blank row (a trailing newline) names no method and stops the load.
+        Assert.ThrowsAny<ArgumentException>(() => SerialisedDialogue.ConvertToInstructions(new TextAsset("Speak|Hi\n")));
+    }
+
+    [Fact]
+    public void AnNpcsDialogueFileSuffixCountsUpOnlyFromANumber()
+    {
+        OverworldNpcManager.IncrementDialogueFileNameIdForNpc("Laura");
+        Assert.Equal("_1", OverworldNpcManager.GetDialogueFileSuffixForNpc("Laura"));
+        OverworldNpcManager.IncrementDialogueFileNameIdForNpc("Laura");
+        Assert.Equal("_2", OverworldNpcManager.GetDialogueFileSuffixForNpc("Laura"));
+
+        SaveData.LoseTournamentTicket("Shivers");
+        OverworldNpcManager.IncrementDialogueFileNameIdForNpc("Shivers");
+        Assert.Equal("_rematch", OverworldNpcManager.GetDialogueFileSuffixForNpc("Shivers"));
+        Assert.Equal("", OverworldNpcManager.GetDialogueFileSuffixForNpc("Pat"));
+    }
+
+    static CrystalDesertBrokenBridge Bridge() => Make<CrystalDesertBrokenBridge>(b =>
+    {
+        b.blocker = Go("blocker");
+        b.brokenBridge = Go("broken");
+        b.fixedBridge = Go("fixed", false);
+        b.fixedBridgeColliders = new List<GameObject> { Go("collider", false) };
+        b.bridgeAnimator = Go("animator").AddComponent<Animator>();
+    });
+
+    static LavaStreamBlock Lava() => Make<LavaStreamBlock>(l =>
+    {
+        l.lavaStreamMeshRenderer = Go("lava").AddComponent<MeshRenderer>();
+        l.block = Go("block").AddComponent<NavMeshObstacle>();
+        l.trigger = Go("trigger").AddComponent<BoxCollider>();
+        l.cutsceneDuckAvatar = Go("cutscene duck", false).AddComponent<Avatar>();
+    });
+
+    [Fact]
+    public void AreaGatesOpenOnlyWhenTheirProfileFlagSaysSo()
+    {
+        var shut = Bridge();
+        Engine.Frame();
+        Assert.True(shut.blocker);
+        Assert.True(shut.brokenBridge.activeSelf);
+        Assert.False(shut.fixedBridge.activeSelf);
+        Assert.False(shut.fixedBridgeColliders[0].activeSelf);
+        var lava = Lava();
+        Assert.True(lava.block.gameObject.activeSelf);
+        Assert.True(lava.trigger.gameObject.activeSelf);
+
+        SaveData.profile.hasFixedCrystalDesertBridge = true;
+        SaveData.profile.hasSolidifiedLavaStream = true;
+        var open = Bridge();
+        lava = Lava();
+        Engine.Frame();
+        Assert.False(open.blocker);
+        Assert.False(open.brokenBridge.activeSelf);
+        Assert.True(open.fixedBridge.activeSelf);
+        Assert.True(open.fixedBridgeColliders[0].activeSelf);
+        Assert.False(lava.block.gameObject.activeSelf);
+        Assert.False(lava.trigger.gameObject.activeSelf);
+
+        // Seen from Sunflower Ravine the bridge counts as fixed without the flag.
+        SaveData.profile.hasFixedCrystalDesertBridge = false;
+        SaveData.profile.currentArea = WorldMap.Area.SunflowerRavine;
+        Assert.True(Bridge().fixedBridge.activeSelf);
+    }
+
+    static T Buried<T>() where T : MonoBehaviour
+    {
+        var go = Go(typeof(T).Name);
+        go.AddComponent<BoxCollider>();
+        var chest = Go("chest");
+        chest.AddComponent<BoxCollider>();
+        Go("lid").transform.SetParent(chest.transform);
+        return Make<T>(b =>
+        {
+            typeof(T).GetField("chest").SetValue(b, chest);
+            typeof(T).GetField("shovelObject").SetValue(b, Go("shovel"));
+        }, go);
+    }
+
+    static void Enter(Component trigger, Collider other) => trigger.GetComponent<CollisionHelper.TriggerEnterDetector>().action(other);
+
+    [Fact]
+    public void TheTreasureHuntDigsOnlyTheStageItsProgressAndItemsAllow()
+    {
+        Assert.False(TreasureHunt.CanDig());
+        SaveData.profile.quackbeardsCoveTreasureHuntProgress = 2;
+        Inventory.AddItem(new SpecialItem(15));
+        Inventory.AddItem(new SpecialItem(17));
+        Go("duck").AddComponent<OverworldDuckMovement>();
+        ContextMenuBase.instance = Go("menu", false).AddComponent<ContextMenu>();
+        var hunt = Make<TreasureHunt>(h =>
+        {
+            h.buriedClue = Buried<BuriedTreasureHuntClue>();
+            h.buriedMap = Buried<BuriedTreasureHuntMap>();
+            h.buriedTreasure = Buried<BuriedTreasure>();
+        });
+        var player = Go("player").AddComponent<BoxCollider>();
+        player.gameObject.tag = "Player";
+
+        Assert.True(hunt.buriedMap.GetComponent<Collider>().enabled);
+        Assert.False(hunt.buriedClue.GetComponent<Collider>().enabled);
+        Assert.False(hunt.buriedMap.chest.activeSelf);              // the chest shows from progress 3
+
+        Enter(hunt.buriedClue, player);                          // the clue stage is over (progress 0 only)
+        Enter(hunt.buriedMap, Go("npc").AddComponent<BoxCollider>());   // only the player digs
+        Assert.False(TreasureHunt.CanDig());
+
+        Enter(hunt.buriedMap, player);
+        Assert.True(TreasureHunt.CanDig());
+        TreasureHunt.Dig();
+        Assert.Equal(3, SaveData.profile.quackbeardsCoveTreasureHuntProgress);
+        Assert.False(hunt.buriedMap.diggable);
+        Assert.False(hunt.buriedMap.GetComponent<Collider>().enabled);
+        Assert.False(TreasureHunt.CanDig());
+        TreasureHunt.Dig();
+        Assert.Equal(3, SaveData.profile.quackbeardsCoveTreasureHuntProgress);
+    }
+
+    [Fact]
+    public void AFishingSpotPicksItsFishByWeight()
+    {
+        var spot = Go("spot").AddComponent<FishingSpot>();
+        var roll = typeof(FishingSpot).GetMethod("RollForFish", BindingFlags.NonPublic | BindingFlags.Instance);
+        int Pick() => ((FishingSpot.FishingSpotFishStat)roll.Invoke(spot, null)).type;
+        UnityEngine.Random.InitState(3);
+
+        spot.catchableFish = new List<FishingSpot.FishingSpotFishStat> { new() { type = 1, weightedProbability = 1 }, new() { type = 3, weightedProbability = 3 } };
+        var picks = Enumerable.Range(0, 4000).Select(_ => Pick()).ToList();
+        Assert.InRange(picks.Count(t => t == 3), 2800, 3200);
+        Assert.Equal(new[] { 1, 3 }, picks.Distinct().OrderBy(t => t));
+
+        // A fish with no weight is never picked; the pick is also the fish a catch will give.
+        spot.catchableFish = new List<FishingSpot.FishingSpotFishStat> { new() { type = 0, weightedProbability = 0 }, new() { type = 4, weightedProbability = 2 } };
+        Assert.All(Enumerable.Range(0, 500), _ => Assert.Equal(4, Pick()));
+        Assert.Equal(4, spot.currentFish.id);
+        Assert.Equal(1, spot.currentFish.stackCount);
+    }
+
+    [Fact]
+    public void AFiredArrowFollowsItsBallisticPath()
+    {
+        var arrow = Go("arrow").AddComponent<Rigidbody>().gameObject.AddComponent<Arrow>();
+        arrow.transform.position = new Vector3(1, 2, 5);
+        arrow.Fire(4, 10, 9.81f);
+        Engine.Frames(60);
+
+        var p = arrow.transform.position;
+        float t = (p.x - 1) / 4;
+        Assert.InRange(t, 0.97f, 1.01f);
+        Assert.Equal(Arrow.CalculateYPosition(2, 10, t, 9.81f), p.y, 3);
+        Assert.Equal(5, p.z, 3);
+        Assert.Equal(0.38f, Arrow.CalculateYVelocity(20, 2, 9.81f), 3);
+        Assert.Equal(15.095f, Arrow.CalculateYPosition(0, 20, 1, 9.81f), 3);
+        Assert.Equal(7, Arrow.CalculateXPosition(1, 3, 2), 3);
+    }
+
+    [Fact]
+    public void TouchingTheBalloonKeyWinsItsItemAndTicketAndFliesBackToTheDesert()
+    {
+        Engine.Boot(typeof(BalloonManager).Assembly, "Hot Air Balloon");
+        SaveData.profile = new SaveData.Profile { currentArea = WorldMap.Area.CrystalDesert };
+        Inventory.ForceLoad();
+        var key = Go("key");
+        key.AddComponent<Rigidbody>();
+        Make<BalloonManager>(m => { m.balloon = Go("balloon"); m.balloon.AddComponent<HotAirBalloon>(); m.key = key; });
+        Engine.Frame();
+
+        key.GetComponent<CollisionHelper.CollisionEnterDetector>().action(null);
+
+        Assert.True(Inventory.ContainsItem(new SpecialItem(21)));
+        Assert.Equal("_defeated", OverworldNpcManager.GetDialogueFileSuffixForNpc("PimplesTheClown"));
+        var after = SerialisedDialogue.ConvertToInstructions(ResourcesCache.LoadTextAsset(Desert + "_defeated"));
+        Assert.Equal(Dialogue.MethodName.Show, after.Single().methodName);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Crystal Desert", 600));
+    }
+}

@@ -1,0 +1,43 @@
+using System.IO;
+using Mivoza;
+using StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void TheBootstrapRunsTheGamesInitMethodsThenTheFrames()
+    {
+        Engine.Reset(Path.Combine(Path.GetTempPath(), "start-" + Path.GetRandomFileName()));
+        Engine.Boot(typeof(AFK).Assembly, "Title Screen");
+        Engine.Frames(30);
+
+        Assert.Equal("Title Screen", SceneManager.GetActiveScene().name);
+        Assert.Equal(30, Time.frameCount);
+        foreach (var name in new[] { "AFK", "Music", "Settings Helper", "GamepadChecker", "Popup Manager" })
+            Assert.NotNull(GameObject.Find(name));
+        Assert.True(AFK.instance);
+        Assert.True(PopupManager.instance);
+    }
+
+    [Fact]
+    public void DropTableRollsByNormalisedWeight()
+    {
+        Engine.Reset(Path.Combine(Path.GetTempPath(), "drop-" + Path.GetRandomFileName()));
+        Random.InitState(7);
+        var table = new DropTable<string>(("common", 3f), ("rare", 1f));
+        int rare = 0;
+        for (int i = 0; i < 4000; i++)
+            if (table.Roll() == "rare") rare++;
+        Assert.InRange(rare, 850, 1150);
+        Assert.Equal("only", new DropTable<string>(("only", 0.5f)).Roll());
+    }
+
+    [Fact]
+    public void Md5IsTheLowercaseHexDigest()
+    {
+        Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Mivoza.MD5.Encrypt("abc"));
+    }
+}
