@@ -60,17 +60,9 @@ public static class WorldMap
     {
         return area switch
         {
-            Area.TheFlock => "The Flock",
-            Area.FishingBeach => "Fishing Beach",
-            Area.SpringMeadows => "Spring Meadows",
             Area.QuackbeardsCove => "Quackbeard's Cove",
-            Area.ToadstoolTowers => "Toadstool Towers",
-            Area.CrystalDesert => "Crystal Desert",
-            Area.SunflowerRavine => "Sunflower Ravine",
-            Area.CloudRepublic => "Cloud Kingdom",
-            Area.VolcanoTown => "Volcano Town",
-            Area.VolcanoInterior => "Volcano Centre",
-            Area.NewsRoom => "News Room"
+            Area.NewsRoom => "News Room",
+            _ => GetSceneName(area)
         };
     }
 

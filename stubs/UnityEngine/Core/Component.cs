@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public Component GetComponent(string type) => m_GameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
         public bool TryGetComponent(Type type, out Component component) => m_GameObject.TryGetComponent(type, out component);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
@@ -80,7 +79,6 @@ namespace UnityEngine
         }
         public void StopCoroutine(IEnumerator routine) => Engine.coroutines.FindAll(c => ReferenceEquals(c.m_Owner, this) && c.m_Root == routine).ForEach(Engine.Stop);
         public void StopCoroutine(Coroutine routine) { if (routine != null && ReferenceEquals(routine.m_Owner, this)) Engine.Stop(routine); }
-        public void StopAllCoroutines() => Engine.coroutines.FindAll(c => ReferenceEquals(c.m_Owner, this)).ForEach(Engine.Stop);
 
         public void Invoke(string methodName, float time) => AddInvoke(methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => AddInvoke(methodName, time, repeatRate);

@@ -43,20 +43,6 @@ namespace UnityEngine.SceneManagement
             if (name == null) Debug.LogError($"Scene with build index: {sceneBuildIndex} couldn't be loaded because it has not been added to the build settings.");
             else LoadScene(name, mode);
         }
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            var op = new AsyncOperation { m_Done = false };
-            Engine.pendingLoads.Add((sceneName, mode, op));
-            return op;
-        }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            var name = NameOf(sceneBuildIndex);
-            if (name != null) return LoadSceneAsync(name);
-            Debug.LogError($"Scene with build index: {sceneBuildIndex} couldn't be loaded because it has not been added to the build settings.");
-            return null;
-        }
 
         internal static void Reset()
         {

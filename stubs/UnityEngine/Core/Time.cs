@@ -43,13 +43,10 @@ namespace UnityEngine
     public static partial class Application
     {
         public static string persistentDataPath => Engine.dataPath;
-        public static string dataPath => AppContext.BaseDirectory;
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static RuntimePlatform platform
             => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-        public static int targetFrameRate { get; set; } = -1;
-        public static string version => "1.0";
         public static void Quit() => Engine.quitRequested = true;
         public static void OpenURL(string url) { }
         public static void LoadLevel(string name) => SceneManager.LoadScene(name);

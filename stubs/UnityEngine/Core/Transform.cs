@@ -74,9 +74,9 @@ namespace UnityEngine
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
-        public Transform root => m_Parent == null ? this : m_Parent.root;
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
+        public Transform root => m_Parent == null ? this : m_Parent.root;
         public bool IsChildOf(Transform parent) => parent != null && (this == parent || (m_Parent != null && m_Parent.IsChildOf(parent)));
         public IEnumerator GetEnumerator() { for (int i = 0; i < m_Children.Count; i++) yield return m_Children[i]; }
 
@@ -113,7 +113,6 @@ namespace UnityEngine
         }
         internal void Attach(Transform parent) { Detach(); m_Parent = parent; parent.m_Children.Add(this); hasChanged = true; }
         internal void Detach() { m_Parent?.m_Children.Remove(this); m_Parent = null; }
-        public void DetachChildren() { foreach (var c in m_Children.ToArray()) c.SetParent(null, true); }
 
         public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
         public void SetSiblingIndex(int index)
