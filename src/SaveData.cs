@@ -480,9 +480,24 @@ public static class SaveData
         public List<int> viewedItemHashes = new();
         public List<HUD.ButtonType> hudButtonsWithAlerts = new();
 
-        public int coins;
-        public int jellyCoins;
-        public int crystalFeathers;
+        // Coins, crystal feathers and jelly coins are the inventory's currency items 0, 1 and 2 (prizes, rewards and
+        // the developer commands add them there), read and spent here for the profile in play.
+        public int coins { get => GetCurrency(0); set => SetCurrency(0, value); }
+        public int crystalFeathers { get => GetCurrency(1); set => SetCurrency(1, value); }
+        public int jellyCoins { get => GetCurrency(2); set => SetCurrency(2, value); }
+        static int GetCurrency(int id)
+        {
+            Inventory.Load();
+            return Inventory.GetCount(new CurrencyItem(id, 0));
+        }
+
+        static void SetCurrency(int id, int value)
+        {
+            int change = value - GetCurrency(id);
+            if (change > 0) Inventory.AddItem(new CurrencyItem(id, change));
+            else if (change < 0) Inventory.RemoveItems(new CurrencyItem(id, 0), -change);
+        }
+
         public int totalCrystalFeathersGenerated;
         public int totalCrystalFeathersGeneratedToday;
         public List<DuckFeatherGeneration> duckFeatherGenerations = new();
@@ -641,7 +656,6 @@ public static class SaveData
 
         public void AddCrystalFeather(int count, int duckId)
         {
-            crystalFeathers += count;
             totalCrystalFeathersGenerated += count;
             totalCrystalFeathersGeneratedToday += count;
             FindDuckFeatherGeneration(duckId).totalCrystalFeathersGeneratedToday += count;

@@ -11,6 +11,7 @@ public class FlockAITests
     {
         Engine.Reset(Path.Combine(Path.GetTempPath(), "flockai-" + Path.GetRandomFileName()));
         SaveData.profile = new SaveData.Profile();
+        Inventory.ForceLoad();
         Tutorial.showTutorial = false;
         new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         var manager = new GameObject("The Flock Manager");

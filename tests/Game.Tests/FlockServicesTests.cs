@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Mivoza;
 using StandIn;
 using TMPro;
@@ -16,7 +17,10 @@ public class FlockServicesTests
     {
         Engine.Reset(Path.Combine(Path.GetTempPath(), "flockservices-" + Path.GetRandomFileName()));
         SaveData.profile = new SaveData.Profile();
+        Inventory.ForceLoad();
         OwlTasks.completedOwlTaskIds.Clear();
+        MallardTasks.completedMallardTaskIds.Clear();
+        MallardTasks.activeTaskIds.Clear();
         TrophyManager.completedTrophyIds.Clear();
         TrophyManager.missedTrophiesChecked.Clear();
         PopupManager.instance = new GameObject("Popup Manager").AddComponent<PopupManager>();
@@ -198,5 +202,202 @@ public class FlockServicesTests
         }
         var shirts = Inventory.GetItems<Costume>().Where(c => c.id == 33).Select(c => c.customTextureId);
         Assert.Equal(new[] { 0, 1 }, shirts.OrderBy(i => i));
+    }
+    [Fact]
+    public void ACompletedMallardTaskIsFoundOnceCheckingStartsAndPaysItsRewardOnce()
+    {
+        MakeNotificationsManager();
+        Make<MallardTasks>();
+        SaveData.profile.duckGraduated = true; // task 2: graduate a duck, for 50 crystal feathers
+        Engine.Frames(60);
+        Assert.Empty(MallardTasks.completedMallardTaskIds); // not checked before the tasks are activated
+
+        SaveData.profile.mallardTasksActivated = true;
+        Engine.Frames(60);
+        Assert.Equal(new[] { 2 }, MallardTasks.completedMallardTaskIds);
+
+        var slot = Make<SmugglerTaskSlot>(s =>
+        {
+            s.taskName = s.gameObject.AddComponent<TextMeshProUGUI>();
+            s.rewardCount = new GameObject("Count").AddComponent<TextMeshProUGUI>();
+            s.complete = new GameObject("Complete");
+            s.incomplete = new GameObject("Incomplete");
+            s.helpButton = new GameObject("Help");
+            s.icon = new GameObject("Icon").AddComponent<Image>();
+            s.rewardIcon = new GameObject("RewardIcon").AddComponent<Image>();
+            s.rewardButtonBg = new GameObject("RewardButton").AddComponent<Image>();
+            s.taskIcons = new Sprite[MallardTasks.mallardTasks.Length];
+        });
+        slot.Init(2);
+        Assert.True(slot.Collect());
+        Assert.False(slot.Collect());
+        Assert.Equal(50, Inventory.GetCount(CurrencyItem.CrystalFeathers(0)));
+        Assert.Equal(new[] { 2 }, SaveData.profile.rewardedMallardTaskIds);
+        Assert.Equal(new[] { 0, 1, 3 }, MallardTasks.activeTaskIds);
+    }
+
+    [Fact]
+    public void TheJellyCoinMachineSpendsOneCoinAShotAndPaysThePrizeTheJellyLandsOn()
+    {
+        SaveData.profile.theFlock.serialisedFlockObjects.Add(new FlockObjectSerialized { category = UpgradeManager.UpgradeUICategory.Misc, id = 2, level = 2 });
+        SaveData.profile.jellyCoins = 1;
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>(); // the win shakes it
+        T Part<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
+        var machine = Make<JellyCoinMachineController>(m =>
+        {
+            m.rotators = new JellyCoinMachineController.Rotator[0];
+            m.flippers = new JellyCoinMachineController.Flipper[0];
+            m.wobbles = new JellyCoinMachineController.Wobble[0];
+            m.cogs = new JellyCoinMachineController.Cog[0];
+            m.confettis = new ParticleSystem[0];
+            m.shooterPivot = new GameObject("Pivot").transform;
+            m.shooter = new GameObject("Shooter").transform;
+            m.starBurst = new GameObject("StarBurst").transform;
+            m.scruffyGraphic = new GameObject("Scruffy").transform;
+            // six prize slots along the bottom row, 2 units apart
+            m.prizeTransforms = Enumerable.Range(0, 6).Select(i =>
+            {
+                var prize = Part<SpriteRenderer>("Prize" + i).transform;
+                prize.position = new Vector3(i * 2, -4, 0);
+                return prize;
+            }).ToArray();
+            m.jelly = Part<Rigidbody2D>("Jelly");
+            m.jelly.gameObject.AddComponent<TrailRenderer>();
+            m.jellyParticles = Part<ParticleSystem>("JellyParticles");
+            m.coinParticles = Part<ParticleSystem>("CoinParticles");
+            m.coinCounter = Part<TextMeshProUGUI>("Counter");
+            m.ropeAnimationUI = Part<RopeAnimationUI>("Rope");
+            m.jellyCoinMachines = new[] { new GameObject("Level1"), new GameObject("Level2") };
+            m.skillBg = Part<SpriteRenderer>("SkillBg");
+            m.shootButton = Part<RectTransform>("Shoot");
+            m.shootButton.gameObject.AddComponent<CanvasGroup>();
+            m.shootButton.gameObject.AddComponent<ButtonMivoza>();
+            m.exitButton = Part<RectTransform>("Exit");
+        });
+        Engine.Frame();
+        Assert.True(machine.jellyCoinMachines[1].activeSelf);
+        Assert.False(machine.jellyCoinMachines[0].activeSelf);
+
+        machine.Shoot();
+        Assert.Equal(0, SaveData.profile.jellyCoins);
+        machine.jelly.position = machine.prizeTransforms[4].position + Vector3.right * 0.5f; // the jelly falls into slot 4
+        Engine.Frames(60);
+
+        Assert.Equal(250, Inventory.GetCount(CurrencyItem.Coins(0))); // 125 coins a machine level
+        Assert.Equal(20, machine.jelly.position.y); // parked above the machine again
+
+        machine.Shoot(); // no jelly coin left: no shot, the jelly stays parked
+        Assert.Equal(20, machine.jelly.position.y);
+        Assert.Equal(0, SaveData.profile.jellyCoins);
+    }
+    [Fact]
+    public void RetiringKeepsTheFlockBetweenThreeAndFifteenDucks()
+    {
+        var ducks = Enumerable.Range(0, 16).Select(i => { var d = Duck.RandomDuck(i); d.id = i; return d; }).ToList();
+        SaveData.profile.flockDucks = ducks.Take(4).ToList();
+        var retirement = new GameObject("Retirement").AddComponent<RetirementManager>();
+        // A duck picked in one of the screen's choosers, then the answer to the popup that follows.
+        PopupManager.Popup Pick(string method, Duck duck)
+        {
+            PopupManager.instance.popupQueue.Clear();
+            typeof(RetirementManager).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(retirement, new object[] { duck });
+            return PopupManager.instance.popupQueue.Peek();
+        }
+
+        var confirm = Assert.IsType<TwoButtonTitle>(Pick("RetireDuck", ducks[3]));
+        Assert.Equal(4, SaveData.profile.flockDucks.Count); // nothing happens until confirmed
+        confirm.rightButtonAction();
+        Assert.Equal(ducks.Take(3), SaveData.profile.flockDucks);
+        Assert.Equal(new[] { ducks[3] }, SaveData.profile.retiredDucks);
+
+        Assert.Contains("isn't big enough", Assert.IsType<SingleButtonNoTitle>(Pick("RetireDuck", ducks[0])).message);
+        Assert.Equal(3, SaveData.profile.flockDucks.Count);
+
+        SaveData.profile.flockDucks.AddRange(ducks.Skip(4).Take(12)); // 15: full
+        Assert.Contains("not enough space", Assert.IsType<SingleButtonNoTitle>(Pick("UnretireDuck", ducks[3])).message);
+        SaveData.profile.flockDucks.RemoveAt(14);
+        Assert.IsType<TwoButtonTitle>(Pick("UnretireDuck", ducks[3])).rightButtonAction();
+        Assert.Equal(15, SaveData.profile.flockDucks.Count);
+        Assert.Empty(SaveData.profile.retiredDucks);
+    }
+    [Fact]
+    public void ARecruitJoinsOnlyWithAFreeHouseAndAFlockBelowFifteen()
+    {
+        var main = Duck.RandomDuck(0);
+        SaveData.profile.flockDucks = new List<Duck> { main };
+        var recruit = Duck.RandomDuck(0);
+        recruit.appearance.hat.id = recruit.appearance.costume.id = recruit.appearance.shoe.id = -1;
+        SaveData.profile.recruitmentQueue.Add(new RecruitQueue.RecruitQueueDuck { duck = recruit, areaRaceId = -1 });
+        var flock = new GameObject("The Flock Manager");
+        flock.SetActive(false);
+        flock.AddComponent<ConstructionManager>();
+        flock.AddComponent<TheFlockManager>().directFlag = new GameObject("Direct Flag");
+        flock.GetComponent<TheFlockManager>().jellyCoinMachineAlert = new GameObject("Alert");
+        flock.SetActive(true);
+        // The scene's HUD, which hides while the welcome plays.
+        var hud = new GameObject("HUD");
+        hud.SetActive(false);
+        FlockHUD.instance = hud.AddComponent<FlockHUD>();
+        FlockHUD.instance.menuPanelAnimation = FlockHUD.instance.mainPanelAnimation = hud.AddComponent<RopeAnimationUI>();
+        FlockHUD.instance.coinCounter = hud.AddComponent<CoinCounter>();
+        FlockHUD.instance.coinCounter.coinPanel = hud;
+        FlockHUD.instance.bgBlur = hud.AddComponent<CanvasGroup>();
+        var welcome = Make<WelcomeToTheFlock>(w =>
+        {
+            w.beams1 = new GameObject("Beams1").AddComponent<Image>();
+            w.beams2 = new GameObject("Beams2").AddComponent<Image>();
+            w.blur = new GameObject("Blur").AddComponent<Image>();
+            w.duckSwap = new GameObject("Swap").AddComponent<Image>();
+            w.duckImage = new GameObject("Duck").AddComponent<RawImage>();
+            w.title = new GameObject("Title").AddComponent<TextMeshProUGUI>();
+            w.name = new GameObject("Name").AddComponent<TextMeshProUGUI>();
+        });
+        Recruitment.RecruitWindowManager OpenWindow()
+        {
+            T Ui<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
+            var window = Make<Recruitment.RecruitWindowManager>(r =>
+            {
+                r.exitButton = Ui<Button>(); r.addButton = Ui<Button>();
+                r.houseIcon = Ui<Image>(); r.areaBanner = Ui<Image>();
+                r.houseCount = Ui<TextMeshProUGUI>(); r.duckNameText = Ui<TextMeshProUGUI>(); r.title = Ui<TextMeshProUGUI>();
+                r.totalLevelText = Ui<TextMeshProUGUI>(); r.recruitQueueSizeText = Ui<TextMeshProUGUI>();
+                r.hatIcon = Ui<RawImage>(); r.costumeIcon = Ui<RawImage>(); r.shoeIcon = Ui<RawImage>(); r.duckAvatarImage = Ui<RawImage>();
+                r.nicknameField = Ui<TMP_InputField>();
+                r.statBars = new StatBar[0];
+                r.areaBannerSprites = new Sprite[System.Enum.GetValues(typeof(WorldMap.Area)).Length];
+            });
+            window.PopulateFromRecruitQueue();
+            return window;
+        }
+
+        // One house, one duck: no room.
+        var house = new GameObject("Tent");
+        house.SetActive(false);
+        ConstructionManager.instance.spawnedFlockObjects.Add(house.AddComponent<The_Flock.HouseFlockObject>());
+        var window = OpenWindow();
+        Assert.Equal("0", window.houseCount.text);
+        window.addButton.onClick.Invoke();
+        Assert.Contains("build a tent", PopupManager.instance.popupQueue.OfType<SingleButtonNoTitle>().Single().message);
+        Assert.IsType<Recruitment.RecruitWindow>(PopupManager.instance.popupQueue.Last());
+        Assert.False(welcome.gameObject.activeSelf);
+
+        // A second house: the welcome starts for the recruit.
+        PopupManager.instance.popupQueue.Clear();
+        var house2 = Object.Instantiate(house);
+        ConstructionManager.instance.spawnedFlockObjects.Add(house2.GetComponent<The_Flock.HouseFlockObject>());
+        window = OpenWindow();
+        Assert.Equal("1", window.houseCount.text);
+        window.addButton.onClick.Invoke();
+        Assert.Empty(PopupManager.instance.popupQueue);
+        Assert.True(welcome.gameObject.activeSelf);
+        Assert.Equal(recruit.name, welcome.name.text);
+        Assert.Equal(TheFlockManager.State.Animating, TheFlockManager.instance.state);
+
+        // Fifteen ducks fill the flock whatever the houses: the window offers retirement instead.
+        SaveData.profile.flockDucks.AddRange(Enumerable.Range(1, 14).Select(i => Duck.RandomDuck(0)));
+        window = OpenWindow();
+        window.addButton.onClick.Invoke();
+        Assert.Equal("The Flock is full", PopupManager.instance.popupQueue.OfType<TwoButtonTitle>().Single().title);
     }
 }

@@ -15,6 +15,9 @@ public class FlockTests
     {
         Engine.Reset(Path.Combine(Path.GetTempPath(), "flock-" + Path.GetRandomFileName()));
         SaveData.profile = new SaveData.Profile();
+        Inventory.ForceLoad();
+        // AFK starts its simulation once a run; each test is a fresh run.
+        typeof(AFK).GetField("initialised", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
     }
 
     // A component on an object that wakes only once setup has filled its fields, as a prefab would.

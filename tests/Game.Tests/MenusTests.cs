@@ -21,6 +21,7 @@ public class MenusTests
         Engine.Reset(Path.Combine(Path.GetTempPath(), "menus-" + Path.GetRandomFileName()));
         SaveData.settings = new SaveData.Settings();
         SaveData.profile = new SaveData.Profile();
+        Inventory.ForceLoad();
         SaveData.profile.flockDucks = new List<Duck> { Duck.RandomDuck(0) };
         SaveData.profile.mainDuck = SaveData.profile.flockDucks[0];
         PopupManager.instance = new GameObject("Popup Manager").AddComponent<PopupManager>();

@@ -243,9 +243,7 @@ public class OverworldTests
     [Fact]
     public void TouchingTheBalloonKeyWinsItsItemAndTicketAndFliesBackToTheDesert()
     {
-        Engine.Boot(typeof(BalloonManager).Assembly, "Hot Air Balloon");
-        SaveData.profile = new SaveData.Profile { currentArea = WorldMap.Area.CrystalDesert };
-        Inventory.ForceLoad();
+        BootMiniGame("Hot Air Balloon");
         var key = Go("key");
         key.AddComponent<Rigidbody>();
         Make<BalloonManager>(m => { m.balloon = Go("balloon"); m.balloon.AddComponent<HotAirBalloon>(); m.key = key; });
@@ -258,5 +256,207 @@ public class OverworldTests
         var after = SerialisedDialogue.ConvertToInstructions(ResourcesCache.LoadTextAsset(Desert + "_defeated"));
         Assert.Equal(Dialogue.MethodName.Show, after.Single().methodName);
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Crystal Desert", 600));
+    }
+
+    static DuckAI FlockDuck(Duck duck)
+    {
+        var go = Go("duck ai", false);
+        Go("body").AddComponent<Rigidbody>().transform.SetParent(go.transform);
+        DuckAvatar().transform.SetParent(go.transform);
+        go.AddComponent<DuckAIAnimationControl>();
+        var ai = go.AddComponent<DuckAI>();
+        go.SetActive(true);
+        typeof(DuckAI).GetField("duck", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ai, duck);
+        return ai;
+    }
+
+    static CastleStairs Stairs() => Make<CastleStairs>(s => { s.muds = new[] { Go("mud") }; s.alert = Go("alert"); s.preStairs = Go("pre-stairs"); });
+
+    [Fact]
+    public void TheMuddyStairsLetUpOnlyADuckWithRunningLevelThree()
+    {
+        Tutorial.showTutorial = false;
+        var duck = new Duck { name = "Runner" };
+        duck.stats.running.level = 2;
+        SaveData.profile.flockDucks.Add(duck);
+        TheFlockManager.instance = Go("flock", false).AddComponent<TheFlockManager>();
+        TheFlockManager.instance.duckAIs = new List<DuckAI> { FlockDuck(duck) };
+        var stairs = Stairs();
+        var climb = typeof(CastleStairs).GetMethod("RunAnimation", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.True(stairs.preStairs.activeSelf);
+
+        climb.Invoke(stairs, null);
+        Assert.False(SaveData.profile.hasRunUpFlockStairs);
+        duck.stats.running.level = 3;
+        climb.Invoke(stairs, null);
+        Assert.True(SaveData.profile.hasRunUpFlockStairs);
+
+        // From then on the stairs load without mud.
+        var open = Stairs();
+        Assert.False(open.preStairs.activeSelf);
+        Assert.False(open.alert.activeSelf);
+    }
+
+    // A duck avatar with no renderers (so the water line is skipped), its Animator and DuckAnimation.
+    static Avatar DuckAvatar()
+    {
+        var go = Go("avatar", false);
+        go.AddComponent<Animator>();
+        var a = go.AddComponent<Avatar>();
+        (a.front, a.back, a.forwards, a.backwards, a.frontSilhouette, a.backSilhouette, a.waterSettings) = (new(), new(), new(), new(), new(), new(), new());
+        go.AddComponent<DuckAnimation>();
+        go.SetActive(true);
+        return a;
+    }
+
+    static void BootMiniGame(string scene)
+    {
+        Engine.Boot(typeof(BalloonManager).Assembly, scene);
+        SaveData.profile = new SaveData.Profile { currentArea = WorldMap.Area.CrystalDesert };
+        Inventory.ForceLoad();
+    }
+
+    [Fact]
+    public void StoppingTheMineCartInTheLastZoneWinsTheCrystalDesertTicket()
+    {
+        BootMiniGame("Crystal Mines");
+        Collider2D Zone(string name) => Go(name).AddComponent<BoxCollider2D>();
+        var mines = Make<CrystalMines>(m =>
+        {
+            m.duckAnimation = DuckAvatar().duckAnimation;
+            m.leftLoop = Zone("left loop"); m.rightLoop = Zone("right loop"); m.loopTrigger = Zone("loop");
+            m.zone5mph = Zone("5 mph"); m.zone0mph = Zone("0 mph");
+            m.frontCart = Go("cart").AddComponent<Rigidbody2D>();
+            m.duckRb = Go("duck").AddComponent<Rigidbody2D>();
+            m.wheels = new Rigidbody2D[0];
+            m.chestLid = Go("lid").transform;
+        });
+        Engine.Frame();
+        mines.enabled = false;               // the ride itself is physics; only its end zone is driven
+        var stop = mines.zone0mph.GetComponent<CollisionHelper.TriggerEnterDetector2D>();
+
+        stop.action(null);
+        stop.action(null);                   // entered twice, rewarded once
+        Engine.Frames(200);
+
+        var ticket = SpecialItem.TournamentTicketForArea(WorldMap.Area.CrystalDesert);
+        Assert.Equal(10, ticket.id);
+        Assert.Equal(1, Inventory.GetCount(ticket));
+        Assert.True(SaveData.GetOverworldArea(WorldMap.Area.CrystalDesert).beatenMiniGame);
+    }
+
+    [Fact]
+    public void LandingTheVolcanoSkydiveWinsTheVolcanoTownTicket()
+    {
+        BootMiniGame("Volcano Skydive");
+        var duckRb = Go("duck").AddComponent<Rigidbody>();
+        duckRb.transform.SetParent(Go("faller").transform);
+        var chest = Go("chest").AddComponent<PrizeChest>();
+        chest.lid = Go("lid").transform;
+        Make<VolcanoSkydive>(v =>
+        {
+            v.duckRb = duckRb; v.avatar = DuckAvatar(); v.baseCamera = Go("base camera", false);
+            v.splashParticles = Go("splash").AddComponent<ParticleSystem>(); v.prizeChest = chest;
+        });
+        Engine.Frames(30);
+        var ticket = SpecialItem.TournamentTicketForArea(WorldMap.Area.VolcanoTown);
+        Assert.Equal(0, Inventory.GetCount(ticket));
+
+        duckRb.position = new Vector3(0, -680, 0);
+        Engine.Frames(150);
+        Assert.True(Inventory.ContainsItem(ticket));
+        Assert.True(SaveData.GetOverworldArea(WorldMap.Area.VolcanoTown).beatenMiniGame);
+    }
+
+    [Fact]
+    public void FillingTheThirdCloudPipesLevelWinsTheCloudRepublicTicket()
+    {
+        BootMiniGame("Cloud Pipes");
+        var red = new Color(1, 0, 0);
+        Texture2D Level() { var t = new Texture2D(1, 1); t.SetPixel(0, 0, red); return t; }   // a lone pump is full at once
+        var pipe = Go("pipe");
+        foreach (CloudPipes.PipeShape shape in Enum.GetValues(typeof(CloudPipes.PipeShape)))
+        {
+            var part = Go(shape.ToString(), false);
+            part.transform.SetParent(pipe.transform);
+            part.AddComponent<BoxCollider>();
+            part.AddComponent<DrawHighlight>();
+            Go("water").transform.SetParent(part.transform);
+        }
+        Make<CloudPipes>(c =>
+        {
+            c.pipePrefab = pipe;
+            c.pipeSegmentInfos = new[] { new CloudPipes.PipeSegmentInfo { pipeShape = CloudPipes.PipeShape.Pump, colour = red, connections = new Vector2Int[0] } };
+            (c.level3, c.level4, c.level5) = (Level(), Level(), Level());
+            c.backgrounds = new[] { Go("sky 1"), Go("sky 2"), Go("sky 3") };
+        });
+
+        var ticket = SpecialItem.TournamentTicketForArea(WorldMap.Area.CloudRepublic);
+        Assert.Equal(12, ticket.id);
+        Engine.Frames(90);                           // level one is won, level two is built under the transition
+        Assert.False(Inventory.ContainsItem(ticket));
+        Assert.True(Engine.RunUntil(() => Inventory.ContainsItem(ticket), 1200));
+        Assert.True(SaveData.GetOverworldArea(WorldMap.Area.CloudRepublic).beatenMiniGame);
+        Assert.Equal(1, Inventory.GetCount(ticket));
+    }
+
+    [Fact]
+    public void ClimbingAboveToadstoolTowerBeatsItsMiniGame()
+    {
+        BootMiniGame("Toadstool Tower");
+        GameObject Platform(string name) { var p = Go(name); Go("top").AddComponent<BoxCollider>().transform.SetParent(p.transform); return p; }
+        var duckRb = Go("duck").AddComponent<Rigidbody>();
+        Make<ToadstoolTower>(t =>
+        {
+            t.platformPrefab = Platform("platform"); t.bouncePlatformPrefab = Platform("bounce"); t.crumblePlatformPrefab = Platform("crumble");
+            t.duckRb = duckRb; t.duckAnimation = DuckAvatar().duckAnimation;
+        });
+        Engine.Frames(30);
+        Assert.False(SaveData.GetOverworldArea(WorldMap.Area.ToadstoolTowers).beatenMiniGame);
+
+        duckRb.position = new Vector3(0, 245, 0);
+        Engine.Frame();
+        Assert.True(SaveData.GetOverworldArea(WorldMap.Area.ToadstoolTowers).beatenMiniGame);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Toadstool Towers", 600));
+    }
+
+    [Fact]
+    public void GivingUpTheBeachCleanUpAfterLosingACraneLosesPatsTicket()
+    {
+        BootMiniGame("Beach Clean Up");
+        PopupManager.instance.enabled = false;        // popups wait in the queue, where the test reads them
+        var duck = Go("duck", false);
+        var control = duck.AddComponent<DuckControl>();
+        control.enabled = false;
+        control.rigidbody = Go("duck body").AddComponent<Rigidbody>();
+        control.avatar = DuckAvatar();
+        control.avatar.transform.SetParent(duck.transform);
+        duck.SetActive(true);
+        var cranes = Go("cranes");
+        Go("crane").transform.SetParent(cranes.transform);
+        var water = Go("water");
+        water.transform.position = new Vector3(0, 1, 0);
+        var warning = Go("warning", false);
+        warning.AddComponent<CraneWarning>();
+        var cameraRig = Go("camera rig", false);
+        cameraRig.AddComponent<Animator>();
+        Make<CraneManager>(c =>
+        {
+            c.duckControl = control; c.craneObjects = cranes; c.water = water; c.warningPrefab = warning;
+            c.canvas = Go("canvas").AddComponent<Canvas>();
+            c.counter = Go("counter").AddComponent<TMPro.TextMeshProUGUI>();
+            c.countdown = Go("countdown").AddComponent<TMPro.TextMeshProUGUI>();
+            c.splash = Go("splash").AddComponent<ParticleSystem>();
+        }, cameraRig);
+
+        Engine.Frames(120);                          // the crane sits under the tide from the start
+        Assert.Equal(1, SaveData.profile.sunflowerAttempts);
+        var lost = PopupManager.instance.popupQueue.OfType<TwoButtonTitle>().Single();
+        Assert.Equal("Give up", lost.leftButtonLabel);
+        Assert.Equal("", OverworldNpcManager.GetDialogueFileSuffixForNpc("Pat"));
+
+        lost.leftButtonAction();
+        Assert.Equal("_rematch", OverworldNpcManager.GetDialogueFileSuffixForNpc("Pat"));
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Sunflower Ravine", 600));
     }
 }

@@ -32,11 +32,14 @@ public class SaveDataTests
         SaveData.Save();
 
         var loaded = SaveLoadFile.Load("SaveData1");
-        Assert.Equal(SaveData.profile.coins, loaded.coins);
         Assert.True(loaded.isInitialised);
         Assert.Equal("Quill", loaded.flockDucks[0].name);
-        Assert.Contains(loaded.serialisedInventoryItems, i => i.type == "CurrencyItem" && i.id == 2 && i.stackCount == 6);
         Assert.False(File.Exists(SlotFile(0)));
+
+        SaveData.profile = loaded;
+        Inventory.ForceLoad();
+        Assert.Equal(200, SaveData.profile.coins);
+        Assert.Equal(6, SaveData.profile.jellyCoins);
     }
 
     [Fact]
@@ -55,35 +58,35 @@ public class SaveDataTests
     [Fact]
     public void AnOldPlayerPrefsSaveMovesIntoAFileOnce()
     {
-        PlayerPrefs.SetString("SaveData2", JsonUtility.ToJson(new SaveData.Profile { coins = 77 }));
+        PlayerPrefs.SetString("SaveData2", JsonUtility.ToJson(new SaveData.Profile { daysPassed = 77 }));
 
-        Assert.Equal(77, SaveLoadFile.Load("SaveData2").coins);
+        Assert.Equal(77, SaveLoadFile.Load("SaveData2").daysPassed);
         Assert.False(PlayerPrefs.HasKey("SaveData2"));
         Assert.True(File.Exists(SlotFile(2)));
-        Assert.Equal(77, SaveLoadFile.Load("SaveData2").coins);
+        Assert.Equal(77, SaveLoadFile.Load("SaveData2").daysPassed);
     }
 
     [Fact]
     public void ADeletedSlotReadsBackAsANewProfile()
     {
         SaveData.profile = SaveData.profile0;
-        SaveData.AddCoins(30);
+        SaveData.profile.daysPassed = 30;
         SaveData.Save();
         var old = SaveData.profile;
 
         SaveData.DeleteProfile(0);
         Assert.NotSame(old, SaveData.profile0);
         Assert.Same(SaveData.profile0, SaveData.profile);
-        Assert.Equal(0, SaveData.profile0.coins);
-        Assert.Equal(0, SaveLoadFile.Load("SaveData0").coins);
+        Assert.Equal(0, SaveData.profile0.daysPassed);
+        Assert.Equal(0, SaveLoadFile.Load("SaveData0").daysPassed);
     }
 
     [Fact]
     public void ACorruptSaveFileLoadsAsANewProfile()
     {
-        File.WriteAllText(SlotFile(1), SaveLoadFile.Base64Encode("{\"coins\": 12, \"flockDucks\": ["));
+        File.WriteAllText(SlotFile(1), SaveLoadFile.Base64Encode("{\"daysPassed\": 12, \"flockDucks\": ["));
         var loaded = SaveLoadFile.Load("SaveData1");
-        Assert.Equal(0, loaded.coins);
+        Assert.Equal(0, loaded.daysPassed);
         Assert.Empty(loaded.flockDucks);
     }
 }

@@ -17,6 +17,7 @@ public class ServicesTests
     {
         Engine.Reset(Path.Combine(Path.GetTempPath(), "services-" + Path.GetRandomFileName()));
         SaveData.profile = new SaveData.Profile();
+        Inventory.ForceLoad();
         Transition.transitioning = false;
         Transition.OnTransitionMidpoint = null;
         Transition.OnTransitionFinish = null;
