@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using SteamCloudSaving;
 using StandIn;
 using UnityEngine;
@@ -19,7 +20,8 @@ public class SaveDataTests
         Inventory.ForceLoad();
     }
 
-    string SlotFile(int slot) => Path.Combine(folder, "SteamCloud_DuckLife9_SaveData" + slot + ".duck");
+    static string SlotFile(int slot) => (string)typeof(SaveLoadFile).GetMethod("GenerateFilePath", BindingFlags.NonPublic | BindingFlags.Static)
+        .Invoke(null, new object[] { "SaveData" + slot });
 
     [Fact]
     public void ASavedProfileComesBackFromItsSlot()

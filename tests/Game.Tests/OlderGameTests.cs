@@ -6,9 +6,9 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class DuckLife1Tests
+public class OlderGameTests
 {
-    public DuckLife1Tests()
+    public OlderGameTests()
     {
         Engine.Reset(Path.Combine(Path.GetTempPath(), "dl1-" + Path.GetRandomFileName()));
         G.currentchallenge = 0;
