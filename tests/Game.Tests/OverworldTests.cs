@@ -459,4 +459,92 @@ public class OverworldTests
         Assert.Equal("_rematch", OverworldNpcManager.GetDialogueFileSuffixForNpc("Pat"));
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Sunflower Ravine", 600));
     }
+
+    [Fact]
+    public void ClearingTheArcheryCavesLastDoorOpensTheKeyChestAndLeavesForTheDesert()
+    {
+        BootMiniGame("Archery Cave");
+        var camera = Go("camera").AddComponent<Camera>();
+        camera.tag = "MainCamera";
+        var clip = new AudioClip();
+        var room = Go("room");                           // a room prefab with four targets, kept out of the way
+        room.AddComponent<Animator>();
+        room.transform.position = Vector3.down * 100;
+        for (int i = 0; i < 4; i++)
+        {
+            var target = Go("target " + i);
+            target.AddComponent<Animator>();
+            target.transform.SetParent(room.transform);
+            Make<ArcheryTarget>(t => t.targetHit = clip, target);
+        }
+        Make<ArcheryZone>(z => z.doorOpen = clip, room);
+
+        var canvas = Go("canvas").AddComponent<Canvas>();
+        var bubble = Go("bubble");
+        bubble.AddComponent<CanvasGroup>();
+        bubble.transform.SetParent(canvas.transform);
+        Go("icon").transform.SetParent(bubble.transform);
+        Go("image").transform.SetParent(bubble.transform.GetChild(0));
+        var keyRoom = Go("key room");
+        var chest = Go("chest").AddComponent<PrizeChest>();
+        chest.transform.SetParent(keyRoom.transform);
+        (chest.lid, chest.prizeBubbleContainer, chest.icon) = (Go("lid").transform, bubble.transform, Go("icon").AddComponent<UnityEngine.UI.RawImage>());
+        (chest.itemName, chest.quantity) = (Go("name").AddComponent<TMPro.TextMeshProUGUI>(), Go("count").AddComponent<TMPro.TextMeshProUGUI>());
+
+        var gameZone = Go("game zone");
+        var duck = Go("duck", false);
+        duck.AddComponent<Rigidbody>();
+        var avatar = DuckAvatar();
+        avatar.transform.SetParent(duck.transform);
+        avatar.front.head = Go("head").AddComponent<MeshRenderer>();   // where the duck's eyes look
+        var graphic = Go("graphic");
+        Go("sprite").transform.SetParent(graphic.transform);
+        var movement = duck.AddComponent<DuckMovementArchery>();
+        (movement.rigidbody, movement.graphic, movement.frontGraphic, movement.backGraphic, movement.gameZone) = (duck.GetComponent<Rigidbody>(), graphic.transform, Go("front"), Go("back"), gameZone);
+        var control = duck.AddComponent<DuckControlArchery>();
+        (control.fakeArm, control.realArm) = (Go("fake arm").AddComponent<SkinnedMeshRenderer>(), Go("real arm").AddComponent<SkinnedMeshRenderer>());
+        duck.SetActive(true);
+        var joint = Go("bow joint");
+        Make<DuckBow>(b =>
+        {
+            b.transform.SetParent(joint.transform);
+            b.lineRenderer = Go("line").AddComponent<LineRenderer>();
+            (b.arrow, b.bentString, b.flatString) = (Go("arrow"), Go("bent"), Go("flat"));
+            (b.wingJoint, b.linkedWingjoint, b.fingerJoint, b.fingerEnd, b.elbowJoint) = (Go("wing"), Go("linked wing"), Go("finger"), Go("finger end"), Go("elbow"));
+        }, Go("bow"));
+
+        Transform Spot(string name, Vector3 at) { var t = Go(name).transform; t.SetParent(gameZone.transform); t.position = at; return t; }
+        var slider = Go("slider");
+        Make<ArcheryManager>(m =>
+        {
+            (m.doorsToWin, m.zones, m.keyZone, m.timeToFinish) = (2, new[] { room }, keyRoom, 120);
+            (m.startSpawn, m.end) = (Spot("start", Vector3.zero), Spot("end", Vector3.right * 10));
+            m.slider = slider.AddComponent<RectTransform>();
+            slider.AddComponent<UnityEngine.UI.Image>();
+            (m.frontWall, m.backWall, m.mainCameraLocation, m.transportCameraLocation) = (Go("front wall"), Go("back wall"), Go("main view"), Go("transport view"));
+            (m.gameZone, m.sliderGameObject) = (gameZone, Go("slider holder"));
+        });
+        Engine.Frame();
+
+        // Each room's door opens once every target left in it is hit; rooms are told apart by where they were spawned.
+        void ClearRoomAt(Vector3 at) =>
+            Array.ForEach(UnityEngine.Object.FindObjectsOfType<ArcheryZone>().Single(z => z.transform.position == at).GetComponentsInChildren<ArcheryTarget>(), t => t.Hit());
+        ClearRoomAt(Vector3.zero);
+        Assert.True(Engine.RunUntil(() => control.disableControls, 200));
+        Assert.True(Engine.RunUntil(() => !control.disableControls, 600));   // the duck has run through to the next room
+        Assert.Equal(10, gameZone.transform.position.x, 1);
+        Assert.False(Inventory.ContainsItem(new SpecialItem(19)));
+
+        ClearRoomAt(Vector3.right * 10);
+        Assert.True(Engine.RunUntil(() => Inventory.ContainsItem(new SpecialItem(19)), 600));   // the key room's chest
+        Assert.Equal(1, Inventory.GetCount(new SpecialItem(19)));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<PrizeChest>(), c => c.opened);
+        Assert.True(control.disableControls);                                // the game is over: no control comes back
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Crystal Desert", 600));
+
+        // Back in the desert, holding the key closes the cave's entrance.
+        var cave = Go("cave").AddComponent<BoxCollider>().gameObject.AddComponent<CrystalArcheryCaveMinigameEntrance>();
+        Engine.Frame();
+        Assert.False(cave);
+    }
 }
