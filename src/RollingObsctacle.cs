@@ -66,7 +66,7 @@ public class RollingObsctacle : RunningBeginnerTraining.Obstacle {
         Rotate rotate = instance.GetComponentInChildren<Rotate>();
         // Difficulty jittered by up to 0.2 and clamped to 0..1 before mapping into
         // minSpeed..maxSpeed.
-        var speed = Lerp(Mathf.Clamp(Random.Range(-0.2f, 0.2f) + difficulty, 0, 1), minSpeed, maxSpeed);
+        var speed = Lerp(Clamp(Random.Range(-0.2f, 0.2f) + difficulty, 0, 1), minSpeed, maxSpeed);
         rotate.speed = speed;
         rotate.rotationDirection = new Vector3(0, 0, Mivoza.RandomExtended.RandomBool() ? 1 : -1);
 
