@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems (real: selection, handler calls, submit/move from the input module; raycasts answer nothing).
+// Stand-in for UnityEngine.EventSystems (real: selection and the select/deselect handler calls; the input module is plain, raycasts answer nothing).
 using System;
 using System.Collections.Generic;
 
@@ -93,13 +93,6 @@ namespace UnityEngine.EventSystems
             s_EventSystems.Remove(this);
             base.OnDisable();
         }
-
-        protected virtual void Update()
-        {
-            if (current != this) return;
-            var module = GetComponent<BaseInputModule>();
-            if (module != null && module.IsActive()) module.Process();
-        }
     }
 
     public partial class BaseInput : UIBehaviour
@@ -112,64 +105,11 @@ namespace UnityEngine.EventSystems
 
     public partial class BaseInputModule : UIBehaviour
     {
-        BaseInput m_DefaultInput;
         public BaseInput inputOverride { get; set; }
 
-        internal BaseInput input
-        {
-            get
-            {
-                if (inputOverride != null) return inputOverride;
-                if (m_DefaultInput == null) m_DefaultInput = gameObject.AddComponent<BaseInput>();
-                return m_DefaultInput;
-            }
-        }
-
-        internal virtual void Process() { }
     }
 
     public partial class PointerInputModule : BaseInputModule { }
 
-    // Keyboard/gamepad part of the module: moves the selection along the selectables' navigation and submits it.
-    public partial class StandaloneInputModule : PointerInputModule
-    {
-        const float RepeatDelay = 0.5f, ActionsPerSecond = 10f;
-        float m_PrevActionTime;
-        Vector2 m_LastMoveVector;
-        int m_ConsecutiveMoveCount;
-
-        internal override void Process()
-        {
-            var eventSystem = GetComponent<EventSystem>();
-            if (eventSystem == null) return;
-            var selected = eventSystem.currentSelectedGameObject;
-            if (selected == null) return;
-            SendMove(selected);
-            selected = eventSystem.currentSelectedGameObject;
-            if (selected != null && input.GetButtonDown("Submit"))
-            {
-                var eventData = new BaseEventData(eventSystem);
-                ExecuteEvents.Execute<ISubmitHandler>(selected, h => h.OnSubmit(eventData));
-            }
-        }
-
-        void SendMove(GameObject selected)
-        {
-            float x = input.GetAxisRaw("Horizontal"), y = input.GetAxisRaw("Vertical");
-            if (Math.Abs(x) < 1e-6f && Math.Abs(y) < 1e-6f) { m_ConsecutiveMoveCount = 0; return; }
-            var movement = new Vector2(x, y);
-            float time = Time.unscaledTime;
-            bool similarDir = x * m_LastMoveVector.x + y * m_LastMoveVector.y > 0;
-            if (similarDir && m_ConsecutiveMoveCount == 1) { if (time <= m_PrevActionTime + RepeatDelay) return; }
-            else if (time <= m_PrevActionTime + 1f / ActionsPerSecond) return;
-            int dir = x * x + y * y < 0.36f ? -1 : Math.Abs(x) > Math.Abs(y) ? (x > 0 ? 1 : 0) : (y > 0 ? 2 : 3);
-            if (dir < 0) { m_ConsecutiveMoveCount = 0; return; }
-            foreach (var selectable in selected.GetComponents<UnityEngine.UI.Selectable>())
-                if (selectable.enabled) selectable.Move(dir);
-            if (!similarDir) m_ConsecutiveMoveCount = 0;
-            m_ConsecutiveMoveCount++;
-            m_PrevActionTime = time;
-            m_LastMoveVector = movement;
-        }
-    }
+    public partial class StandaloneInputModule : PointerInputModule { }
 }

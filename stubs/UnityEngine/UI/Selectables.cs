@@ -100,13 +100,6 @@ namespace UnityEngine.UI
         public Selectable FindSelectableOnUp() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnUp : null;
         public Selectable FindSelectableOnDown() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnDown : null;
 
-        // Direction from the input module: 0 left, 1 right, 2 up, 3 down.
-        internal void Move(int direction)
-        {
-            var target = direction == 0 ? FindSelectableOnLeft() : direction == 1 ? FindSelectableOnRight() : direction == 2 ? FindSelectableOnUp() : FindSelectableOnDown();
-            if (target != null && target.IsActive() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(target.gameObject);
-        }
-
         public virtual void OnPointerDown(PointerEventData eventData)
         {
             if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
