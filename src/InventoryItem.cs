@@ -14,7 +14,7 @@ public abstract class InventoryItem : ShopItem
     /// </summary>
     public static class ItemType
     {
-        public const int Lumber = 0, Flower = 1, Hardwood = 2, Gold = 3, Sunflower = 4, Ruby = 5;
+        public const int Lumber = 0, Flower = 1, Hardwood = 2, Ruby = 3, Sunflower = 4, Gold = 5;
     }
 
     protected InventoryItem(int id) : base(id)
