@@ -345,10 +345,8 @@ public class OverworldTests
         Assert.True(SaveData.GetOverworldArea(WorldMap.Area.CrystalDesert).beatenMiniGame);
     }
 
-    [Fact]
-    public void LandingTheVolcanoSkydiveWinsTheVolcanoTownTicket()
+    static Rigidbody Skydive()
     {
-        BootMiniGame("Volcano Skydive");
         var duckRb = Go("duck").AddComponent<Rigidbody>();
         duckRb.transform.SetParent(Go("faller").transform);
         var chest = Go("chest").AddComponent<PrizeChest>();
@@ -358,6 +356,14 @@ public class OverworldTests
             v.duckRb = duckRb; v.avatar = DuckAvatar(); v.baseCamera = Go("base camera", false);
             v.splashParticles = Go("splash").AddComponent<ParticleSystem>(); v.prizeChest = chest;
         });
+        return duckRb;
+    }
+
+    [Fact]
+    public void LandingTheVolcanoSkydiveWinsTheVolcanoTownTicket()
+    {
+        BootMiniGame("Volcano Skydive");
+        var duckRb = Skydive();
         Engine.Frames(30);
         var ticket = SpecialItem.TournamentTicketForArea(WorldMap.Area.VolcanoTown);
         Assert.Equal(0, Inventory.GetCount(ticket));
@@ -368,12 +374,12 @@ public class OverworldTests
         Assert.True(SaveData.GetOverworldArea(WorldMap.Area.VolcanoTown).beatenMiniGame);
     }
 
-    [Fact]
-    public void FillingTheThirdCloudPipesLevelWinsTheCloudRepublicTicket()
+    static readonly Color Pump = new Color(1, 0, 0), Cap = new Color(0, 0, 1);
+
+    // Cloud Pipes whose three levels are the row of pixels given: a pump, and caps that connect to nothing.
+    static void Pipes(params Color[] row)
     {
-        BootMiniGame("Cloud Pipes");
-        var red = new Color(1, 0, 0);
-        Texture2D Level() { var t = new Texture2D(1, 1); t.SetPixel(0, 0, red); return t; }   // a lone pump is full at once
+        Texture2D Level() { var t = new Texture2D(row.Length, 1); for (int x = 0; x < row.Length; x++) t.SetPixel(x, 0, row[x]); return t; }
         var pipe = Go("pipe");
         foreach (CloudPipes.PipeShape shape in Enum.GetValues(typeof(CloudPipes.PipeShape)))
         {
@@ -386,10 +392,21 @@ public class OverworldTests
         Make<CloudPipes>(c =>
         {
             c.pipePrefab = pipe;
-            c.pipeSegmentInfos = new[] { new CloudPipes.PipeSegmentInfo { pipeShape = CloudPipes.PipeShape.Pump, colour = red, connections = new Vector2Int[0] } };
+            c.pipeSegmentInfos = new[]
+            {
+                new CloudPipes.PipeSegmentInfo { pipeShape = CloudPipes.PipeShape.Pump, colour = Pump, connections = new Vector2Int[0] },
+                new CloudPipes.PipeSegmentInfo { pipeShape = CloudPipes.PipeShape.End, colour = Cap, connections = new Vector2Int[0] },
+            };
             (c.level3, c.level4, c.level5) = (Level(), Level(), Level());
             c.backgrounds = new[] { Go("sky 1"), Go("sky 2"), Go("sky 3") };
         });
+    }
+
+    [Fact]
+    public void FillingTheThirdCloudPipesLevelWinsTheCloudRepublicTicket()
+    {
+        BootMiniGame("Cloud Pipes");
+        Pipes(Pump);                                 // a lone pump is full at once
 
         var ticket = SpecialItem.TournamentTicketForArea(WorldMap.Area.CloudRepublic);
         Assert.Equal(12, ticket.id);
@@ -420,11 +437,9 @@ public class OverworldTests
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Toadstool Towers", 600));
     }
 
-    [Fact]
-    public void GivingUpTheBeachCleanUpAfterLosingACraneLosesPatsTicket()
+    // The beach clean-up with its cranes at the heights given, over a tide standing at 1.
+    static CraneManager Beach(params float[] craneHeights)
     {
-        BootMiniGame("Beach Clean Up");
-        PopupManager.instance.enabled = false;        // popups wait in the queue, where the test reads them
         var duck = Go("duck", false);
         var control = duck.AddComponent<DuckControl>();
         control.enabled = false;
@@ -433,22 +448,35 @@ public class OverworldTests
         control.avatar.transform.SetParent(duck.transform);
         duck.SetActive(true);
         var cranes = Go("cranes");
-        Go("crane").transform.SetParent(cranes.transform);
+        foreach (var y in craneHeights)
+        {
+            var crane = Go("crane").AddComponent<BoxCollider>().transform;
+            crane.SetParent(cranes.transform);
+            crane.position = new Vector3(0, y, 0);
+        }
         var water = Go("water");
         water.transform.position = new Vector3(0, 1, 0);
         var warning = Go("warning", false);
         warning.AddComponent<CraneWarning>();
         var cameraRig = Go("camera rig", false);
         cameraRig.AddComponent<Animator>();
-        Make<CraneManager>(c =>
+        return Make<CraneManager>(c =>
         {
             c.duckControl = control; c.craneObjects = cranes; c.water = water; c.warningPrefab = warning;
             c.canvas = Go("canvas").AddComponent<Canvas>();
             c.counter = Go("counter").AddComponent<TMPro.TextMeshProUGUI>();
             c.countdown = Go("countdown").AddComponent<TMPro.TextMeshProUGUI>();
-            c.splash = Go("splash").AddComponent<ParticleSystem>();
+            (c.splash, c.smoke) = (Go("splash").AddComponent<ParticleSystem>(), Go("smoke").AddComponent<ParticleSystem>());
+            c.collectSounds = new[] { new AudioClip() };
         }, cameraRig);
+    }
 
+    [Fact]
+    public void GivingUpTheBeachCleanUpAfterLosingACraneLosesPatsTicket()
+    {
+        BootMiniGame("Beach Clean Up");
+        PopupManager.instance.enabled = false;        // popups wait in the queue, where the test reads them
+        Beach(0);
         Engine.Frames(120);                          // the crane sits under the tide from the start
         Assert.Equal(1, SaveData.profile.sunflowerAttempts);
         var lost = PopupManager.instance.popupQueue.OfType<TwoButtonTitle>().Single();
@@ -458,6 +486,91 @@ public class OverworldTests
         lost.leftButtonAction();
         Assert.Equal("_rematch", OverworldNpcManager.GetDialogueFileSuffixForNpc("Pat"));
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Sunflower Ravine", 600));
+    }
+
+    // Prefabs are not shipped: the test builds the one the game instantiates by name.
+    static void Prefab(string name, GameObject prefab) =>
+        ((Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[name] = prefab;
+
+    static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        var c = Go(name).AddComponent<T>();
+        c.transform.SetParent(parent.transform);
+        return c;
+    }
+
+    [Theory]
+    [InlineData("Cloud Pipes", KeyCode.Escape, "Laura", "Cloud Kingdom")]
+    [InlineData("Volcano Skydive", KeyCode.M, "Shivers", "Volcano Town")]
+    public void QuittingAMiniGameFromThePauseMenuLosesItsTicket(string scene, KeyCode key, string npc, string area)
+    {
+        BootMiniGame(scene);
+        var pause = Go("TwoButtonTitle");            // message, title, then the Exit and Cancel buttons with their labels
+        Child<TMPro.TextMeshProUGUI>(pause, "message");
+        Child<TMPro.TextMeshProUGUI>(pause, "title");
+        foreach (var name in new[] { "exit", "cancel" })
+            Child<TMPro.TextMeshProUGUI>(Child<UnityEngine.UI.Button>(pause, name).gameObject, "label");
+        Prefab("TwoButtonTitle", pause);
+        PopupManager.instance.enabled = false;
+        if (scene == "Cloud Pipes") Pipes(Pump, Cap);    // a level that can't fill, so play goes on
+        else Skydive();
+        Engine.Frame();
+        PopupManager.instance.popupQueue.Clear();      // the intro is taken as read
+        PopupManager.instance.enabled = true;
+        Engine.Frames(30);
+        Assert.False(PopupManager.popupShowing);
+
+        Keyboard.Press(key);
+        Engine.Frames(2);
+        var window = PopupManager.instance.window;
+        Assert.Equal(new[] { "Paused", "Exit", "Cancel" }, window.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Skip(1).Select(t => t.text));
+        Assert.Equal(0, Time.timeScale);
+        Keyboard.Press(key);                          // pressed again while paused: nothing more is queued
+        Engine.Frames(2);
+        Assert.Empty(PopupManager.instance.popupQueue);
+        Assert.Equal("", OverworldNpcManager.GetDialogueFileSuffixForNpc(npc));
+
+        window.GetComponentsInChildren<UnityEngine.UI.Button>()[0].onClick.Invoke();
+        Assert.Equal("_rematch", OverworldNpcManager.GetDialogueFileSuffixForNpc(npc));
+        Assert.Equal(1, Time.timeScale);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == area, 600));
+    }
+
+    [Fact]
+    public void CollectingTheLastBeachCraneWinsAndCuesTheRavinesCutscene()
+    {
+        BootMiniGame("Beach Clean Up");
+        SunflowerCutscene.play = false;
+        PopupManager.instance.enabled = false;        // the intro waits in the queue
+        Go("camera").AddComponent<Camera>().tag = "MainCamera";
+        Prefab("Simple Canvas", Go("Simple Canvas").AddComponent<Canvas>().gameObject);
+        var gained = Go("Item Gained");
+        var crane = new ItemGained.Item { itemType = ItemGained.ItemType.Crane, icon = new Texture2D(1, 1), textColour = Color.white };
+        Prefab("Item Gained", Make<ItemGained>(i =>
+        {
+            (i.icon, i.text, i.canvasGroup) = (Child<UnityEngine.UI.RawImage>(gained, "icon"), Child<TMPro.TextMeshProUGUI>(gained, "text"), gained.AddComponent<CanvasGroup>());
+            i.items = new[] { new ItemGained.Item { itemType = ItemGained.ItemType.Wood }, crane };
+        }, gained).gameObject);
+        var beach = Beach(5, 6);
+        var pickup = Make<SunflowerTT.DuckControl>(d => { d.rigidbody = Go("pickup").AddComponent<Rigidbody>(); d.avatar = DuckAvatar(); });
+        Engine.Frame();
+        var cranes = beach.craneObjects.GetComponentsInChildren<BoxCollider>();
+
+        Enter(pickup.rigidbody, cranes[0]);
+        Engine.Frame();
+        Assert.Equal("1/2", beach.counter.text);
+        var shown = ItemGained.canvas.GetComponentInChildren<ItemGained>();
+        Assert.Equal("+1", shown.text.text);
+        Assert.Same(crane.icon, shown.icon.texture);
+        Engine.Frames(120);
+        Assert.Equal("Beach Clean Up", SceneManager.GetActiveScene().name);
+
+        Enter(pickup.rigidbody, cranes[1]);
+        Assert.False(SaveData.GetOverworldArea(WorldMap.Area.SunflowerRavine).beatenMiniGame);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Sunflower Ravine", 600));
+        Assert.True(SaveData.GetOverworldArea(WorldMap.Area.SunflowerRavine).beatenMiniGame);
+        Assert.True(SunflowerCutscene.play);          // the ravine's cutscene gives Pat's crown, the area's ticket
+        Assert.Equal(0, SaveData.profile.sunflowerAttempts);
     }
 
     [Fact]

@@ -50,6 +50,7 @@ namespace StandIn
             Directory.CreateDirectory(dataPath);
             PlayerPrefs.Load();
             Resources.cache.Clear();
+            Keyboard.Clear();
             quitRequested = quitSent = false;
             UnityEngine.Random.InitState(0);
         }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's legacy Input and KeyCode (plain: nothing is ever pressed, the mouse sits at zero; typed text only
-// when the host types it, see StandIn.Keyboard).
+// Stand-in for UnityEngine's legacy Input and KeyCode (plain: the mouse sits at zero; typed text and a key press only when the
+// host types or presses it, see StandIn.Keyboard).
 namespace UnityEngine
 {
     public enum KeyCode
@@ -24,10 +24,10 @@ namespace UnityEngine
         public static Vector3 mousePositionDelta => Vector3.zero;
         public static Vector2 mouseScrollDelta => Vector2.zero;
         public static string inputString => StandIn.Keyboard.inputString;
-        public static bool anyKeyDown => false;
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool anyKeyDown => StandIn.Keyboard.anyDown;
+        public static bool GetKey(KeyCode key) => StandIn.Keyboard.Down(key);
+        public static bool GetKeyDown(KeyCode key) => StandIn.Keyboard.Down(key);
+        public static bool GetKeyUp(KeyCode key) => StandIn.Keyboard.Up(key);
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
