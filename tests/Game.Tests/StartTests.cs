@@ -10,9 +10,10 @@ public class StartTests
     [Fact]
     public void TheBootstrapRunsTheGamesInitMethodsThenTheFrames()
     {
-        Engine.Reset(Path.Combine(Path.GetTempPath(), "start-" + Path.GetRandomFileName()));
-        Engine.Boot(typeof(AFK).Assembly, "Title Screen");
-        Engine.Frames(30);
+        // The stand-in player's own start: reset, boot Game.dll into the first scene, run the frames.
+        var main = System.Reflection.Assembly.Load("Player").GetType("Program").GetMethod("Main", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        var data = Path.Combine(Path.GetTempPath(), "start-" + Path.GetRandomFileName());
+        Assert.Equal(0, main.Invoke(null, new object[] { new[] { "--frames", "30", "--data", data } }));
 
         Assert.Equal("Title Screen", SceneManager.GetActiveScene().name);
         Assert.Equal(30, Time.frameCount);
