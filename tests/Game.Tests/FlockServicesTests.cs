@@ -93,6 +93,20 @@ public class FlockServicesTests
         Assert.Single(SaveData.profile.regularlyPushedNotificationTypes);
     }
 
+    // A task window's slot with the parts its prefab gives it.
+    static T MakeTaskSlot<T>(int taskCount) where T : TaskSlot => Make<T>(s =>
+    {
+        s.taskName = s.gameObject.AddComponent<TextMeshProUGUI>();
+        s.rewardCount = new GameObject("Count").AddComponent<TextMeshProUGUI>();
+        s.complete = new GameObject("Complete");
+        s.incomplete = new GameObject("Incomplete");
+        s.helpButton = new GameObject("Help");
+        s.icon = new GameObject("Icon").AddComponent<Image>();
+        s.rewardIcon = new GameObject("RewardIcon").AddComponent<Image>();
+        s.rewardButtonBg = new GameObject("RewardButton").AddComponent<Image>();
+        s.taskIcons = new Sprite[taskCount];
+    });
+
     [Fact]
     public void ACompletedOwlTaskPaysItsRewardOnce()
     {
@@ -107,18 +121,7 @@ public class FlockServicesTests
         Assert.Equal(new[] { 0 }, OwlTasks.completedOwlTaskIds);
         Assert.Equal(NotificationData.NotificationType.OwlTaskComplete, SaveData.profile.unpushedNotifications.Last().type);
 
-        var slot = Make<HeadmasterTaskSlot>(s =>
-        {
-            s.taskName = s.gameObject.AddComponent<TextMeshProUGUI>();
-            s.rewardCount = new GameObject("Count").AddComponent<TextMeshProUGUI>();
-            s.complete = new GameObject("Complete");
-            s.incomplete = new GameObject("Incomplete");
-            s.helpButton = new GameObject("Help");
-            s.icon = new GameObject("Icon").AddComponent<Image>();
-            s.rewardIcon = new GameObject("RewardIcon").AddComponent<Image>();
-            s.rewardButtonBg = new GameObject("RewardButton").AddComponent<Image>();
-            s.taskIcons = new Sprite[OwlTasks.owlTasks.Length];
-        });
+        var slot = MakeTaskSlot<HeadmasterTaskSlot>(OwlTasks.owlTasks.Length);
         slot.Init(0);
         Assert.True(slot.complete.activeSelf);
 
@@ -216,18 +219,7 @@ public class FlockServicesTests
         Engine.Frames(60);
         Assert.Equal(new[] { 2 }, MallardTasks.completedMallardTaskIds);
 
-        var slot = Make<SmugglerTaskSlot>(s =>
-        {
-            s.taskName = s.gameObject.AddComponent<TextMeshProUGUI>();
-            s.rewardCount = new GameObject("Count").AddComponent<TextMeshProUGUI>();
-            s.complete = new GameObject("Complete");
-            s.incomplete = new GameObject("Incomplete");
-            s.helpButton = new GameObject("Help");
-            s.icon = new GameObject("Icon").AddComponent<Image>();
-            s.rewardIcon = new GameObject("RewardIcon").AddComponent<Image>();
-            s.rewardButtonBg = new GameObject("RewardButton").AddComponent<Image>();
-            s.taskIcons = new Sprite[MallardTasks.mallardTasks.Length];
-        });
+        var slot = MakeTaskSlot<SmugglerTaskSlot>(MallardTasks.mallardTasks.Length);
         slot.Init(2);
         Assert.True(slot.Collect());
         Assert.False(slot.Collect());
