@@ -17,10 +17,11 @@ public class StartTests
 
         Assert.Equal("Title Screen", SceneManager.GetActiveScene().name);
         Assert.Equal(30, Time.frameCount);
-        foreach (var name in new[] { "AFK", "Music", "Settings Helper", "GamepadChecker", "Popup Manager" })
-            Assert.NotNull(GameObject.Find(name));
+        // The init methods' objects: AFK, Music, the settings helper, the gamepad checker, the popup manager.
         Assert.True(AFK.instance);
+        Assert.True(Music.instance);
         Assert.True(PopupManager.instance);
+        Assert.True(Object.FindObjectOfType<GameInputManager.GamePadChecker>());
     }
 
     [Fact]

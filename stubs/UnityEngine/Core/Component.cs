@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Component, Behaviour and MonoBehaviour (real: lookups, enabled state, coroutines, Invoke).
+// Stand-in for UnityEngine's Component, Behaviour and MonoBehaviour (real: lookups, enabled state, coroutines).
 using System;
 using System.Collections;
 using System.Reflection;
@@ -21,8 +21,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
         public bool TryGetComponent(Type type, out Component component) => m_GameObject.TryGetComponent(type, out component);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public Component GetComponentInChildren(Type type) => m_GameObject.GetComponentInChildren(type, false);
@@ -79,17 +77,5 @@ namespace UnityEngine
         }
         public void StopCoroutine(IEnumerator routine) => Engine.coroutines.FindAll(c => ReferenceEquals(c.m_Owner, this) && c.m_Root == routine).ForEach(Engine.Stop);
         public void StopCoroutine(Coroutine routine) { if (routine != null && ReferenceEquals(routine.m_Owner, this)) Engine.Stop(routine); }
-
-        public void Invoke(string methodName, float time) => AddInvoke(methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => AddInvoke(methodName, time, repeatRate);
-        public void CancelInvoke() => Engine.invokes.RemoveAll(i => ReferenceEquals(i.owner, this));
-        public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => ReferenceEquals(i.owner, this) && i.method.Name == methodName);
-
-        void AddInvoke(string methodName, float time, float rate)
-        {
-            var m = Engine.FindMessage(GetType(), methodName);
-            if (m == null) { Debug.LogError($"Trying to Invoke method: {GetType().Name}.{methodName} couldn't be called."); return; }
-            Engine.invokes.Add(new Engine.Invocation { owner = this, method = m, due = Engine.time + time, rate = rate });
-        }
     }
 }

@@ -10,7 +10,7 @@ namespace UnityEngine
 
     public sealed partial class Coroutine : YieldInstruction
     {
-        internal enum Wait { Frame, Seconds, Custom, EndOfFrame, FixedUpdate, Coroutine, Async }
+        internal enum Wait { Frame, Seconds, Coroutine, Async }
         internal readonly MonoBehaviour m_Owner;
         internal readonly IEnumerator m_Root;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
@@ -56,32 +56,13 @@ namespace UnityEngine
         public override void Reset() => m_Until = -1;
     }
 
-    public sealed partial class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
-    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
-
     public partial class AsyncOperation : YieldInstruction
     {
         Action<AsyncOperation> m_Completed;
         internal bool m_Done = true;
         internal float m_Progress;
 
-        public bool isDone => m_Done;
         public float progress => m_Done ? 1f : m_Progress;
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed
         {
             add { if (m_Done) Engine.Later(() => value(this)); else m_Completed += value; }

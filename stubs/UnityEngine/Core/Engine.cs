@@ -23,7 +23,6 @@ namespace StandIn
         internal static readonly List<GameObject> gameObjects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal static readonly List<Invocation> invokes = new List<Invocation>();
         internal static readonly List<(Object obj, double due)> destroyQueue = new List<(Object, double)>();
         internal static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> pendingLoads = new List<(string, LoadSceneMode, AsyncOperation)>();
         internal static Scene.Info activeScene = new Scene.Info { name = "", buildIndex = -1, loaded = true };
@@ -32,14 +31,12 @@ namespace StandIn
         static readonly List<Action> later = new List<Action>();
         static bool quitSent;
 
-        internal sealed class Invocation { public MonoBehaviour owner; public MethodInfo method; public double due; public float rate; }
-
         // ---- The host's API
 
         public static void Reset(string persistentDataPath)
         {
             foreach (var go in gameObjects.ToArray()) if (go.transform.m_Parent == null) DestroyNow(go);
-            gameObjects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
+            gameObjects.Clear(); behaviours.Clear(); coroutines.Clear(); destroyQueue.Clear();
             pendingLoads.Clear(); pendingStarts.Clear(); later.Clear();
             time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = realtime = levelLoadTime = 0;
             frameCount = 0; inFixedStep = false;
@@ -88,21 +85,18 @@ namespace StandIn
                 try
                 {
                     foreach (var b in behaviours.ToArray()) if (Ready(b)) Call(b, Messages(b).fixedUpdate);
-                    Resume(c => c.m_Wait == Coroutine.Wait.FixedUpdate);
                 }
                 finally { inFixedStep = false; }
             }
             foreach (var b in behaviours.ToArray()) if (Ready(b)) Call(b, Messages(b).update);
-            RunInvokes();
             Resume(c => c.m_YieldFrame < frameCount && c.m_Wait switch
             {
                 Coroutine.Wait.Frame => true,
                 Coroutine.Wait.Seconds => time >= c.m_Until,
-                Coroutine.Wait.Async => ((AsyncOperation)c.m_On).isDone,
+                Coroutine.Wait.Async => ((AsyncOperation)c.m_On).m_Done,
                 _ => false
             });
             foreach (var b in behaviours.ToArray()) if (Ready(b)) Call(b, Messages(b).lateUpdate);
-            Resume(c => c.m_Wait == Coroutine.Wait.EndOfFrame);
 
             var due = destroyQueue.Where(d => d.due <= time).ToArray();
             destroyQueue.RemoveAll(d => d.due <= time);
@@ -194,18 +188,6 @@ namespace StandIn
                 pendingStarts.RemoveAll(b => b.m_Destroyed || b.isActiveAndEnabled);
                 foreach (var b in ready)
                     if (!b.m_Destroyed && !b.m_Started && b.isActiveAndEnabled) { b.m_Started = true; Call(b, Messages(b).start); }
-            }
-        }
-
-        static void RunInvokes()
-        {
-            foreach (var i in invokes.ToArray())
-            {
-                if (!invokes.Contains(i)) continue;
-                if (!Object.Alive(i.owner)) { invokes.Remove(i); continue; }
-                if (time < i.due) continue;
-                if (i.rate > 0f) i.due += i.rate; else invokes.Remove(i);
-                Call(i.owner, i.method);
             }
         }
 
@@ -353,8 +335,6 @@ namespace StandIn
                 switch (y)
                 {
                     case WaitForSeconds w: c.m_Wait = Coroutine.Wait.Seconds; c.m_Until = time + w.m_Seconds; return;
-                    case WaitForEndOfFrame _: c.m_Wait = Coroutine.Wait.EndOfFrame; return;
-                    case WaitForFixedUpdate _: c.m_Wait = Coroutine.Wait.FixedUpdate; return;
                     case AsyncOperation _: c.m_Wait = Coroutine.Wait.Async; return;
                     case Coroutine other:
                         if (other.m_Done) continue;

@@ -77,8 +77,7 @@ namespace UnityEngine
         }
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
-        public T[] GetComponents<T>() => Collect(typeof(T), false, false).Cast<T>().ToArray();
-        public Component[] GetComponents(Type type) => Collect(type, false, false).ToArray();
+        internal T[] GetComponents<T>() => Collect(typeof(T), false, false).Cast<T>().ToArray();
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
@@ -111,22 +110,5 @@ namespace UnityEngine
                 if (includeInactive || t.gameObject.activeInHierarchy)
                     foreach (var c in t.gameObject.m_Components.ToArray()) if (type.IsInstanceOfType(c) && !c.m_Destroyed) yield return c;
         }
-
-        public static GameObject Find(string name)
-        {
-            if (name.Contains('/'))
-            {
-                var parts = name.TrimStart('/').Split('/', 2);
-                foreach (var go in Engine.Live().Where(g => g.transform.m_Parent == null && g.activeInHierarchy && g.name == parts[0]))
-                {
-                    var t = go.transform.Find(parts[1]);
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
-            }
-            return Engine.Live().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
-        }
-        public static GameObject FindWithTag(string tag) => Engine.Live().FirstOrDefault(g => g.activeInHierarchy && g.m_Tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.Live().Where(g => g.activeInHierarchy && g.m_Tag == tag).ToArray();
     }
 }

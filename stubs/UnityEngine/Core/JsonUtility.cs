@@ -45,7 +45,7 @@ namespace UnityEngine
             return Overwrite(json, target);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        internal static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
             if (!string.IsNullOrEmpty(json)) Overwrite(json, objectToOverwrite);
@@ -126,7 +126,7 @@ namespace UnityEngine
             else if (typeof(Object).IsAssignableFrom(t))
             {
                 w.WriteStartObject();
-                w.WriteNumber("instanceID", v is Object o && Object.Alive(o) ? o.GetInstanceID() : 0);
+                w.WriteNumber("instanceID", v is Object o && Object.Alive(o) ? o.m_InstanceID : 0);
                 w.WriteEndObject();
             }
             else if (t.IsArray || IsList(t))

@@ -22,7 +22,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) => s_Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => s_Values.ContainsKey(key);
         public static void DeleteKey(string key) { if (s_Values.Remove(key)) Save(); }
-        public static void DeleteAll() { s_Values.Clear(); Save(); }
 
         static void Set(string key, object value) { s_Values[key] = value; Save(); }
 

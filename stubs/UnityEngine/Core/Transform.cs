@@ -13,10 +13,9 @@ namespace UnityEngine
         internal Quaternion m_LocalRotation = Quaternion.identity;
         internal Vector3 m_LocalScale = new Vector3(1f, 1f, 1f);
 
-        public bool hasChanged { get; set; }
-        public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; hasChanged = true; } }
-        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value; hasChanged = true; } }
-        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; } }
+        public Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; } }
+        public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value; } }
+        public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; } }
         public Vector3 position
         {
             get => m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition);
@@ -80,18 +79,6 @@ namespace UnityEngine
         public bool IsChildOf(Transform parent) => parent != null && (this == parent || (m_Parent != null && m_Parent.IsChildOf(parent)));
         public IEnumerator GetEnumerator() { for (int i = 0; i < m_Children.Count; i++) yield return m_Children[i]; }
 
-        public Transform Find(string n)
-        {
-            var t = this;
-            foreach (var part in n.Split('/'))
-            {
-                Transform next = null;
-                foreach (var c in t.m_Children) if (c.name == part) { next = c; break; }
-                if ((t = next) == null) return null;
-            }
-            return t;
-        }
-
         public void SetParent(Transform parent) => SetParent(parent, true);
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -111,7 +98,7 @@ namespace UnityEngine
             if (isActive && !wasActive) Engine.Activate(gameObject);
             else if (wasActive && !isActive) Engine.Deactivate(gameObject);
         }
-        internal void Attach(Transform parent) { Detach(); m_Parent = parent; parent.m_Children.Add(this); hasChanged = true; }
+        internal void Attach(Transform parent) { Detach(); m_Parent = parent; parent.m_Children.Add(this); }
         internal void Detach() { m_Parent?.m_Children.Remove(this); m_Parent = null; }
 
         public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this);
@@ -167,16 +154,6 @@ namespace UnityEngine
                 var d = value - offsetMin;
                 sizeDelta -= d;
                 anchoredPosition += Mul(d, new Vector2(1f, 1f) - pivot);
-            }
-        }
-        public Vector2 offsetMax
-        {
-            get => anchoredPosition + Mul(sizeDelta, new Vector2(1f, 1f) - pivot);
-            set
-            {
-                var d = value - offsetMax;
-                sizeDelta += d;
-                anchoredPosition += Mul(d, pivot);
             }
         }
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);

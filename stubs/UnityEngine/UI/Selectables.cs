@@ -113,42 +113,14 @@ namespace UnityEngine.UI
         public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
     }
 
-    public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public partial class Button : Selectable
     {
         public partial class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-        void Press()
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            onClick.Invoke();
-        }
-
-        public virtual void OnPointerClick(PointerEventData eventData) => Press();
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
-    public partial class Toggle : Selectable
-    {
-        public partial class ToggleEvent : UnityEvent<bool> { }
-
-        bool m_IsOn;
-        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-
-        public bool isOn
-        {
-            get => m_IsOn;
-            set
-            {
-                if (m_IsOn == value) return;
-                m_IsOn = value;
-                onValueChanged.Invoke(value);
-            }
-        }
-
-        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
-    }
+    public partial class Toggle : Selectable { }
 
     public partial class Slider : Selectable
     {
