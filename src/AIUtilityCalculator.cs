@@ -495,7 +495,7 @@ public static class AIUtilityCalculator
 
     private static float GetToiletValue(ToiletFlockObject toiletFlockObject, float initialValue, DuckAI duckAI)
     {
-        if (toiletFlockObject.state == ToiletFlockObject.State.Working)
+        if (toiletFlockObject.state == ToiletFlockObject.State.Fine)
         {
             return initialValue;
         }

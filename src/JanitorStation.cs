@@ -24,7 +24,7 @@ public class JanitorStation : ToolBuilding
             {
                 if (f is ToiletFlockObject toilet)
                 {
-                    if (toilet.IsAssignedDuckImportant() == false && toilet.state != ToiletFlockObject.State.Working)
+                    if (toilet.IsAssignedDuckImportant() == false && toilet.state != ToiletFlockObject.State.Open)
                     {
                         TryTakeTool(duckAI, directed, 4, () =>
                         {
