@@ -47,7 +47,7 @@ namespace StandIn
             Directory.CreateDirectory(dataPath);
             PlayerPrefs.Load();
             Resources.cache.Clear();
-            Keyboard.Clear();
+            Keyboard.Clear(); Mouse.Clear();
             quitRequested = quitSent = false;
             UnityEngine.Random.InitState(0);
         }

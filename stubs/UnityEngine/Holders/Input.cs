@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine's legacy Input and KeyCode (plain: the mouse sits at zero; typed text and a key press only when the
-// host types or presses it, see StandIn.Keyboard).
+// Stand-in for UnityEngine's legacy Input and KeyCode (plain: typed text, a key press and the held left mouse button and its
+// position only when the host types, presses or holds it, see StandIn.Keyboard and StandIn.Mouse).
 namespace UnityEngine
 {
     public enum KeyCode
@@ -20,17 +20,17 @@ namespace UnityEngine
 
     public static partial class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition => StandIn.Mouse.position;
         public static Vector3 mousePositionDelta => Vector3.zero;
         public static Vector2 mouseScrollDelta => Vector2.zero;
         public static string inputString => StandIn.Keyboard.inputString;
         public static bool anyKeyDown => StandIn.Keyboard.anyDown;
-        public static bool GetKey(KeyCode key) => StandIn.Keyboard.Down(key);
-        public static bool GetKeyDown(KeyCode key) => StandIn.Keyboard.Down(key);
-        public static bool GetKeyUp(KeyCode key) => StandIn.Keyboard.Up(key);
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetKey(KeyCode key) => StandIn.Keyboard.Down(key) || key == KeyCode.Mouse0 && StandIn.Mouse.held;
+        public static bool GetKeyDown(KeyCode key) => StandIn.Keyboard.Down(key) || key == KeyCode.Mouse0 && StandIn.Mouse.down;
+        public static bool GetKeyUp(KeyCode key) => StandIn.Keyboard.Up(key) || key == KeyCode.Mouse0 && StandIn.Mouse.up;
+        public static bool GetMouseButton(int button) => button == 0 && StandIn.Mouse.held;
+        public static bool GetMouseButtonDown(int button) => button == 0 && StandIn.Mouse.down;
+        public static bool GetMouseButtonUp(int button) => button == 0 && StandIn.Mouse.up;
         public static float GetAxis(string axisName) => 0f;
         public static float GetAxisRaw(string axisName) => 0f;
     }

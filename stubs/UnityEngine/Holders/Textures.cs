@@ -1,8 +1,7 @@
-// Stand-in for UnityEngine's Texture, Texture2D, RenderTexture, Sprite, Mesh, MeshFilter and Graphics (plain; a Texture2D keeps a real pixel array).
+// Stand-in for UnityEngine's Texture, Texture2D, RenderTexture, Sprite, Mesh, MeshFilter and Graphics (plain; a Texture2D and a
+// RenderTexture keep a real pixel array, PNGs are read and written with the BigGustave package).
 using System;
-using System.IO;
-using System.IO.Compression;
-using System.Text;
+using BigGustave;
 
 namespace UnityEngine
 {
@@ -57,80 +56,68 @@ namespace UnityEngine
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public void SetPixels(Color[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
         public void Apply() { }
-        public void ReadPixels(Rect source, int destX, int destY) { }
-        public bool LoadImage(byte[] data) => true;
+        // Reads the rectangle (from the bottom left) of the active render texture into this one at (destX, destY).
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            var rt = RenderTexture.active;
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                    SetPixel(destX + x, destY + y, rt.GetPixel((int)source.x + x, (int)source.y + y));
+        }
+
+        // Decodes a PNG with BigGustave into this texture, taking its size; false (texture unchanged) for data that is no PNG.
+        public bool LoadImage(byte[] data)
+        {
+            Png png;
+            try { png = Png.Open(data); } catch (Exception) { return false; }
+            Resize(png.Width, png.Height);
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    var p = png.GetPixel(x, height - 1 - y);
+                    pixels[y * width + x] = new Color32(p.R, p.G, p.B, p.A);
+                }
+            return true;
+        }
 
         internal void CopyPixelsFrom(Texture2D source)
         {
             if (source.width == width && source.height == height) Array.Copy(source.pixels, pixels, pixels.Length);
         }
 
-        // A real PNG (8-bit RGBA, rows from the top) of the pixel array.
+        // A real PNG of the pixel array, written by BigGustave (PNG rows run from the top, texture rows from the bottom).
         public byte[] EncodeToPNG()
         {
-            var raw = new MemoryStream();
-            for (int y = height - 1; y >= 0; y--)
-            {
-                raw.WriteByte(0);
+            var png = PngBuilder.Create(width, height, true);
+            for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
                 {
-                    Color c = pixels[y * width + x];
-                    raw.WriteByte(ToByte(c.r)); raw.WriteByte(ToByte(c.g)); raw.WriteByte(ToByte(c.b)); raw.WriteByte(ToByte(c.a));
+                    Color32 c = pixels[y * width + x];
+                    png.SetPixel(new Pixel(c.r, c.g, c.b, c.a, false), x, height - 1 - y);
                 }
-            }
-            var packed = new MemoryStream();
-            using (var z = new ZLibStream(packed, CompressionLevel.Fastest, true)) raw.WriteTo(z);
-
-            var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-            var header = new byte[13];
-            WriteBigEndian(header, 0, (uint)width);
-            WriteBigEndian(header, 4, (uint)height);
-            header[8] = 8; header[9] = 6;
-            WriteChunk(png, "IHDR", header);
-            WriteChunk(png, "IDAT", packed.ToArray());
-            WriteChunk(png, "IEND", Array.Empty<byte>());
-            return png.ToArray();
-        }
-
-        static byte ToByte(float v) => (byte)Math.Round(Math.Clamp(v, 0f, 1f) * 255f);
-
-        static void WriteBigEndian(byte[] b, int at, uint v)
-        {
-            b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v;
-        }
-
-        static void WriteChunk(Stream s, string type, byte[] data)
-        {
-            var len = new byte[4];
-            WriteBigEndian(len, 0, (uint)data.Length);
-            s.Write(len);
-            var typeAndData = new byte[4 + data.Length];
-            Encoding.ASCII.GetBytes(type).CopyTo(typeAndData, 0);
-            data.CopyTo(typeAndData, 4);
-            s.Write(typeAndData);
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in typeAndData)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-            }
-            var crcBytes = new byte[4];
-            WriteBigEndian(crcBytes, 0, ~crc);
-            s.Write(crcBytes);
+            return png.Save();
         }
     }
 
     public partial class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+        internal Color[] pixels;
+        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; pixels = new Color[width * height]; }
+        internal Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < width && y < height ? pixels[y * width + x] : default;
         public static RenderTexture active { get; set; }
         public void Release() { }
     }
 
     public static partial class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
+        // Scales a Texture2D onto the render texture, taking the nearest source pixel.
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+            if (source is not Texture2D s) return;
+            for (int y = 0; y < dest.height; y++)
+                for (int x = 0; x < dest.width; x++)
+                    dest.pixels[y * dest.width + x] = s.GetPixel(x * s.width / dest.width, y * s.height / dest.height);
+        }
         // Copies the pixels when both are Texture2Ds of the same size.
         public static void CopyTexture(Texture src, Texture dst)
         {
