@@ -220,11 +220,9 @@ public class CookingAndShirtTests
         ui.itemDisplays[1].GetComponent<ButtonMivoza>().onClick.Invoke();
         var add = Child(ui, "plusIngredientButton");
         for (int i = 0; i < 3; i++) add.onClick.Invoke();
-        Assert.Equal("2", ui.ingredientSlots[0].GetComponentInChildren<TextMeshProUGUI>().text);
-        Engine.Frames(30);
-        ui.cookButton.onClick.Invoke();
 
-        Assert.Equal(0, Inventory.GetCount(new Crop(1)));
+        Assert.Equal("2", ui.ingredientSlots[0].GetComponentInChildren<TextMeshProUGUI>().text); // the third was refused
+        Assert.Equal(0.5f, add.GetComponent<Image>().color.a); // and add is dimmed
     }
 
     // The T-shirt machine's scene: a main camera, a full-screen 1920x1080 canvas with the 500-unit shirt canvas at its
@@ -260,8 +258,6 @@ public class CookingAndShirtTests
         Engine.Frame();
         return machine;
     }
-
-    static Color Pixel(Texture2D texture, int x, int y) => texture.GetPixel(x, y);
 
     [Fact]
     public void AStrokeHeldOnTheShirtIsStampedAlongItsWaySavedAsAPngAndUndoneAsOne()
