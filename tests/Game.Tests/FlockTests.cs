@@ -40,10 +40,10 @@ public class FlockTests
         SaveData.profile.clockTime = clockTime;
         var clock = new GameObject("Clock");
         clock.AddComponent<RectTransform>();
-        clock.AddComponent<ClockManager>().clockRectTransform = new GameObject("Hand").AddComponent<RectTransform>();
-        clock.GetComponent<ClockManager>().day = new GameObject("Day");
-        clock.GetComponent<ClockManager>().night = new GameObject("Night");
-        clock.GetComponent<ClockManager>().textCenterPoint = new GameObject("Text");
+        GameObject Part(string name) { var p = new GameObject(name); p.transform.SetParent(clock.transform); return p; }
+        var manager = clock.AddComponent<ClockManager>();
+        manager.clockRectTransform = Part("Hand").AddComponent<RectTransform>();
+        (manager.day, manager.night, manager.textCenterPoint) = (Part("Day"), Part("Night"), Part("Text"));
         var tm = Make<TimeManager>(t =>
         {
             t.gameObject.AddComponent<Volume>();
@@ -55,8 +55,6 @@ public class FlockTests
             foreach (TimeManager.Weather.Type type in Enum.GetValues(typeof(TimeManager.Weather.Type)))
                 t.weathers.Add(new TimeManager.Weather { type = type, rainStrength = type == TimeManager.Weather.Type.Thunder ? 1 : 0 });
         });
-        // Awake looks the clock up after deactivating it, which the engine stand-in answers with null.
-        typeof(TimeManager).GetField("clockManager", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tm, clock.GetComponent<ClockManager>());
         return tm;
     }
 

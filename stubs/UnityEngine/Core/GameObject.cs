@@ -94,14 +94,14 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
         public T[] GetComponentsInParent<T>(bool includeInactive) => Parents(typeof(T), includeInactive).Cast<T>().ToArray();
 
-        // Depth first over this object and (if deep) its children; inactive objects are skipped unless asked for.
+        // Depth first: this object always, active or not, then (if deep) its children; inactive children are skipped unless asked for.
         IEnumerable<Component> Collect(Type type, bool includeInactive, bool deep)
         {
-            if (deep && !includeInactive && !activeInHierarchy) yield break;
             foreach (var c in m_Components.ToArray()) if (type.IsInstanceOfType(c) && !c.m_Destroyed) yield return c;
             if (!deep) yield break;
             foreach (var child in transform.m_Children.ToArray())
-                foreach (var c in child.gameObject.Collect(type, includeInactive, true)) yield return c;
+                if (includeInactive || child.gameObject.activeInHierarchy)
+                    foreach (var c in child.gameObject.Collect(type, includeInactive, true)) yield return c;
         }
 
         IEnumerable<Component> Parents(Type type, bool includeInactive)
