@@ -32,6 +32,7 @@ namespace UnityEngine
         }
     }
 
+    [System.Serializable]
     public partial class AnimationCurve
     {
         Keyframe[] m_Keys;
@@ -89,6 +90,7 @@ namespace UnityEngine
         public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
     }
 
+    [System.Serializable]
     public partial class Gradient
     {
         GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
