@@ -1,7 +1,7 @@
 // Stand-in for the GameAnalytics SDK (plain: events go nowhere).
 namespace GameAnalyticsSDK
 {
-    public enum GAProgressionStatus { Start = 1, Complete = 2, Fail = 3 }
+    public enum GAProgressionStatus { Start, Complete, Fail }
 
     public static partial class GameAnalytics
     {

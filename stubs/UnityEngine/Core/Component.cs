@@ -67,7 +67,7 @@ namespace UnityEngine
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!Alive(this) || !m_GameObject.activeInHierarchy)
             {
-                Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
+                Debug.LogError($"No coroutine started on '{name}': its game object is inactive.");
                 return null;
             }
             var c = new Coroutine(this, routine);

@@ -258,7 +258,7 @@ namespace StandIn
                     }
                     break;
                 case Transform t:
-                    Debug.LogError($"Destroying the transform component is not permitted. Destroy the GameObject '{t.name}' instead.");
+                    Debug.LogError($"A transform can't be destroyed alone; '{t.name}' stays. Destroy its game object to remove it.");
                     break;
                 case Component c:
                     if (c is MonoBehaviour b)

@@ -40,7 +40,7 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
             if (typeof(MonoBehaviour).IsAssignableFrom(type) || typeof(ScriptableObject).IsAssignableFrom(type))
-                throw new ArgumentException($"Cannot deserialize JSON to new instances of type '{type.Name}.'");
+                throw new ArgumentException($"JsonUtility makes no new {type.Name}: behaviours and scriptable objects can only be overwritten.");
             object target = Object.NewRaw(type);
             return Overwrite(json, target);
         }
@@ -58,7 +58,7 @@ namespace UnityEngine
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message); }
             using (doc)
             {
-                if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
+                if (doc.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JsonUtility reads a JSON object at the top level, and this text holds none.");
                 return ReadObject(doc.RootElement, target, 0);
             }
         }

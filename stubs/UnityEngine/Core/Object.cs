@@ -53,7 +53,7 @@ namespace UnityEngine
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
             if (!Alive(go)) return;
-            if (go.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
+            if (go.transform.parent != null) { Debug.LogWarning($"DontDestroyOnLoad leaves '{go.name}' alone: it has a parent, and only a top-level object is kept."); return; }
             go.m_Scene = Engine.dontDestroyScene;
         }
 
@@ -72,7 +72,7 @@ namespace UnityEngine
 
         static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion rotation)
         {
-            if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (!Alive(original)) throw new ArgumentException("Instantiate was given no object (null or destroyed).");
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var srcGo = original as GameObject ?? (original as Component)?.gameObject;
             if (srcGo == null)

@@ -40,7 +40,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
         {
             var name = NameOf(sceneBuildIndex);
-            if (name == null) Debug.LogError($"Scene with build index: {sceneBuildIndex} couldn't be loaded because it has not been added to the build settings.");
+            if (name == null) Debug.LogError($"No scene is listed at build index {sceneBuildIndex}; nothing is loaded.");
             else LoadScene(name, mode);
         }
 

@@ -20,7 +20,7 @@ namespace UnityEngine
                 {
                     case 0: return x;
                     case 1: return y;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2Int index " + index);
+                    default: throw new IndexOutOfRangeException($"A Vector2Int has no component {index}: only 0 (x) and 1 (y).");
                 }
             }
             set
@@ -29,7 +29,7 @@ namespace UnityEngine
                 {
                     case 0: x = value; break;
                     case 1: y = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector2Int index " + index);
+                    default: throw new IndexOutOfRangeException($"A Vector2Int has no component {index}: only 0 (x) and 1 (y).");
                 }
             }
         }
@@ -47,7 +47,7 @@ namespace UnityEngine
 
         public bool Equals(Vector2Int other) => x == other.x && y == other.y;
         public override bool Equals(object other) => other is Vector2Int v && Equals(v);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
+        public override int GetHashCode() => HashCode.Combine(x, y);
         public override string ToString() => "(" + x + ", " + y + ")";
     }
 
@@ -72,7 +72,7 @@ namespace UnityEngine
 
         public bool Equals(Vector3Int other) => x == other.x && y == other.y && z == other.z;
         public override bool Equals(object other) => other is Vector3Int v && Equals(v);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 4) ^ (z.GetHashCode() >> 4);
+        public override int GetHashCode() => HashCode.Combine(x, y, z);
         public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
     }
 }

@@ -62,26 +62,19 @@ namespace UnityEngine
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) =>
             SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
 
-        // Critically damped spring (the usual closed-form approximation), with the overshoot guard.
+        // The value hangs on a critically damped spring of rate w = 2 / smoothTime tied to the target, and moves by the
+        // spring's exact solution over deltaTime: with offset d and velocity v, after t the offset is (d + (v + w d) t) e^(-w t)
+        // and the velocity (v - w (v + w d) t) e^(-w t). The spring pulls from at most maxSpeed * smoothTime away, and a step
+        // that would carry the value past the target stops it there.
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
-            smoothTime = Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float k = omega * deltaTime;
-            float decay = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
-            float goal = target;
-            float maxChange = maxSpeed * smoothTime;
-            float change = Clamp(current - target, -maxChange, maxChange);
-            target = current - change;
-            float temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * decay;
-            float output = target + (change + temp) * decay;
-            if (goal - current > 0f == output > goal)
-            {
-                output = goal;
-                currentVelocity = 0f;
-            }
-            return output;
+            float time = Max(smoothTime, 1e-4f), rate = 2f / time, fade = (float)Math.Exp(-rate * deltaTime);
+            float offset = Clamp(current - target, -maxSpeed * time, maxSpeed * time);
+            float kick = (currentVelocity + rate * offset) * deltaTime;
+            float next = current - offset + (offset + kick) * fade;
+            currentVelocity = (currentVelocity - rate * kick) * fade;
+            if ((target - current) * (next - target) > 0f) { currentVelocity = 0f; return target; }
+            return next;
         }
 
         public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime) =>

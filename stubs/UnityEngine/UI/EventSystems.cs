@@ -57,26 +57,26 @@ namespace UnityEngine.EventSystems
     public partial class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> s_EventSystems = new List<EventSystem>();
-        GameObject m_CurrentSelected;
-        bool m_SelectionGuard;
+        GameObject m_Selected;
+        bool m_Switching;
 
         public static EventSystem current => s_EventSystems.Count > 0 ? s_EventSystems[0] : null;
-        public GameObject currentSelectedGameObject => m_CurrentSelected;
-        internal bool alreadySelecting => m_SelectionGuard;
+        public GameObject currentSelectedGameObject => m_Selected;
 
+        // The old selection hears OnDeselect, then the new one OnSelect; a change asked for by one of those handlers
+        // while the switch is under way is ignored.
         public void SetSelectedGameObject(GameObject selected)
         {
-            if (m_SelectionGuard) return;
-            m_SelectionGuard = true;
+            if (m_Switching || selected == m_Selected) return;
+            m_Switching = true;
+            var data = new BaseEventData(this);
             try
             {
-                if (selected == m_CurrentSelected) return;
-                var eventData = new BaseEventData(this);
-                ExecuteEvents.Execute<IDeselectHandler>(m_CurrentSelected, h => h.OnDeselect(eventData));
-                m_CurrentSelected = selected;
-                ExecuteEvents.Execute<ISelectHandler>(m_CurrentSelected, h => h.OnSelect(eventData));
+                ExecuteEvents.Execute<IDeselectHandler>(m_Selected, h => h.OnDeselect(data));
+                m_Selected = selected;
+                ExecuteEvents.Execute<ISelectHandler>(selected, h => h.OnSelect(data));
             }
-            finally { m_SelectionGuard = false; }
+            finally { m_Switching = false; }
         }
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();

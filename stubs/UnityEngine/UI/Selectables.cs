@@ -7,7 +7,7 @@ namespace UnityEngine.UI
 {
     public partial struct Navigation
     {
-        public enum Mode { Explicit = 4 }
+        public enum Mode { Explicit }
         public Mode mode { get; set; }
         public Selectable selectOnUp { get; set; }
         public Selectable selectOnDown { get; set; }
@@ -91,8 +91,7 @@ namespace UnityEngine.UI
 
         public virtual void Select()
         {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-            EventSystem.current.SetSelectedGameObject(gameObject);
+            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
         }
 
         public Selectable FindSelectableOnLeft() => navigation.mode == Navigation.Mode.Explicit ? navigation.selectOnLeft : null;
