@@ -63,10 +63,7 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type, bool includeInactive) => Engine.FindObjects(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.FindObjects(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => Engine.FindObjects(type, false).ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => Engine.FindObjects(type, includeInactive).ToArray();
         public static T FindAnyObjectByType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static Object FindAnyObjectByType(Type type) => FindObjectOfType(type);
 
         // --- Instantiate: copies the GameObject tree, then each component's fields, remapping references into the tree.
 
