@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Shapes
 {
-    public enum LineGeometry { Volumetric3D = 2 }
+    public enum LineGeometry { Volumetric3D }
     public enum ThicknessSpace { Meters }
 
     public partial class DrawCommand : IDisposable

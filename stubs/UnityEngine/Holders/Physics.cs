@@ -12,7 +12,7 @@ namespace UnityEngine
     [System.Flags]
     public enum RigidbodyConstraints
     {
-        None = 0, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64
+        None = 0, FreezePositionY = 1, FreezePositionZ = 2, FreezeRotationX = 4, FreezeRotationY = 8, FreezeRotationZ = 16
     }
 
     public partial class PhysicMaterial : Object { }

@@ -5,8 +5,8 @@ namespace UnityEngine
 {
     public enum WrapMode
     {
-        Default = 0,
-        Once = 1,
+        Default,
+        Once,
     }
 
     public partial struct Keyframe

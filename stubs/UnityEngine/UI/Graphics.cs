@@ -51,7 +51,7 @@ namespace UnityEngine.UI
 
     public partial class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ScaleWithScreenSize = 1 }
+        public enum ScaleMode { ScaleWithScreenSize }
         public ScaleMode uiScaleMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
         public float matchWidthOrHeight { get; set; }

@@ -166,7 +166,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public partial class ScrollRect : UIBehaviour
     {
-        public enum MovementType { Clamped = 2 }
+        public enum MovementType { Clamped }
         public partial class ScrollRectEvent : UnityEvent<Vector2> { }
 
         float m_VerticalNormalizedPosition;
