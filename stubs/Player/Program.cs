@@ -23,6 +23,7 @@ static class Program
         }
         data ??= Path.Combine(Path.GetTempPath(), "standin-player-" + Guid.NewGuid().ToString("N"));
         Engine.Reset(data);
+        TransferServer.Install();
         Engine.Boot(Assembly.Load("Game"), scene);
         for (int f = 0; f < frames && !Engine.quitRequested; f++)
         {

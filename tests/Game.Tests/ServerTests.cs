@@ -1,47 +1,54 @@
-using System.Collections.Generic;
+using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Mivoza;
 using StandIn;
+using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-public class ServerTests
+public class ServerTests : IDisposable
 {
-    [Fact]
-    public void ServerTalksToTheServerItsUrlSettingNames()
+    public ServerTests()
     {
         Engine.Reset(Path.Combine(Path.GetTempPath(), "server-" + Path.GetRandomFileName()));
-        var requests = new List<(string method, string url, IReadOnlyDictionary<string, string> fields)>();
-        // A plain stand-in server on this machine, answering each request it is sent.
-        UnityWebRequest.localHandler = (method, url, fields) =>
-        {
-            requests.Add((method, url, fields));
-            return "ok:" + method;
-        };
-        try
-        {
-            Server.url = "http://127.0.0.1/save-transfer";
-            string posted = null, got = null, error = null;
-            Server.Post(r => posted = r, e => error = e, "UploadData", "BCDFG", "{}");
-            Server.Get(r => got = r, e => error = e, "GetData", "BCDFG");
-            Engine.Frames(3);
+        TransferServer.Install(); // as the player does at its start
+    }
 
-            Assert.Equal("ok:POST", posted);
-            Assert.Equal("ok:GET", got);
-            Assert.Null(error);
-            Assert.Equal("UploadData", requests[0].fields["paction"]);
-            Assert.Equal("BCDFG", requests[0].fields["p1"]);
-            Assert.StartsWith("http://127.0.0.1/save-transfer?gaction=GetData&gkey=", requests[1].url);
-            Assert.EndsWith("&g1=BCDFG", requests[1].url);
+    public void Dispose() => UnityWebRequest.localHandler = null;
 
-            UnityWebRequest.localHandler = null; // no server answers: the request's error is handed on
-            Server.Get(r => got = r, e => error = e, "GetData", "BCDFG");
-            Engine.Frames(3);
-            Assert.NotNull(error);
-        }
-        finally
-        {
-            UnityWebRequest.localHandler = null;
-        }
+    static string Printed(Action act)
+    {
+        var log = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(log);
+        try { act(); Engine.Frames(3); }
+        finally { Console.SetOut(console); }
+        return log.ToString();
+    }
+
+    [Fact]
+    public void ASavedGameUploadedUnderItsCodeComesBackForThatCode()
+    {
+        var saved = JsonUtility.ToJson(new SaveData.Profile { coins = 1234, daysPassed = 5 });
+        PlayerPrefs.SetString("SaveData", saved);
+        var transfer = new GameObject("Transfer").AddComponent<TestSaveTransfer>();
+
+        var code = Regex.Match(Printed(transfer.Transfer), "Use code ([A-Z]{5}) to retrieve!").Groups[1].Value;
+        var retrieved = Printed(() => transfer.Retrieve(code));
+
+        Assert.Matches("^[BCDFGHJKLMNPQRSTVWXYZ]{5}$", code);
+        Assert.Contains("Retrieved save data successfully! " + saved + Environment.NewLine, retrieved);
+    }
+
+    [Fact]
+    public void AnUnknownCodeEndsInTheErrorCallback()
+    {
+        string got = null, error = null;
+        SaveTransfer.GetData("BBBBB", s => got = s, e => error = e);
+        Engine.Frames(3);
+
+        Assert.Null(got);
+        Assert.Contains("no save under code BBBBB", error);
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Networking's UnityWebRequest and DownloadHandler: never contacts a network. A request ends
-// at once with the error "no network in the stand-in", unless UnityWebRequest.localHandler answers it.
+// at once with the error "no network in the stand-in", unless UnityWebRequest.localHandler (an in-process server such as
+// stubs/TransferServer) answers it.
 using System;
 using System.Collections.Generic;
 
@@ -15,15 +16,16 @@ namespace UnityEngine.Networking
 
     public partial class UnityWebRequest : IDisposable
     {
-        // (method, url, form fields or null) -> response text; a null answer is an error. Unset: every request fails.
-        public static Func<string, string, IReadOnlyDictionary<string, string>, string> localHandler;
+        // (method, url, form fields or null) -> HTTP status and response text; a status of 400 or more is an HTTP error.
+        // Unset: every request fails as if there were no network.
+        public static Func<string, string, IReadOnlyDictionary<string, string>, (int status, string text)> localHandler;
 
         string method, url;
         WWWForm form;
 
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
-        public bool isHttpError => false;
+        public bool isHttpError { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest { method = "GET", url = uri };
@@ -31,13 +33,16 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            string answer = localHandler?.Invoke(method, url, form?.fields);
-            if (answer == null)
+            if (localHandler == null)
             {
                 isNetworkError = true;
                 error = "no network in the stand-in";
+                return new UnityWebRequestAsyncOperation();
             }
-            else downloadHandler.text = answer;
+            var (status, text) = localHandler(method, url, form?.fields);
+            downloadHandler.text = text;
+            isHttpError = status >= 400;
+            if (isHttpError) error = $"HTTP {status}: {text}";
             return new UnityWebRequestAsyncOperation();
         }
 
