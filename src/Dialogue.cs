@@ -18,23 +18,20 @@ public class Dialogue : MonoBehaviour
     {
         Show, Skip, SkipIf, End, Goto, GotoIf, SetTextStyle, SetTextStyleSingle, SetMood, SetMoodSingle,
         PlayExpressionAnimation, IncrementNpcDialogueId, Cinematic, GiveSpecialItem,
-        Speak = Show,
     }
 
 #pragma warning disable 0649
 
     public enum TextStyle
     {
-        Normal, Big, Small, Wobble, Slow,
-        Shout = Big
+        Normal, Big, Small, Wobble, Slow
     }
 
     public static TextStyle textStyle;
 
     public enum CinematicAnimation
     {
-        Cut, Smooth,
-        Instant = Cut,
+        Cut, Smooth
     }
     
     public class Instruction
@@ -166,9 +163,9 @@ public class Dialogue : MonoBehaviour
             }
             if(!simple)
             {
-                // The check only passes while currentStep equals script.currentStep.
-                // ProcessOptionNavigation later in the same Update advances the step, so the
-                // option action is not run twice in one frame.
+                // The check only passes while currentStep equals script.currentStep. The step is
+                // advanced here, so ProcessOptionNavigation later in the same Update does not run
+                // the option again.
                 if (GameInputManager.GetKeyDown(GameInputManager.Control.Select) && !animating && script.currentStep == currentStep)
                 {
                     // Index -1 means the exit button is focused, so Select closes the dialogue.
@@ -179,11 +176,15 @@ public class Dialogue : MonoBehaviour
                     }
                     else
                     {
-                        script.instructions[currentStep].actions[selectedOptionIndex].Invoke();
+                        // An option with no action only moves the step on; an action that ends
+                        // the dialogue leaves no script to step.
+                        script.GetAction(selectedOptionIndex)?.Invoke();
+                        if (script == null) return;
                         if(script.GetOptionMessage(selectedOptionIndex) != "...")
                         {
                             OverworldMainDuck.instance.AnimateMouth();
                         }
+                        script.currentStep++;
 
                         var option = options[selectedOptionIndex];
                         option.GetComponentInChildren<TextMeshProUGUI>().color = playerHighlightColour;

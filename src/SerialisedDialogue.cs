@@ -486,7 +486,7 @@ public class SerialisedDialogue : MonoBehaviour
         {
             string[] methodSplit = row.Split('|');
             string MethodName = methodSplit[0];
-            // This instruction object is only added for Speak. Every other method builds and adds
+            // This instruction object is only added for Show. Every other method builds and adds
             // a fresh instruction.
             Dialogue.Instruction instruction = new() {methodName = Enum.Parse<Dialogue.MethodName>(MethodName)};
             if (instruction.methodName == Dialogue.MethodName.SetTextStyleSingle)
@@ -624,9 +624,9 @@ public class SerialisedDialogue : MonoBehaviour
                 });
             }
             
-            // The layout is "Speak|message|options|actions". Options are separated by ':', and so
+            // The layout is "Show|message|options|actions". Options are separated by ':', and so
             // are actions, in the same order.
-            if (instruction.methodName == Dialogue.MethodName.Speak)
+            if (instruction.methodName == Dialogue.MethodName.Show)
             {
                 instruction.message = methodSplit[1];
                 if (methodSplit.Length > 2)

@@ -382,7 +382,7 @@ namespace Overworld
             
             var cameraTransform = CameraFinder.main.transform;
             var instruction = cinematicCameraInstructions[0];
-            if (instruction.animationType == Dialogue.CinematicAnimation.Instant)
+            if (instruction.animationType == Dialogue.CinematicAnimation.Cut)
             {
                 cameraTransform.position = instruction.targetPosition;
                 cameraTransform.rotation = instruction.targetRotation;

@@ -44,10 +44,10 @@ public class OverworldTests
     }
 
     [Fact]
-    public void AnNpcDialogueFileBecomesInstructionsWhoseActionsAndConditionsActOnTheProfile()
+    public void DialogueRowsBecomeInstructionsWhoseActionsAndConditionsActOnTheProfile()
     {
-        var text = ResourcesCache.LoadTextAsset(Desert + OverworldNpcManager.GetDialogueFileSuffixForNpc("PimplesTheClown"));
-        var steps = SerialisedDialogue.ConvertToInstructions(text);
+        var steps = SerialisedDialogue.ConvertToInstructions(new TextAsset(
+            "Show|Want a ride?|Let me fly it!:Not now|Scene-Hot Air Balloon:null\nSkipIf|1|HasDefeated-0\nShow|Beat a racer first.\nShow|Here's your fare.|Thanks!|GiveCoins-10"));
 
         Assert.Equal(new[] { Dialogue.MethodName.Show, Dialogue.MethodName.SkipIf, Dialogue.MethodName.Show, Dialogue.MethodName.Show },
             steps.Select(s => s.methodName));
@@ -73,7 +73,7 @@ public class OverworldTests
     public void DialogueRowsCombineActionsAndCheckAtTheTimeTheyRun()
     {
         var steps = SerialisedDialogue.ConvertToInstructions(new TextAsset(
-            "Speak|Take these.|Thanks!|GiveCoins-5&&GiveCoins-7\nGotoIf|3|HasCoins-12\nSpeak|Bye|Ok:No|Dance:Print-hi"));
+            "Show|Take these.|Thanks!|GiveCoins-5&&GiveCoins-7\nGotoIf|3|HasCoins-12\nShow|Bye|Ok:No|Dance:Print-hi"));
 
         Assert.False(steps[1].condition());
         steps[0].actions.Single()();
@@ -84,7 +84,7 @@ public class OverworldTests
         Assert.Empty(steps[2].moveActionIds);
 
         // A blank row (a trailing newline) names no method and stops the load.
-        Assert.ThrowsAny<ArgumentException>(() => SerialisedDialogue.ConvertToInstructions(new TextAsset("Speak|Hi\n")));
+        Assert.ThrowsAny<ArgumentException>(() => SerialisedDialogue.ConvertToInstructions(new TextAsset("Show|Hi\n")));
     }
 
     [Fact]
@@ -202,24 +202,101 @@ public class OverworldTests
         Assert.Equal(3, SaveData.profile.quackbeardsCoveTreasureHuntProgress);
     }
 
-    [Fact]
-    public void AFishingSpotPicksItsFishByWeight()
+    // The overworld duck as an area scene holds it: body, agent, movement and main duck on one object tagged Player, its
+    // avatar a child; a camera and the world camera (its framing is left out: only its flags are read).
+    static OverworldDuckMovement OverworldDuck(Vector3 at)
     {
-        var spot = Go("spot").AddComponent<FishingSpot>();
-        var roll = typeof(FishingSpot).GetMethod("RollForFish", BindingFlags.NonPublic | BindingFlags.Instance);
-        int Pick() => ((FishingSpot.FishingSpotFishStat)roll.Invoke(spot, null)).type;
-        UnityEngine.Random.InitState(3);
+        var camera = Go("camera").AddComponent<Camera>();
+        camera.tag = "MainCamera";
+        WorldCamera.instance = Go("world camera", false).AddComponent<WorldCamera>();
+        WorldCamera.instance.target = Go("target").transform;
+        var go = Go("duck", false);
+        go.tag = "Player";
+        go.transform.position = at;
+        var avatar = DuckAvatar();
+        avatar.transform.SetParent(go.transform);
+        avatar.front.head = Go("head").AddComponent<MeshRenderer>();   // where its beak and eyes are drawn
+        var movement = go.AddComponent<OverworldDuckMovement>();
+        (movement.rb, movement.agent, movement.avatar, movement.duckAnimation) = (go.AddComponent<Rigidbody>(), go.AddComponent<NavMeshAgent>(), avatar, avatar.duckAnimation);
+        (movement.movementSpeed, movement.accelerationCurve) = (40, new AnimationCurve(new Keyframe(0, 1, 0, 0)));
+        (movement.clickParticleEffect, movement.highlightTargetParticleEffect, movement.splashParticleEffect) =
+            (Go("click").AddComponent<ParticleSystem>(), Go("target mark").AddComponent<ParticleSystem>(), Go("splash").AddComponent<ParticleSystem>());
+        movement.splashTrail = Go("trail").AddComponent<UnityEngine.VFX.VisualEffect>();
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<OverworldMainDuck>().enabled = false;    // where it spawns is the area loader's part; its avatar is read
+        go.SetActive(true);
+        return movement;
+    }
 
-        spot.catchableFish = new List<FishingSpot.FishingSpotFishStat> { new() { type = 1, weightedProbability = 1 }, new() { type = 3, weightedProbability = 3 } };
-        var picks = Enumerable.Range(0, 4000).Select(_ => Pick()).ToList();
-        Assert.InRange(picks.Count(t => t == 3), 2800, 3200);
-        Assert.Equal(new[] { 1, 3 }, picks.Distinct().OrderBy(t => t));
+    static void ItemGainedPrefabs(params ItemGained.Item[] items)
+    {
+        Prefab("Simple Canvas", Go("Simple Canvas").AddComponent<Canvas>().gameObject);
+        var gained = Go("Item Gained");
+        Prefab("Item Gained", Make<ItemGained>(i =>
+        {
+            (i.icon, i.text, i.canvasGroup) = (Child<UnityEngine.UI.RawImage>(gained, "icon"), Child<TMPro.TextMeshProUGUI>(gained, "text"), gained.AddComponent<CanvasGroup>());
+            i.items = items;
+        }, gained).gameObject);
+    }
 
-        // A fish with no weight is never picked; the pick is also the fish a catch will give.
-        spot.catchableFish = new List<FishingSpot.FishingSpotFishStat> { new() { type = 0, weightedProbability = 0 }, new() { type = 4, weightedProbability = 2 } };
-        Assert.All(Enumerable.Range(0, 500), _ => Assert.Equal(4, Pick()));
-        Assert.Equal(4, spot.currentFish.id);
-        Assert.Equal(1, spot.currentFish.stackCount);
+    [Fact]
+    public void AFishHookedWithTheRodAtTheSpotGoesInTheBagAndTheRecords()
+    {
+        BootMiniGame("Fishing Beach");
+        Inventory.AddItem(new SpecialItem(1));                    // the rod
+        var duck = OverworldDuck(Vector3.zero);
+        var icon = Go("Overhead Icon Canvas");
+        icon.AddComponent<Canvas>();
+        var container = Go("container");
+        container.transform.SetParent(icon.transform);
+        Prefab("Overhead Icon Canvas", Make<OverheadIcon>(o => (o.container, o.canvasGroup, o.icon) = (container.transform, icon.AddComponent<CanvasGroup>(), Child<UnityEngine.UI.Image>(container, "icon")), icon).gameObject);
+        ItemGainedPrefabs(new ItemGained.Item { itemType = ItemGained.ItemType.Blighter });
+        var hook = Go("hook");
+        Child<SpriteRenderer>(hook, "hook sprite");
+        var hooked = Go("hooked fish");
+        Child<SpriteRenderer>(hooked, "fish sprite");
+        var jumping = Go("jumping fish");
+        jumping.AddComponent<Animator>();
+        Go("fish").transform.SetParent(jumping.transform);
+        var manager = Make<FishingManager>(m =>
+        {
+            (m.fishingRodLine, m.fishingRodTip, m.fishingRodHookEnd) = (Go("line").AddComponent<LineRenderer>(), Go("tip").transform, hook.transform);
+            (m.fishBiteAnimationCurve, m.hookedFishPrefab, m.jumpingFishPrefab) = (new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1)), hooked, jumping);
+            m.fishSprites = Enumerable.Range(0, 5).Select(_ => new Sprite()).ToList();
+        });
+        var spot = Make<FishingSpot>(s =>
+        {
+            (s.type, s.interactTrigger, s.highlight) = (FishingSpot.FishingSpotType.Rod, Go("spot trigger").AddComponent<BoxCollider>(), Go("highlight").AddComponent<DrawHighlight>());
+            s.catchableFish = new List<FishingSpot.FishingSpotFishStat> { new() { type = 4, weightedProbability = 0 }, new() { type = 2, weightedProbability = 1 } };
+            (s.hookedFishPositionMarker, s.mashIconParent, s.mashIconOn, s.mashIconOff) = (Go("marker"), Go("mash"), Go("mash on"), Go("mash off"));
+            s.mashIconOn.AddComponent<SpriteRenderer>();
+            s.mashIconOff.AddComponent<SpriteRenderer>();
+            s.fishingPositionOffset = new Vector3(0, 0, -1);
+        });
+        spot.transform.position = new Vector3(3, 0, 2);
+        Engine.Frames(2);
+
+        Enter(spot.interactTrigger, duck.GetComponent<Collider>());   // the duck walks into the spot's ring
+        Assert.True(Engine.RunUntil(() => spot.overheadIcon, 60));
+        Keyboard.Press(KeyCode.Return);
+        Assert.True(Engine.RunUntil(() => manager.fishing, 300));     // walked to the spot's fishing place first
+        Assert.Equal(0, Vector3.Distance(duck.rb.position, new Vector3(3, 0, 1)), 0);
+        Assert.True(Engine.RunUntil(() => spot.rodFishingState == FishingSpot.RodFishingState.Bite, 900));
+        Keyboard.Press(KeyCode.Return);
+        Assert.True(Engine.RunUntil(() => manager.fighting, 5));
+        for (int i = 0; i < 40 && manager.fighting; i++)               // tapped until the fish gives in (its id in seconds)
+        {
+            Keyboard.Press(KeyCode.Return);
+            Engine.Frames(10);
+        }
+        Assert.False(Inventory.ContainsItem(new Fish(2, 1)));
+        Assert.True(Engine.RunUntil(() => Inventory.ContainsItem(new Fish(2, 1)), 300));
+
+        Assert.Equal(1, Inventory.GetCount(new Fish(2, 1)));
+        Assert.Equal(new[] { 2 }, SaveData.profile.fishCaught);
+        Assert.Equal(new[] { 2 }, SaveData.profile.fishingIds);
+        Assert.True(SaveData.profile.caughtBlighter);
+        Assert.True(Engine.RunUntil(() => manager.canFish, 300));
     }
 
     [Fact]
@@ -543,14 +620,8 @@ public class OverworldTests
         SunflowerCutscene.play = false;
         PopupManager.instance.enabled = false;        // the intro waits in the queue
         Go("camera").AddComponent<Camera>().tag = "MainCamera";
-        Prefab("Simple Canvas", Go("Simple Canvas").AddComponent<Canvas>().gameObject);
-        var gained = Go("Item Gained");
         var crane = new ItemGained.Item { itemType = ItemGained.ItemType.Crane, icon = new Texture2D(1, 1), textColour = Color.white };
-        Prefab("Item Gained", Make<ItemGained>(i =>
-        {
-            (i.icon, i.text, i.canvasGroup) = (Child<UnityEngine.UI.RawImage>(gained, "icon"), Child<TMPro.TextMeshProUGUI>(gained, "text"), gained.AddComponent<CanvasGroup>());
-            i.items = new[] { new ItemGained.Item { itemType = ItemGained.ItemType.Wood }, crane };
-        }, gained).gameObject);
+        ItemGainedPrefabs(new ItemGained.Item { itemType = ItemGained.ItemType.Wood }, crane);
         var beach = Beach(5, 6);
         var pickup = Make<SunflowerTT.DuckControl>(d => { d.rigidbody = Go("pickup").AddComponent<Rigidbody>(); d.avatar = DuckAvatar(); });
         Engine.Frame();

@@ -152,7 +152,7 @@ namespace Overworld.PostTournamentCutscenes
             
             Dialogue.SetName(speaker.npcName);
             Dialogue.speakerHighlightColour = speaker.dialogueHighlightColour;
-            Dialogue.SetTextStyle(shout ? Dialogue.TextStyle.Shout : Dialogue.TextStyle.Normal);
+            Dialogue.SetTextStyle(shout ? Dialogue.TextStyle.Big : Dialogue.TextStyle.Normal);
             // The bubble is anchored at the speaker rig's screen point through the main camera, so
             // the camera has to be set before the call.
             Dialogue.ShowSimple(dialogue, bubbleViewportPosition, 600f, 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AI (plain: no navigation mesh; SamplePosition echoes the input as a hit, agents find no path).
+// Stand-in for UnityEngine.AI (open ground: SamplePosition echoes the input as a hit, an agent's path runs straight to its destination and it steps along the velocity it is given).
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -28,7 +28,7 @@ namespace UnityEngine.AI
 
     public partial class NavMeshPath
     {
-        public Vector3[] corners { get; } = new Vector3[0];
+        public Vector3[] corners { get; internal set; } = new Vector3[0];
     }
 
     public static partial class NavMesh
@@ -49,14 +49,25 @@ namespace UnityEngine.AI
 
     public partial class NavMeshAgent : Behaviour
     {
-        public Vector3 velocity { get; set; }
+        Vector3 m_Velocity;
+        // Set each physics step by the game's movement: an enabled agent moves by it for that step.
+        public Vector3 velocity
+        {
+            get => m_Velocity;
+            set { m_Velocity = value; if (enabled) transform.position += value * Time.deltaTime; }
+        }
         public Vector3 destination { get; private set; }
         public bool pathPending => false;
         public NavMeshPath path { get; } = new NavMeshPath();
-        // No path: the end of the path is where the agent stands.
-        public Vector3 pathEndPosition => transform.position;
-        public bool SetDestination(Vector3 target) { destination = target; return false; }
-        public void ResetPath() { }
+        // With no path, the end of the path is where the agent stands.
+        public Vector3 pathEndPosition => path.corners.Length > 0 ? path.corners[^1] : transform.position;
+        public bool SetDestination(Vector3 target)
+        {
+            destination = target;
+            path.corners = new[] { transform.position, target };
+            return true;
+        }
+        public void ResetPath() => path.corners = new Vector3[0];
     }
 
     public partial class NavMeshObstacle : Behaviour { }
