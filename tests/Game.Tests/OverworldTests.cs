@@ -299,6 +299,81 @@ public class OverworldTests
         Assert.True(Engine.RunUntil(() => manager.canFish, 300));
     }
 
+    // The area HUD as far as hiding and showing it goes: its rope panels, coin panel and blurred background.
+    static void Hud()
+    {
+        RopeAnimationUI Rope(string name) => Go(name).AddComponent<RopeAnimationUI>();
+        var hud = Go("hud", false).AddComponent<OverworldHUD>();
+        (hud.menuPanelAnimation, hud.closePanelAnimation, hud.mainPanelAnimation) = (Rope("menu"), Rope("close"), Rope("main"));
+        hud.coinCounter = Go("coins", false).AddComponent<CoinCounter>();
+        hud.coinCounter.coinPanel = Rope("coin panel").gameObject;
+        hud.bgBlur = Go("blur").AddComponent<CanvasGroup>();
+        OverworldHUD.instance = hud;
+    }
+
+    static void ContextMenuPrefab()
+    {
+        var menu = Go("Context Menu");
+        menu.AddComponent<RectTransform>();
+        menu.AddComponent<Canvas>();
+        var button = Go("menu button");
+        button.AddComponent<ButtonMivoza>();
+        Child<TMPro.TextMeshProUGUI>(button, "label");
+        Prefab("Context Menu", Make<ContextMenu>(c =>
+        {
+            (c.titleLabel, c.buttonPrefab, c.closeButton) = (Child<TMPro.TextMeshProUGUI>(menu, "title"), button, Child<ButtonMivoza>(menu, "close"));
+            (c.bg, c.shadow, c.container, c.inside) = (Child<RectTransform>(menu, "bg"), Child<RectTransform>(menu, "shadow"), Child<RectTransform>(menu, "container"), Child<RectTransform>(menu, "inside"));
+        }, menu).gameObject);
+    }
+
+    [Fact]
+    public void TheDesertGateRefusesADuckWithoutItsThreeKeysAndOpensForOneWithThem()
+    {
+        BootMiniGame("Crystal Desert");
+        PopupManager.instance.enabled = false;        // popups wait in the queue, where the test reads them
+        Hud();
+        ContextMenuPrefab();
+        Go("npc manager").AddComponent<OverworldNpcManager>();
+        var duck = OverworldDuck(new Vector3(-4, 0, -6));
+        var gateObject = Go("gate", false);
+        gateObject.AddComponent<Rigidbody>();
+        var gate = Make<CrystalDesertLockedGate>(g =>
+        {
+            g.insideTrigger = Go("inside");
+            g.insideTrigger.AddComponent<BoxCollider>();
+            (g.leftGate, g.rightGate, g.gateHighlighters) = (Go("left").transform, Go("right").transform, new List<DrawHighlight>());
+            g.locks = Enumerable.Range(0, 3).Select(i => Go("lock " + i)).ToList();
+            (g.gateBlocker, g.tournamentBuilding) = (Go("blocker").AddComponent<NavMeshObstacle>(), Go("tournament", false).AddComponent<TournamentBuilding>());
+            (g.frontOfGateLocal, g.poofParticles) = (new Vector3(0, 0, -2), Go("poof").AddComponent<ParticleSystem>());
+        }, gateObject);
+        Engine.Frames(2);
+        Assert.False(gate.tournamentBuilding.enabled);
+
+        void TryTheGate()
+        {
+            Enter(gate.insideTrigger.transform, duck.GetComponent<Collider>());
+            Engine.Frame();                                                      // the menu opens without its close button
+            var unlock = ContextMenu.instance.GetComponentsInChildren<ButtonMivoza>().Single(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "Unlock");
+            unlock.onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => duck.state == OverworldDuckMovement.State.Disabled, 300));   // walked up to it
+            Assert.True(Vector3.Distance(duck.rb.position, new Vector3(0, 0, -2)) < 0.5f);
+            Assert.True(Engine.RunUntil(() => duck.state == OverworldDuckMovement.State.Running && !Transition.transitioning, 600));
+        }
+
+        TryTheGate();
+        Assert.False(SaveData.profile.hasOpenedCrystalDesertGate);
+        Assert.True(gate.gateBlocker.enabled);
+        Assert.StartsWith("You don't have all 3 keys", PopupManager.instance.popupQueue.OfType<SingleButtonNoTitle>().Single().message);
+        PopupManager.instance.popupQueue.Clear();
+
+        foreach (var key in new[] { 19, 20, 21 }) Inventory.AddItem(new SpecialItem(key));
+        TryTheGate();
+        Assert.True(SaveData.profile.hasOpenedCrystalDesertGate);
+        Assert.False(gate.gateBlocker.enabled);
+        Assert.True(gate.tournamentBuilding.enabled);
+        Assert.Empty(PopupManager.instance.popupQueue);
+    }
+
     [Fact]
     public void AFiredArrowFollowsItsBallisticPath()
     {
