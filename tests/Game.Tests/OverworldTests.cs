@@ -202,29 +202,34 @@ public class OverworldTests
         Assert.Equal(3, SaveData.profile.quackbeardsCoveTreasureHuntProgress);
     }
 
-    // The overworld duck as an area scene holds it: body, agent, movement and main duck on one object tagged Player, its
-    // avatar a child; a camera and the world camera (its framing is left out: only its flags are read).
+    // The overworld duck as an area scene holds it: agent, movement and main duck on one object tagged Player, its body
+    // (the rigidbody) riding above the agent and its avatar as children; the main camera with the world camera framing it.
     static OverworldDuckMovement OverworldDuck(Vector3 at)
     {
-        var camera = Go("camera").AddComponent<Camera>();
-        camera.tag = "MainCamera";
-        WorldCamera.instance = Go("world camera", false).AddComponent<WorldCamera>();
-        WorldCamera.instance.target = Go("target").transform;
         var go = Go("duck", false);
         go.tag = "Player";
         go.transform.position = at;
-        var avatar = DuckAvatar();
+        var avatar = DuckAvatar(true);
         avatar.transform.SetParent(go.transform);
         avatar.front.head = Go("head").AddComponent<MeshRenderer>();   // where its beak and eyes are drawn
+        var body = Go("body").AddComponent<Rigidbody>();
+        body.transform.SetParent(go.transform);
+        body.transform.localPosition = Vector3.up * 0.6f;
         var movement = go.AddComponent<OverworldDuckMovement>();
-        (movement.rb, movement.agent, movement.avatar, movement.duckAnimation) = (go.AddComponent<Rigidbody>(), go.AddComponent<NavMeshAgent>(), avatar, avatar.duckAnimation);
+        (movement.rb, movement.agent, movement.avatar, movement.duckAnimation) = (body, go.AddComponent<NavMeshAgent>(), avatar, avatar.duckAnimation);
         (movement.movementSpeed, movement.accelerationCurve) = (40, new AnimationCurve(new Keyframe(0, 1, 0, 0)));
         (movement.clickParticleEffect, movement.highlightTargetParticleEffect, movement.splashParticleEffect) =
             (Go("click").AddComponent<ParticleSystem>(), Go("target mark").AddComponent<ParticleSystem>(), Go("splash").AddComponent<ParticleSystem>());
         movement.splashTrail = Go("trail").AddComponent<UnityEngine.VFX.VisualEffect>();
         go.AddComponent<BoxCollider>();
-        go.AddComponent<OverworldMainDuck>().enabled = false;    // where it spawns is the area loader's part; its avatar is read
+        var mainDuck = go.AddComponent<OverworldMainDuck>();
+        (mainDuck.headRenderer, mainDuck.talkingMouthSprites) = (Go("beak").AddComponent<SkinnedMeshRenderer>(), new[] { new Texture2D(1, 1) });
+        mainDuck.enabled = false;                  // where it spawns is the area loader's part; its avatar and beak are used
         go.SetActive(true);
+        var camera = Go("camera", false);
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        Make<WorldCamera>(w => (w.target, w.zones) = (go.transform, new List<WorldCamera.Zone> { new() { bounds = new Bounds(Vector3.zero, Vector3.one * 100) } }), camera);
         return movement;
     }
 
@@ -280,7 +285,7 @@ public class OverworldTests
         Assert.True(Engine.RunUntil(() => spot.overheadIcon, 60));
         Keyboard.Press(KeyCode.Return);
         Assert.True(Engine.RunUntil(() => manager.fishing, 300));     // walked to the spot's fishing place first
-        Assert.Equal(0, Vector3.Distance(duck.rb.position, new Vector3(3, 0, 1)), 0);
+        Assert.True(Vector3.Distance(duck.agent.transform.position, new Vector3(3, 0, 1)) < 0.5f);
         Assert.True(Engine.RunUntil(() => spot.rodFishingState == FishingSpot.RodFishingState.Bite, 900));
         Keyboard.Press(KeyCode.Return);
         Assert.True(Engine.RunUntil(() => manager.fighting, 5));
@@ -356,7 +361,7 @@ public class OverworldTests
             var unlock = ContextMenu.instance.GetComponentsInChildren<ButtonMivoza>().Single(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "Unlock");
             unlock.onClick.Invoke();
             Assert.True(Engine.RunUntil(() => duck.state == OverworldDuckMovement.State.Disabled, 300));   // walked up to it
-            Assert.True(Vector3.Distance(duck.rb.position, new Vector3(0, 0, -2)) < 0.5f);
+            Assert.True(Vector3.Distance(duck.agent.transform.position, new Vector3(0, 0, -2)) < 0.5f);
             Assert.True(Engine.RunUntil(() => duck.state == OverworldDuckMovement.State.Running && !Transition.transitioning, 600));
         }
 
@@ -372,6 +377,87 @@ public class OverworldTests
         Assert.False(gate.gateBlocker.enabled);
         Assert.True(gate.tournamentBuilding.enabled);
         Assert.Empty(PopupManager.instance.popupQueue);
+    }
+
+    // The dialogue prefabs the game instantiates by name: the canvas with its exit button; the message bubble (arrow
+    // shadow, background, arrow, sized background, then its text and the speaker's name); the answer bubble (background
+    // shadow, arrow shadow, arrow, two masked highlight circles, then its text).
+    static void DialoguePrefabs()
+    {
+        var canvas = Go("Dialogue Canvas");
+        canvas.AddComponent<Canvas>();
+        Child<UnityEngine.UI.Button>(canvas, "exit").gameObject.AddComponent<RectTransform>();
+        Prefab("Dialogue Canvas", canvas);
+        var message = Go("Message Bubble");
+        message.AddComponent<CanvasGroup>();
+        foreach (var name in new[] { "arrow shadow", "background", "arrow", "sized background" }) Child<UnityEngine.UI.Image>(message, name);
+        Child<TMPro.TextMeshProUGUI>(message, "text");
+        Child<TMPro.TextMeshProUGUI>(message, "name");
+        Prefab("Message Bubble", message);
+        var answer = Go("Answer Bubble");
+        answer.AddComponent<RectTransform>();
+        answer.AddComponent<CanvasGroup>();
+        answer.AddComponent<UnityEngine.UI.Button>();
+        foreach (var name in new[] { "background shadow", "arrow shadow", "arrow" }) Child<UnityEngine.UI.Image>(answer, name);
+        foreach (var name in new[] { "arrow mask", "mask" })
+        {
+            var mask = Child<UnityEngine.UI.Mask>(answer, name).gameObject;
+            mask.AddComponent<UnityEngine.UI.Image>();
+            Child<UnityEngine.UI.Image>(mask, "circle");
+        }
+        Child<TMPro.TextMeshProUGUI>(answer, "text");
+        Prefab("Answer Bubble", answer);
+    }
+
+    [Fact]
+    public void TalkingToPimplesLineByLineAndTakingHisBalloonFliesToItsMiniGame()
+    {
+        BootMiniGame("Crystal Desert");
+        Hud();
+        OverworldHUD.instance.speechBubbleContainer = Go("speech bubbles").transform;
+        OverworldManager.instance = Go("area", false).AddComponent<OverworldManager>();
+        UI.Notifications.NotificationsManager.instance = Go("notifications", false).AddComponent<UI.Notifications.NotificationsManager>();
+        UI.Notifications.NotificationsManager.instance.notificationPopup = Go("notification", false).AddComponent<UI.Notifications.Notification>().gameObject;
+        Go("event system").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        DialoguePrefabs();
+        Go("npc manager").AddComponent<OverworldNpcManager>();
+        var duck = OverworldDuck(new Vector3(-5, 0, -3));
+        var icon = Go("overhead icon");
+        icon.AddComponent<CanvasGroup>();
+        Go("icon").transform.SetParent(icon.transform);
+        var pimples = Make<OverworldNpc>(n =>
+        {
+            (n.npcName, n.sceneName, n.headRenderer, n.neutralMouthSprites) = ("Pimples The Clown", "Crystal Desert", Go("head").AddComponent<SkinnedMeshRenderer>(), new[] { new Texture2D(1, 1) });
+            (n.npcRig, n.interactTriggerRadius, n.overheadIcon) = (DuckAvatar().transform, Go("talk ring"), icon.transform);
+            n.npcRig.SetParent(n.transform);
+            n.interactTriggerRadius.AddComponent<SphereCollider>();
+        });
+        Engine.Frames(2);
+
+        // The duck stands in Pimples' ring and presses Select: it walks up to him and he starts talking.
+        pimples.interactTriggerRadius.GetComponent<CollisionHelper.TriggerStayDetector>().action(duck.GetComponent<Collider>());
+        Assert.True(pimples.isInteractable);
+        Keyboard.Press(KeyCode.Return);
+        Assert.True(Engine.RunUntil(() => Dialogue.showing, 600));
+        Assert.True(Vector3.Distance(duck.agent.transform.position, pimples.transform.position) < 2);
+        var lines = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Resources", Desert + ".txt")).Select(l => l.Split('|')[1]).ToList();
+        // On the dialogue canvas: the message bubble, and an answer bubble (a button with text) for each answer.
+        string Said() => Dialogue.instance.GetComponentsInChildren<CanvasGroup>().Single(g => !g.GetComponent<UnityEngine.UI.Button>()).GetComponentInChildren<TMPro.TextMeshProUGUI>().text;
+        string[] Answers() => Dialogue.instance.GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>()).Where(t => t).Select(t => t.text).ToArray();
+
+        foreach (var line in lines.Take(2))                   // each line is read out, then Select moves on
+        {
+            Assert.True(Engine.RunUntil(() => Said().StartsWith(line) && Answers().SequenceEqual(new[] { "..." }) && !Dialogue.IsTextScrolling(), 600));
+            Engine.Frames(40);
+            Keyboard.Press(KeyCode.Return);
+        }
+        Assert.True(Engine.RunUntil(() => Said().StartsWith(lines[2]) && Answers().Length == 2, 600));
+        Assert.Equal(new[] { "Let me fly it!", "<sprite=0 tint> Not now" }, Answers().OrderBy(a => a.Length));   // leaving is marked as the end
+        Engine.Frames(60);
+        Assert.Equal("Crystal Desert", SceneManager.GetActiveScene().name);
+
+        Keyboard.Press(KeyCode.Return);                       // the first answer is the one chosen
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Hot Air Balloon", 600));
     }
 
     [Fact]
@@ -450,11 +536,12 @@ public class OverworldTests
     }
 
     // A duck avatar with no renderers (so the water line is skipped), its Animator and DuckAnimation.
-    static Avatar DuckAvatar()
+    static Avatar DuckAvatar(bool mainDuck = false)
     {
         var go = Go("avatar", false);
         go.AddComponent<Animator>();
         var a = go.AddComponent<Avatar>();
+        a.isMainDuck = mainDuck;
         (a.front, a.back, a.forwards, a.backwards, a.frontSilhouette, a.backSilhouette, a.waterSettings) = (new(), new(), new(), new(), new(), new(), new());
         go.AddComponent<DuckAnimation>();
         go.SetActive(true);
