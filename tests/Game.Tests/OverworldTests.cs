@@ -710,6 +710,15 @@ public class OverworldTests
         }, cameraRig);
     }
 
+    // The host's rematch dialogue, which the area shows next, ends by offering the mini game again.
+    static void AssertOffersTheGameAgain(string dialogue, string scene)
+    {
+        var last = SerialisedDialogue.ConvertToInstructions(ResourcesCache.LoadTextAsset("Dialogue/Overworld/" + dialogue)).Last();
+        Assert.Equal(Dialogue.MethodName.Show, last.methodName);
+        Assert.Equal(new[] { 0 }, last.moveActionIds);
+        Assert.Contains("Scene-" + scene, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Dialogue", "Overworld", dialogue + ".txt")));
+    }
+
     [Fact]
     public void GivingUpTheBeachCleanUpAfterLosingACraneLosesPatsTicket()
     {
@@ -724,6 +733,7 @@ public class OverworldTests
 
         lost.leftButtonAction();
         Assert.Equal("_rematch", OverworldNpcManager.GetDialogueFileSuffixForNpc("Pat"));
+        AssertOffersTheGameAgain("Sunflower Ravine/Pat_rematch", "Beach Clean Up");
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Sunflower Ravine", 600));
     }
 
@@ -771,6 +781,7 @@ public class OverworldTests
 
         window.GetComponentsInChildren<UnityEngine.UI.Button>()[0].onClick.Invoke();
         Assert.Equal("_rematch", OverworldNpcManager.GetDialogueFileSuffixForNpc(npc));
+        AssertOffersTheGameAgain(area + "/" + npc + "_rematch", scene);
         Assert.Equal(1, Time.timeScale);
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == area, 600));
     }
