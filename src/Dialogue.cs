@@ -1060,6 +1060,8 @@ public class Dialogue : MonoBehaviour
                     CursorHelper.StandardArrow();
                     
                     action?.Invoke();
+                    // An action that ended the dialogue leaves no script to step.
+                    if (script == null) return;
                     
                     // Reads selectedOptionIndex rather than this option's own index. Pointer enter
                     // updates the index before the click.

@@ -409,8 +409,9 @@ public class OverworldTests
         Prefab("Answer Bubble", answer);
     }
 
-    [Fact]
-    public void TalkingToPimplesLineByLineAndTakingHisBalloonFliesToItsMiniGame()
+    // Pimples in the desert with the duck nearby: the duck stands in his ring and presses Select, walks up to him, reads
+    // his lines one by one with Select, and is left at his question.
+    static OverworldDuckMovement TalkToPimplesUpToHisQuestion()
     {
         BootMiniGame("Crystal Desert");
         Hud();
@@ -451,13 +452,33 @@ public class OverworldTests
             Engine.Frames(40);
             Keyboard.Press(KeyCode.Return);
         }
-        Assert.True(Engine.RunUntil(() => Said().StartsWith(lines[2]) && Answers().Length == 2, 600));
-        Assert.Equal(new[] { "Let me fly it!", "<sprite=0 tint> Not now" }, Answers().OrderBy(a => a.Length));   // leaving is marked as the end
-        Engine.Frames(60);
+        Assert.True(Engine.RunUntil(() => Said().StartsWith(lines[2]) && Answers().Length == 2 && !Dialogue.IsTextScrolling(), 600));
+        Engine.Frames(30);                                    // the answers come up, one highlighted with a wave through its text
+        Assert.True(Engine.RunUntil(() => Answers().OrderBy(a => a.Length).SequenceEqual(new[] { "Let me fly it!", "<sprite=0 tint> Not now" }), 120));   // leaving is marked as the end
         Assert.Equal("Crystal Desert", SceneManager.GetActiveScene().name);
+        return duck;
+    }
 
+    [Fact]
+    public void TalkingToPimplesLineByLineAndTakingHisBalloonFliesToItsMiniGame()
+    {
+        TalkToPimplesUpToHisQuestion();
         Keyboard.Press(KeyCode.Return);                       // the first answer is the one chosen
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Hot Air Balloon", 600));
+    }
+
+    [Fact]
+    public void ClickingAnAnswerThatEndsTheTalkGivesTheDuckBackItsMovement()
+    {
+        var duck = TalkToPimplesUpToHisQuestion();
+        Assert.Equal(OverworldDuckMovement.State.Disabled, duck.state);
+        Dialogue.instance.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>()?.text.EndsWith("Not now") == true).onClick.Invoke();
+
+        Assert.False(Dialogue.InProgress());
+        Assert.True(Engine.RunUntil(() => !OverworldNpcManager.instance.dialogueInProgress, 120));
+        Assert.Equal(OverworldDuckMovement.State.Running, duck.state);
+        Assert.False(Dialogue.instance);
+        Assert.Equal("Crystal Desert", SceneManager.GetActiveScene().name);
     }
 
     [Fact]
