@@ -44,10 +44,10 @@ public class OverworldTests
     }
 
     [Fact]
-    public void AnNpcDialogueFileBecomesInstructionsWhoseActionsAndConditionsActOnTheProfile()
+    public void DialogueRowsBecomeInstructionsWhoseActionsAndConditionsActOnTheProfile()
     {
-        var text = ResourcesCache.LoadTextAsset(Desert + OverworldNpcManager.GetDialogueFileSuffixForNpc("PimplesTheClown"));
-        var steps = SerialisedDialogue.ConvertToInstructions(text);
+        var steps = SerialisedDialogue.ConvertToInstructions(new TextAsset(
+            "Show|Want a ride?|Let me fly it!:Not now|Scene-Hot Air Balloon:null\nSkipIf|1|HasDefeated-0\nShow|Beat a racer first.\nShow|Here's your fare.|Thanks!|GiveCoins-10"));
 
         Assert.Equal(new[] { Dialogue.MethodName.Show, Dialogue.MethodName.SkipIf, Dialogue.MethodName.Show, Dialogue.MethodName.Show },
             steps.Select(s => s.methodName));
@@ -73,7 +73,7 @@ public class OverworldTests
     public void DialogueRowsCombineActionsAndCheckAtTheTimeTheyRun()
     {
         var steps = SerialisedDialogue.ConvertToInstructions(new TextAsset(
-            "Speak|Take these.|Thanks!|GiveCoins-5&&GiveCoins-7\nGotoIf|3|HasCoins-12\nSpeak|Bye|Ok:No|Dance:Print-hi"));
+            "Show|Take these.|Thanks!|GiveCoins-5&&GiveCoins-7\nGotoIf|3|HasCoins-12\nShow|Bye|Ok:No|Dance:Print-hi"));
 
         Assert.False(steps[1].condition());
         steps[0].actions.Single()();
@@ -84,7 +84,7 @@ public class OverworldTests
         Assert.Empty(steps[2].moveActionIds);
 
         // A blank row (a trailing newline) names no method and stops the load.
-        Assert.ThrowsAny<ArgumentException>(() => SerialisedDialogue.ConvertToInstructions(new TextAsset("Speak|Hi\n")));
+        Assert.ThrowsAny<ArgumentException>(() => SerialisedDialogue.ConvertToInstructions(new TextAsset("Show|Hi\n")));
     }
 
     [Fact]
@@ -202,24 +202,283 @@ public class OverworldTests
         Assert.Equal(3, SaveData.profile.quackbeardsCoveTreasureHuntProgress);
     }
 
-    [Fact]
-    public void AFishingSpotPicksItsFishByWeight()
+    // The overworld duck as an area scene holds it: agent, movement and main duck on one object tagged Player, its body
+    // (the rigidbody) riding above the agent and its avatar as children; the main camera with the world camera framing it.
+    static OverworldDuckMovement OverworldDuck(Vector3 at)
     {
-        var spot = Go("spot").AddComponent<FishingSpot>();
-        var roll = typeof(FishingSpot).GetMethod("RollForFish", BindingFlags.NonPublic | BindingFlags.Instance);
-        int Pick() => ((FishingSpot.FishingSpotFishStat)roll.Invoke(spot, null)).type;
-        UnityEngine.Random.InitState(3);
+        var go = Go("duck", false);
+        go.tag = "Player";
+        go.transform.position = at;
+        var avatar = DuckAvatar(true);
+        avatar.transform.SetParent(go.transform);
+        avatar.front.head = Go("head").AddComponent<MeshRenderer>();   // where its beak and eyes are drawn
+        var body = Go("body").AddComponent<Rigidbody>();
+        body.transform.SetParent(go.transform);
+        body.transform.localPosition = Vector3.up * 0.6f;
+        var movement = go.AddComponent<OverworldDuckMovement>();
+        (movement.rb, movement.agent, movement.avatar, movement.duckAnimation) = (body, go.AddComponent<NavMeshAgent>(), avatar, avatar.duckAnimation);
+        (movement.movementSpeed, movement.accelerationCurve) = (40, new AnimationCurve(new Keyframe(0, 1, 0, 0)));
+        (movement.clickParticleEffect, movement.highlightTargetParticleEffect, movement.splashParticleEffect) =
+            (Go("click").AddComponent<ParticleSystem>(), Go("target mark").AddComponent<ParticleSystem>(), Go("splash").AddComponent<ParticleSystem>());
+        movement.splashTrail = Go("trail").AddComponent<UnityEngine.VFX.VisualEffect>();
+        go.AddComponent<BoxCollider>();
+        var mainDuck = go.AddComponent<OverworldMainDuck>();
+        (mainDuck.headRenderer, mainDuck.talkingMouthSprites) = (Go("beak").AddComponent<SkinnedMeshRenderer>(), new[] { new Texture2D(1, 1) });
+        mainDuck.enabled = false;                  // where it spawns is the area loader's part; its avatar and beak are used
+        go.SetActive(true);
+        var camera = Go("camera", false);
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        Make<WorldCamera>(w => (w.target, w.zones) = (go.transform, new List<WorldCamera.Zone> { new() { bounds = new Bounds(Vector3.zero, Vector3.one * 100) } }), camera);
+        return movement;
+    }
 
-        spot.catchableFish = new List<FishingSpot.FishingSpotFishStat> { new() { type = 1, weightedProbability = 1 }, new() { type = 3, weightedProbability = 3 } };
-        var picks = Enumerable.Range(0, 4000).Select(_ => Pick()).ToList();
-        Assert.InRange(picks.Count(t => t == 3), 2800, 3200);
-        Assert.Equal(new[] { 1, 3 }, picks.Distinct().OrderBy(t => t));
+    static void ItemGainedPrefabs(params ItemGained.Item[] items)
+    {
+        Prefab("Simple Canvas", Go("Simple Canvas").AddComponent<Canvas>().gameObject);
+        var gained = Go("Item Gained");
+        Prefab("Item Gained", Make<ItemGained>(i =>
+        {
+            (i.icon, i.text, i.canvasGroup) = (Child<UnityEngine.UI.RawImage>(gained, "icon"), Child<TMPro.TextMeshProUGUI>(gained, "text"), gained.AddComponent<CanvasGroup>());
+            i.items = items;
+        }, gained).gameObject);
+    }
 
-        // A fish with no weight is never picked; the pick is also the fish a catch will give.
-        spot.catchableFish = new List<FishingSpot.FishingSpotFishStat> { new() { type = 0, weightedProbability = 0 }, new() { type = 4, weightedProbability = 2 } };
-        Assert.All(Enumerable.Range(0, 500), _ => Assert.Equal(4, Pick()));
-        Assert.Equal(4, spot.currentFish.id);
-        Assert.Equal(1, spot.currentFish.stackCount);
+    [Fact]
+    public void AFishHookedWithTheRodAtTheSpotGoesInTheBagAndTheRecords()
+    {
+        BootMiniGame("Fishing Beach");
+        Inventory.AddItem(new SpecialItem(1));                    // the rod
+        var duck = OverworldDuck(Vector3.zero);
+        var icon = Go("Overhead Icon Canvas");
+        icon.AddComponent<Canvas>();
+        var container = Go("container");
+        container.transform.SetParent(icon.transform);
+        Prefab("Overhead Icon Canvas", Make<OverheadIcon>(o => (o.container, o.canvasGroup, o.icon) = (container.transform, icon.AddComponent<CanvasGroup>(), Child<UnityEngine.UI.Image>(container, "icon")), icon).gameObject);
+        ItemGainedPrefabs(new ItemGained.Item { itemType = ItemGained.ItemType.Blighter });
+        var hook = Go("hook");
+        Child<SpriteRenderer>(hook, "hook sprite");
+        var hooked = Go("hooked fish");
+        Child<SpriteRenderer>(hooked, "fish sprite");
+        var jumping = Go("jumping fish");
+        jumping.AddComponent<Animator>();
+        Go("fish").transform.SetParent(jumping.transform);
+        var manager = Make<FishingManager>(m =>
+        {
+            (m.fishingRodLine, m.fishingRodTip, m.fishingRodHookEnd) = (Go("line").AddComponent<LineRenderer>(), Go("tip").transform, hook.transform);
+            (m.fishBiteAnimationCurve, m.hookedFishPrefab, m.jumpingFishPrefab) = (new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1)), hooked, jumping);
+            m.fishSprites = Enumerable.Range(0, 5).Select(_ => new Sprite()).ToList();
+        });
+        var spot = Make<FishingSpot>(s =>
+        {
+            (s.type, s.interactTrigger, s.highlight) = (FishingSpot.FishingSpotType.Rod, Go("spot trigger").AddComponent<BoxCollider>(), Go("highlight").AddComponent<DrawHighlight>());
+            s.catchableFish = new List<FishingSpot.FishingSpotFishStat> { new() { type = 4, weightedProbability = 0 }, new() { type = 2, weightedProbability = 1 } };
+            (s.hookedFishPositionMarker, s.mashIconParent, s.mashIconOn, s.mashIconOff) = (Go("marker"), Go("mash"), Go("mash on"), Go("mash off"));
+            s.mashIconOn.AddComponent<SpriteRenderer>();
+            s.mashIconOff.AddComponent<SpriteRenderer>();
+            s.fishingPositionOffset = new Vector3(0, 0, -1);
+        });
+        spot.transform.position = new Vector3(3, 0, 2);
+        Engine.Frames(2);
+
+        Enter(spot.interactTrigger, duck.GetComponent<Collider>());   // the duck walks into the spot's ring
+        Assert.True(Engine.RunUntil(() => spot.overheadIcon, 60));
+        Keyboard.Press(KeyCode.Return);
+        Assert.True(Engine.RunUntil(() => manager.fishing, 300));     // walked to the spot's fishing place first
+        Assert.True(Vector3.Distance(duck.agent.transform.position, new Vector3(3, 0, 1)) < 0.5f);
+        Assert.True(Engine.RunUntil(() => spot.rodFishingState == FishingSpot.RodFishingState.Bite, 900));
+        Keyboard.Press(KeyCode.Return);
+        Assert.True(Engine.RunUntil(() => manager.fighting, 5));
+        for (int i = 0; i < 40 && manager.fighting; i++)               // tapped until the fish gives in (its id in seconds)
+        {
+            Keyboard.Press(KeyCode.Return);
+            Engine.Frames(10);
+        }
+        Assert.False(Inventory.ContainsItem(new Fish(2, 1)));
+        Assert.True(Engine.RunUntil(() => Inventory.ContainsItem(new Fish(2, 1)), 300));
+
+        Assert.Equal(1, Inventory.GetCount(new Fish(2, 1)));
+        Assert.Equal(new[] { 2 }, SaveData.profile.fishCaught);
+        Assert.Equal(new[] { 2 }, SaveData.profile.fishingIds);
+        Assert.True(SaveData.profile.caughtBlighter);
+        Assert.True(Engine.RunUntil(() => manager.canFish, 300));
+    }
+
+    // The area HUD as far as hiding and showing it goes: its rope panels, coin panel and blurred background.
+    static void Hud()
+    {
+        RopeAnimationUI Rope(string name) => Go(name).AddComponent<RopeAnimationUI>();
+        var hud = Go("hud", false).AddComponent<OverworldHUD>();
+        (hud.menuPanelAnimation, hud.closePanelAnimation, hud.mainPanelAnimation) = (Rope("menu"), Rope("close"), Rope("main"));
+        hud.coinCounter = Go("coins", false).AddComponent<CoinCounter>();
+        hud.coinCounter.coinPanel = Rope("coin panel").gameObject;
+        hud.bgBlur = Go("blur").AddComponent<CanvasGroup>();
+        OverworldHUD.instance = hud;
+    }
+
+    static void ContextMenuPrefab()
+    {
+        var menu = Go("Context Menu");
+        menu.AddComponent<RectTransform>();
+        menu.AddComponent<Canvas>();
+        var button = Go("menu button");
+        button.AddComponent<ButtonMivoza>();
+        Child<TMPro.TextMeshProUGUI>(button, "label");
+        Prefab("Context Menu", Make<ContextMenu>(c =>
+        {
+            (c.titleLabel, c.buttonPrefab, c.closeButton) = (Child<TMPro.TextMeshProUGUI>(menu, "title"), button, Child<ButtonMivoza>(menu, "close"));
+            (c.bg, c.shadow, c.container, c.inside) = (Child<RectTransform>(menu, "bg"), Child<RectTransform>(menu, "shadow"), Child<RectTransform>(menu, "container"), Child<RectTransform>(menu, "inside"));
+        }, menu).gameObject);
+    }
+
+    [Fact]
+    public void TheDesertGateRefusesADuckWithoutItsThreeKeysAndOpensForOneWithThem()
+    {
+        BootMiniGame("Crystal Desert");
+        PopupManager.instance.enabled = false;        // popups wait in the queue, where the test reads them
+        Hud();
+        ContextMenuPrefab();
+        Go("npc manager").AddComponent<OverworldNpcManager>();
+        var duck = OverworldDuck(new Vector3(-4, 0, -6));
+        var gateObject = Go("gate", false);
+        gateObject.AddComponent<Rigidbody>();
+        var gate = Make<CrystalDesertLockedGate>(g =>
+        {
+            g.insideTrigger = Go("inside");
+            g.insideTrigger.AddComponent<BoxCollider>();
+            (g.leftGate, g.rightGate, g.gateHighlighters) = (Go("left").transform, Go("right").transform, new List<DrawHighlight>());
+            g.locks = Enumerable.Range(0, 3).Select(i => Go("lock " + i)).ToList();
+            (g.gateBlocker, g.tournamentBuilding) = (Go("blocker").AddComponent<NavMeshObstacle>(), Go("tournament", false).AddComponent<TournamentBuilding>());
+            (g.frontOfGateLocal, g.poofParticles) = (new Vector3(0, 0, -2), Go("poof").AddComponent<ParticleSystem>());
+        }, gateObject);
+        Engine.Frames(2);
+        Assert.False(gate.tournamentBuilding.enabled);
+
+        void TryTheGate()
+        {
+            Enter(gate.insideTrigger.transform, duck.GetComponent<Collider>());
+            Engine.Frame();                                                      // the menu opens without its close button
+            var unlock = ContextMenu.instance.GetComponentsInChildren<ButtonMivoza>().Single(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "Unlock");
+            unlock.onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => duck.state == OverworldDuckMovement.State.Disabled, 300));   // walked up to it
+            Assert.True(Vector3.Distance(duck.agent.transform.position, new Vector3(0, 0, -2)) < 0.5f);
+            Assert.True(Engine.RunUntil(() => duck.state == OverworldDuckMovement.State.Running && !Transition.transitioning, 600));
+        }
+
+        TryTheGate();
+        Assert.False(SaveData.profile.hasOpenedCrystalDesertGate);
+        Assert.True(gate.gateBlocker.enabled);
+        Assert.StartsWith("You don't have all 3 keys", PopupManager.instance.popupQueue.OfType<SingleButtonNoTitle>().Single().message);
+        PopupManager.instance.popupQueue.Clear();
+
+        foreach (var key in new[] { 19, 20, 21 }) Inventory.AddItem(new SpecialItem(key));
+        TryTheGate();
+        Assert.True(SaveData.profile.hasOpenedCrystalDesertGate);
+        Assert.False(gate.gateBlocker.enabled);
+        Assert.True(gate.tournamentBuilding.enabled);
+        Assert.Empty(PopupManager.instance.popupQueue);
+    }
+
+    // The dialogue prefabs the game instantiates by name: the canvas with its exit button; the message bubble (arrow
+    // shadow, background, arrow, sized background, then its text and the speaker's name); the answer bubble (background
+    // shadow, arrow shadow, arrow, two masked highlight circles, then its text).
+    static void DialoguePrefabs()
+    {
+        var canvas = Go("Dialogue Canvas");
+        canvas.AddComponent<Canvas>();
+        Child<UnityEngine.UI.Button>(canvas, "exit").gameObject.AddComponent<RectTransform>();
+        Prefab("Dialogue Canvas", canvas);
+        var message = Go("Message Bubble");
+        message.AddComponent<CanvasGroup>();
+        foreach (var name in new[] { "arrow shadow", "background", "arrow", "sized background" }) Child<UnityEngine.UI.Image>(message, name);
+        Child<TMPro.TextMeshProUGUI>(message, "text");
+        Child<TMPro.TextMeshProUGUI>(message, "name");
+        Prefab("Message Bubble", message);
+        var answer = Go("Answer Bubble");
+        answer.AddComponent<RectTransform>();
+        answer.AddComponent<CanvasGroup>();
+        answer.AddComponent<UnityEngine.UI.Button>();
+        foreach (var name in new[] { "background shadow", "arrow shadow", "arrow" }) Child<UnityEngine.UI.Image>(answer, name);
+        foreach (var name in new[] { "arrow mask", "mask" })
+        {
+            var mask = Child<UnityEngine.UI.Mask>(answer, name).gameObject;
+            mask.AddComponent<UnityEngine.UI.Image>();
+            Child<UnityEngine.UI.Image>(mask, "circle");
+        }
+        Child<TMPro.TextMeshProUGUI>(answer, "text");
+        Prefab("Answer Bubble", answer);
+    }
+
+    // Pimples in the desert with the duck nearby: the duck stands in his ring and presses Select, walks up to him, reads
+    // his lines one by one with Select, and is left at his question.
+    static OverworldDuckMovement TalkToPimplesUpToHisQuestion()
+    {
+        BootMiniGame("Crystal Desert");
+        Hud();
+        OverworldHUD.instance.speechBubbleContainer = Go("speech bubbles").transform;
+        OverworldManager.instance = Go("area", false).AddComponent<OverworldManager>();
+        UI.Notifications.NotificationsManager.instance = Go("notifications", false).AddComponent<UI.Notifications.NotificationsManager>();
+        UI.Notifications.NotificationsManager.instance.notificationPopup = Go("notification", false).AddComponent<UI.Notifications.Notification>().gameObject;
+        Go("event system").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        DialoguePrefabs();
+        Go("npc manager").AddComponent<OverworldNpcManager>();
+        var duck = OverworldDuck(new Vector3(-5, 0, -3));
+        var icon = Go("overhead icon");
+        icon.AddComponent<CanvasGroup>();
+        Go("icon").transform.SetParent(icon.transform);
+        var pimples = Make<OverworldNpc>(n =>
+        {
+            (n.npcName, n.sceneName, n.headRenderer, n.neutralMouthSprites) = ("Pimples The Clown", "Crystal Desert", Go("head").AddComponent<SkinnedMeshRenderer>(), new[] { new Texture2D(1, 1) });
+            (n.npcRig, n.interactTriggerRadius, n.overheadIcon) = (DuckAvatar().transform, Go("talk ring"), icon.transform);
+            n.npcRig.SetParent(n.transform);
+            n.interactTriggerRadius.AddComponent<SphereCollider>();
+        });
+        Engine.Frames(2);
+
+        // The duck stands in Pimples' ring and presses Select: it walks up to him and he starts talking.
+        pimples.interactTriggerRadius.GetComponent<CollisionHelper.TriggerStayDetector>().action(duck.GetComponent<Collider>());
+        Assert.True(pimples.isInteractable);
+        Keyboard.Press(KeyCode.Return);
+        Assert.True(Engine.RunUntil(() => Dialogue.showing, 600));
+        Assert.True(Vector3.Distance(duck.agent.transform.position, pimples.transform.position) < 2);
+        var lines = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Resources", Desert + ".txt")).Select(l => l.Split('|')[1]).ToList();
+        // On the dialogue canvas: the message bubble, and an answer bubble (a button with text) for each answer.
+        string Said() => Dialogue.instance.GetComponentsInChildren<CanvasGroup>().Single(g => !g.GetComponent<UnityEngine.UI.Button>()).GetComponentInChildren<TMPro.TextMeshProUGUI>().text;
+        string[] Answers() => Dialogue.instance.GetComponentsInChildren<UnityEngine.UI.Button>().Select(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>()).Where(t => t).Select(t => t.text).ToArray();
+
+        foreach (var line in lines.Take(2))                   // each line is read out, then Select moves on
+        {
+            Assert.True(Engine.RunUntil(() => Said().StartsWith(line) && Answers().SequenceEqual(new[] { "..." }) && !Dialogue.IsTextScrolling(), 600));
+            Engine.Frames(40);
+            Keyboard.Press(KeyCode.Return);
+        }
+        Assert.True(Engine.RunUntil(() => Said().StartsWith(lines[2]) && Answers().Length == 2 && !Dialogue.IsTextScrolling(), 600));
+        Engine.Frames(30);                                    // the answers come up, one highlighted with a wave through its text
+        Assert.True(Engine.RunUntil(() => Answers().OrderBy(a => a.Length).SequenceEqual(new[] { "Let me fly it!", "<sprite=0 tint> Not now" }), 120));   // leaving is marked as the end
+        Assert.Equal("Crystal Desert", SceneManager.GetActiveScene().name);
+        return duck;
+    }
+
+    [Fact]
+    public void TalkingToPimplesLineByLineAndTakingHisBalloonFliesToItsMiniGame()
+    {
+        TalkToPimplesUpToHisQuestion();
+        Keyboard.Press(KeyCode.Return);                       // the first answer is the one chosen
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Hot Air Balloon", 600));
+    }
+
+    [Fact]
+    public void ClickingAnAnswerThatEndsTheTalkGivesTheDuckBackItsMovement()
+    {
+        var duck = TalkToPimplesUpToHisQuestion();
+        Assert.Equal(OverworldDuckMovement.State.Disabled, duck.state);
+        Dialogue.instance.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>()?.text.EndsWith("Not now") == true).onClick.Invoke();
+
+        Assert.False(Dialogue.InProgress());
+        Assert.True(Engine.RunUntil(() => !OverworldNpcManager.instance.dialogueInProgress, 120));
+        Assert.Equal(OverworldDuckMovement.State.Running, duck.state);
+        Assert.False(Dialogue.instance);
+        Assert.Equal("Crystal Desert", SceneManager.GetActiveScene().name);
     }
 
     [Fact]
@@ -298,11 +557,12 @@ public class OverworldTests
     }
 
     // A duck avatar with no renderers (so the water line is skipped), its Animator and DuckAnimation.
-    static Avatar DuckAvatar()
+    static Avatar DuckAvatar(bool mainDuck = false)
     {
         var go = Go("avatar", false);
         go.AddComponent<Animator>();
         var a = go.AddComponent<Avatar>();
+        a.isMainDuck = mainDuck;
         (a.front, a.back, a.forwards, a.backwards, a.frontSilhouette, a.backSilhouette, a.waterSettings) = (new(), new(), new(), new(), new(), new(), new());
         go.AddComponent<DuckAnimation>();
         go.SetActive(true);
@@ -471,6 +731,15 @@ public class OverworldTests
         }, cameraRig);
     }
 
+    // The host's rematch dialogue, which the area shows next, ends by offering the mini game again.
+    static void AssertOffersTheGameAgain(string dialogue, string scene)
+    {
+        var last = SerialisedDialogue.ConvertToInstructions(ResourcesCache.LoadTextAsset("Dialogue/Overworld/" + dialogue)).Last();
+        Assert.Equal(Dialogue.MethodName.Show, last.methodName);
+        Assert.Equal(new[] { 0 }, last.moveActionIds);
+        Assert.Contains("Scene-" + scene, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Dialogue", "Overworld", dialogue + ".txt")));
+    }
+
     [Fact]
     public void GivingUpTheBeachCleanUpAfterLosingACraneLosesPatsTicket()
     {
@@ -485,6 +754,7 @@ public class OverworldTests
 
         lost.leftButtonAction();
         Assert.Equal("_rematch", OverworldNpcManager.GetDialogueFileSuffixForNpc("Pat"));
+        AssertOffersTheGameAgain("Sunflower Ravine/Pat_rematch", "Beach Clean Up");
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Sunflower Ravine", 600));
     }
 
@@ -532,6 +802,7 @@ public class OverworldTests
 
         window.GetComponentsInChildren<UnityEngine.UI.Button>()[0].onClick.Invoke();
         Assert.Equal("_rematch", OverworldNpcManager.GetDialogueFileSuffixForNpc(npc));
+        AssertOffersTheGameAgain(area + "/" + npc + "_rematch", scene);
         Assert.Equal(1, Time.timeScale);
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == area, 600));
     }
@@ -543,14 +814,8 @@ public class OverworldTests
         SunflowerCutscene.play = false;
         PopupManager.instance.enabled = false;        // the intro waits in the queue
         Go("camera").AddComponent<Camera>().tag = "MainCamera";
-        Prefab("Simple Canvas", Go("Simple Canvas").AddComponent<Canvas>().gameObject);
-        var gained = Go("Item Gained");
         var crane = new ItemGained.Item { itemType = ItemGained.ItemType.Crane, icon = new Texture2D(1, 1), textColour = Color.white };
-        Prefab("Item Gained", Make<ItemGained>(i =>
-        {
-            (i.icon, i.text, i.canvasGroup) = (Child<UnityEngine.UI.RawImage>(gained, "icon"), Child<TMPro.TextMeshProUGUI>(gained, "text"), gained.AddComponent<CanvasGroup>());
-            i.items = new[] { new ItemGained.Item { itemType = ItemGained.ItemType.Wood }, crane };
-        }, gained).gameObject);
+        ItemGainedPrefabs(new ItemGained.Item { itemType = ItemGained.ItemType.Wood }, crane);
         var beach = Beach(5, 6);
         var pickup = Make<SunflowerTT.DuckControl>(d => { d.rigidbody = Go("pickup").AddComponent<Rigidbody>(); d.avatar = DuckAvatar(); });
         Engine.Frame();
