@@ -249,6 +249,9 @@ namespace Shops {
 				appearance.shoe = new Shoe(selectedItem.item.id) {colourId = selectedItem.item.colourId};
 			}
 
+			// The mannequin wears nothing in the slots the item does not fill.
+			appearance.hat ??= new Hat();
+			appearance.shoe ??= new Shoe();
 			appearance.bodyColourId = 15;
 
 			// A very low water line keeps the mannequin from being drawn as submerged.
@@ -297,8 +300,9 @@ namespace Shops {
 			Co.Wait(0.15f).Then(() => {
 					Debug.Log("item being selected: " + item.item.name);
 					selectedItem = item;
-					PopulateItemDetailsWindow();
+					// Shown first, so the texts inside the window are found while it is filled.
 					itemDetailsWindow.SetActive(true);
+					PopulateItemDetailsWindow();
 				})
 				.Animate(0.15f, f => {
 					itemDetailsWindow.transform.SetLocalPosY(f.LerpUnclamped(-1080, 0));
