@@ -394,7 +394,9 @@ public class DuckChooser : MonoBehaviour
             preview.SetMeal(meal);
         }
         
-        sortingDropdown.ApplySelectedSort();
+        // As in InitCooking, a dropdown its shop hid is not sorted through (its options can't reach it).
+        if (sortingDropdown.gameObject.activeInHierarchy)
+            sortingDropdown.ApplySelectedSort();
         // SnapToStart calls First, which throws when duckPreviews is empty.
         SnapToStart();
     }

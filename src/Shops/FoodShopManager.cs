@@ -197,9 +197,10 @@ namespace Shops
             .Then(() =>
             {
                 selectedItem = item;
-                PopulateItemDetailsWindow();
                 itemDetailsWindow.transform.SetScaleXYZ(0f);
+                // Shown first, so the texts inside the window are found while it is filled.
                 itemDetailsWindow.SetActive(true);
+                PopulateItemDetailsWindow();
 
             })
             .Animate(0.3f, f => itemDetailsWindow.transform.SetScaleXYZ(f), Co.Ease.In)

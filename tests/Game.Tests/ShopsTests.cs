@@ -14,30 +14,38 @@ using Xunit;
 
 public class ShopsTests
 {
+    // Prefabs sit under this inactive holder, so they wake only as the copies the game makes of them.
+    static Transform assets;
+
     public ShopsTests()
     {
         Engine.Reset(Path.Combine(Path.GetTempPath(), "shops-" + Path.GetRandomFileName()));
         SaveData.profile = SaveData.profile0 = new SaveData.Profile();
         Inventory.ForceLoad();
-        PopupManager.instance = new GameObject("Popup Manager").AddComponent<PopupManager>();
         var clock = new GameObject("TimeManager");
         clock.SetActive(false);
         TimeManager.instance = clock.AddComponent<TimeManager>();
         Ui<EventSystem>();
+        assets = new GameObject("Assets").transform;
+        assets.gameObject.SetActive(false);
         new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         // The dialogue's prefabs: a canvas with its exit button, and a message bubble with its text and four images.
-        var canvas = Ui<Canvas>();
+        var canvas = Ui<Canvas>(assets);
         Ui<Button>(canvas.transform);
-        var bubble = new GameObject("Message Bubble");
+        var bubble = Ui<CanvasGroup>(assets).gameObject;
         Ui<TextMeshProUGUI>(bubble.transform);
         for (int i = 0; i < 4; i++) Ui<Image>(bubble.transform);
         Prefab("Dialogue Canvas", canvas.gameObject);
         Prefab("Message Bubble", bubble);
+        Ui<Image>(assets).gameObject.name = "Highlighter";
+        Prefab("Highlighter RoundedRectangle", assets.GetChild(assets.childCount - 1).gameObject);
     }
 
+    // A canvas object (with its RectTransform) holding a T.
     static T Ui<T>(Transform parent = null) where T : Component
     {
         var go = new GameObject(typeof(T).Name);
+        go.AddComponent<RectTransform>();
         if (parent) go.transform.SetParent(parent, false);
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
@@ -71,6 +79,30 @@ public class ShopsTests
         return a;
     }
 
+    // The flock's building data: the named shops' buildings, none placed, so each stands at level 0.
+    static void Buildings(GameObject on, params FlockBuildingDataFinder.Shop[] shops)
+    {
+        var finder = on.AddComponent<FlockBuildingDataFinder>();
+        finder.shops = ScriptableObject.CreateInstance<The_Flock.FlockShopsScriptable>();
+        finder.shops.shops = shops.Select(type => new The_Flock.ShopContainer { shopType = type, shop = ScriptableObject.CreateInstance<The_Flock.FlockObjectScriptable>() }).ToArray();
+        foreach (var c in finder.shops.shops) c.shop.itemLevels = new The_Flock.ItemLevel[0];
+    }
+
+    // The parts every shop's keeper and counter share, filled into whichever shop class holds them.
+    static void Keeper(dynamic s, Transform t, string name)
+    {
+        (s.shopkeeper, s.counter, s.dialogueBubble) = (Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject);
+        (s.shopkeeperBlinkingEyes, s.shopkeeperOpenMouth) = (Ui<Image>(t), Ui<Image>(t));
+        s.controlsCanvasGroup = Ui<RectTransform>(t).gameObject.AddComponent<CanvasGroup>();
+        s.coinCount = Ui<TextMeshProUGUI>(Ui<Transform>(t));
+        s.exitButton = Btn<ButtonMivoza>(t);
+        (s.backgroundDay, s.backgroundNight) = (Ui<SpriteRenderer>(t), Ui<SpriteRenderer>(t));
+        s.shopName = name;
+        s.voiceClips = Voices();
+    }
+
+    static VoiceClip[] Voices() => Enumerable.Range(0, 4).Select(_ => new VoiceClip { clip = Resources.Load<AudioClip>("Voice") }).ToArray();
+
     // The profile as the shop's exit saves it to its slot, with its inventory.
     static IEnumerable<InventoryItem> Saved()
     {
@@ -82,14 +114,12 @@ public class ShopsTests
 
     static ClothesShopManager ClothesShop(ClothesShopManager.ClothesShopType type, int coins)
     {
+        Engine.Boot(typeof(ClothesShopManager).Assembly, "ClothesShop");
         SaveData.profile.coins = coins;
         ClothesShopManager.SetShopType(type);
         var root = new GameObject("ClothesShop");
         root.SetActive(false);
-        var finder = root.AddComponent<FlockBuildingDataFinder>();
-        finder.shops = ScriptableObject.CreateInstance<The_Flock.FlockShopsScriptable>();
-        finder.shops.shops = new[] { new The_Flock.ShopContainer { shopType = FlockBuildingDataFinder.Shop.Hats, shop = ScriptableObject.CreateInstance<The_Flock.FlockObjectScriptable>() } };
-        finder.shops.shops[0].shop.itemLevels = new The_Flock.ItemLevel[0];
+        Buildings(root, FlockBuildingDataFinder.Shop.Hats);
         var s = root.AddComponent<ClothesShopManager>();
         var t = root.transform;
         (s.counter, s.dialogueBubble) = (Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject);
@@ -113,7 +143,7 @@ public class ShopsTests
         (s.hatShopBackgroundDay, s.hatShopBackgroundNight) = (Ui<SpriteRenderer>(t), Ui<SpriteRenderer>(t));
         (s.costumeShopBackgroundDay, s.costumeShopBackgroundNight) = (Ui<SpriteRenderer>(t), Ui<SpriteRenderer>(t));
         (s.shoeShopBackgroundDay, s.shoeShopBackgroundNight) = (Ui<SpriteRenderer>(t), Ui<SpriteRenderer>(t));
-        (s.hatShopName, s.hatVoiceClips) = ("Hat Shop", Enumerable.Range(0, 4).Select(_ => new VoiceClip { clip = Resources.Load<AudioClip>("Voice") }).ToArray());
+        (s.hatShopName, s.hatVoiceClips) = ("Hat Shop", Voices());
         s.hatTierOneItemIds = Enumerable.Range(0, 6).ToList();
         (s.hatTierTwoItemIds, s.hatTierThreeItemIds, s.hatTierFourItemIds) = (new List<int>(), new List<int>(), new List<int>());
         for (int i = 0; i < 6; i++)
@@ -125,6 +155,96 @@ public class ShopsTests
         root.SetActive(true);
         Engine.Frames(2);
         return s;
+    }
+
+    // The food shop's duck list: a scroll view, its sort dropdown, and the cooking card prefab it fills the list with.
+    static DuckChooser Chooser(Transform parent)
+    {
+        var c = Ui<RectTransform>(parent).gameObject;
+        c.SetActive(false);
+        var chooser = c.AddComponent<DuckChooser>();
+        var scroll = Ui<ScrollRect>(c.transform);
+        scroll.viewport = Ui<RectTransform>(scroll.transform);
+        chooser.content = scroll.content = Ui<RectTransform>(scroll.viewport);
+        chooser.bottomGradient = Ui<Image>(c.transform);
+        chooser.closeButton = Btn<ButtonMivoza>(c.transform);
+        var d = chooser.sortingDropdown = Ui<DropdownMivoza>(c.transform);
+        (d.button, d.openMenu, d.buttonLabel, d.menuContainer) = (Btn<ButtonMivoza>(d.transform).gameObject, Ui<Transform>(d.transform).gameObject, Ui<TextMeshProUGUI>(d.transform), Ui<RectTransform>(d.transform));
+        var option = Ui<DropdownOption>(assets);
+        (option.label, option.button) = (Ui<TextMeshProUGUI>(option.transform), Btn<ButtonMivoza>(option.transform));
+        (d.optionPrefab, d.separatorLinePrefab) = (option.gameObject, Ui<RectTransform>(assets).gameObject);
+        var card = Ui<DuckPreviewCooking>(assets);
+        card.gameObject.AddComponent<ButtonMivoza>();
+        Buildings(card.gameObject, FlockBuildingDataFinder.Shop.CookingPot);
+        var k = card.transform;
+        (card.nameLabel, card.avatar, card.title, card.avatarGradient) = (Ui<TextMeshProUGUI>(k), Ui<RawImage>(k), Ui<Image>(k), Ui<Image>(k));
+        card.avatarBg = Ui<Image>(k);
+        Ui<Image>(card.avatarBg.transform);
+        card.container = Ui<RectTransform>(k);
+        for (int i = 0; i < 2; i++) Ui<Image>(card.container);
+        card.schoolCover = Ui<Transform>(k).gameObject;
+        (card.energyBar, card.energyEffectPreview, card.hungerBar, card.hungerEffectPreview) = (Ui<Image>(Ui<Transform>(k)), Ui<Image>(k), Ui<Image>(Ui<Transform>(k)), Ui<Image>(k));
+        (card.energyLevel, card.energyText, card.hungerText, card.levelGain) = (Ui<TextMeshProUGUI>(k), Ui<TextMeshProUGUI>(k), Ui<TextMeshProUGUI>(k), Ui<TextMeshProUGUI>(k));
+        card.chompContainer = Ui<Transform>(k).gameObject;
+        (card.chompTop, card.chompBottom, card.yum, card.heart) = (Ui<Transform>(k), Ui<Transform>(k), Ui<Transform>(k), Ui<Transform>(k));
+        chooser.previewPrefabs = new[] { null, null, card.gameObject };
+        c.SetActive(true);
+        return chooser;
+    }
+
+    static FoodShopManager FoodShop(int coins)
+    {
+        Engine.Boot(typeof(FoodShopManager).Assembly, "FoodShop");
+        SaveData.profile.coins = coins;
+        SaveData.profile.flockDucks = new List<Duck> { global::Duck.RandomDuck(0) };
+        var root = new GameObject("FoodShop");
+        root.SetActive(false);
+        var s = root.AddComponent<FoodShopManager>();
+        var t = root.transform;
+        Keeper(s, t, "Food Shop");
+        foreach (var big in new[] { true, false })
+        {
+            var w = Ui<RectTransform>(t).gameObject;
+            var buy = Btn<Button>(w.transform);
+            var (inc, dec, bag) = (Btn<Button>(w.transform), Btn<Button>(w.transform), Btn<Button>(w.transform));
+            var (icon, blur, chooser) = (Ui<Image>(w.transform), Ui<Image>(w.transform), Chooser(t));
+            TextMeshProUGUI Text() => Ui<TextMeshProUGUI>(w.transform);
+            if (big) (s.itemDetailsWindowBig, s.itemDetailsBuyButtonBig, s.itemDetailsIncrementButtonBig, s.itemDetailsDecrementButtonBig, s.addToBagButtonBig, s.itemDetailsItemIconBig, s.itemDetailsBlurBackgroundBig, s.duckChooserBig)
+                = (w, buy, inc, dec, bag, icon, blur, chooser);
+            else (s.itemDetailsWindowSmall, s.itemDetailsBuyButtonSmall, s.itemDetailsIncrementButtonSmall, s.itemDetailsDecrementButtonSmall, s.addToBagButtonSmall, s.itemDetailsItemIconSmall, s.itemDetailsBlurBackgroundSmall, s.duckChooserSmall)
+                = (w, buy, inc, dec, bag, icon, blur, chooser);
+            if (big) (s.itemDetailsTitleBig, s.itemDetailsDescriptionBig, s.itemDetailsCostPerItemBig, s.itemDetailsQuantityTextBig) = (Text(), Text(), Text(), Text());
+            else (s.itemDetailsTitleSmall, s.itemDetailsDescriptionSmall, s.itemDetailsCostPerItemSmall, s.itemDetailsQuantityTextSmall) = (Text(), Text(), Text(), Text());
+        }
+        for (int i = 0; i < 5; i++)
+        {
+            var icon = Ui<SpriteRenderer>(Ui<Transform>(t)).gameObject.AddComponent<EquippableShopItemIcon>();
+            icon.selectable = Ui<Button>(icon.transform);
+        }
+        root.SetActive(true);
+        Engine.Frames(2);
+        return s;
+    }
+
+    [Fact]
+    public void TheFoodShopSellsMealsAtTheirPriceAndBagsThem()
+    {
+        var shop = FoodShop(100);
+        shop.GetComponentsInChildren<EquippableShopItemIcon>()[1].selectable.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => shop.itemDetailsWindowBig.activeSelf, 60));
+        Engine.Frames(30);
+        shop.itemDetailsIncrementButtonBig.onClick.Invoke();
+        shop.itemDetailsIncrementButtonBig.onClick.Invoke();
+        shop.itemDetailsBuyButtonBig.onClick.Invoke();
+
+        var price = new Meal(20).GetPrice();
+        Assert.Equal(100 - 2 * price, SaveData.profile.coins);
+        shop.addToBagButtonBig.onClick.Invoke();
+        Engine.Frame();
+        shop.addToBagButtonBig.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => !shop.itemDetailsWindowBig.activeSelf, 120));
+        var meal = Assert.Single(Saved().OfType<Meal>());
+        Assert.Equal((20, 2), (meal.id, meal.stackCount));
     }
 
     [Fact]
