@@ -69,6 +69,7 @@ public class ShopsTests
         a.gameObject.SetActive(false);
         a.gameObject.AddComponent<Animator>();
         a.gameObject.AddComponent<DuckAnimation>();
+        a.appearance = new Duck.Appearance();
         Avatar.RendererGroup Group() => new Avatar.RendererGroup
         {
             container = Ui<Transform>(a.transform).gameObject, torso = Ui<MeshRenderer>(a.transform), wingFront = Ui<MeshRenderer>(a.transform),
@@ -245,6 +246,84 @@ public class ShopsTests
         Assert.True(Engine.RunUntil(() => !shop.itemDetailsWindowBig.activeSelf, 120));
         var meal = Assert.Single(Saved().OfType<Meal>());
         Assert.Equal((20, 2), (meal.id, meal.stackCount));
+    }
+
+    // A salon slot (hair, colour or eyes): its button with the price, its icon, its label, and its clear button.
+    static GameObject Slot(Transform parent)
+    {
+        var slot = Ui<Image>(parent).gameObject;
+        Btn<Button>(slot.transform);
+        Ui<RawImage>(slot.transform);
+        Ui<TextMeshProUGUI>(slot.transform);
+        Btn<Button>(slot.transform);
+        return slot;
+    }
+
+    static SalonManager Salon(int coins)
+    {
+        Engine.Boot(typeof(SalonManager).Assembly, "Salon");
+        SaveData.profile.coins = coins;
+        var duck = global::Duck.RandomDuck(0);
+        (duck.appearance.hairId, duck.appearance.bodyColourId) = (0, 0);
+        SaveData.profile.flockDucks = new List<Duck> { duck };
+        var root = new GameObject("Salon");
+        root.SetActive(false);
+        Buildings(root, FlockBuildingDataFinder.Shop.Salon);
+        var s = root.AddComponent<SalonManager>();
+        var t = root.transform;
+        Keeper(s, t, "Salon");
+        s.tierOneItemIds = Enumerable.Range(0, 6).ToList();
+        (s.tierTwoItemIds, s.tierThreeItemIds, s.tierFourItemIds) = (new List<int>(), new List<int>(), new List<int>());
+        s.itemSelectionPanel = Ui<RectTransform>(t).gameObject;
+        s.itemSelectionPanelContentContainer = Ui<RectTransform>(s.itemSelectionPanel.transform).gameObject;
+        (s.itemSelectionPanelFade, s.itemSelectionPanelScrollbar, s.duckChooserBlur, s.eyeColourSubWindowBlur) = (Ui<Image>(t), Ui<Image>(t), Ui<Image>(t), Ui<Image>(t));
+        (s.duckSelectButton, s.buyButton, s.eyeColourSubWindowCloseButton) = (Btn<Button>(t), Btn<Button>(t), Btn<ButtonMivoza>(t));
+        s.selectedDuckName = Ui<TextMeshProUGUI>(t);
+        (s.duckChooserParent, s.duckPreviewWindow, s.eyeColourSubWindow) = (Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject);
+        (s.duckPreviewAvatar, s.selectedEyesPreviewAvatar) = (Duck(t), Duck(t));
+        Ui<SkinnedMeshRenderer>(s.selectedEyesPreviewAvatar.transform);
+        (s.hairButtonObject, s.colourButtonObject, s.eyesButtonObject) = (Slot(t), Slot(t), Slot(t));
+        (s.hairButtonHighlight, s.colourButtonHighlight, s.eyesButtonHighlight) = (Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject);
+        s.eyeColourSubWindowColourGrid = Ui<Transform>(s.eyeColourSubWindow.transform).gameObject;
+        for (int i = 0; i < 10; i++) Ui<Image>(s.eyeColourSubWindowColourGrid.transform).gameObject.AddComponent<ButtonMivoza>();
+        // The item icon prefab: a button over a rendered duck model, with its price and the hair, colour and eyes views.
+        var icon = Ui<Button>(assets).gameObject.AddComponent<SalonItemIcon>();
+        Duck(icon.transform);
+        Ui<TextMeshProUGUI>(icon.transform);
+        (icon.hairIcon, icon.colourIcon, icon.eyesIcon) = (Ui<RawImage>(icon.transform).gameObject, Ui<Image>(icon.transform).gameObject, Ui<RawImage>(icon.transform).gameObject);
+        (icon.modelBody, icon.modelWing, icon.modelHead) = (Ui<Transform>(icon.transform).gameObject, Ui<Transform>(icon.transform).gameObject, Ui<SkinnedMeshRenderer>(icon.transform).gameObject);
+        icon.modelRenderCam = Ui<Camera>(icon.transform);
+        s.itemIconPrefab = icon.gameObject;
+        root.SetActive(true);
+        Engine.Frames(2);
+        return s;
+    }
+
+    // Opens a salon slot's panel and picks its first offer, as a player clicks them; returns the offer's price.
+    static int Pick(SalonManager salon, GameObject slot)
+    {
+        slot.GetComponentInChildren<Button>().onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => salon.itemSelectionPanel.activeSelf, 60));
+        Engine.Frames(20);
+        var offer = salon.itemSelectionPanelContentContainer.GetComponentsInChildren<SalonItemIcon>()[0];
+        offer.GetComponent<Button>().onClick.Invoke();
+        return offer.itemPrice;
+    }
+
+    [Fact]
+    public void TheSalonCutsHairAndDyesTheDuckForTheirPricesIntoTheSavedFlock()
+    {
+        var salon = Salon(100);
+        var paid = Pick(salon, salon.hairButtonObject) + Pick(salon, salon.colourButtonObject);
+        Engine.Frames(20);
+        salon.buyButton.onClick.Invoke();
+
+        Assert.Equal(10 + 15, paid);
+        Assert.Equal(100 - paid, SaveData.profile.coins);
+        Saved();
+        var look = SaveData.profile.flockDucks[0].appearance;
+        Assert.Equal((1, 4, 100 - paid), (look.hairId, look.bodyColourId, SaveData.profile.coins));
+        Assert.True(SaveData.profile.haircutGiven);
     }
 
     [Fact]
