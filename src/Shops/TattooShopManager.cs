@@ -682,15 +682,12 @@ namespace Shops
 
             selectedItemType = type;
 
-            if (open)
-            {
-                PopulateItemSelectionPanel();
-            }
-
             // If the panel is already open for the other type, it is refilled in place and
-            // refocused after 0.2 s, with no close and reopen.
+            // refocused after 0.2 s, with no close and reopen. A closed panel is filled once it
+            // is shown, so the new icons' parts are found.
             if (open && itemSelectionPanel.activeSelf)
             {
+                PopulateItemSelectionPanel();
                 Wait(0.2f).Then(() =>
                 {
                     busy = false;
@@ -710,6 +707,7 @@ namespace Shops
                         {
                             itemSelectionPanel.transform.SetScaleXYZ(0f);
                             itemSelectionPanel.SetActive(true);
+                            PopulateItemSelectionPanel();
                             busy = true;
                         })
                         .Animate(0.3f, f =>

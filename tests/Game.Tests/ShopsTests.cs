@@ -326,6 +326,61 @@ public class ShopsTests
         Assert.True(SaveData.profile.haircutGiven);
     }
 
+    static TattooShopManager TattooShop(int coins)
+    {
+        Engine.Boot(typeof(TattooShopManager).Assembly, "TattooShop");
+        SaveData.profile.coins = coins;
+        SaveData.profile.flockDucks = new List<Duck> { global::Duck.RandomDuck(0) };
+        SaveData.profile.flockDucks[0].appearance.tattooId = 0;
+        var root = new GameObject("TattooShop");
+        root.SetActive(false);
+        Buildings(root, FlockBuildingDataFinder.Shop.Tattoo);
+        var s = root.AddComponent<TattooShopManager>();
+        var t = root.transform;
+        Keeper(s, t, "Tattoo Shop");
+        s.tierOneItemIds = Enumerable.Range(1, 6).ToList();
+        (s.tierTwoItemIds, s.tierThreeItemIds, s.tierFourItemIds) = (new List<int>(), new List<int>(), new List<int>());
+        s.itemSelectionPanel = Ui<RectTransform>(t).gameObject;
+        s.itemSelectionPanelContentContainer = Ui<RectTransform>(Ui<ScrollRect>(s.itemSelectionPanel.transform).transform).gameObject;
+        s.colourPickerComponent = Ui<RawImage>(s.itemSelectionPanel.transform).gameObject;
+        Ui<Image>(s.colourPickerComponent.transform);
+        (s.duckSelectButton, s.buyButton) = (Btn<Button>(t), Btn<Button>(t));
+        (s.duckChooserParent, s.duckChooserBackgroundBlur, s.selectedDuckName) = (Ui<Transform>(t), Ui<Image>(t), Ui<TextMeshProUGUI>(t));
+        (s.duckPreviewWindow, s.duckPreviewAvatar) = (Ui<Transform>(t).gameObject, Duck(t));
+        (s.tattooButtonObject, s.colourButtonObject) = (Slot(t), Slot(t));
+        (s.tattooButtonHighlight, s.colourButtonHighlight) = (Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject);
+        // The tattoo icon prefab: a button over a rendered duck model, with its price and preview.
+        var icon = Ui<Button>(assets).gameObject.AddComponent<TattooShopItemIcon>();
+        Duck(icon.transform);
+        Ui<TextMeshProUGUI>(icon.transform);
+        icon.tattooIcon = Ui<RawImage>(icon.transform).gameObject;
+        (icon.modelBody, icon.modelWing, icon.modelHead) = (Ui<Transform>(icon.transform).gameObject, Ui<Transform>(icon.transform).gameObject, Ui<SkinnedMeshRenderer>(icon.transform).gameObject);
+        icon.modelRenderCam = Ui<Camera>(icon.transform);
+        s.itemIconPrefab = icon.gameObject;
+        root.SetActive(true);
+        Engine.Frames(2);
+        return s;
+    }
+
+    [Fact]
+    public void TheTattooShopInksADuckForItsPriceIntoTheSavedFlock()
+    {
+        var shop = TattooShop(80);
+        var tattoo = shop.tattooButtonObject.GetComponentInChildren<Button>();
+        Assert.True(Engine.RunUntil(() => tattoo.interactable, 600)); // the keeper's welcome ends
+        tattoo.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => shop.itemSelectionPanel.activeSelf, 60));
+        Engine.Frames(30);
+        var offer = shop.itemSelectionPanelContentContainer.GetComponentsInChildren<TattooShopItemIcon>()[2];
+        offer.GetComponent<Button>().onClick.Invoke();
+        shop.buyButton.onClick.Invoke();
+
+        Assert.Equal(80 - offer.itemPrice, SaveData.profile.coins);
+        Saved();
+        Assert.Equal((3, 80 - 50), (SaveData.profile.flockDucks[0].appearance.tattooId, SaveData.profile.coins));
+        Assert.True(SaveData.profile.givenTattoo);
+    }
+
     [Fact]
     public void TheHatShopSellsAHatAtItsPriceIntoTheSavedBag()
     {
