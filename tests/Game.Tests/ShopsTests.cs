@@ -158,6 +158,18 @@ public class ShopsTests
         return s;
     }
 
+    // A sort dropdown: its button, menu and label, and the option prefab it fills the menu with.
+    static DropdownMivoza Dropdown(Transform parent)
+    {
+        var d = Ui<DropdownMivoza>(parent);
+        d.buttonMivoza = Btn<ButtonMivoza>(d.transform);
+        (d.button, d.openMenu, d.buttonLabel, d.menuContainer) = (d.buttonMivoza.gameObject, Ui<Transform>(d.transform).gameObject, Ui<TextMeshProUGUI>(d.transform), Ui<RectTransform>(d.transform));
+        var option = Ui<DropdownOption>(assets);
+        (option.label, option.button) = (Ui<TextMeshProUGUI>(option.transform), Btn<ButtonMivoza>(option.transform));
+        (d.optionPrefab, d.separatorLinePrefab) = (option.gameObject, Ui<RectTransform>(assets).gameObject);
+        return d;
+    }
+
     // The food shop's duck list: a scroll view, its sort dropdown, and the cooking card prefab it fills the list with.
     static DuckChooser Chooser(Transform parent)
     {
@@ -169,11 +181,7 @@ public class ShopsTests
         chooser.content = scroll.content = Ui<RectTransform>(scroll.viewport);
         chooser.bottomGradient = Ui<Image>(c.transform);
         chooser.closeButton = Btn<ButtonMivoza>(c.transform);
-        var d = chooser.sortingDropdown = Ui<DropdownMivoza>(c.transform);
-        (d.button, d.openMenu, d.buttonLabel, d.menuContainer) = (Btn<ButtonMivoza>(d.transform).gameObject, Ui<Transform>(d.transform).gameObject, Ui<TextMeshProUGUI>(d.transform), Ui<RectTransform>(d.transform));
-        var option = Ui<DropdownOption>(assets);
-        (option.label, option.button) = (Ui<TextMeshProUGUI>(option.transform), Btn<ButtonMivoza>(option.transform));
-        (d.optionPrefab, d.separatorLinePrefab) = (option.gameObject, Ui<RectTransform>(assets).gameObject);
+        chooser.sortingDropdown = Dropdown(c.transform);
         var card = Ui<DuckPreviewCooking>(assets);
         card.gameObject.AddComponent<ButtonMivoza>();
         Buildings(card.gameObject, FlockBuildingDataFinder.Shop.CookingPot);
@@ -381,6 +389,76 @@ public class ShopsTests
         Assert.True(SaveData.profile.givenTattoo);
     }
 
+    static DyeShopManager DyeShop(int coins)
+    {
+        Engine.Boot(typeof(DyeShopManager).Assembly, "DyeShop");
+        SaveData.profile.coins = coins;
+        var root = new GameObject("DyeShop");
+        root.SetActive(false);
+        var s = root.AddComponent<DyeShopManager>();
+        var t = root.transform;
+        (s.shopkeeper, s.counter, s.dialogueBubble, s.noItemSelected) = (Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject);
+        (s.shopkeeperOpenEyes, s.shopkeeperBlinkingEyes, s.shopkeeperOpenMouth) = (Ui<Image>(t), Ui<Image>(t), Ui<Image>(t));
+        s.colourOptions = Enumerable.Range(0, 5).Select(_ => { var b = Btn<ButtonMivoza>(t); Ui<Image>(Ui<Image>(b.transform).transform); return b; }).ToArray();
+        s.controlsCanvasGroup = Ui<CanvasGroup>(t);
+        s.coinCount = Ui<TextMeshProUGUI>(Ui<Transform>(t));
+        (s.buyButton, s.exitButton, s.selectClothesButton) = (Btn<ButtonMivoza>(t), Btn<ButtonMivoza>(t), Btn<ButtonMivoza>(t));
+        (s.selectedItemName, s.selectedItemImage) = (Ui<TextMeshProUGUI>(t), Ui<RawImage>(t));
+        (s.backgroundDay, s.backgroundNight) = (Ui<SpriteRenderer>(t), Ui<SpriteRenderer>(t));
+        s.chameleonRenderers = new[] { Ui<Image>(t) };
+        s.chameleonColours = Enumerable.Range(0, 4).Select(i => new DyeShopManager.ChameleonColour { voiceClipType = (DyeShopManager.ShopVoiceClipType)i }).ToArray();
+        (s.shopName, s.voiceClips, s.splat) = ("Dye Shop", Voices(), Resources.Load<AudioClip>("Splat"));
+        // The inventory panel the player picks the clothing from, and its grid's tile prefab.
+        var panel = s.inventoryPanel = Ui<InventoryUIManager>(t);
+        (panel.isDyeShop, panel.dyeShopManager) = (true, s);
+        var tabs = Ui<InventoryTabsManager>(panel.transform);
+        tabs.inventoryUIManager = panel;
+        Ui<ScrollRect>(tabs.transform);
+        Ui<Scrollbar>(tabs.transform).gameObject.AddComponent<AdditionalScroll>();
+        tabs.scrollObject = Ui<GridLayoutGroup>(tabs.transform).gameObject;
+        tabs.sortingDropdown = Dropdown(tabs.transform);
+        tabs.inventoryItemWidth = 4;
+        (tabs.useButton, tabs.firstMenu, tabs.tabTitle) = (Btn<ButtonMivoza>(tabs.transform), Btn<ButtonMivoza>(tabs.transform), Ui<TextMeshProUGUI>(tabs.transform));
+        tabs.menuButtons = new List<ButtonMivoza> { tabs.firstMenu };
+        (tabs.scrollBarVertical, tabs.disabledScrollbBar) = (Ui<Transform>(tabs.transform).gameObject, Ui<Transform>(tabs.transform).gameObject);
+        tabs.tabs = new[] { new InventoryTabsManager.Tab { tabType = InventoryTabsManager.InventoryUITab.All, transform = Btn<ButtonMivoza>(tabs.transform).transform } };
+        var tile = Ui<ItemDisplay>(assets);
+        tile.gameObject.AddComponent<ButtonMivoza>();
+        tile.gameObject.AddComponent<CanvasGroup>();
+        (tile.image, tile.largeBackgroundImage, tile.shine, tile.alert, tile.quantityText) = (Ui<Image>(tile.transform), Ui<Image>(tile.transform), Ui<Image>(tile.transform), Ui<Image>(tile.transform), Ui<TextMeshProUGUI>(tile.transform));
+        tile.inventoryItemAvatar = Ui<InventoryItemAvatar>(tile.transform);
+        (tile.inventoryItemAvatar.border, tile.inventoryItemAvatar.bg, tile.inventoryItemAvatar.duckImage) = (Ui<Image>(tile.transform), Ui<Image>(tile.transform), Ui<RawImage>(tile.transform));
+        tabs.inventoryItemPrefab = tile.gameObject;
+        root.SetActive(true);
+        Engine.Frames(2);
+        return s;
+    }
+
+    // Picks the bag's hat in the dye shop and its second colour on offer (colour 2, as colour 0 is worn), then presses buy.
+    static void DyeTheHat(DyeShopManager shop)
+    {
+        Inventory.AddItem(new Hat(3) { colourId = 0 });
+        shop.selectClothesButton.onClick.Invoke();
+        var tiles = shop.inventoryPanel.inventoryTabsManager.scrollContents;
+        Assert.True(Engine.RunUntil(() => tiles.Count == 1, 60));
+        tiles[0].GetComponent<Button>().onClick.Invoke();
+        shop.colourOptions[1].onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => shop.buyButton.interactable, 600)); // the keeper's welcome ends
+        shop.buyButton.onClick.Invoke();
+    }
+
+    [Fact]
+    public void TheDyeShopRecoloursAHatForItsPriceIntoTheSavedBag()
+    {
+        var shop = DyeShop(100);
+        DyeTheHat(shop);
+
+        Assert.Equal(100 - 30, SaveData.profile.coins);
+        var hat = Assert.Single(Saved().OfType<Hat>());
+        Assert.Equal((3, 2), (hat.id, hat.colourId));
+        Assert.True(SaveData.profile.dyedItem);
+    }
+
     [Fact]
     public void TheHatShopSellsAHatAtItsPriceIntoTheSavedBag()
     {
@@ -397,5 +475,16 @@ public class ShopsTests
         var hat = Assert.Single(Saved().OfType<Hat>());
         Assert.Equal(2, hat.id);
         Assert.Equal(500 - price, SaveData.profile.coins);
+    }
+
+    [Fact]
+    public void APurseShortOfThePriceBuysNothing()
+    {
+        var shop = DyeShop(29);
+        DyeTheHat(shop);
+
+        Assert.Equal(29, SaveData.profile.coins);
+        Assert.Equal(0, Assert.Single(Saved().OfType<Hat>()).colourId);
+        Assert.False(SaveData.profile.dyedItem);
     }
 }
