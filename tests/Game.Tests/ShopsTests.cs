@@ -37,8 +37,7 @@ public class ShopsTests
         for (int i = 0; i < 4; i++) Ui<Image>(bubble.transform);
         Prefab("Dialogue Canvas", canvas.gameObject);
         Prefab("Message Bubble", bubble);
-        Ui<Image>(assets).gameObject.name = "Highlighter";
-        Prefab("Highlighter RoundedRectangle", assets.GetChild(assets.childCount - 1).gameObject);
+        Prefab("Highlighter RoundedRectangle", Ui<Image>(assets).gameObject);
     }
 
     // A canvas object (with its RectTransform) holding a T.
@@ -90,7 +89,7 @@ public class ShopsTests
     }
 
     // The parts every shop's keeper and counter share, filled into whichever shop class holds them.
-    static void Keeper(dynamic s, Transform t, string name)
+    static void Keeper<T>(ShopManager<T> s, Transform t, string name) where T : ShopItem
     {
         (s.shopkeeper, s.counter, s.dialogueBubble) = (Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject);
         (s.shopkeeperBlinkingEyes, s.shopkeeperOpenMouth) = (Ui<Image>(t), Ui<Image>(t));
@@ -104,7 +103,7 @@ public class ShopsTests
 
     static VoiceClip[] Voices() => Enumerable.Range(0, 4).Select(_ => new VoiceClip { clip = Resources.Load<AudioClip>("Voice") }).ToArray();
 
-    // The profile as the shop's exit saves it to its slot, with its inventory.
+    // The profile as the game saves it to its slot on leaving the shop (the scene change saves first), with its bag.
     static IEnumerable<InventoryItem> Saved()
     {
         SaveData.Save();
@@ -113,11 +112,11 @@ public class ShopsTests
         return Inventory.GetItems();
     }
 
-    static ClothesShopManager ClothesShop(ClothesShopManager.ClothesShopType type, int coins)
+    static ClothesShopManager HatShop(int coins)
     {
         Engine.Boot(typeof(ClothesShopManager).Assembly, "ClothesShop");
         SaveData.profile.coins = coins;
-        ClothesShopManager.SetShopType(type);
+        ClothesShopManager.SetShopType(ClothesShopManager.ClothesShopType.Hat);
         var root = new GameObject("ClothesShop");
         root.SetActive(false);
         Buildings(root, FlockBuildingDataFinder.Shop.Hats);
@@ -132,11 +131,11 @@ public class ShopsTests
         s.smokeParticlesTransform = Ui<Transform>(t);
         (s.tierUpButton, s.tierDownButton) = (Btn<Button>(t), Btn<Button>(t));
         s.itemDetailsWindow = Ui<RectTransform>(t).gameObject;
-        Ui<Transform>(s.itemDetailsWindow.transform);
-        (s.itemDetailsTitle, s.itemDetailsDescription) = (Ui<TextMeshProUGUI>(t), Ui<TextMeshProUGUI>(t));
-        s.itemDetailsBuyButton = Btn<Button>(s.itemDetailsWindow.transform);
+        var w = Ui<Transform>(s.itemDetailsWindow.transform); // the floating card inside the window
+        (s.itemDetailsTitle, s.itemDetailsDescription) = (Ui<TextMeshProUGUI>(w), Ui<TextMeshProUGUI>(w));
+        s.itemDetailsBuyButton = Btn<Button>(w);
         s.itemDetailsBuyButtonCanvasGroup = s.itemDetailsBuyButton.gameObject.AddComponent<CanvasGroup>();
-        GameObject Stat() { var g = Ui<Transform>(t).gameObject; Ui<TextMeshProUGUI>(g.transform); Ui<TextMeshProUGUI>(g.transform); return g; }
+        GameObject Stat() { var g = Ui<Transform>(w).gameObject; Ui<TextMeshProUGUI>(g.transform); Ui<TextMeshProUGUI>(g.transform); return g; }
         (s.itemDetailsRunningStat, s.itemDetailsSwimmingStat, s.itemDetailsFlyingStat) = (Stat(), Stat(), Stat());
         (s.itemDetailsClimbingStat, s.itemDetailsJumpingStat, s.itemDetailsBalancingStat) = (Stat(), Stat(), Stat());
         (s.hatShopKeeper, s.costumeShopKeeper, s.shoeShopKeeper) = (Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject);
@@ -462,7 +461,7 @@ public class ShopsTests
     [Fact]
     public void TheHatShopSellsAHatAtItsPriceIntoTheSavedBag()
     {
-        var shop = ClothesShop(ClothesShopManager.ClothesShopType.Hat, 500);
+        var shop = HatShop(500);
         var icons = shop.GetComponentsInChildren<EquippableShopItemIcon>();
         icons[2].selectable.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => shop.itemDetailsWindow.activeSelf, 60));
