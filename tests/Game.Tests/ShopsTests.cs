@@ -248,7 +248,6 @@ public class ShopsTests
         var price = new Meal(20).GetPrice();
         Assert.Equal(100 - 2 * price, SaveData.profile.coins);
         shop.addToBagButtonBig.onClick.Invoke();
-        Engine.Frame();
         shop.addToBagButtonBig.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => !shop.itemDetailsWindowBig.activeSelf, 120));
         var meal = Assert.Single(Saved().OfType<Meal>());
