@@ -550,7 +550,7 @@ public class Race : MonoBehaviour
 
         // Dynamic zones follow the smoothed look point. Fixed zones take their position from the
         // point on the curve at the end of the zone.
-        Vector3 evaluationPoint = currentZone.cameraType == RaceCameraZones.Zone.CameraType.Follow ?
+        Vector3 evaluationPoint = currentZone.cameraType == RaceCameraZones.Zone.CameraType.Dynamic ?
             lookPosition : focusDuck.raceTrackCurve.EvaluateDistance(currentZone.GetDistances().end);
 
         Vector3 position;

@@ -30,7 +30,9 @@ public class RaceCameraZones : MonoBehaviour
 
         public enum CameraType
         {
-            Follow,Fixed
+            Follow,Fixed,
+            // the name the race's camera uses for a following zone
+            Dynamic = Follow
         }
 
         public Type type;
