@@ -46,7 +46,7 @@ public class RaceConfig : ScriptableObject
         public Duck duck => new Duck
         {
             appearance = appearance,
-            stats = customStats ? stats : Duck.Stats.RandomStats(averageLevel, maxOffset, name.GetHashCode()),
+            stats = customStats ? stats : Duck.Stats.RandomStats(averageLevel, maxOffset, name.Aggregate(0, (hash, c) => hash * 31 + c)),
             name = name
         };
     }
