@@ -742,7 +742,14 @@ public static class SaveData
         public bool beatenTournamentQualifiers;
         public bool beatenTournamentChampion;
         public bool postTournamentCutsceneViewed;
-        public bool collectedTournamentTicket;
+        /// <summary>
+        /// Holding the area's ticket item is what counts; setting it gives the ticket once.
+        /// </summary>
+        public bool collectedTournamentTicket
+        {
+            get => Inventory.ContainsItem(SpecialItem.TournamentTicketForArea(area));
+            set { if (value && !collectedTournamentTicket) Inventory.AddItem(SpecialItem.TournamentTicketForArea(area)); }
+        }
         public bool beatenMiniGame;
         public List<int> collectedCoinIds = new();
         /// <summary>
