@@ -93,6 +93,10 @@ public class FinalRace : MonoBehaviour
                 RumbleManager.Fast();
             }
         }); 
+        // Crossing the finish line while the race still runs wins it.
+        CollisionHelper.OnTriggerEnter(duckRb, (Collider other) => {
+            if(other.gameObject == finishLine.gameObject && !(dead || raceOver)) FinishRace(true);
+        });
 
         positionIndicator.Deactivate();
 
@@ -118,6 +122,7 @@ public class FinalRace : MonoBehaviour
     /// </summary>
     void FinishRace(bool playerWon)
     {
+        raceOver = true;
         finishLine.ShootConfetti();
         Debug.Log($"Race finished {playerWon}");
         Co.WaitOneFrame().Then(() =>
@@ -240,6 +245,8 @@ public class FinalRace : MonoBehaviour
         float distanceSpeedFactor = (duckRb.position.z - fireDuck.transform.position.z).Remap(-10, 5, 1, 3).Clamp(2, 3);
         // Rival speed ramps from 0 to full over the first two seconds since level load.
         fireDuckDistance += distanceSpeedFactor * Time.fixedDeltaTime * Time.timeSinceLevelLoad.InverseLerp(0, 2);
+        // The Fire Duck reaching the end of its path first loses the race.
+        if(fireDuckDistance >= fireDuckPath.length) FinishRace(false);
         Vector3 fireDuckFuturePosition = fireDuckPath.EvaluateDistance(fireDuckDistance + 0.1f) - fireDuck.transform.position;
         fireDuck.fireTilt = (camRotation * fireDuckFuturePosition).normalized.x * (inTunnel?-0.75f:0.8f);
 
