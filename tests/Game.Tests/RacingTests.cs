@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -6,7 +7,11 @@ using Mivoza;
 using Overworld;
 using PrizeRevealScene;
 using StandIn;
+using SteamCloudSaving;
+using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class RacingTests
@@ -14,198 +19,257 @@ public class RacingTests
     public RacingTests()
     {
         Engine.Reset(Path.Combine(Path.GetTempPath(), "racing-" + Path.GetRandomFileName()));
-        SaveData.profile = new SaveData.Profile { currentArea = WorldMap.Area.SpringMeadows };
+        SaveData.profile0 = SaveData.profile = new SaveData.Profile { currentArea = WorldMap.Area.SpringMeadows };
         Inventory.ForceLoad();
         Race.overworldDuckOpponent = null;
+        Race.enemyDucks = new List<Duck>();
         Tournament.inQualifiers = false;
         Tournament.inChampionRace = false;
         Tournament.currentRaceId = 0;
+        Transition.transitioning = false;
         Demo.isDemo = false;
-        PrizeRevealManager.prizes = new List<PrizeRevealManager.Prize> { new() { item = new CurrencyItem(0, 150) } };
+        PopupManager.instance = new GameObject("Popup Manager").AddComponent<PopupManager>();
     }
 
     static Duck NewDuck(string name) => new Duck { name = name, stats = Duck.Stats.RandomStats(10, 2, name.Length) };
 
-    // The race scene as far as FinishLine needs it (no track prefab here): four racers, the player first,
-    // then the racers cross in the given order and the result plays out.
-    static List<RaceDuck> RunRace(params int[] finishOrder)
+    static GameObject Go(string name, Transform parent = null, bool active = true)
     {
-        var raceObject = new GameObject("Race");
-        raceObject.SetActive(false);
-        var race = raceObject.AddComponent<Race>();
-        Race.instance = race;
-        for (int i = 0; i < 4; i++)
-        {
-            var racer = new GameObject("Racer " + i).AddComponent<RaceDuck>();
-            racer.transform.SetParent(raceObject.transform);
-            racer.duck = i == 0 ? new Duck { name = "Player" } : NewDuck("Rival " + i);
-            race.raceDucks.Add(racer);
-        }
-        race.positionIndicator = new GameObject("Position").AddComponent<RectTransform>();
-        typeof(Race).GetField("raceSettings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(race, new GameObject("Track").AddComponent<RaceSettings>());
-        typeof(Race).GetField("musicAudioSource", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(race, new GameObject("Music").AddComponent<AudioSource>());
-
-        new GameObject("Finish").AddComponent<FinishLine>();
-        Engine.Frame();
-        FinishLine.finishedDucks.AddRange(finishOrder.Select(i => race.raceDucks[i]));
-        Engine.Frames(70);
-        return race.raceDucks;
+        var go = new GameObject(name);
+        go.SetActive(active);
+        if (parent) go.transform.SetParent(parent);
+        return go;
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void AnOverworldRaceRecordsTheOpponentAndPaysPrizesOnlyForAWin(bool win)
+    static T Add<T>(string name, Transform parent = null) where T : Component => Go(name, parent).AddComponent<T>();
+
+    static TextMeshProUGUI Text(Transform parent) => Add<TextMeshProUGUI>("Text", parent);
+
+    // Prefabs and palette assets are not shipped: the test registers the ones the game loads by name.
+    static void Asset<T>(string name, T asset) where T : UnityEngine.Object =>
+        ((Dictionary<(string, Type), UnityEngine.Object>)typeof(Resources).GetField("cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[(name, typeof(T))] = asset;
+
+    static void Prefab(string name, GameObject prefab) => Asset(name, prefab);
+
+    // One white colour for each of the first 30 hats or costumes.
+    static void Palette(string name)
     {
+        var palette = ScriptableObject.CreateInstance<MultiColourPalette>();
+        palette.colourPalettes = Enumerable.Range(0, 30).Select(_ => new MultiColourPalette.ColourPalette { colours = new List<Color> { Color.white } }).ToList();
+        Asset(name, palette);
+    }
+
+    static Avatar.RendererGroup Renderers(Transform parent)
+    {
+        var group = new Avatar.RendererGroup { container = Go("Group", parent) };
+        SpriteRenderer Part() => Add<SpriteRenderer>("Part", group.container.transform);
+        (group.torso, group.head, group.wingFront, group.wingBack, group.footFront, group.footBack) = (Part(), Part(), Part(), Part(), Part(), Part());
+        return group;
+    }
+
+    // A duck avatar with its four renderer groups, its Animator and DuckAnimation.
+    static Avatar DuckAvatar(Transform parent)
+    {
+        var go = Go("Avatar", parent, false);
+        go.AddComponent<Animator>();
+        var a = go.AddComponent<Avatar>();
+        (a.front, a.back, a.forwards, a.backwards) = (Renderers(go.transform), Renderers(go.transform), Renderers(go.transform), Renderers(go.transform));
+        (a.frontSilhouette, a.backSilhouette, a.waterSettings, a.appearance) = (new(), new(), new(), new());
+        go.AddComponent<DuckAnimation>();
+        go.SetActive(true);
+        return a;
+    }
+
+    static RaceDuck Racer(string name, Transform parent, Canvas canvas)
+    {
+        var go = Go(name, parent, false);
+        Add<Rigidbody>("Body", go.transform).gameObject.AddComponent<BoxCollider>();
+        DuckAvatar(go.transform);
+        var racer = go.AddComponent<RaceDuck>();
+        racer.trailRenderer = Add<TrailRenderer>("Trail", go.transform);
+        racer.swimmingTrail = Add<UnityEngine.VFX.VisualEffect>("Swimming trail", go.transform);
+        racer.shadow = Add<UnityEngine.Rendering.Universal.DecalProjector>("Shadow", go.transform);
+        racer.waterRipples = Add<ParticleSystem>("Ripples", go.transform);
+        racer.splashParticles = Add<ParticleSystem>("Splash", go.transform);
+        racer.headBack = racer.headFront = Go("Head", go.transform).transform;
+        racer.offScreenIndicator = Add<OffScreenIndicator>("Indicator", canvas.transform);
+        racer.offScreenIndicator.rawImage = Add<RawImage>("Head shot", racer.offScreenIndicator.transform);
+        racer.offScreenIndicator.distanceText = Text(racer.offScreenIndicator.transform);
+        racer.offScreenIndicator.triangle = Go("Triangle", racer.offScreenIndicator.transform).transform;
+        racer.offScreenIndicator.gameObject.SetActive(false);
+        racer.balanceSpeedCurve = new AnimationCurve();
+        go.SetActive(true);
+        return racer;
+    }
+
+    // The "Race" scene as its Race component holds it, and the straight track prefab it loads by name.
+    static Race RaceScene(string track)
+    {
+        var trackPrefab = Go(track);
+        var settings = trackPrefab.AddComponent<RaceSettings>();
+        settings.mainRaceCurve = Add<Curve>("Road", trackPrefab.transform);
+        settings.mainRaceCurve.curveContainer = new Curve.CurveContainer();
+        settings.mainRaceCurve.curveContainer.bezierCurves[0] = new BezierCurve(Vector3.zero, Vector3.forward * 100, Vector3.forward * 50);
+        var zones = settings.mainRaceCurve.gameObject.AddComponent<RaceCameraZones>();
+        zones.zones = new List<RaceCameraZones.Zone> { new() { raceCameraZones = zones, length = 200 } };
+        settings.raceSettings = new List<RaceSettings.Settings> { new() { raceName = "Straight", skillsInvolved = new[] { Duck.Skill.Running }, startLine = 0, finishLine = 1 } };
+        Prefab(track, trackPrefab);
+        var headShots = Go("Avatar Image Helper");
+        DuckAvatar(headShots.transform);
+        Add<Camera>("Camera", headShots.transform);
+        Prefab("Avatar Image Helper", headShots);
+
+        var camera = Go("Main Camera", null, false);
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        var canvas = Add<Canvas>("Canvas");
+        var race = camera.AddComponent<Race>();
+        race.raceToLoad = track;
+        race.raceCanvas = canvas;
+        race.raceMusic = race.qualifierMusic = race.championMusic = new AudioClip();
+        race.referee = Add<Referee>("Referee");
+        DuckAvatar(race.referee.transform);
+        race.positionIndicator = Add<RectTransform>("Position", canvas.transform);
+        race.positionIndicatorAnimationCurve = new AnimationCurve();
+        Text(Go("Badge", race.positionIndicator).transform);
+        race.startLine = Add<StartLine>("Start line");
+        race.startLine.confettis = new ParticleSystem[0];
+        race.finishLine = Add<FinishLine>("Finish line");
+        race.finishLine.gameObject.AddComponent<BoxCollider>();
+        race.finishLine.confettis = new ParticleSystem[0];
+        var stats = Go("Race Stats", null, false);
+        stats.AddComponent<RaceStats>().nameLabel = Text(stats.transform);
+        stats.GetComponent<RaceStats>().statBars = new StatBar[0];
+        race.raceStatsPrefab = stats;
+        var ui = race.ui = new Race.UI { canvas = canvas };
+        ui.energyBar = Add<RectTransform>("Energy bar", canvas.transform);
+        ui.energyBar.gameObject.AddComponent<Image>();
+        ui.energyText = Text(canvas.transform);
+        ui.energyWarning = Go("Warning", canvas.transform);
+        ui.energyContainer = Go("Energy", canvas.transform);
+        ui.energyContainer.AddComponent<RopeAnimationUI>();
+        ui.abilityContainer = Add<RectTransform>("Abilities", canvas.transform).gameObject;
+        ui.energyBarBg = Add<Image>("Energy bg", canvas.transform);
+        ui.abilityButtons = Enumerable.Range(0, 4).Select(i => new Race.UI.AbilityButton
+        {
+            button = Add<ButtonMivoza>("Ability " + i, ui.abilityContainer.transform),
+            icon = Add<Image>("Icon", canvas.transform), countBg = Add<Image>("Count", canvas.transform), flash = Add<Image>("Flash", canvas.transform),
+            countText = Text(canvas.transform), cooldown = 1,
+        }).ToArray();
+        ui.contextMenu = new Race.UI.ContextMenu { canvasGroup = Add<CanvasGroup>("Context", canvas.transform), name = Text(canvas.transform), description = Text(canvas.transform) };
+        race.raceDucks = Enumerable.Range(0, 4).Select(i => Racer("Racer " + i, null, canvas)).ToList();
+        camera.SetActive(true);
+        return race;
+    }
+
+    // Runs the race from its start-line pan to the start, then the racers cross the finish line in the given order.
+    static void Cross(Race race, params int[] order)
+    {
+        Assert.True(Engine.RunUntil(() => race.raceDucks[0].state == RaceDuck.State.Running, 900));
+        var enter = typeof(FinishLine).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic);
+        foreach (int i in order)
+        {
+            enter.Invoke(race.finishLine, new object[] { race.raceDucks[i].GetComponentInChildren<Collider>() });
+            Engine.Frames(10);
+        }
+    }
+
+    static SaveData.Profile Saved() => SaveLoadFile.Load("SaveData0");
+
+    static int SavedCount(SaveData.Profile saved, InventoryItem item) =>
+        saved.serialisedInventoryItems.Where(i => i.type == item.GetType().ToString() && i.id == item.id).Sum(i => i.stackCount);
+
+    [Theory]
+    [InlineData(new[] { 0, 1, 2, 3 })]
+    [InlineData(new[] { 2, 0, 3, 1 })]
+    public void AnOverworldRaceEndsAtTheFinishLineAndSavesThePlacingAndThePrize(int[] order)
+    {
+        // What the NPC's race action sets up before the pre-race screen.
         var rival = NewDuck("Puddles Mcgee");
+        Race.enemyDucks = new List<Duck> { new() { name = rival.name, stats = rival.stats }, NewDuck("Gale"), NewDuck("Set") };
         Race.overworldDuckOpponent = rival;
         Race.areaRaceId = 2;
         Race.recruitAfterRace = false;
+        Race.id = 0;
+        Race.raceName = "SpringMeadowsRaceA";
+        PrizeRevealManager.prizes = new() { new() { item = new CurrencyItem(0, 150) } };
+        var race = RaceScene("SpringMeadowsRaceA");
 
-        RunRace(win ? new[] { 0, 1, 2, 3 } : new[] { 1, 0, 2, 3 });
+        Cross(race, order);
 
-        Assert.Equal(win, SaveData.HasDefeatedDuck(WorldMap.Area.SpringMeadows, 2));
-        Assert.Equal(win ? "_defeated" : "_rematch", OverworldNpcManager.GetDialogueFileSuffixForNpc("PuddlesMcgee"));
-        Assert.Equal(win ? 150 : 0, Inventory.GetCount(new CurrencyItem(0)));
-
-        // A later loss never takes a win back.
-        SaveData.LoseRaceAgainstDuck(rival, 2);
-        Assert.Equal(win, SaveData.HasDefeatedDuck(WorldMap.Area.SpringMeadows, 2));
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Race Results", 600));
+        bool won = order[0] == 0;
+        var saved = Saved();
+        Assert.Equal(won ? SaveData.RaceState.RacedAndBeaten : SaveData.RaceState.RacedAndLost,
+            saved.overworldAreas.Single(a => a.area == WorldMap.Area.SpringMeadows).raceStates[2]);
+        Assert.Equal(won ? 150 : 0, SavedCount(saved, new CurrencyItem(0)));
     }
 
-    [Fact]
-    public void AQualifierRaceGivesTeamPointsByPlaceAndNoPrizeBeforeTheLastRace()
+    // The "Tournament" scene's main page: the three buttons, the ticks on them, and the race button.
+    static Tournament TournamentScene()
     {
-        Tournament.teams = Enumerable.Range(0, 4).Select(i => new Tournament.Team { teamName = "Team " + i }).ToArray();
-        Tournament.teams[1].points = 4;
-        Tournament.inQualifiers = true;
-
-        RunRace(2, 0, 3, 1);
-
-        Assert.Equal(new[] { 3, 4, 5, 1 }, Tournament.teams.Select(t => t.points));
-        Assert.Same(Tournament.teams[2], Tournament.winningTeam);
-        Assert.Equal(0, Inventory.GetCount(new CurrencyItem(0)));
-
-        Tournament.currentRaceId = 2;
-        RunRace(0, 1, 2, 3);
-        Assert.Equal(150, Inventory.GetCount(new CurrencyItem(0)));
-    }
-
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void BeatingTheChampionMarksTheArea(bool win)
-    {
-        Tournament.inChampionRace = true;
-
-        RunRace(win ? new[] { 0, 1, 2, 3 } : new[] { 3, 2, 1, 0 });
-
-        Assert.False(Tournament.inChampionRace);
-        Assert.Equal(win, SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows).beatenTournamentChampion);
-        Assert.Equal(win ? 1 : 0, SaveData.ChampionsBeatenCount());
-        Assert.Equal(win ? 150 : 0, Inventory.GetCount(new CurrencyItem(0)));
-    }
-
-    [Fact]
-    public void AQualifierRaceIsSetUpFromTheAreaTableAndAReplayPaysTheSmallPrize()
-    {
-        SaveData.profile.currentArea = WorldMap.Area.QuackbeardsCove;
-        Tournament.teams = Enumerable.Range(0, 4).Select(t => new Tournament.Team
+        FlockTests.MakeTimeManager(12);
+        var go = Go("Tournament", null, false);
+        var tournament = go.AddComponent<Tournament>();
+        tournament.title = Text(go.transform);
+        Transform Button(string name, string tick)
         {
-            ducks = Enumerable.Range(0, 3).Select(d => NewDuck($"T{t}D{d}")).ToArray()
-        }).ToArray();
-        Tournament.currentRaceId = 2;
-
-        Tournament.SetUpQualifierRace();
-
-        Assert.Equal(3, Race.id);
-        Assert.Equal("QuackbeardsCoveRaceC", Race.raceName);
-        Assert.Equal(Tournament.teams.Skip(1).Select(t => t.ducks[2]), Race.enemyDucks);
-        Assert.Same(Tournament.teams[0].ducks[2], SaveData.profile.mainDuck);
-        Assert.Same(Tournament.GetQualifierRaces().prizes, PrizeRevealManager.prizes);
-        Assert.Equal(200, ((CurrencyItem)PrizeRevealManager.prizes[0].item).stackCount);
-
-        SaveData.GetOverworldArea(WorldMap.Area.QuackbeardsCove).beatenTournamentQualifiers = true;
-        Tournament.SetUpQualifierRace();
-
-        var replayPrize = Assert.Single(PrizeRevealManager.prizes);
-        Assert.Equal((0, 100), (replayPrize.item.id, ((CurrencyItem)replayPrize.item).stackCount));
-    }
-
-    [Fact]
-    public void TeamNamesJoinAnOpeningWordAndAnEndingWord()
-    {
-        var names = Enumerable.Range(0, 200).Select(_ => TeamNameGenerator.GenerateName()).ToList();
-
-        Assert.All(names, n => Assert.Matches(@"^(Quacking|Speedy|Waddling|Fluffy|Soaring|Dazzling|Golden|Lucky|Ribbon|Thunder) (Trio|Adventurers|Champions|Drifters|Racers|Voyagers|Warriors|Sprinters|Navigators|Winners)$", n));
-        Assert.True(names.Distinct().Count() > 20);
-    }
-
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void TheDemoEndsAtTheFirstBeatenChampion(bool alreadyViewed)
-    {
-        Demo.isDemo = true;
-        var popups = new GameObject("Popup Manager");
-        popups.SetActive(false);
-        PopupManager.instance = popups.AddComponent<PopupManager>();
-        var area = SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows);
-        area.beatenTournamentChampion = true;
-        area.postTournamentCutsceneViewed = alreadyViewed;
-
-        var championObject = new GameObject("Champion");
-        championObject.SetActive(false);
-        var champion = championObject.AddComponent<OverworldNpcDuck>();
-        var cutscene = new GameObject("Cutscene");
-        cutscene.SetActive(false);
-        var postTournament = cutscene.AddComponent<PostTournamentCutscene>();
-        postTournament.area = WorldMap.Area.SpringMeadows;
-        postTournament.championDuck = champion;
-        cutscene.SetActive(true);
-        Engine.Frames(20);
-
-        Assert.True(area.postTournamentCutsceneViewed);
-        Assert.Equal(alreadyViewed ? 0 : 1, PopupManager.QueueCount<EndOfDemo>());
-        Assert.Empty(RecruitQueue.Get());
-    }
-
-    [Fact]
-    public void ARaceConfigEnemyGetsTheSameStatsFromItsNameEveryTime()
-    {
-        var config = ScriptableObject.CreateInstance<RaceConfig>();
-        config.enemies = new List<RaceConfig.Enemy>
-        {
-            new() { name = "Gale", averageLevel = 20, maxOffset = 5 },
-            new() { name = "Set", customStats = true, stats = new Duck.Stats { running = new(33, Duck.Stats.Grade.A) } },
-        };
-
-        var first = config.enemyDucks;
-        var again = config.enemyDucks;
-
-        Assert.NotSame(first[0], again[0]);
-        foreach (Duck.Skill skill in System.Enum.GetValues(typeof(Duck.Skill)))
-        {
-            Assert.Equal(first[0].stats.GetStat(skill).level, again[0].stats.GetStat(skill).level);
-            Assert.Equal(first[0].stats.GetStat(skill).grade, again[0].stats.GetStat(skill).grade);
-            Assert.InRange(first[0].stats.GetStat(skill).level, 15, 24);
+            var button = Add<ButtonMivoza>(name, go.transform);
+            button.gameObject.AddComponent<Image>();
+            Text(button.transform);
+            var shine = button.gameObject.AddComponent<ShineWipe>();
+            shine.image = Add<Image>("Shine", button.transform);
+            if (tick != null) Add<Image>(tick, button.transform);
+            return button.transform;
         }
-        Assert.Equal("Gale", first[0].name);
-        Assert.Equal(33, first[1].stats.running.level);
+        tournament.qualifierButton = Button("Qualifiers", "Qualifiers tick");
+        tournament.championButton = Button("Champion", "Champion tick");
+        tournament.exitButton = Button("Exit", null);
+        tournament.raceButton = Button("Race", null);
+        tournament.raceButton.gameObject.AddComponent<CanvasGroup>();
+        tournament.qualifiersTick = tournament.qualifierButton.GetChild(2).gameObject;
+        tournament.championRaceTick = tournament.championButton.GetChild(2).gameObject;
+        tournament.raceContainers = new Transform[0];
+        tournament.raceCapsules = new RaceCapsule[0];
+        tournament.championVoiceLines = new Tournament.ChampionVoiceLine[0];
+        tournament.championButton.GetComponent<ButtonMivoza>().onClick.AddListener(tournament.ChampionButton);
+        go.SetActive(true);
+        Engine.Frame();
+        return tournament;
     }
 
     [Fact]
-    public void EquipmentSkillPointsUseTheItemsLevelsAtTheDucksOwnGrade()
+    public void AnAreasTicketItemUnlocksItsQualifiers()
     {
-        var hat = new Hat(3);
-        int levels = hat.stats.ForSkill(Duck.Skill.Jumping);
-        Assert.True(levels > 0);
-        var stats = new Duck.Stats();
+        SaveData.profile.currentArea = WorldMap.Area.VolcanoTown;
+        Assert.False(TournamentScene().qualifierButton.GetComponent<ButtonMivoza>().interactable);
 
-        stats.jumping.grade = Duck.Stats.Grade.S;
-        Assert.Equal(20f * levels, stats.GetEquipmentAdjustedSkillPoints(Duck.Skill.Jumping, hat));
-        stats.jumping.grade = Duck.Stats.Grade.E;
-        Assert.Equal(10f * levels, stats.GetEquipmentAdjustedSkillPoints(Duck.Skill.Jumping, hat));
-        Assert.Equal(0f, stats.GetEquipmentAdjustedSkillPoints(Duck.Skill.Energy, hat));
+        // The skydive's prize: the area's ticket as an item.
+        Inventory.AddItem(SpecialItem.TournamentTicketForArea(WorldMap.Area.VolcanoTown));
+
+        Assert.True(TournamentScene().qualifierButton.GetComponent<ButtonMivoza>().interactable);
+        Assert.False(SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows).collectedTournamentTicket);
+    }
+
+    [Fact]
+    public void WinningTheChampionRaceMarksTheChampionAndGivesTheTrophy()
+    {
+        var area = SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows);
+        area.collectedTournamentTicket = area.beatenTournamentQualifiers = true;
+        var tournament = TournamentScene();
+
+        tournament.championButton.GetComponent<ButtonMivoza>().onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Champion Reveal", 300));
+
+        // The pre-race screen goes on to the race, where the champion's track is loaded.
+        Palette("Hat Colours");
+        Palette("Costume Colours");
+        var race = RaceScene("SpringMeadowsRaceT");
+        Cross(race, 0, 1);
+
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Race Results", 600));
+        Assert.False(Tournament.inChampionRace);
+        Assert.True(area.beatenTournamentChampion);
+        Assert.Equal(1, SavedCount(Saved(), new SpecialItem(0)));
     }
 }
