@@ -28,6 +28,7 @@ public class RacingTests
         Tournament.currentRaceId = 0;
         Transition.transitioning = false;
         Demo.isDemo = false;
+        IntroCutscene.ending = false;
         PopupManager.instance = new GameObject("Popup Manager").AddComponent<PopupManager>();
     }
 
@@ -50,6 +51,28 @@ public class RacingTests
         ((Dictionary<(string, Type), UnityEngine.Object>)typeof(Resources).GetField("cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[(name, typeof(T))] = asset;
 
     static void Prefab(string name, GameObject prefab) => Asset(name, prefab);
+
+    // A prefab's root: active itself, kept out of play under an inactive holder, as an asset is out of the scene.
+    static GameObject PrefabRoot(string name) => Go(name, Go("Prefabs", null, false).transform);
+
+    static void CachedPrefab(string name, GameObject prefab) =>
+        ((Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[name] = prefab;
+
+    static Curve Road(string name, Transform parent, float length)
+    {
+        var curve = Add<Curve>(name, parent);
+        curve.curveContainer = new Curve.CurveContainer();
+        curve.curveContainer.bezierCurves[0] = new BezierCurve(Vector3.zero, Vector3.forward * length, Vector3.forward * length / 2);
+        return curve;
+    }
+
+    // The engine's trigger message between two colliders, sent to the behaviours on both objects that handle it.
+    static void Contact(Collider a, Collider b)
+    {
+        foreach (var (target, other) in new[] { (a, b), (b, a) })
+            foreach (var behaviour in target.GetComponentsInChildren<MonoBehaviour>().Where(m => m.gameObject == target.gameObject))
+                behaviour.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)?.Invoke(behaviour, new object[] { other });
+    }
 
     // One white colour for each of the first 30 hats or costumes.
     static void Palette(string name)
@@ -105,16 +128,14 @@ public class RacingTests
     // The "Race" scene as its Race component holds it, and the straight track prefab it loads by name.
     static Race RaceScene(string track)
     {
-        var trackPrefab = Go(track);
+        var trackPrefab = PrefabRoot(track);
         var settings = trackPrefab.AddComponent<RaceSettings>();
-        settings.mainRaceCurve = Add<Curve>("Road", trackPrefab.transform);
-        settings.mainRaceCurve.curveContainer = new Curve.CurveContainer();
-        settings.mainRaceCurve.curveContainer.bezierCurves[0] = new BezierCurve(Vector3.zero, Vector3.forward * 100, Vector3.forward * 50);
+        settings.mainRaceCurve = Road("Road", trackPrefab.transform, 100);
         var zones = settings.mainRaceCurve.gameObject.AddComponent<RaceCameraZones>();
         zones.zones = new List<RaceCameraZones.Zone> { new() { raceCameraZones = zones, length = 200 } };
         settings.raceSettings = new List<RaceSettings.Settings> { new() { raceName = "Straight", skillsInvolved = new[] { Duck.Skill.Running }, startLine = 0, finishLine = 1 } };
         Prefab(track, trackPrefab);
-        var headShots = Go("Avatar Image Helper");
+        var headShots = PrefabRoot("Avatar Image Helper");
         DuckAvatar(headShots.transform);
         Add<Camera>("Camera", headShots.transform);
         Prefab("Avatar Image Helper", headShots);
@@ -166,10 +187,9 @@ public class RacingTests
     static void Cross(Race race, params int[] order)
     {
         Assert.True(Engine.RunUntil(() => race.raceDucks[0].state == RaceDuck.State.Running, 900));
-        var enter = typeof(FinishLine).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic);
         foreach (int i in order)
         {
-            enter.Invoke(race.finishLine, new object[] { race.raceDucks[i].GetComponentInChildren<Collider>() });
+            Contact(race.raceDucks[i].GetComponentInChildren<Collider>(), race.finishLine.GetComponent<Collider>());
             Engine.Frames(10);
         }
     }
@@ -271,5 +291,70 @@ public class RacingTests
         Assert.False(Tournament.inChampionRace);
         Assert.True(area.beatenTournamentChampion);
         Assert.Equal(1, SavedCount(Saved(), new SpecialItem(0)));
+    }
+
+    // The "Final Race" scene: the player's duck, the Fire Duck on its path, the start and finish lines, the position badge.
+    static FinalRace FinalRaceScene(float fireDuckPathLength)
+    {
+        SceneManager.LoadScene("Final Race");
+        Engine.Frame();
+        PopupManager.instance = new GameObject("Popup Manager").AddComponent<PopupManager>();
+        PopupManager.instance.enabled = false;   // the intro popup waits in the queue; time runs as after its countdown
+        var dnn = PrefabRoot("DNN Transition");
+        var transition = dnn.AddComponent<DnnTransition>();
+        (transition.bg, transition.logo, transition.soundEffect) = (Add<Image>("Bg", dnn.transform), Add<Image>("Logo", dnn.transform), new AudioClip());
+        CachedPrefab("DNN Transition", dnn);
+
+        var camera = Go("Main Camera", null, false);
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        var finalRace = camera.AddComponent<FinalRace>();
+        finalRace.duckRb = Add<Rigidbody>("Player");
+        finalRace.duckRb.gameObject.AddComponent<BoxCollider>();
+        finalRace.playerDuckAnimation = DuckAvatar(null).duckAnimation;
+        var fireDuck = Go("Fire Duck", null, false);
+        DuckAvatar(Go("Tilt", Go("Float", fireDuck.transform).transform).transform);
+        finalRace.fireDuck = fireDuck.AddComponent<FireDuck>();
+        (finalRace.fireDuck.fireRenderers, finalRace.fireDuck.flippedFireRenderers, finalRace.fireDuck.glowMaterial) = (new Renderer[0], new Renderer[0], new Material());
+        fireDuck.SetActive(true);
+        finalRace.fireDuckPath = Road("Fire Duck Path", null, fireDuckPathLength);
+        var canvas = Add<Canvas>("Canvas");
+        finalRace.positionIndicator = Go("Position", canvas.transform);
+        Text(finalRace.positionIndicator.transform);
+        Add<StartLine>("Start line").confettis = new ParticleSystem[0];
+        finalRace.finishLine = Add<FinishLine>("Finish line");
+        finalRace.finishLine.gameObject.AddComponent<BoxCollider>();
+        (finalRace.finishLine.finalRace, finalRace.finishLine.confettis) = (true, new ParticleSystem[0]);
+        camera.SetActive(true);
+        return finalRace;
+    }
+
+    [Fact]
+    public void TheFinalRaceIsWonByCrossingTheFinishLineFirst()
+    {
+        var finalRace = FinalRaceScene(100);
+        Engine.Frames(60);
+
+        Contact(finalRace.duckRb.GetComponent<Collider>(), finalRace.finishLine.GetComponent<Collider>());
+
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Intro News Studio", 600));
+        Assert.True(IntroCutscene.ending);
+        Assert.True(SaveData.GetOverworldArea(WorldMap.Area.VolcanoInterior).beatenTournamentChampion);
+    }
+
+    [Fact]
+    public void TheFinalRaceIsLostWhenTheFireDuckReachesTheEndOfItsPathFirst()
+    {
+        var finalRace = FinalRaceScene(4);
+        Engine.Frames(300);
+
+        // The race is over: crossing the line now wins nothing, and the sad look's end reloads the scene.
+        Contact(finalRace.duckRb.GetComponent<Collider>(), finalRace.finishLine.GetComponent<Collider>());
+        Engine.Frames(200);
+        Assert.False(SaveData.GetOverworldArea(WorldMap.Area.VolcanoInterior).beatenTournamentChampion);
+        finalRace.playerDuckAnimation.ExpressionComplete();   // the animation event at the end of the clip
+        Assert.True(Engine.RunUntil(() => !finalRace, 600));
+        Assert.Equal("Final Race", SceneManager.GetActiveScene().name);
+        Assert.False(IntroCutscene.ending);
     }
 }
