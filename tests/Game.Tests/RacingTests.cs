@@ -9,6 +9,7 @@ using PrizeRevealScene;
 using StandIn;
 using SteamCloudSaving;
 using TMPro;
+using UI.Notifications;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -223,6 +224,31 @@ public class RacingTests
         Assert.Equal(won ? SaveData.RaceState.RacedAndBeaten : SaveData.RaceState.RacedAndLost,
             saved.overworldAreas.Single(a => a.area == WorldMap.Area.SpringMeadows).raceStates[2]);
         Assert.Equal(won ? 150 : 0, SavedCount(saved, new CurrencyItem(0)));
+
+        // A later loss never takes a win back.
+        SaveData.LoseRaceAgainstDuck(rival, 2);
+        Assert.Equal(won, SaveData.HasDefeatedDuck(WorldMap.Area.SpringMeadows, 2));
+    }
+
+    [Theory]
+    [InlineData(0, 0)]
+    [InlineData(2, 150)]
+    public void AQualifierRaceGivesTeamPointsByPlaceAndAPrizeOnlyForWinningTheLastRace(int raceId, int coins)
+    {
+        Tournament.teams = Enumerable.Range(0, 4).Select(i => new Tournament.Team { teamName = "Team " + i }).ToArray();
+        Tournament.teams[1].points = 4;
+        Tournament.inQualifiers = true;
+        Tournament.currentRaceId = raceId;
+        PrizeRevealManager.prizes = new() { new() { item = new CurrencyItem(0, 150) } };
+        PopupManager.instance.enabled = false;   // the standings wait in the queue
+        var race = RaceScene("SpringMeadowsRaceA");
+
+        Cross(race, 0, 2, 3, 1);
+        Engine.Frames(90);
+
+        Assert.Equal(new[] { 5, 4, 3, 1 }, Tournament.teams.Select(t => t.points));
+        Assert.Single(PopupManager.instance.popupQueue.OfType<TournamentStandings>());
+        Assert.Equal(coins, Inventory.GetCount(new CurrencyItem(0)));
     }
 
     // The "Tournament" scene's main page: the three buttons, the ticks on them, and the race button.
@@ -271,8 +297,10 @@ public class RacingTests
         Assert.False(SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows).collectedTournamentTicket);
     }
 
-    [Fact]
-    public void WinningTheChampionRaceMarksTheChampionAndGivesTheTrophy()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void WinningTheChampionRaceMarksTheChampionAndGivesTheTrophy(bool win)
     {
         var area = SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows);
         area.collectedTournamentTicket = area.beatenTournamentQualifiers = true;
@@ -285,12 +313,12 @@ public class RacingTests
         Palette("Hat Colours");
         Palette("Costume Colours");
         var race = RaceScene("SpringMeadowsRaceT");
-        Cross(race, 0, 1);
+        Cross(race, win ? new[] { 0, 1 } : new[] { 1, 0 });
 
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Race Results", 600));
         Assert.False(Tournament.inChampionRace);
-        Assert.True(area.beatenTournamentChampion);
-        Assert.Equal(1, SavedCount(Saved(), new SpecialItem(0)));
+        Assert.Equal(win, area.beatenTournamentChampion);
+        Assert.Equal(win ? 1 : 0, SavedCount(Saved(), new SpecialItem(0)));
     }
 
     // The "Final Race" scene: the player's duck, the Fire Duck on its path, the start and finish lines, the position badge.
@@ -356,5 +384,134 @@ public class RacingTests
         Assert.True(Engine.RunUntil(() => !finalRace, 600));
         Assert.Equal("Final Race", SceneManager.GetActiveScene().name);
         Assert.False(IntroCutscene.ending);
+    }
+
+    [Fact]
+    public void AQualifierRaceIsSetUpFromTheAreaTableAndAReplayPaysTheSmallPrize()
+    {
+        SaveData.profile.currentArea = WorldMap.Area.QuackbeardsCove;
+        Tournament.teams = Enumerable.Range(0, 4).Select(t => new Tournament.Team
+        {
+            ducks = Enumerable.Range(0, 3).Select(d => NewDuck($"T{t}D{d}")).ToArray()
+        }).ToArray();
+        Tournament.currentRaceId = 2;
+
+        Tournament.SetUpQualifierRace();
+
+        Assert.Equal(3, Race.id);
+        Assert.Equal("QuackbeardsCoveRaceC", Race.raceName);
+        Assert.Equal(Tournament.teams.Skip(1).Select(t => t.ducks[2]), Race.enemyDucks);
+        Assert.Same(Tournament.teams[0].ducks[2], SaveData.profile.mainDuck);
+        Assert.Same(Tournament.GetQualifierRaces().prizes, PrizeRevealManager.prizes);
+        Assert.Equal(200, ((CurrencyItem)PrizeRevealManager.prizes[0].item).stackCount);
+
+        SaveData.GetOverworldArea(WorldMap.Area.QuackbeardsCove).beatenTournamentQualifiers = true;
+        Tournament.SetUpQualifierRace();
+
+        var replayPrize = Assert.Single(PrizeRevealManager.prizes);
+        Assert.Equal((0, 100), (replayPrize.item.id, ((CurrencyItem)replayPrize.item).stackCount));
+    }
+
+    [Fact]
+    public void TeamNamesJoinAnOpeningWordAndAnEndingWord()
+    {
+        var names = Enumerable.Range(0, 200).Select(_ => TeamNameGenerator.GenerateName()).ToList();
+
+        Assert.All(names, n => Assert.Matches(@"^(Quacking|Speedy|Waddling|Fluffy|Soaring|Dazzling|Golden|Lucky|Ribbon|Thunder) (Trio|Adventurers|Champions|Drifters|Racers|Voyagers|Warriors|Sprinters|Navigators|Winners)$", n));
+        Assert.True(names.Distinct().Count() > 20);
+    }
+
+    // The overworld's post-tournament cutscene, with its champion hidden until it plays.
+    static void PostTournamentCutsceneInScene()
+    {
+        var cutscene = Go("Cutscene", null, false);
+        var postTournament = cutscene.AddComponent<PostTournamentCutscene>();
+        postTournament.area = WorldMap.Area.SpringMeadows;
+        postTournament.championDuck = Go("Champion", null, false).AddComponent<OverworldNpcDuck>();
+        cutscene.SetActive(true);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void TheDemoEndsAtTheFirstBeatenChampion(bool alreadyViewed)
+    {
+        Demo.isDemo = true;
+        PopupManager.instance.enabled = false;
+        var area = SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows);
+        area.beatenTournamentChampion = true;
+        area.postTournamentCutsceneViewed = alreadyViewed;
+
+        PostTournamentCutsceneInScene();
+        Engine.Frames(20);
+
+        Assert.True(area.postTournamentCutsceneViewed);
+        Assert.Equal(alreadyViewed ? 0 : 1, PopupManager.QueueCount<EndOfDemo>());
+        Assert.Empty(RecruitQueue.Get());
+    }
+
+    [Fact]
+    public void AfterTheTournamentTheBeatenChampionIsQueuedToJoinTheFlock()
+    {
+        var area = SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows);
+        area.beatenTournamentChampion = true;
+        FlockTests.MakeTimeManager(12);
+        var overworld = Go("Overworld Manager", null, false);
+        var overworldManager = overworld.AddComponent<OverworldManager>();
+        (overworldManager.area, overworldManager.npcsContainer) = (WorldMap.Area.SpringMeadows, Go("NPCs"));
+        overworldManager.characterNpcs = new();
+        overworld.SetActive(true);
+        Go("NPC Manager").AddComponent<OverworldNpcManager>();
+        var notifications = Go("Notifications Manager", null, false);
+        var manager = notifications.AddComponent<NotificationsManager>();
+        manager.notificationPopup = Add<Button>("Popup", notifications.transform).gameObject;
+        manager.scenesToShowNotifications = new List<string>();
+        notifications.SetActive(true);
+        var duck = Go("Player", null, false);
+        var movement = duck.AddComponent<OverworldDuckMovement>();
+        (movement.rb, movement.agent, movement.avatar) = (duck.AddComponent<Rigidbody>(), duck.AddComponent<UnityEngine.AI.NavMeshAgent>(), DuckAvatar(duck.transform));
+        movement.duckAnimation = movement.avatar.duckAnimation;
+        duck.SetActive(true);
+        var hudObject = Go("HUD", null, false);
+        var hud = hudObject.AddComponent<OverworldHUD>();
+        (hud.overworldPanel, hud.flockPanel, hud.playerOverheadIcon) = (Go("Overworld", hudObject.transform), Go("Flock", hudObject.transform), Go("Icon", hudObject.transform));
+        hud.menuPanelAnimation = hud.closePanelAnimation = hud.mainPanelAnimation = Add<RopeAnimationUI>("Panel", hudObject.transform);
+        var travel = new HUD.PanelButton { buttonType = HUD.ButtonType.Travel, buttonMivoza = Add<ButtonMivoza>("Travel", hud.mainPanelAnimation.transform), alertIcon = Go("Alert", hudObject.transform) };
+        (hud.panelButtons, hud.menuAlertIcon) = (new[] { travel }, Go("Menu alert", hudObject.transform));
+        hud.darkCover = Add<ButtonMivoza>("Dark cover", hudObject.transform);
+        Go("Icon image", hud.playerOverheadIcon.transform);
+        hud.bgBlur = Add<CanvasGroup>("Blur", hudObject.transform);
+        hud.coinCounter = Add<CoinCounter>("Coins", hudObject.transform);
+        (hud.coinCounter.coinPanel, hud.coinCounter.coinCountText) = (Add<RopeAnimationUI>("Coin panel", hudObject.transform).gameObject, Text(hudObject.transform));
+        Go("Main Camera").AddComponent<Camera>().tag = "MainCamera";
+        hudObject.SetActive(true);
+
+        PostTournamentCutsceneInScene();
+        Engine.Frames(2);
+
+        var recruit = Assert.Single(RecruitQueue.Get());
+        Assert.Equal(("Tenzing", -1), (recruit.duck.name, recruit.areaRaceId));
+        Assert.True(area.postTournamentCutsceneViewed);
+        Assert.Equal(OverworldDuckMovement.State.Disabled, movement.state);
+    }
+
+    [Fact]
+    public void ARaceConfigEnemyGetsTheSameStatsFromItsNameOnEveryRun()
+    {
+        var config = ScriptableObject.CreateInstance<RaceConfig>();
+        config.enemies = new List<RaceConfig.Enemy>
+        {
+            new() { name = "Gale", averageLevel = 20, maxOffset = 5 },
+            new() { name = "Set", customStats = true, stats = new Duck.Stats { running = new(33, Duck.Stats.Grade.A) } },
+        };
+
+        var ducks = config.enemyDucks;
+
+        // Worked values: what the name "Gale" gives, the same in every process.
+        var skills = Enum.GetValues(typeof(Duck.Skill)).Cast<Duck.Skill>();
+        Assert.Equal(new[] { 16, 15, 17, 18, 20, 18, 23 }, skills.Select(s => ducks[0].stats.GetStat(s).level));
+        Assert.All(skills, s => Assert.Equal(Duck.Stats.Grade.E, ducks[0].stats.GetStat(s).grade));
+        Assert.NotSame(ducks[0], config.enemyDucks[0]);
+        Assert.Equal(33, ducks[1].stats.running.level);
     }
 }
