@@ -225,6 +225,8 @@ public class RacingTests
             saved.overworldAreas.Single(a => a.area == WorldMap.Area.SpringMeadows).raceStates[2]);
         Assert.Equal(won ? 150 : 0, SavedCount(saved, new CurrencyItem(0)));
 
+        Assert.Equal(won ? "_defeated" : "_rematch", OverworldNpcManager.GetDialogueFileSuffixForNpc("PuddlesMcgee"));
+
         // A later loss never takes a win back.
         SaveData.LoseRaceAgainstDuck(rival, 2);
         Assert.Equal(won, SaveData.HasDefeatedDuck(WorldMap.Area.SpringMeadows, 2));
