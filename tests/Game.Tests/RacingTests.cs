@@ -75,14 +75,6 @@ public class RacingTests
                 behaviour.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)?.Invoke(behaviour, new object[] { other });
     }
 
-    // One white colour for each of the first 30 hats or costumes.
-    static void Palette(string name)
-    {
-        var palette = ScriptableObject.CreateInstance<MultiColourPalette>();
-        palette.colourPalettes = Enumerable.Range(0, 30).Select(_ => new MultiColourPalette.ColourPalette { colours = new List<Color> { Color.white } }).ToList();
-        Asset(name, palette);
-    }
-
     static Avatar.RendererGroup Renderers(Transform parent)
     {
         var group = new Avatar.RendererGroup { container = Go("Group", parent) };
@@ -312,8 +304,6 @@ public class RacingTests
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Champion Reveal", 300));
 
         // The pre-race screen goes on to the race, where the champion's track is loaded.
-        Palette("Hat Colours");
-        Palette("Costume Colours");
         var race = RaceScene("SpringMeadowsRaceT");
         Cross(race, win ? new[] { 0, 1 } : new[] { 1, 0 });
 
