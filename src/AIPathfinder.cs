@@ -64,7 +64,9 @@ public class AIPathfinder : MonoBehaviour
     {
         Error,
         RanOutOfSearches,
-        Found
+        Found,
+        // the name the duck's movement uses for an error
+        Failed = Error
     }
 
     private readonly Vector2Int left = new Vector2Int(-1, 0);

@@ -3,7 +3,6 @@ using UnityEngine;
 using Mivoza;
 using UnityEngine.AddressableAssets;
 using System;
-using System.Collections.Generic;
 
 public class AvatarImage : MonoBehaviour
 {
@@ -13,18 +12,7 @@ public class AvatarImage : MonoBehaviour
     /// Still head portrait rendered into a size×size texture (default 128). The callback runs
     /// asynchronously after the helper loads.
     /// </summary>
-    private static readonly Dictionary<string, Texture> headShots = new Dictionary<string, Texture>();
-
-    /// <summary>
-    /// Kept per look, so the same head is rendered once; cache: false renders afresh and keeps nothing.
-    /// </summary>
     public static void GetDuckHeadShot(Appearance appearance, Action<Texture> then, int size = 128, bool asleep = false, bool zoomOut = false, bool cache = true){
-        string key = JsonUtility.ToJson(appearance) + size + asleep + zoomOut;
-        if (cache && headShots.TryGetValue(key, out Texture cached) && cached) {
-            then?.Invoke(cached);
-            return;
-        }
-        if (cache) then = (Action<Texture>)(texture => headShots[key] = texture) + then;
         Addressables.InstantiateAsync("Avatar Image Helper").Completed += (handle) => {
             GameObject obj = handle.Result;
             // Random placement up to 1000 units per axis keeps several helpers spawned at once

@@ -211,7 +211,7 @@ public class DuckAIMovementControl : MonoBehaviour {
     }
 
     bool FindPath() {
-        return CalculatePath(destinationGridPositions, aiPathfinder, currentGridPosition, duckAI, out path) != AIPathfinder.PathFind.Error;
+        return CalculatePath(destinationGridPositions, aiPathfinder, currentGridPosition, duckAI, out path) != AIPathfinder.PathFind.Failed;
     }
 
     /// <summary>

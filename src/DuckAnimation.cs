@@ -468,15 +468,7 @@ public class DuckAnimation : MonoBehaviour {
         Swim(direction.GetDirection(), pro, forceChange);
     }
 
-    /// <summary>
-    /// facingNorth turns the duck to swim away from the camera; toBreathe floats it in place instead.
-    /// </summary>
     public void Swim(Direction direction, bool pro = false, bool forceChange = false, bool facingNorth = false, bool toBreathe = false) {
-        if (facingNorth) direction = Direction.North;
-        if (toBreathe) {
-            Idle(direction, IdleType.Swim);
-            return;
-        }
         // Pro swim clips have no straight North or South version, so those facings are turned
         // toward the east side.
         if (pro) {

@@ -97,7 +97,6 @@ public class FlockObjectSpawner : MonoBehaviour
 
         spawnedFlockObjectScript.UpdateBuildingData(position, level, id, sourceGridName, false);
         spawnedFlockObjectScript.SpawnBuilding(0, forced, shake, -1, 0, 0, buildTimerActive, false, 0, 0, startBuilding);
-        if (playSpawnSound) DuckAnimation.PlayFlockClip(GlobalSFX.building, spawnedFlockObject);
         return spawnedFlockObject;
     }
 

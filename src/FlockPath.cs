@@ -282,7 +282,7 @@ public class FlockPath : InteractiveFlockObject
 
     public override void Click()
     {
-        if(TheFlockManager.instance.state != TheFlockManager.State.Idle)
+        if(TheFlockManager.instance.state != TheFlockManager.FlockManagerState.ActiveGame)
         {
             return;
         }

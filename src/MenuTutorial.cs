@@ -125,8 +125,6 @@ public class MenuTutorial : MonoBehaviour
 
     protected void ShowDialogueSmall(string dialogue, bool upper = false, float yOffset = 0, float scroll = 0)
     {
-        // scroll: seconds per character for this line, against the usual 30 characters a second.
-        if (scroll > 0) Dialogue.overrideTextSpeed = 1 / (30 * scroll);
         ChangeExpression(upper);
         // The voice clip is chosen by the current step, so voiceClips needs an entry for every
         // step that shows dialogue.

@@ -64,6 +64,12 @@ public class TheFlockManager : MonoBehaviour
         Directing = DirectMode
     }
 
+    // the name the flock path's click uses for these states
+    public static class FlockManagerState
+    {
+        public const State ActiveGame = State.Idle;
+    }
+
     public static TheFlockManager instance;
 
     public State state;

@@ -754,13 +754,6 @@ namespace Mivoza
                 transform.rotation = CameraFinder.main.transform.rotation * Quaternion.AngleAxis(180, Vector3.up);
             else
                 transform.rotation = CameraFinder.main.transform.rotation;
-            // adjustHorizontal turns it towards where the camera stands rather than the way it looks,
-            // keeping the camera's tilt.
-            Vector3 fromCamera = transform.position - CameraFinder.main.transform.position;
-            fromCamera.y = 0;
-            if (adjustHorizontal && fromCamera != Vector3.zero)
-                transform.rotation = Quaternion.LookRotation(fromCamera) * Quaternion.Euler(CameraFinder.main.transform.eulerAngles.x, 0, 0)
-                    * (flip ? Quaternion.AngleAxis(180, Vector3.up) : Quaternion.identity);
         }
 
         #region Components

@@ -74,7 +74,7 @@ namespace Mivoza
 
 		public static AudioSource PlayClip(AudioClip clip, bool playIfLoading = false, bool usePitch = false)
 		{
-			return PlayClip(new Clip() { clip = clip, pitch = usePitch ? UnityEngine.Random.Range(0.9f, 1.1f) : 1 }, playIfLoading);
+			return PlayClip(new Clip() { clip = clip }, playIfLoading);
 		}
 
 		public static AudioSource PlayClipOnObject(AudioClip audioClip, GameObject gameObject, float distance) => PlayClipOnObject(audioClip, gameObject, maxDistance: distance);

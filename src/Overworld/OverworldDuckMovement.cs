@@ -325,7 +325,6 @@ public class OverworldDuckMovement : MonoBehaviour
             {
                 duckAnimation.Idle(duckAnimation.currentDirection, DuckAnimation.IdleType.Swim);
             }
-            if (instantAnim) duckAnimation.ForceLastAnimation();
             state = State.Disabled;
             hopInProgress = false;
         }
