@@ -27,7 +27,7 @@ public class FlockServicesTests
     }
 
     // The "NotificationsManager" prefab's parts: a popup with its texts and buttons, shown in this scene.
-    static NotificationsManager MakeNotificationsManager()
+    internal static NotificationsManager MakeNotificationsManager()
     {
         MakeTimeManager(50);
         var popup = new GameObject("Popup");

@@ -25,6 +25,8 @@ public class MenusTests
         SaveData.profile.flockDucks = new List<Duck> { Duck.RandomDuck(0) };
         SaveData.profile.mainDuck = SaveData.profile.flockDucks[0];
         PopupManager.instance = new GameObject("Popup Manager").AddComponent<PopupManager>();
+        Transition.transitioning = false;
+        Transition.OnTransitionMidpoint = Transition.OnTransitionFinish = null;
     }
 
     static T Ui<T>(Transform parent = null) where T : Component
@@ -47,66 +49,132 @@ public class MenusTests
         return new SaveData.Profile { flockDucks = new List<Duck> { first } };
     }
 
-    static void Click(Button button)
+    // The popup prefabs the title's questions and the gate's answers open in.
+    static void PopupPrefabs()
     {
-        // Loading a profile restarts the clock, notifications and AFK services this scene doesn't build; the
-        // profile in play is set first.
-        try { button.onClick.Invoke(); } catch (NullReferenceException) { }
+        GameObject Window(string name, params (string child, bool button)[] parts)
+        {
+            var window = new GameObject(name);
+            foreach (var (child, button) in parts)
+            {
+                var part = new GameObject(child);
+                part.transform.SetParent(window.transform, false);
+                if (!button) { part.AddComponent<TextMeshProUGUI>(); continue; }
+                part.AddComponent<Button>();
+                Ui<TextMeshProUGUI>(part.transform);
+            }
+            Prefab(name, window);
+            return window;
+        }
+        Window("TwoButtonTitle", ("Message", false), ("Title", false), ("Left", true), ("Right", true));
+        Window("SingleButtonNoTitle", ("Label", false), ("Button", true));
+        var gate = Window("BetaTest");
+        Ui<ButtonMivoza>(gate.transform);
+        Ui<TMP_InputField>(gate.transform);
     }
 
-    [Fact]
-    public void ANewGameTakesTheLowestFreeSlotAndAChosenCardLoadsItsProfile()
+    // The shown popup's button, once its window is open.
+    static Button PopupButton(int index)
     {
-        SaveData.profile0 = Saved(); SaveData.profile1 = new SaveData.Profile(); SaveData.profile2 = Saved();
-        var clock = new GameObject("TimeManager");
-        clock.SetActive(false);
-        TimeManager.instance = clock.AddComponent<TimeManager>();
+        Assert.True(Engine.RunUntil(() => PopupManager.instance.window && !PopupManager.instance.IsClosing(), 120));
+        return PopupManager.instance.window.GetComponentsInChildren<Button>()[index];
+    }
+
+    // The title scene as the player starts it, with the clock and notifications that a loaded profile restarts.
+    static TitleScreen TitleScene()
+    {
+        Engine.Boot(typeof(TitleScreen).Assembly, "Title Screen");
+        PopupPrefabs();
+        FlockServicesTests.MakeNotificationsManager();
         Ui<UnityEngine.EventSystems.EventSystem>();
         var title = Ui<TitleScreen>();
+        title.binSound = Resources.Load<AudioClip>("Bin");
         title.newGame = Ui<ButtonMivoza>().gameObject;
+        title.play = Ui<CanvasGroup>(); title.settings = Ui<CanvasGroup>(); title.discord = Ui<CanvasGroup>(); title.profiles = Ui<CanvasGroup>();
         title.saveProfiles = Enumerable.Range(0, 3).Select(_ => new TitleScreen.SaveProfile
         {
-            gameObject = new GameObject("Card"), button = Ui<ButtonMivoza>(), binButton = Ui<ButtonMivoza>(),
+            gameObject = Ui<RectTransform>(title.profiles.transform).gameObject, button = Ui<ButtonMivoza>(), binButton = Ui<ButtonMivoza>(),
             name = Ui<TextMeshProUGUI>(), progress = Ui<TextMeshProUGUI>(), avatar = Ui<RawImage>(),
             avatarBg = Ui<Image>(), bottomBg = Ui<Image>()
         }).ToArray();
         title.profileContainer = new GameObject("Profiles").transform;
         title.backToTitleButton = Ui<ButtonMivoza>();
         title.backToTitleButton.gameObject.AddComponent<CanvasGroup>();
-        title.play = Ui<CanvasGroup>(); title.settings = Ui<CanvasGroup>(); title.discord = Ui<CanvasGroup>(); title.profiles = Ui<CanvasGroup>();
         title.settings.gameObject.AddComponent<ButtonMivoza>(); title.play.gameObject.AddComponent<ButtonMivoza>();
         title.whiteCover = Ui<Image>(); title.starburst = Ui<Image>(); title.rainbow = Ui<Image>(); title.logo = Ui<Image>(); title.blackCover = Ui<Image>();
         Engine.Frame();
+        return title;
+    }
+
+    static bool Reaches(string scene) => Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene, 600);
+
+    [Fact]
+    public void ANewGameTakesTheLowestFreeSlotAndStartsTheIntro()
+    {
+        SaveData.profile0 = Saved(); SaveData.profile1 = new SaveData.Profile(); SaveData.profile2 = Saved();
+        var title = TitleScene();
         Assert.True(title.newGame.activeSelf);
         Assert.False(title.saveProfiles[2].gameObject.activeSelf);
 
         title.newGame.GetComponent<Button>().onClick.Invoke();
-        var newGame = Assert.IsType<TwoButtonTitle>(PopupManager.instance.popupQueue.Last());
-        try { newGame.rightButtonAction(); } catch (NullReferenceException) { }
+        PopupButton(1).onClick.Invoke();
         Assert.Same(SaveData.profile1, SaveData.profile);
-
-        // Cards are packed from the left, so the second card holds the third slot.
-        Click(title.saveProfiles[1].button);
-        Assert.Same(SaveData.profile2, SaveData.profile);
+        Assert.True(Reaches("Intro Egg Selection"));
     }
 
     [Fact]
-    public void TheBetaGateRefusesAWrongPasswordAndAsksAgain()
+    public void AChosenCardLoadsItsProfileIntoTheFlock()
     {
-        var prefab = new GameObject("BetaTest");
-        Ui<ButtonMivoza>(prefab.transform);
-        Ui<TMP_InputField>(prefab.transform);
-        Prefab("BetaTest", prefab);
-        PopupManager.AddToQueue(new BetaTest());
-        Engine.Frame();
-        var window = PopupManager.instance.window;
-        window.GetComponentInChildren<TMP_InputField>().text = "wrong";
-        window.GetComponentInChildren<ButtonMivoza>().onClick.Invoke();
+        SaveData.profile0 = Saved(); SaveData.profile1 = new SaveData.Profile(); SaveData.profile2 = Saved();
+        var title = TitleScene();
+        // Cards are packed from the left, so the second card holds the third slot.
+        title.saveProfiles[1].button.onClick.Invoke();
+        Assert.Same(SaveData.profile2, SaveData.profile);
+        Assert.True(Reaches("The Flock"));
+    }
 
-        var queued = PopupManager.instance.popupQueue.ToArray();
-        Assert.Equal("Incorrect password!", Assert.IsType<SingleButtonNoTitle>(queued[0]).message);
-        Assert.IsType<BetaTest>(queued[1]);
-        Assert.Equal(10, BetaTest.GetPassword().Length);
+    [Fact]
+    public void ASaveSlotIsDeletedOnlyAfterBothQuestionsAndTheTitleStartsAgain()
+    {
+        SaveData.profile0 = Saved(); SaveData.profile1 = Saved(); SaveData.profile2 = new SaveData.Profile();
+        var title = TitleScene();
+
+        title.saveProfiles[1].binButton.onClick.Invoke();
+        PopupButton(1).onClick.Invoke(); // "No"
+        Assert.True(Engine.RunUntil(() => !PopupManager.popupShowing, 120));
+        Assert.True(SaveData.profile1.isInitialised);
+
+        title.saveProfiles[1].binButton.onClick.Invoke();
+        PopupButton(0).onClick.Invoke(); // "Yes"
+        PopupButton(0).onClick.Invoke(); // "Delete"
+        Assert.False(SaveData.profile1.isInitialised);
+        Assert.True(SaveData.profile0.isInitialised);
+        Assert.True(Engine.RunUntil(() => !title, 600));
+        Assert.Equal("Title Screen", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void TheBetaGateStaysShutForAnyWrongEntry()
+    {
+        Engine.Boot(typeof(BetaScene).Assembly, "Beta");
+        PopupPrefabs();
+        Ui<BetaScene>();
+        foreach (var entry in new[] { "", "wrong", "0123456789" })
+        {
+            Assert.True(Engine.RunUntil(() => PopupManager.instance.window && PopupManager.instance.window.GetComponentInChildren<TMP_InputField>(), 120));
+            PopupManager.instance.window.GetComponentInChildren<TMP_InputField>().text = entry;
+            PopupButton(0).onClick.Invoke();
+            Assert.Equal("Incorrect password!", PopupText());
+            PopupButton(0).onClick.Invoke(); // "Retry"
+        }
+        Engine.Frames(120);
+        Assert.Equal("Beta", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    static string PopupText()
+    {
+        Assert.True(Engine.RunUntil(() => PopupManager.instance.window && !PopupManager.instance.window.GetComponentInChildren<TMP_InputField>(), 120));
+        return PopupManager.instance.window.GetComponentInChildren<TextMeshProUGUI>().text;
     }
 
     static DropdownMivoza Dropdown()

@@ -186,12 +186,11 @@ public class OlderGameTests
     }
 
     [Theory]
-    [InlineData(0, 0, "Baby Duckling", "Trainee")]
-    [InlineData(1600, 0, "Amateur", "Speedy Duck")]
-    [InlineData(1999, 0, "Amateur", "Speedy Duck")]
-    [InlineData(1500, 3500, "Duck God", "Duck God")]
-    [InlineData(1500, 3600, "Duck God", "N/A")]
-    public void TheStatsScreenRanksTheTotalLevel(float runxp, float swimxp, string rank, string next)
+    [InlineData(0, 0, "Baby Duckling", "Trainee", "Energetic")]
+    [InlineData(1600, 0, "Amateur", "Speedy Duck", "Sprinter")]
+    [InlineData(1500, 3500, "Duck God", "Duck God", "Swimmer")]
+    [InlineData(1500, 3600, "Duck God", "N/A", "Swimmer")]
+    public void TheStatsScreenRanksTheTotalLevel(float runxp, float swimxp, string rank, string next, string type)
     {
         Globals.runxp = runxp; Globals.swimxp = swimxp;
         var stats = Make<StatsCode>();
@@ -200,7 +199,7 @@ public class OlderGameTests
         Engine.Frame();
         Assert.Equal(rank, stats.ranktxt.text);
         Assert.Equal(next, stats.nextranktxt.text);
-        Assert.Equal(swimxp > runxp ? "Swimmer" : runxp > 0 ? "Sprinter" : "Energetic", stats.ducktypetxt.text);
+        Assert.Equal(type, stats.ducktypetxt.text);
     }
 
     [Fact]

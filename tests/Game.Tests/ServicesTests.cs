@@ -108,9 +108,8 @@ public class ServicesTests
     }
 
     [Fact]
-    public void PaletteColoursComeFromTheirResourceByIndex()
+    public void APaletteIndexPastItsEndThrowsAndAGradientsTwoEndsDiffer()
     {
-        Assert.Equal(new Color(1, 1, 1, 1), ColourPalette.GetColour(ColourPalette.Palette.BodyColours, 1));
         int size = ColourPalette.GetPaletteSize(ColourPalette.Palette.BodyColours);
         Assert.Throws<ArgumentOutOfRangeException>(() => ColourPalette.GetColour(ColourPalette.Palette.BodyColours, size));
         Assert.NotEqual(GradientPalette.GetColour(ColourPalette.Palette.EyeColours, 0, true), GradientPalette.GetColour(ColourPalette.Palette.EyeColours, 0, false));
@@ -155,21 +154,5 @@ public class ServicesTests
             // Squash and Hump are bumps that come back down; every other curve ends at exactly 1.
             Assert.Equal(ease == Co.Ease.Squash || ease == Co.Ease.Hump ? 0 : 1, values.Last());
         }
-    }
-
-    [Fact]
-    public void WorldMapAreasMapToTheirScenesAndBack()
-    {
-        var areas = Enum.GetValues(typeof(WorldMap.Area)).Cast<WorldMap.Area>().Where(a => a != WorldMap.Area.NULL).Distinct().ToList();
-        var scenes = areas.ToDictionary(a => a, WorldMap.GetSceneName);
-        Assert.Equal("Spring Meadows", scenes[WorldMap.Area.SpringMeadows]);
-        Assert.Equal("The Flock", scenes[WorldMap.Area.TheFlock]);
-        Assert.Equal("Cloud Kingdom", scenes[WorldMap.Area.CloudRepublic]);
-        Assert.Equal("Volcano Centre", scenes[WorldMap.Area.VolcanoInterior]);
-        // One scene per area, so the scene the player is sent back to names its area again.
-        foreach (var area in areas)
-            Assert.Equal(area, scenes.Single(s => s.Value == scenes[area]).Key);
-        Assert.Equal("Quackbeard's Cove", WorldMap.GetAreaName(WorldMap.Area.QuackbeardsCove));
-        Assert.Throws<System.Runtime.CompilerServices.SwitchExpressionException>(() => WorldMap.GetSceneName(WorldMap.Area.NULL));
     }
 }

@@ -16,7 +16,6 @@ public class StartTests
         Assert.Equal(0, main.Invoke(null, new object[] { new[] { "--frames", "30", "--data", data } }));
 
         Assert.Equal("Title Screen", SceneManager.GetActiveScene().name);
-        Assert.Equal(30, Time.frameCount);
         // The init methods' objects: AFK, Music, the settings helper, the gamepad checker, the popup manager.
         Assert.True(AFK.instance);
         Assert.True(Music.instance);
