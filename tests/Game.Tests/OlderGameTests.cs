@@ -226,3 +226,178 @@ public class OlderGameTests
         Assert.Equal("AmateurRaces", SceneManager.GetActiveScene().name);
     }
 }
+
+public class OlderGameRunTests
+{
+    public OlderGameRunTests()
+    {
+        Engine.Reset(Path.Combine(Path.GetTempPath(), "dl1run-" + Path.GetRandomFileName()));
+        Mivoza.Transition.transitioning = false;
+        G.currentchallenge = 0;
+        Globals.music = true;
+        Globals.coins = 0; Globals.seed = 5; Globals.blueseed = 0; Globals.energyxp = Globals.flyxp = Globals.runxp = Globals.swimxp = 0;
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+    }
+
+    static T Make<T>(string name = "x") where T : Component => new GameObject(name).AddComponent<T>();
+    static TextMesh Text() => Make<TextMesh>();
+    static (TextMesh, TextMesh, TextMesh, TextMesh) Texts() => (Text(), Text(), Text(), Text());
+
+    // The results screen is up and shows the experience the round paid.
+    static void Paid(float xp, GameObject results, TextMesh shown)
+    {
+        Assert.True(results.activeSelf);
+        Assert.True(xp > 0);
+        Assert.Equal(xp + "", shown.text);
+    }
+
+    // A contact, sent as the engine sends it to the object's own handler.
+    static void Contact(MonoBehaviour target, string message, GameObject other)
+    {
+        var handler = target.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic);
+        handler.Invoke(target, new object[] { message.StartsWith("OnTrigger") ? other.GetComponent<Collider2D>() ?? other.AddComponent<BoxCollider2D>() : new Collision2D { gameObject = other } });
+    }
+
+    [Fact]
+    public void TheMenuLoadsTheSaveItsMusicButtonMutesTheMusicAndAGameButtonOpensItsSceneAfterItsDelay()
+    {
+        Globals.coins = 42;
+        Globals.SaveData();
+        Globals.coins = 0;
+        Make<FaceCode>();
+        var music = Make<MusicBtn>();
+        music.sr = music.gameObject.AddComponent<SpriteRenderer>();
+        music.menumusic = music.gameObject.AddComponent<AudioSource>();
+        var play = Make<GameButton>();
+        play.sceneName = "Stats";
+        Engine.Frame();
+        Assert.Equal(42, Globals.coins);
+
+        Mouse.Send(music.gameObject, "OnMouseDown");
+        Engine.Frame();
+        Assert.False(music.menumusic.enabled);
+
+        Mouse.Send(play.gameObject, "OnMouseDown");
+        Engine.Frames(60);
+        Assert.NotEqual("Stats", SceneManager.GetActiveScene().name);
+        Engine.Frames(240);
+        Mouse.Send(play.gameObject, "OnMouseDown");
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Stats", 300));
+    }
+
+    [Fact]
+    public void TheStoryTurnsAPageAClickAndTheLastOpensTheMenu()
+    {
+        var story = Make<StoryControl>();
+        (story.s1, story.s2, story.s3, story.s4, story.s5, story.skip, story.back) =
+            (new GameObject(), new GameObject(), new GameObject(), new GameObject(), new GameObject(), new GameObject(), new GameObject());
+        for (int page = 1; page < 5; page++)
+            Mouse.Send(story.gameObject, "OnMouseDown");
+        Engine.Frame();
+        Assert.True(story.s5.activeSelf && story.back.activeSelf);
+        Assert.False(story.s1.activeSelf || story.skip.activeSelf);
+
+        Mouse.Send(story.gameObject, "OnMouseDown");
+        Engine.Frame();
+        Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void ARunStartsOnSpaceEndsOnALogAndPaysItsDistanceInRunningXp()
+    {
+        var duck = Make<RunningDuck>("Duck");
+        duck.tag = "Duck";
+        new GameObject("Inner").transform.SetParent(duck.transform);
+        duck.anim = duck.gameObject.AddComponent<Animator>();
+        duck.scoretext = Make<KeepRunningScore>();
+        (duck.scoretext.tm, duck.scoretext.duckcode) = (Text(), duck);
+        (duck.distancetext, duck.coinstext, duck.totalcoinstext, duck.xptext) = Texts();
+        (duck.gameover, duck.instructions) = (new GameObject(), new GameObject());
+        duck.eye = duck.iris = Make<SpriteRenderer>();
+        var log = Make<LogCode>();
+        log.dc = duck;
+        Engine.Frame();
+
+        Keyboard.Press(KeyCode.Space);
+        Engine.Frames(120);
+        Assert.True(duck.go);
+        Contact(log, "OnTriggerEnter2D", duck.gameObject);
+        Assert.True(Engine.RunUntil(() => duck.done, 120));
+
+        Paid(Globals.runxp, duck.gameover, duck.xptext);
+    }
+
+    [Fact]
+    public void ASwimEndsWhenObstaclesPushTheDuckOffTheLeftAndPaysSwimmingXp()
+    {
+        var duck = Make<SwimmingDuck>("Duck");
+        duck.gameObject.AddComponent<Rigidbody2D>();
+        duck.scoretext = Make<KeepSwimmingScore>();
+        (duck.scoretext.tm, duck.scoretext.duckcode) = (Text(), duck);
+        (duck.distancetext, duck.coinstext, duck.totalcoinstext, duck.xptext) = Texts();
+        (duck.gameover, duck.instructions) = (new GameObject(), new GameObject());
+        var rock = new GameObject { tag = "Obstacle" };
+        Engine.Frame();
+
+        Keyboard.Press(KeyCode.Space);
+        Engine.Frames(60);
+        Assert.True(duck.go);
+        Contact(duck, "OnCollisionEnter2D", rock);
+        Assert.True(Engine.RunUntil(() =>
+        {
+            Contact(duck, "OnCollisionStay2D", rock);
+            return duck.done;
+        }, 200));
+
+        Paid(Globals.swimxp, duck.gameover, duck.xptext);
+    }
+
+    [Fact]
+    public void AFlightStartsOnSpaceAndEndsWhenTheSlowingDuckFallsPayingFlyingXp()
+    {
+        var start = Make<StartFlyingTraining>();
+        start.anim = start.gameObject.AddComponent<Animator>();
+        start.ft = new GameObject();
+        Engine.Frame();
+        Keyboard.Press(KeyCode.Space);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "FlyingTraining", 300));
+
+        var duck = Make<DuckLife1.DuckControl>("Duck");
+        duck.scoretext = Make<KeepScore>();
+        (duck.scoretext.tm, duck.scoretext.duckcode) = (Text(), duck);
+        (duck.distancetext, duck.coinstext, duck.totalcoinstext, duck.xptext) = Texts();
+        duck.gameoverbg = new GameObject();
+        duck.gameoverbg.SetActive(false);
+        Assert.True(Engine.RunUntil(() => duck.dead, 3000));
+
+        Paid(Globals.flyxp, duck.gameoverbg, duck.xptext);
+    }
+
+    [Fact]
+    public void ASeedThrownFromThePileAndEatenGivesTheDuckEnergyXp()
+    {
+        var seed = Make<SeedCode>("Seed");
+        var blueSeed = Make<SeedCode>("Blue Seed");
+        var duck = Make<MenuDuckCode>("Duck");
+        duck.tag = "Duck";
+        duck.anim = duck.gameObject.AddComponent<Animator>();
+        (duck.seedcode, duck.blueseedcode, seed.duckcode) = (seed, blueSeed, duck);
+        var pile = Make<SeedPileCode>();
+        pile.sr = pile.gameObject.AddComponent<SpriteRenderer>();
+        pile.seed = new Sprite[5];
+        pile.seedcode = seed;
+        seed.gameObject.SetActive(false);
+        Engine.Frame();
+
+        Mouse.Send(pile.gameObject, "OnMouseDown");
+        Assert.Equal(4, Globals.seed);
+        Assert.True(seed.gameObject.activeSelf);
+        Mouse.Send(pile.gameObject, "OnMouseDown"); // one seed in flight at a time
+        Assert.Equal(4, Globals.seed);
+
+        Contact(seed, "OnTriggerEnter2D", duck.gameObject);
+        Assert.False(seed.gameObject.activeSelf);
+        Engine.Frames(90);
+        Assert.Equal(6, Globals.energyxp);
+    }
+}
