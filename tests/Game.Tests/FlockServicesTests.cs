@@ -84,6 +84,22 @@ public class FlockServicesTests
     }
 
     [Fact]
+    public void ANotificationForALaterGameTimeShowsOnceTheClockReachesIt()
+    {
+        var manager = MakeNotificationsManager();
+        Engine.Frame();
+
+        manager.PushNotificationAtGameTime(SaveData.profile.gameTime + 1, NotificationData.NotificationType.BuildingReady, "Tent");
+        Engine.Frames(30);
+        Assert.False(manager.notificationPopup.activeSelf);
+        Assert.Single(SaveData.profile.unpushedNotifications);
+
+        Assert.True(Engine.RunUntil(() => manager.notificationPopup.activeSelf, 60));
+        Assert.Contains("Tent", manager.notificationPopup.GetComponent<Notification>().notificationText.text);
+        Assert.Empty(SaveData.profile.unpushedNotifications);
+    }
+
+    [Fact]
     public void ARepeatingNotificationIsHeldBackWhileItsTimerRuns()
     {
         var manager = MakeNotificationsManager();

@@ -14,6 +14,7 @@ public class ItemsTests
         Engine.Reset(Path.Combine(Path.GetTempPath(), "items-" + Path.GetRandomFileName()));
         SaveData.profile = new SaveData.Profile();
         Inventory.ForceLoad();
+        MallardTasks.completedMallardTaskIds.Clear();
     }
 
     static T Child<T>(GameObject parent) where T : Component
@@ -30,8 +31,8 @@ public class ItemsTests
         return new ItemLargeDisplay.DescriptionSection { gameObject = go, canvasGroup = go.AddComponent<CanvasGroup>(), description = Child<TextMeshProUGUI>(go) };
     }
 
-    [Fact]
-    public void TheSmugglerShopSellsAnItemForItsPriceAndRefusesWhatTheCoinsCannotPay()
+    // The smuggler shop's large view of one item, with its buy button wired as the scene wires it.
+    static ItemLargeDisplay SmugglerLargeDisplay()
     {
         var root = new GameObject("Smuggler Shop");
         root.SetActive(false);
@@ -44,6 +45,7 @@ public class ItemsTests
         shop.equippedByText = Child<TextMeshProUGUI>(root);
         shop.useButton = Child<Button>(root);
         shop.useButton.gameObject.AddComponent<CanvasGroup>();
+        shop.useButton.onClick.AddListener(shop.BuyButton);
         shop.useButtonBlueText = Child<TextMeshProUGUI>(shop.useButton.gameObject);
         shop.useButtonRedText = Child<TextMeshProUGUI>(shop.useButton.gameObject);
         shop.normal = Section(root);
@@ -51,19 +53,64 @@ public class ItemsTests
         shop.equippable = Section(root);
         shop.otherObjectsToHide = new GameObject[0];
         root.SetActive(true);
+        return shop;
+    }
 
+    [Fact]
+    public void ASmugglerItemPickedFromTheListIsBoughtThroughTheBuyButton()
+    {
+        for (int id = 0; id < 5; id++) MallardTasks.completedMallardTaskIds.Add(id);
+        SaveData.profile.coins = 100;
+        var item = new GameObject("Item");
+        item.SetActive(false);
+        var display = item.AddComponent<ItemDisplay>();
+        display.image = Child<Image>(item);
+        display.largeBackgroundImage = Child<Image>(item);
+        display.shine = Child<Image>(item);
+        display.alert = Child<Image>(item);
+        display.quantityText = Child<TextMeshProUGUI>(item);
+        display.inventoryItemAvatar = Child<InventoryItemAvatar>(item);
+        item.AddComponent<ButtonMivoza>();
+        var manager = new GameObject("Smuggler Shop Manager");
+        manager.SetActive(false);
+        var shop = manager.AddComponent<SmugglerShopManager>();
+        new GameObject("Panel").transform.SetParent(manager.transform);
+        shop.tasksLeft = Child<TextMeshProUGUI>(manager);
+        shop.coinCount = Child<TextMeshProUGUI>(manager);
+        shop.rightPanel = Child<CanvasGroup>(manager);
+        shop.disabledScrollBar = new GameObject("Scroll Bar");
+        shop.scrollContents = Child<RectTransform>(manager);
+        shop.itemPrefab = item;
+        shop.itemLargeDisplay = SmugglerLargeDisplay();
+        manager.SetActive(true);
+        Engine.Frames(5);
+
+        shop.scrollContents.GetChild(2).GetComponent<Button>().onClick.Invoke(); // the first seed
+        Assert.True(Engine.RunUntil(() => shop.itemLargeDisplay.itemName.text == new Seed(0).name, 120));
+        shop.itemLargeDisplay.useButton.onClick.Invoke();
+
+        Assert.Equal(1, Inventory.GetCount(new Seed(0)));
+        Assert.Equal(100 - new Seed(0).GetPrice(), SaveData.profile.coins);
+        Engine.Frame();
+        Assert.Equal(SaveData.profile.coins.ToString(), shop.coinCount.text);
+    }
+
+    [Fact]
+    public void TheSmugglerShopSellsAnItemForItsPriceAndRefusesWhatTheCoinsCannotPay()
+    {
+        var shop = SmugglerLargeDisplay();
         var seed = new Seed(1);
         shop.UpdateUI(seed);
         Engine.RunUntil(() => shop.itemName.text == seed.name, 120);
         Assert.Equal(15, seed.GetPrice());
 
         SaveData.profile.coins = 20;
-        shop.BuyButton();
+        shop.useButton.onClick.Invoke();
         Assert.Equal(5, SaveData.profile.coins);
         Assert.Equal(1, Inventory.GetCount(new Seed(1)));
         Assert.Equal("1 in bag", shop.inBagText.text);
 
-        shop.BuyButton();
+        shop.useButton.onClick.Invoke();
         Assert.Equal(5, SaveData.profile.coins);
         Assert.Equal(1, Inventory.GetCount(new Seed(1)));
     }

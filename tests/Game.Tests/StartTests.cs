@@ -24,6 +24,37 @@ public class StartTests
     }
 
     [Fact]
+    public void TheSplashGoesToTheTitleWhenItsVideoEnds()
+    {
+        Engine.Reset(Path.Combine(Path.GetTempPath(), "splash-" + Path.GetRandomFileName()));
+        Engine.Boot(typeof(SplashMad).Assembly, "Splash");
+        var video = new GameObject("Video").AddComponent<UnityEngine.Video.VideoPlayer>();
+        new GameObject("Splash").AddComponent<SplashMad>();
+        Engine.Frames(60);
+        Assert.Equal("Splash", SceneManager.GetActiveScene().name);
+
+        // The stand-in plays no video: the end of the clip is raised here as the engine raises it.
+        var ended = (System.MulticastDelegate)typeof(UnityEngine.Video.VideoPlayer)
+            .GetField("loopPointReached", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(video);
+        ended.DynamicInvoke(video);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Title Screen", 60));
+        Assert.Equal(0, video.targetCameraAlpha);
+    }
+
+    [Fact]
+    public void ADemoBuildMarksItselfAndGoesOnToTheNextScene()
+    {
+        Engine.Reset(Path.Combine(Path.GetTempPath(), "demo-" + Path.GetRandomFileName()));
+        Engine.Boot(typeof(Demo).Assembly, "Demo");
+        int next = SceneManager.GetActiveScene().buildIndex + 1;
+        new GameObject("Demo").AddComponent<Demo>();
+        Engine.Frames(2);
+        Assert.True(Demo.isDemo);
+        Assert.Equal(next, SceneManager.GetActiveScene().buildIndex);
+        Demo.isDemo = false;
+    }
+
+    [Fact]
     public void DropTableRollsByNormalisedWeight()
     {
         Engine.Reset(Path.Combine(Path.GetTempPath(), "drop-" + Path.GetRandomFileName()));
