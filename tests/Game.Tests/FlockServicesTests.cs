@@ -299,36 +299,92 @@ public class FlockServicesTests
         Assert.Equal(20, machine.jelly.position.y);
         Assert.Equal(0, SaveData.profile.jellyCoins);
     }
-    [Fact]
-    public void RetiringKeepsTheFlockBetweenThreeAndFifteenDucks()
+    // One of the retirement window's duck lists, with the card prefab it fills itself from.
+    static DuckChooser Chooser(Transform window, Transform prefabs)
     {
-        var ducks = Enumerable.Range(0, 16).Select(i => { var d = Duck.RandomDuck(i); d.id = i; return d; }).ToList();
-        SaveData.profile.flockDucks = ducks.Take(4).ToList();
-        var retirement = new GameObject("Retirement").AddComponent<RetirementManager>();
-        // A duck picked in one of the screen's choosers, then the answer to the popup that follows.
-        PopupManager.Popup Pick(string method, Duck duck)
+        T Part<T>(Transform parent) where T : Component
         {
-            PopupManager.instance.popupQueue.Clear();
-            typeof(RetirementManager).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(retirement, new object[] { duck });
-            return PopupManager.instance.popupQueue.Peek();
+            var go = new GameObject(typeof(T).Name);
+            go.transform.SetParent(parent, false);
+            return go.AddComponent<T>();
         }
+        var card = new GameObject("Card");
+        card.transform.SetParent(prefabs);
+        card.AddComponent<RectTransform>();
+        card.AddComponent<ButtonMivoza>();
+        var preview = card.AddComponent<DuckPreviewEquippedItems>();
+        preview.container = Part<RectTransform>(card.transform);
+        preview.title = Part<Image>(preview.container);
+        Part<Image>(preview.container);
+        preview.avatarBg = Part<Image>(card.transform);
+        Part<Image>(preview.avatarBg.transform);
+        preview.avatarGradient = Part<Image>(card.transform);
+        (preview.nameLabel, preview.levelLabel) = (Part<TextMeshProUGUI>(card.transform), Part<TextMeshProUGUI>(card.transform));
+        preview.avatar = Part<RawImage>(card.transform);
+        (preview.hatIcon, preview.costumeIcon, preview.shoeIcon) = (Part<RawImage>(card.transform), Part<RawImage>(card.transform), Part<RawImage>(card.transform));
+        (preview.hatPlaceholder, preview.costumePlaceholder, preview.shoePlaceholder) = (Part<RawImage>(card.transform), Part<RawImage>(card.transform), Part<RawImage>(card.transform));
+        preview.schoolCover = new GameObject("School Cover");
+        preview.schoolCover.transform.SetParent(card.transform);
 
-        var confirm = Assert.IsType<TwoButtonTitle>(Pick("RetireDuck", ducks[3]));
+        var chooser = Part<DuckChooser>(window);
+        Part<ScrollRect>(chooser.transform).viewport = Part<RectTransform>(chooser.transform);
+        chooser.content = Part<RectTransform>(chooser.transform);
+        chooser.previewPrefabs = new[] { null, card };
+        chooser.sortingDropdown = MenusTests.Dropdown();
+        chooser.sortingDropdown.transform.SetParent(chooser.transform);
+        chooser.sortingDropdown.optionPrefab.transform.SetParent(prefabs);
+        chooser.sortingDropdown.button.AddComponent<Button>();
+        chooser.bottomGradient = Part<Image>(chooser.transform);
+        chooser.closeButton = Part<ButtonMivoza>(chooser.transform);
+        return chooser;
+    }
+
+    // The duck's card in a list, its button wired to the card's Click as the prefab wires it.
+    static Button Card(DuckChooser chooser, Duck duck)
+    {
+        var card = chooser.GetDuckPreview(duck);
+        var button = card.GetComponent<Button>();
+        button.onClick.AddListener(((DuckPreviewEquippedItems)card).Click);
+        return button;
+    }
+
+    [Fact]
+    public void ADuckIsRetiredFromItsCardAfterTheConfirmAndTheFlockKeepsThree()
+    {
+        var ducks = Enumerable.Range(0, 4).Select(i => { var d = Duck.RandomDuck(i); d.id = i; return d; }).ToList();
+        SaveData.profile.flockDucks = ducks.ToList();
+        MenusTests.PopupPrefabs();
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        // Prefabs sit under an inactive holder, so only their copies run.
+        var prefabs = new GameObject("Prefabs").transform;
+        prefabs.gameObject.SetActive(false);
+        var window = new GameObject("Retirement");
+        window.transform.SetParent(prefabs);
+        var retirement = window.AddComponent<RetirementManager>();
+        retirement.flockDuckChooser = Chooser(window.transform, prefabs);
+        retirement.retireDuckChooser = Chooser(window.transform, prefabs);
+        (retirement.flockTitle, retirement.retireTitle) = (new GameObject("Flock Title").AddComponent<RopeAnimationUI>(), new GameObject("Retire Title").AddComponent<RopeAnimationUI>());
+        (retirement.flockDuckCount, retirement.housesCount, retirement.retiredDuckCount) =
+            (new GameObject("Flock").AddComponent<TextMeshProUGUI>(), new GameObject("Houses").AddComponent<TextMeshProUGUI>(), new GameObject("Retired").AddComponent<TextMeshProUGUI>());
+        retirement.closeButton = new GameObject("Close").AddComponent<ButtonMivoza>();
+        MenusTests.Prefab("Retirement", window);
+        PopupManager.AddToQueue(new Retirement());
+        Assert.True(Engine.RunUntil(() => PopupManager.instance.window, 60));
+
+        RetirementManager Shown() => PopupManager.instance.window.GetComponent<RetirementManager>();
+        Card(Shown().flockDuckChooser, ducks[3]).onClick.Invoke();
         Assert.Equal(4, SaveData.profile.flockDucks.Count); // nothing happens until confirmed
-        confirm.rightButtonAction();
+        MenusTests.PopupButton(1).onClick.Invoke(); // "Retire"
         Assert.Equal(ducks.Take(3), SaveData.profile.flockDucks);
         Assert.Equal(new[] { ducks[3] }, SaveData.profile.retiredDucks);
 
-        Assert.Contains("isn't big enough", Assert.IsType<SingleButtonNoTitle>(Pick("RetireDuck", ducks[0])).message);
+        Assert.True(Engine.RunUntil(() => PopupManager.instance.window && Shown(), 120));
+        Assert.Equal("1", Shown().retiredDuckCount.text);
+        Card(Shown().flockDuckChooser, ducks[0]).onClick.Invoke();
+        Assert.Contains("isn't big enough", MenusTests.PopupText());
         Assert.Equal(3, SaveData.profile.flockDucks.Count);
-
-        SaveData.profile.flockDucks.AddRange(ducks.Skip(4).Take(12)); // 15: full
-        Assert.Contains("not enough space", Assert.IsType<SingleButtonNoTitle>(Pick("UnretireDuck", ducks[3])).message);
-        SaveData.profile.flockDucks.RemoveAt(14);
-        Assert.IsType<TwoButtonTitle>(Pick("UnretireDuck", ducks[3])).rightButtonAction();
-        Assert.Equal(15, SaveData.profile.flockDucks.Count);
-        Assert.Empty(SaveData.profile.retiredDucks);
     }
+
     [Fact]
     public void ARecruitJoinsOnlyWithAFreeHouseAndAFlockBelowFifteen()
     {

@@ -36,7 +36,7 @@ public class MenusTests
         return go.AddComponent<T>();
     }
 
-    static void Prefab(string name, GameObject prefab) =>
+    internal static void Prefab(string name, GameObject prefab) =>
         ((Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", Hidden).GetValue(null))[name] = prefab;
 
     static object Call(object target, string method) =>
@@ -50,7 +50,7 @@ public class MenusTests
     }
 
     // The popup prefabs the title's questions and the gate's answers open in.
-    static void PopupPrefabs()
+    internal static void PopupPrefabs()
     {
         GameObject Window(string name, params (string child, bool button)[] parts)
         {
@@ -74,7 +74,7 @@ public class MenusTests
     }
 
     // The shown popup's button, once its window is open.
-    static Button PopupButton(int index)
+    internal static Button PopupButton(int index)
     {
         Assert.True(Engine.RunUntil(() => PopupManager.instance.window && !PopupManager.instance.IsClosing(), 120));
         return PopupManager.instance.window.GetComponentsInChildren<Button>()[index];
@@ -171,13 +171,13 @@ public class MenusTests
         Assert.Equal("Beta", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
-    static string PopupText()
+    internal static string PopupText()
     {
-        Assert.True(Engine.RunUntil(() => PopupManager.instance.window && !PopupManager.instance.window.GetComponentInChildren<TMP_InputField>(), 120));
+        PopupButton(0);
         return PopupManager.instance.window.GetComponentInChildren<TextMeshProUGUI>().text;
     }
 
-    static DropdownMivoza Dropdown()
+    internal static DropdownMivoza Dropdown()
     {
         var d = Ui<DropdownMivoza>();
         d.buttonLabel = Ui<TextMeshProUGUI>(d.transform);
