@@ -168,33 +168,73 @@ public class FlockServicesTests
     }
 
     [Fact]
-    public void GraduationRaisesOneSkillByOneGrade()
+    public void ADuckSeatedInTheSchoolGraduatesOneGradeHigherOnceItsClassTimeHasRunOnTheClock()
     {
         var duck = Duck.RandomDuck(5);
-        var skills = Enumerable.Range(0, 7).Select(i => (Duck.Skill)i).ToArray();
-        var before = skills.Select(s => duck.stats.GetStat(s).grade).ToArray();
-        var graduation = Make<GraduationManager>(g =>
+        var other = Duck.RandomDuck(5);
+        (duck.id, other.id) = (1, 2);
+        SaveData.profile.flockDucks = new List<Duck> { duck, other };
+        SaveData.profile.mainDuck = duck;
+        SaveData.profile.theFlock.serialisedFlockObjects.Add(new FlockObjectSerialized { name = "School", category = UpgradeManager.UpgradeUICategory.ShopsTrainingCenter, level = 1 });
+        MakeTimeManager(50);
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        var prefabs = new GameObject("Prefabs").transform;
+        prefabs.gameObject.SetActive(false);
+        var chooserWindow = new GameObject("Duck Chooser");
+        chooserWindow.transform.SetParent(prefabs);
+        Chooser<DuckPreviewGrades>(chooserWindow.transform, prefabs, 4, card =>
         {
-            g.description = g.gameObject.AddComponent<TextMeshProUGUI>();
-            GraduationManager.Grade Grade() => new()
-            {
-                bg = new GameObject("Bg").AddComponent<Image>(), icon = new GameObject("Icon").AddComponent<Image>(),
-                grade = new GameObject("Grade").AddComponent<Image>(), skillPoints = new GameObject("Points").AddComponent<TextMeshProUGUI>(),
-            };
-            g.gradeBefore = Grade();
-            g.gradeAfter = Grade();
-            g.skillIcons = new Sprite[7];
-            g.grades = new Sprite[10];
-            g.hatPrefab = new GameObject("Hat");
+            card.grades = Enumerable.Range(0, 7).Select(i => new DuckPreviewGrades.Grade { skill = (Duck.Skill)i, image = Part<Image>(card.transform) }).ToArray();
+            card.gradeSprites = new Sprite[10];
+        }).gameObject.AddComponent<RectTransform>();
+        MenusTests.Prefab("Duck Chooser", chooserWindow);
+        var graduation = new GameObject("Graduation");
+        graduation.transform.SetParent(prefabs);
+        var manager = graduation.AddComponent<GraduationManager>();
+        manager.description = Part<TextMeshProUGUI>(graduation.transform);
+        GraduationManager.Grade Grade() => new()
+        {
+            bg = Part<Image>(graduation.transform), icon = Part<Image>(graduation.transform),
+            grade = Part<Image>(graduation.transform), skillPoints = Part<TextMeshProUGUI>(graduation.transform),
+        };
+        (manager.gradeBefore, manager.gradeAfter) = (Grade(), Grade());
+        (manager.skillIcons, manager.grades) = (new Sprite[7], new Sprite[10]);
+        (manager.hatPrefab, manager.sunbeam) = (new GameObject("Hat"), Part<RectTransform>(graduation.transform));
+        Part<RawImage>(graduation.transform);
+        MenusTests.Prefab("Graduation", graduation);
+
+        var capsule = Make<SchoolCapsule>(c =>
+        {
+            c.gameObject.AddComponent<ButtonMivoza>().onClick.AddListener(c.Click);
+            (c.name, c.state, c.time) = (Part<TextMeshProUGUI>(c.transform), Part<TextMeshProUGUI>(c.transform), Part<TextMeshProUGUI>(c.transform));
+            (c.selectedContainer, c.lockedCover, c.avatar, c.missingDuck) = (new GameObject("Selected"), new GameObject("Locked"), new GameObject("Avatar"), new GameObject("Missing"));
+            c.closeButton = Part<ButtonMivoza>(c.transform).gameObject;
         });
+        Make<SchoolScene>(scene => (scene.schoolCapsules, scene.darkCover) = (new List<SchoolCapsule> { capsule }, Part<Image>(scene.transform)));
+        Engine.Frame();
+        var button = capsule.GetComponent<Button>();
 
-        graduation.Init(duck);
+        button.onClick.Invoke();
+        Engine.Frames(2);
+        var card = DuckChooser.instance.GetDuckPreview(duck);
+        card.GetComponent<Button>().onClick.AddListener(((DuckPreviewGrades)card).Click);
+        card.GetComponent<Button>().onClick.Invoke();
+        Assert.True(duck.isTrainingInSchool);
+        Assert.Same(other, SaveData.profile.mainDuck);
 
-        var raised = skills.Where((s, i) => duck.stats.GetStat(s).grade != before[i]).ToArray();
+        var grades = Enumerable.Range(0, 7).Select(i => duck.stats.GetStat((Duck.Skill)i).grade).ToArray();
+        Engine.Frames(60 * 310 - 30); // 309.5 s of the 359 s class
+        Assert.Equal("49s remaining", capsule.time.text);
+        Assert.True(Engine.RunUntil(() => capsule.state.text == "Ready to graduate", 60 * 60));
+
+        Engine.Frames(30);
+        button.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => PopupManager.instance.window, 60));
+        var raised = Enumerable.Range(0, 7).Where(i => duck.stats.GetStat((Duck.Skill)i).grade != grades[i]).ToArray();
         var skill = Assert.Single(raised);
-        Assert.Equal(before[(int)skill] + 1, duck.stats.GetStat(skill).grade);
-        Assert.NotEqual(Duck.Stats.Grade.S, before[(int)skill]);
+        Assert.Equal(grades[skill] + 1, duck.stats.GetStat((Duck.Skill)skill).grade);
         Assert.True(SaveData.profile.duckGraduated);
+        Assert.True(Engine.RunUntil(() => !duck.isTrainingInSchool, 60));
     }
 
     [Fact]
@@ -300,36 +340,39 @@ public class FlockServicesTests
         Assert.Equal(0, SaveData.profile.jellyCoins);
     }
     // One of the retirement window's duck lists, with the card prefab it fills itself from.
-    static DuckChooser Chooser(Transform window, Transform prefabs)
+    static T Part<T>(Transform parent) where T : Component
     {
-        T Part<T>(Transform parent) where T : Component
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.transform.SetParent(parent, false);
-            return go.AddComponent<T>();
-        }
+        var go = new GameObject(typeof(T).Name);
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+
+    // A duck list, with the card prefab of its kind in the slot the list fills itself from.
+    static DuckChooser Chooser<TCard>(Transform window, Transform prefabs, int slot, System.Action<TCard> fill) where TCard : DuckPreview
+    {
         var card = new GameObject("Card");
         card.transform.SetParent(prefabs);
         card.AddComponent<RectTransform>();
         card.AddComponent<ButtonMivoza>();
-        var preview = card.AddComponent<DuckPreviewEquippedItems>();
+        var preview = card.AddComponent<TCard>();
         preview.container = Part<RectTransform>(card.transform);
         preview.title = Part<Image>(preview.container);
         Part<Image>(preview.container);
         preview.avatarBg = Part<Image>(card.transform);
         Part<Image>(preview.avatarBg.transform);
         preview.avatarGradient = Part<Image>(card.transform);
-        (preview.nameLabel, preview.levelLabel) = (Part<TextMeshProUGUI>(card.transform), Part<TextMeshProUGUI>(card.transform));
+        preview.nameLabel = Part<TextMeshProUGUI>(card.transform);
         preview.avatar = Part<RawImage>(card.transform);
-        (preview.hatIcon, preview.costumeIcon, preview.shoeIcon) = (Part<RawImage>(card.transform), Part<RawImage>(card.transform), Part<RawImage>(card.transform));
-        (preview.hatPlaceholder, preview.costumePlaceholder, preview.shoePlaceholder) = (Part<RawImage>(card.transform), Part<RawImage>(card.transform), Part<RawImage>(card.transform));
         preview.schoolCover = new GameObject("School Cover");
         preview.schoolCover.transform.SetParent(card.transform);
+        fill(preview);
 
         var chooser = Part<DuckChooser>(window);
+        chooser.gameObject.AddComponent<CanvasGroup>();
         Part<ScrollRect>(chooser.transform).viewport = Part<RectTransform>(chooser.transform);
         chooser.content = Part<RectTransform>(chooser.transform);
-        chooser.previewPrefabs = new[] { null, card };
+        chooser.previewPrefabs = new GameObject[5];
+        chooser.previewPrefabs[slot] = card;
         chooser.sortingDropdown = MenusTests.Dropdown();
         chooser.sortingDropdown.transform.SetParent(chooser.transform);
         chooser.sortingDropdown.optionPrefab.transform.SetParent(prefabs);
@@ -338,6 +381,15 @@ public class FlockServicesTests
         chooser.closeButton = Part<ButtonMivoza>(chooser.transform);
         return chooser;
     }
+
+    // The retirement window's list: cards showing what each duck wears.
+    static DuckChooser Chooser(Transform window, Transform prefabs) => Chooser<DuckPreviewEquippedItems>(window, prefabs, 1, preview =>
+    {
+        var card = preview.transform;
+        preview.levelLabel = Part<TextMeshProUGUI>(card);
+        (preview.hatIcon, preview.costumeIcon, preview.shoeIcon) = (Part<RawImage>(card), Part<RawImage>(card), Part<RawImage>(card));
+        (preview.hatPlaceholder, preview.costumePlaceholder, preview.shoePlaceholder) = (Part<RawImage>(card), Part<RawImage>(card), Part<RawImage>(card));
+    });
 
     // The duck's card in a list, its button wired to the card's Click as the prefab wires it.
     static Button Card(DuckChooser chooser, Duck duck)
