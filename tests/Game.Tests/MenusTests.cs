@@ -245,25 +245,73 @@ public class MenusTests
         Assert.Contains(Mapping(Control.Select), m => m.Item1 == KeyCode.JoystickButton1);
     }
 
+    // A duck's look with every renderer its rig holds, and its animation.
+    internal static Avatar Rig(GameObject go)
+    {
+        Avatar.RendererGroup Group()
+        {
+            var container = new GameObject("Group");
+            container.transform.SetParent(go.transform, false);
+            return new Avatar.RendererGroup
+            {
+                container = container, torso = Ui<MeshRenderer>(container.transform), wingFront = Ui<MeshRenderer>(container.transform),
+                wingBack = Ui<MeshRenderer>(container.transform), head = Ui<MeshRenderer>(container.transform),
+                footFront = Ui<MeshRenderer>(container.transform), footBack = Ui<MeshRenderer>(container.transform)
+            };
+        }
+        bool active = go.activeSelf;
+        go.SetActive(false);
+        go.AddComponent<Animator>();
+        var avatar = go.AddComponent<Avatar>();
+        (avatar.front, avatar.back, avatar.forwards, avatar.backwards, avatar.frontSilhouette, avatar.backSilhouette) = (Group(), Group(), Group(), Group(), Group(), Group());
+        avatar.waterSettings = new Avatar.WaterSettings();
+        avatar.appearance = Duck.Appearance.RandomAppearance();
+        go.AddComponent<DuckAnimation>();
+        go.SetActive(active);
+        return avatar;
+    }
+
     [Fact]
-    public void TheHatchedDuckTakesTheChosenEggsGrades()
+    public void TheHatchedDuckIsNamedAcceptedWithTheChosenEggsGradesAndTheNewsStudioFollows()
     {
         var eggs = JsonUtility.FromJson<IntroEggSelectionManager.StarterEggInfos>(
             ResourcesCache.LoadTextAsset("Introducktion/StarterEggInfos").text);
         IntroEggSelectionManager.duckGrades = eggs.GetGradesForEgg(1);
         SaveData.profile.flockDucks.Clear();
+        Engine.Boot(typeof(HatchAnimationManager).Assembly, "Intro Egg Selection");
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        var transition = new GameObject("DNN Transition");
+        transition.transform.SetParent(prefabs.transform);
+        var dnn = transition.AddComponent<DnnTransition>();
+        (dnn.bg, dnn.logo, dnn.soundEffect) = (Ui<Image>(transition.transform), Ui<Image>(transition.transform), Resources.Load<AudioClip>("DNN"));
+        Prefab("DNN Transition", transition);
 
-        var hatch = Ui<HatchAnimationManager>();
-        hatch.nicknameInputField = Ui<TMP_InputField>();
+        var scene = new GameObject("Hatch");
+        scene.SetActive(false);
+        var hatch = scene.AddComponent<HatchAnimationManager>();
         hatch.controls = Ui<CanvasGroup>();
+        var nickname = Ui<TMP_InputField>(hatch.controls.transform);
+        var accept = new[] { Ui<Button>(hatch.controls.transform), Ui<Button>(hatch.controls.transform), Ui<Button>(hatch.controls.transform) }[2];
         hatch.duckAvatarWithAttachedCamera = new GameObject("Avatar");
-        hatch.nicknameInputField.text = "   ";
-        Call(hatch, "LeaveScreen");
+        Rig(hatch.duckAvatarWithAttachedCamera);
+        Ui<Camera>(hatch.duckAvatarWithAttachedCamera.transform);
+        (hatch.fadeInPanel, hatch.titleText, hatch.duckSilhouette) = (Ui<Image>(), Ui<TextMeshProUGUI>(), Ui<RawImage>());
+        (hatch.animationAssets, hatch.layer1Effect, hatch.layer2Effect, hatch.layer3Effect, hatch.layer4Effect) =
+            (new GameObject(), new GameObject(), new GameObject(), new GameObject(), new GameObject());
+        hatch.eggPieces = new List<GameObject>();
+        hatch.unbrokenEggAnimator = Ui<Animator>();
+        scene.SetActive(true);
+        Engine.Frame();
+
+        nickname.text = "   ";
+        accept.onClick.Invoke();
+        Engine.Frames(60);
         Assert.Empty(SaveData.profile.flockDucks);
 
-        hatch.nicknameInputField.text = "Puddles";
-        // The duck is recorded before its avatar (a rig this test doesn't build) is animated.
-        Assert.IsType<NullReferenceException>(Assert.Throws<TargetInvocationException>(() => Call(hatch, "LeaveScreen")).InnerException);
+        nickname.text = "Puddles";
+        accept.onClick.Invoke();
         var duck = Assert.Single(SaveData.profile.flockDucks);
         Assert.Same(duck, SaveData.profile.mainDuck);
         Assert.Equal("Puddles", duck.name);
@@ -271,6 +319,12 @@ public class MenusTests
                              Duck.Stats.Grade.E, Duck.Stats.Grade.C, Duck.Stats.Grade.C },
             new[] { duck.stats.running.grade, duck.stats.swimming.grade, duck.stats.flying.grade, duck.stats.climbing.grade,
                     duck.stats.jumping.grade, duck.stats.balancing.grade, duck.stats.energy.grade });
+        Assert.True(Reaches("Intro News Studio"));
+    }
+
+    [Fact]
+    public void AGradeTheEggInfoDoesNotNameIsE()
+    {
         Assert.Equal(Duck.Stats.Grade.E, new IntroEggSelectionManager.StarterEggInfos
         {
             eggInfos = new[] { new IntroEggSelectionManager.StarterEggInfo { running = "a" } }
