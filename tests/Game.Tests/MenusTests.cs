@@ -331,29 +331,67 @@ public class MenusTests
         }.GetGradesForEgg(0)[0]);
     }
 
+    // The "Loading Tutorial" prefab: Doug's container and his normal face. Prefabs outlive the scenes.
+    static void LoadingTutorialPrefab()
+    {
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(prefabs);
+        var prefab = new GameObject("Loading Tutorial");
+        prefab.transform.SetParent(prefabs.transform);
+        var tutorial = prefab.AddComponent<LoadingTutorial>();
+        tutorial.dougContainer = Ui<RectTransform>(prefab.transform);
+        tutorial.expressions = new[] { new Tutorial.Expression { type = Tutorial.Expression.Type.Normal, container = Ui<RectTransform>(prefab.transform),
+            mouth = Ui<Image>(prefab.transform), eyelids = Ui<Image>(prefab.transform), mouthOptions = new Sprite[2] } };
+        Prefab("Loading Tutorial", prefab);
+        var speech = new GameObject("Dialogue Canvas");
+        speech.transform.SetParent(prefabs.transform);
+        speech.AddComponent<Canvas>();
+        Prefab("Dialogue Canvas", speech);
+    }
+
+    [Fact]
+    public void ASceneChangeShowsDougWithALoadingTipThenLandsInTheScene()
+    {
+        Engine.Boot(typeof(LoadingTutorial).Assembly, "Title Screen");
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        LoadingTutorialPrefab();
+        SaveData.profile.tutorialComplete = true;
+        // The very first change of a run never shows a tip; from the second on, one shows.
+        Transition.ToScene("The Flock");
+        Assert.True(Reaches("The Flock"));
+        Assert.True(Engine.RunUntil(() => !Transition.transitioning, 600));
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>(); // the flock's camera
+
+        Transition.ToScene("Spring Meadows");
+        Assert.True(Engine.RunUntil(() => SaveData.profile.seenTutorials.Contains("o1"), 120));
+        Assert.True(LoadingTutorial.instance);
+        Assert.Equal("The Flock", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.True(Reaches("Spring Meadows"));
+        Assert.True(Engine.RunUntil(() => !Transition.transitioning, 600));
+    }
+
     [Fact]
     public void ALoadingTipIsPickedByTheKindOfSceneAndASeenSetStartsAgain()
     {
-        Prefab("Loading Tutorial", new GameObject("Loading Tutorial", typeof(LoadingTutorial)));
+        LoadingTutorialPrefab();
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         string Tip(string scene)
         {
             LoadingTutorial.Show(scene, null);
-            return (string)Call(LoadingTutorial.instance, "PickTutorial");
+            Engine.Frame();
+            return SaveData.profile.seenTutorials.Last();
         }
-        try
-        {
-            Assert.Equal("Ducks in your *flock* need food and a place to live.", Tip("The Flock"));
-            Assert.Equal("Train your duck to raise its *skill levels*.", Tip("RunningBeginner"));
-            Assert.Equal("Races mix running, swimming and flying.", Tip("Race"));
-            Assert.Equal("Talk to the locals to find *races* and *tasks*.", Tip("Spring Meadows"));
-            SaveData.profile.flockDucks.Add(Duck.RandomDuck(0));
-            Assert.Equal("Each training game raises one *skill*.", Tip("SwimmingPro"));
+        Assert.Equal("f1", Tip("The Flock"));
+        Assert.Equal("p1", Tip("RunningBeginner"));
+        Assert.Equal("r1", Tip("Race"));
+        Assert.Equal("o1", Tip("Spring Meadows"));
+        SaveData.profile.flockDucks.Add(Duck.RandomDuck(0));
+        Assert.Equal("n1", Tip("SwimmingPro"));
 
-            Assert.Equal("*Build* new buildings to grow your flock.", Tip("The Flock"));
-            Assert.Equal("Ducks in your *flock* need food and a place to live.", Tip("The Flock"));
-            Assert.Equal(new[] { "p1", "r1", "o1", "n1", "f1" }, SaveData.profile.seenTutorials);
-        }
-        finally { LoadingTutorial.instance = null; }
+        Assert.Equal("f2", Tip("The Flock"));
+        Assert.Equal("f1", Tip("The Flock"));
+        Assert.Equal(new[] { "p1", "r1", "o1", "n1", "f1" }, SaveData.profile.seenTutorials);
     }
 
     [Fact]
