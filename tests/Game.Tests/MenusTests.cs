@@ -372,6 +372,67 @@ public class MenusTests
     }
 
     [Fact]
+    public void TheFirstFlockTutorialRunsOnlyWhenAskedAndDougOpensItAfterEating()
+    {
+        Engine.Boot(typeof(Tutorial).Assembly, "The Flock");
+        LoadingTutorialPrefab(); // holds the speech canvas too
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        FlockTests.MakeTimeManager(50);
+        var hud = new GameObject("HUD");
+        hud.SetActive(false);
+        FlockHUD.instance = hud.AddComponent<FlockHUD>();
+        FlockHUD.instance.menuPanelAnimation = FlockHUD.instance.mainPanelAnimation = hud.AddComponent<RopeAnimationUI>();
+        FlockHUD.instance.mainPanelAnimation.mainPanel = Ui<RectTransform>(hud.transform);
+        FlockHUD.instance.coinCounter = hud.AddComponent<CoinCounter>();
+        var coinPanel = Ui<RopeAnimationUI>(hud.transform);
+        coinPanel.mainPanel = coinPanel.transform;
+        FlockHUD.instance.coinCounter.coinPanel = coinPanel.gameObject;
+        FlockHUD.instance.panelButtons = new HUD.PanelButton[0];
+        FlockHUD.instance.menuAlertIcon = Ui<RectTransform>(hud.transform).gameObject;
+        FlockHUD.instance.coinCounter.coinCountText = Ui<TextMeshProUGUI>(hud.transform);
+        FlockHUD.instance.bgBlur = hud.AddComponent<CanvasGroup>();
+        hud.SetActive(true);
+        var cameraRig = new GameObject("Flock Camera");
+        cameraRig.SetActive(false);
+        FlockCamera.instance = cameraRig.AddComponent<FlockCamera>();
+        Tutorial Doug()
+        {
+            var go = new GameObject("Tutorial");
+            go.SetActive(false);
+            go.AddComponent<Canvas>();
+            var tutorial = go.AddComponent<Tutorial>();
+            tutorial.dougContainer = Ui<RectTransform>(go.transform);
+            var faces = Ui<RectTransform>(tutorial.dougContainer);
+            tutorial.expressions = Enum.GetValues(typeof(Tutorial.Expression.Type)).Cast<Tutorial.Expression.Type>().Select(type => new Tutorial.Expression
+            {
+                type = type, container = Ui<RectTransform>(faces), mouth = Ui<Image>(faces), eyelids = Ui<Image>(faces), mouthOptions = new Sprite[2]
+            }).ToArray();
+            tutorial.voiceClips = Enumerable.Range(0, 21).Select(i => new VoiceClip { clip = Resources.Load<AudioClip>("Doug " + i) }).ToArray();
+            (tutorial.continueButtonContainer, tutorial.continueButton, tutorial.darkGradient) = (Ui<RectTransform>(go.transform), Ui<ButtonMivoza>(go.transform), Ui<Image>(go.transform));
+            tutorial.arrow = new Tutorial.Arrow { gameObject = Ui<RectTransform>(go.transform).gameObject };
+            new GameObject("Tip").transform.SetParent(tutorial.arrow.gameObject.transform);
+            go.SetActive(true);
+            return tutorial;
+        }
+
+        Tutorial.showTutorial = false;
+        var unasked = Doug();
+        Engine.Frame();
+        Assert.False(unasked.gameObject.activeSelf);
+
+        Tutorial.showTutorial = true;
+        var tutorial = Doug();
+        Engine.Frames(60);
+        Assert.True(FlockCamera.instance.disableControls);
+        Assert.True(Engine.RunUntil(() => Dialogue.script?.instructions.LastOrDefault()?.message?.StartsWith("What?! You're here already?!") == true, 180));
+
+        // Leaving the flock ends the request, so a later visit does not replay it.
+        UnityEngine.SceneManagement.SceneManager.LoadScene("World Map");
+        Engine.Frames(2);
+        Assert.False(Tutorial.showTutorial);
+    }
+
+    [Fact]
     public void ALoadingTipIsPickedByTheKindOfSceneAndASeenSetStartsAgain()
     {
         LoadingTutorialPrefab();
