@@ -22,9 +22,7 @@ public class OlderGameTests
 
     static T Make<T>(string name = "x") where T : Component => new GameObject(name).AddComponent<T>();
 
-    static void Trigger(MonoBehaviour target, GameObject other) =>
-        target.GetType().GetMethod("OnTriggerEnter2D", BindingFlags.Instance | BindingFlags.NonPublic)
-            .Invoke(target, new object[] { other.AddComponent<BoxCollider2D>() });
+    static void Trigger(MonoBehaviour target, GameObject other) => OlderGameRunTests.Contact(target, "OnTriggerEnter2D", other);
 
     [Fact]
     public void GlobalsSaveAndLoadRoundTripThroughPlayerPrefs()
@@ -252,7 +250,7 @@ public class OlderGameRunTests
     }
 
     // A contact, sent as the engine sends it to the object's own handler.
-    static void Contact(MonoBehaviour target, string message, GameObject other)
+    internal static void Contact(MonoBehaviour target, string message, GameObject other)
     {
         var handler = target.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic);
         handler.Invoke(target, new object[] { message.StartsWith("OnTrigger") ? other.GetComponent<Collider2D>() ?? other.AddComponent<BoxCollider2D>() : new Collision2D { gameObject = other } });

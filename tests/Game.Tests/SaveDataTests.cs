@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
+using System.Linq;
 using SteamCloudSaving;
 using StandIn;
 using UnityEngine;
@@ -20,8 +20,8 @@ public class SaveDataTests
         Inventory.ForceLoad();
     }
 
-    static string SlotFile(int slot) => (string)typeof(SaveLoadFile).GetMethod("GenerateFilePath", BindingFlags.NonPublic | BindingFlags.Static)
-        .Invoke(null, new object[] { "SaveData" + slot });
+    // The file a slot is saved in, if any, found in the save folder.
+    static string SlotFile(int slot) => Directory.GetFiles(Application.persistentDataPath, "*SaveData" + slot + ".*").SingleOrDefault();
 
     [Fact]
     public void ASavedProfileComesBackFromItsSlot()
@@ -36,7 +36,7 @@ public class SaveDataTests
         var loaded = SaveLoadFile.Load("SaveData1");
         Assert.True(loaded.isInitialised);
         Assert.Equal("Quill", loaded.flockDucks[0].name);
-        Assert.False(File.Exists(SlotFile(0)));
+        Assert.Null(SlotFile(0));
 
         SaveData.profile = loaded;
         Inventory.ForceLoad();
@@ -64,7 +64,7 @@ public class SaveDataTests
 
         Assert.Equal(77, SaveLoadFile.Load("SaveData2").daysPassed);
         Assert.False(PlayerPrefs.HasKey("SaveData2"));
-        Assert.True(File.Exists(SlotFile(2)));
+        Assert.NotNull(SlotFile(2));
         Assert.Equal(77, SaveLoadFile.Load("SaveData2").daysPassed);
     }
 
@@ -86,6 +86,8 @@ public class SaveDataTests
     [Fact]
     public void ACorruptSaveFileLoadsAsANewProfile()
     {
+        SaveData.profile = SaveData.profile1;
+        SaveData.Save();
         File.WriteAllText(SlotFile(1), SaveLoadFile.Base64Encode("{\"daysPassed\": 12, \"flockDucks\": ["));
         var loaded = SaveLoadFile.Load("SaveData1");
         Assert.Equal(0, loaded.daysPassed);
