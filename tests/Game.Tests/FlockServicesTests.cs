@@ -401,7 +401,7 @@ public class FlockServicesTests
     }
 
     [Fact]
-    public void ADuckIsRetiredFromItsCardAfterTheConfirmAndTheFlockKeepsThree()
+    public void ADuckIsRetiredAndUnretiredFromItsCardAfterTheConfirmAndTheFlockKeepsThree()
     {
         var ducks = Enumerable.Range(0, 4).Select(i => { var d = Duck.RandomDuck(i); d.id = i; return d; }).ToList();
         SaveData.profile.flockDucks = ducks.ToList();
@@ -435,6 +435,14 @@ public class FlockServicesTests
         Card(Shown().flockDuckChooser, ducks[0]).onClick.Invoke();
         Assert.Contains("isn't big enough", MenusTests.PopupText());
         Assert.Equal(3, SaveData.profile.flockDucks.Count);
+
+        // The retired duck comes back from its own list, after its confirm.
+        MenusTests.PopupButton(0).onClick.Invoke(); // "Okay"
+        Assert.True(Engine.RunUntil(() => PopupManager.instance.window && Shown() && !PopupManager.instance.IsClosing(), 120));
+        Card(Shown().retireDuckChooser, ducks[3]).onClick.Invoke();
+        MenusTests.PopupButton(1).onClick.Invoke(); // "Unretire"
+        Assert.Equal(4, SaveData.profile.flockDucks.Count);
+        Assert.Empty(SaveData.profile.retiredDucks);
     }
 
     [Fact]
