@@ -25,6 +25,8 @@ public class MenusTests
         SaveData.profile.flockDucks = new List<Duck> { Duck.RandomDuck(0) };
         SaveData.profile.mainDuck = SaveData.profile.flockDucks[0];
         PopupManager.instance = new GameObject("Popup Manager").AddComponent<PopupManager>();
+        Transition.transitioning = false;
+        Transition.OnTransitionMidpoint = Transition.OnTransitionFinish = null;
     }
 
     static T Ui<T>(Transform parent = null) where T : Component
@@ -34,7 +36,7 @@ public class MenusTests
         return go.AddComponent<T>();
     }
 
-    static void Prefab(string name, GameObject prefab) =>
+    internal static void Prefab(string name, GameObject prefab) =>
         ((Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", Hidden).GetValue(null))[name] = prefab;
 
     static object Call(object target, string method) =>
@@ -47,69 +49,135 @@ public class MenusTests
         return new SaveData.Profile { flockDucks = new List<Duck> { first } };
     }
 
-    static void Click(Button button)
+    // The popup prefabs the title's questions and the gate's answers open in.
+    internal static void PopupPrefabs()
     {
-        // Loading a profile restarts the clock, notifications and AFK services this scene doesn't build; the
-        // profile in play is set first.
-        try { button.onClick.Invoke(); } catch (NullReferenceException) { }
+        GameObject Window(string name, params (string child, bool button)[] parts)
+        {
+            var window = new GameObject(name);
+            foreach (var (child, button) in parts)
+            {
+                var part = new GameObject(child);
+                part.transform.SetParent(window.transform, false);
+                if (!button) { part.AddComponent<TextMeshProUGUI>(); continue; }
+                part.AddComponent<Button>();
+                Ui<TextMeshProUGUI>(part.transform);
+            }
+            Prefab(name, window);
+            return window;
+        }
+        Window("TwoButtonTitle", ("Message", false), ("Title", false), ("Left", true), ("Right", true));
+        Window("SingleButtonNoTitle", ("Label", false), ("Button", true));
+        var gate = Window("BetaTest");
+        Ui<ButtonMivoza>(gate.transform);
+        Ui<TMP_InputField>(gate.transform);
     }
 
-    [Fact]
-    public void ANewGameTakesTheLowestFreeSlotAndAChosenCardLoadsItsProfile()
+    // The shown popup's button, once its window is open.
+    internal static Button PopupButton(int index)
     {
-        SaveData.profile0 = Saved(); SaveData.profile1 = new SaveData.Profile(); SaveData.profile2 = Saved();
-        var clock = new GameObject("TimeManager");
-        clock.SetActive(false);
-        TimeManager.instance = clock.AddComponent<TimeManager>();
+        Assert.True(Engine.RunUntil(() => PopupManager.instance.window && !PopupManager.instance.IsClosing(), 120));
+        return PopupManager.instance.window.GetComponentsInChildren<Button>()[index];
+    }
+
+    // The title scene as the player starts it, with the clock and notifications that a loaded profile restarts.
+    static TitleScreen TitleScene()
+    {
+        Engine.Boot(typeof(TitleScreen).Assembly, "Title Screen");
+        PopupPrefabs();
+        FlockServicesTests.MakeNotificationsManager();
         Ui<UnityEngine.EventSystems.EventSystem>();
         var title = Ui<TitleScreen>();
+        title.binSound = Resources.Load<AudioClip>("Bin");
         title.newGame = Ui<ButtonMivoza>().gameObject;
+        title.play = Ui<CanvasGroup>(); title.settings = Ui<CanvasGroup>(); title.discord = Ui<CanvasGroup>(); title.profiles = Ui<CanvasGroup>();
         title.saveProfiles = Enumerable.Range(0, 3).Select(_ => new TitleScreen.SaveProfile
         {
-            gameObject = new GameObject("Card"), button = Ui<ButtonMivoza>(), binButton = Ui<ButtonMivoza>(),
+            gameObject = Ui<RectTransform>(title.profiles.transform).gameObject, button = Ui<ButtonMivoza>(), binButton = Ui<ButtonMivoza>(),
             name = Ui<TextMeshProUGUI>(), progress = Ui<TextMeshProUGUI>(), avatar = Ui<RawImage>(),
             avatarBg = Ui<Image>(), bottomBg = Ui<Image>()
         }).ToArray();
         title.profileContainer = new GameObject("Profiles").transform;
         title.backToTitleButton = Ui<ButtonMivoza>();
         title.backToTitleButton.gameObject.AddComponent<CanvasGroup>();
-        title.play = Ui<CanvasGroup>(); title.settings = Ui<CanvasGroup>(); title.discord = Ui<CanvasGroup>(); title.profiles = Ui<CanvasGroup>();
         title.settings.gameObject.AddComponent<ButtonMivoza>(); title.play.gameObject.AddComponent<ButtonMivoza>();
         title.whiteCover = Ui<Image>(); title.starburst = Ui<Image>(); title.rainbow = Ui<Image>(); title.logo = Ui<Image>(); title.blackCover = Ui<Image>();
         Engine.Frame();
+        return title;
+    }
+
+    static bool Reaches(string scene) => Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene, 600);
+
+    [Fact]
+    public void ANewGameTakesTheLowestFreeSlotAndStartsTheIntro()
+    {
+        SaveData.profile0 = Saved(); SaveData.profile1 = new SaveData.Profile(); SaveData.profile2 = Saved();
+        var title = TitleScene();
         Assert.True(title.newGame.activeSelf);
         Assert.False(title.saveProfiles[2].gameObject.activeSelf);
 
         title.newGame.GetComponent<Button>().onClick.Invoke();
-        var newGame = Assert.IsType<TwoButtonTitle>(PopupManager.instance.popupQueue.Last());
-        try { newGame.rightButtonAction(); } catch (NullReferenceException) { }
+        PopupButton(1).onClick.Invoke();
         Assert.Same(SaveData.profile1, SaveData.profile);
-
-        // Cards are packed from the left, so the second card holds the third slot.
-        Click(title.saveProfiles[1].button);
-        Assert.Same(SaveData.profile2, SaveData.profile);
+        Assert.True(Reaches("Intro Egg Selection"));
     }
 
     [Fact]
-    public void TheBetaGateRefusesAWrongPasswordAndAsksAgain()
+    public void AChosenCardLoadsItsProfileIntoTheFlock()
     {
-        var prefab = new GameObject("BetaTest");
-        Ui<ButtonMivoza>(prefab.transform);
-        Ui<TMP_InputField>(prefab.transform);
-        Prefab("BetaTest", prefab);
-        PopupManager.AddToQueue(new BetaTest());
-        Engine.Frame();
-        var window = PopupManager.instance.window;
-        window.GetComponentInChildren<TMP_InputField>().text = "wrong";
-        window.GetComponentInChildren<ButtonMivoza>().onClick.Invoke();
-
-        var queued = PopupManager.instance.popupQueue.ToArray();
-        Assert.Equal("Incorrect password!", Assert.IsType<SingleButtonNoTitle>(queued[0]).message);
-        Assert.IsType<BetaTest>(queued[1]);
-        Assert.Equal(10, BetaTest.GetPassword().Length);
+        SaveData.profile0 = Saved(); SaveData.profile1 = new SaveData.Profile(); SaveData.profile2 = Saved();
+        var title = TitleScene();
+        // Cards are packed from the left, so the second card holds the third slot.
+        title.saveProfiles[1].button.onClick.Invoke();
+        Assert.Same(SaveData.profile2, SaveData.profile);
+        Assert.True(Reaches("The Flock"));
     }
 
-    static DropdownMivoza Dropdown()
+    [Fact]
+    public void ASaveSlotIsDeletedOnlyAfterBothQuestionsAndTheTitleStartsAgain()
+    {
+        SaveData.profile0 = Saved(); SaveData.profile1 = Saved(); SaveData.profile2 = new SaveData.Profile();
+        var title = TitleScene();
+
+        title.saveProfiles[1].binButton.onClick.Invoke();
+        PopupButton(1).onClick.Invoke(); // "No"
+        Assert.True(Engine.RunUntil(() => !PopupManager.popupShowing, 120));
+        Assert.True(SaveData.profile1.isInitialised);
+
+        title.saveProfiles[1].binButton.onClick.Invoke();
+        PopupButton(0).onClick.Invoke(); // "Yes"
+        PopupButton(0).onClick.Invoke(); // "Delete"
+        Assert.False(SaveData.profile1.isInitialised);
+        Assert.True(SaveData.profile0.isInitialised);
+        Assert.True(Engine.RunUntil(() => !title, 600));
+        Assert.Equal("Title Screen", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void TheBetaGateStaysShutForAnyWrongEntry()
+    {
+        Engine.Boot(typeof(BetaScene).Assembly, "Beta");
+        PopupPrefabs();
+        Ui<BetaScene>();
+        foreach (var entry in new[] { "", "wrong", "0123456789" })
+        {
+            Assert.True(Engine.RunUntil(() => PopupManager.instance.window && PopupManager.instance.window.GetComponentInChildren<TMP_InputField>(), 120));
+            PopupManager.instance.window.GetComponentInChildren<TMP_InputField>().text = entry;
+            PopupButton(0).onClick.Invoke();
+            Assert.Equal("Incorrect password!", PopupText());
+            PopupButton(0).onClick.Invoke(); // "Retry"
+        }
+        Engine.Frames(120);
+        Assert.Equal("Beta", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    internal static string PopupText()
+    {
+        PopupButton(0);
+        return PopupManager.instance.window.GetComponentInChildren<TextMeshProUGUI>().text;
+    }
+
+    internal static DropdownMivoza Dropdown()
     {
         var d = Ui<DropdownMivoza>();
         d.buttonLabel = Ui<TextMeshProUGUI>(d.transform);
@@ -177,25 +245,73 @@ public class MenusTests
         Assert.Contains(Mapping(Control.Select), m => m.Item1 == KeyCode.JoystickButton1);
     }
 
+    // A duck's look with every renderer its rig holds, and its animation.
+    internal static Avatar Rig(GameObject go)
+    {
+        Avatar.RendererGroup Group()
+        {
+            var container = new GameObject("Group");
+            container.transform.SetParent(go.transform, false);
+            return new Avatar.RendererGroup
+            {
+                container = container, torso = Ui<MeshRenderer>(container.transform), wingFront = Ui<MeshRenderer>(container.transform),
+                wingBack = Ui<MeshRenderer>(container.transform), head = Ui<MeshRenderer>(container.transform),
+                footFront = Ui<MeshRenderer>(container.transform), footBack = Ui<MeshRenderer>(container.transform)
+            };
+        }
+        bool active = go.activeSelf;
+        go.SetActive(false);
+        go.AddComponent<Animator>();
+        var avatar = go.AddComponent<Avatar>();
+        (avatar.front, avatar.back, avatar.forwards, avatar.backwards, avatar.frontSilhouette, avatar.backSilhouette) = (Group(), Group(), Group(), Group(), Group(), Group());
+        avatar.waterSettings = new Avatar.WaterSettings();
+        avatar.appearance = Duck.Appearance.RandomAppearance();
+        go.AddComponent<DuckAnimation>();
+        go.SetActive(active);
+        return avatar;
+    }
+
     [Fact]
-    public void TheHatchedDuckTakesTheChosenEggsGrades()
+    public void TheHatchedDuckIsNamedAcceptedWithTheChosenEggsGradesAndTheNewsStudioFollows()
     {
         var eggs = JsonUtility.FromJson<IntroEggSelectionManager.StarterEggInfos>(
             ResourcesCache.LoadTextAsset("Introducktion/StarterEggInfos").text);
         IntroEggSelectionManager.duckGrades = eggs.GetGradesForEgg(1);
         SaveData.profile.flockDucks.Clear();
+        Engine.Boot(typeof(HatchAnimationManager).Assembly, "Intro Egg Selection");
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        var transition = new GameObject("DNN Transition");
+        transition.transform.SetParent(prefabs.transform);
+        var dnn = transition.AddComponent<DnnTransition>();
+        (dnn.bg, dnn.logo, dnn.soundEffect) = (Ui<Image>(transition.transform), Ui<Image>(transition.transform), Resources.Load<AudioClip>("DNN"));
+        Prefab("DNN Transition", transition);
 
-        var hatch = Ui<HatchAnimationManager>();
-        hatch.nicknameInputField = Ui<TMP_InputField>();
+        var scene = new GameObject("Hatch");
+        scene.SetActive(false);
+        var hatch = scene.AddComponent<HatchAnimationManager>();
         hatch.controls = Ui<CanvasGroup>();
+        var nickname = Ui<TMP_InputField>(hatch.controls.transform);
+        var accept = new[] { Ui<Button>(hatch.controls.transform), Ui<Button>(hatch.controls.transform), Ui<Button>(hatch.controls.transform) }[2];
         hatch.duckAvatarWithAttachedCamera = new GameObject("Avatar");
-        hatch.nicknameInputField.text = "   ";
-        Call(hatch, "LeaveScreen");
+        Rig(hatch.duckAvatarWithAttachedCamera);
+        Ui<Camera>(hatch.duckAvatarWithAttachedCamera.transform);
+        (hatch.fadeInPanel, hatch.titleText, hatch.duckSilhouette) = (Ui<Image>(), Ui<TextMeshProUGUI>(), Ui<RawImage>());
+        (hatch.animationAssets, hatch.layer1Effect, hatch.layer2Effect, hatch.layer3Effect, hatch.layer4Effect) =
+            (new GameObject(), new GameObject(), new GameObject(), new GameObject(), new GameObject());
+        hatch.eggPieces = new List<GameObject>();
+        hatch.unbrokenEggAnimator = Ui<Animator>();
+        scene.SetActive(true);
+        Engine.Frame();
+
+        nickname.text = "   ";
+        accept.onClick.Invoke();
+        Engine.Frames(60);
         Assert.Empty(SaveData.profile.flockDucks);
 
-        hatch.nicknameInputField.text = "Puddles";
-        // The duck is recorded before its avatar (a rig this test doesn't build) is animated.
-        Assert.IsType<NullReferenceException>(Assert.Throws<TargetInvocationException>(() => Call(hatch, "LeaveScreen")).InnerException);
+        nickname.text = "Puddles";
+        accept.onClick.Invoke();
         var duck = Assert.Single(SaveData.profile.flockDucks);
         Assert.Same(duck, SaveData.profile.mainDuck);
         Assert.Equal("Puddles", duck.name);
@@ -203,35 +319,140 @@ public class MenusTests
                              Duck.Stats.Grade.E, Duck.Stats.Grade.C, Duck.Stats.Grade.C },
             new[] { duck.stats.running.grade, duck.stats.swimming.grade, duck.stats.flying.grade, duck.stats.climbing.grade,
                     duck.stats.jumping.grade, duck.stats.balancing.grade, duck.stats.energy.grade });
+        Assert.True(Reaches("Intro News Studio"));
+    }
+
+    [Fact]
+    public void AGradeTheEggInfoDoesNotNameIsE()
+    {
         Assert.Equal(Duck.Stats.Grade.E, new IntroEggSelectionManager.StarterEggInfos
         {
             eggInfos = new[] { new IntroEggSelectionManager.StarterEggInfo { running = "a" } }
         }.GetGradesForEgg(0)[0]);
     }
 
+    // The "Loading Tutorial" prefab: Doug's container and his normal face. Prefabs outlive the scenes.
+    static void LoadingTutorialPrefab()
+    {
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(prefabs);
+        var prefab = new GameObject("Loading Tutorial");
+        prefab.transform.SetParent(prefabs.transform);
+        var tutorial = prefab.AddComponent<LoadingTutorial>();
+        tutorial.dougContainer = Ui<RectTransform>(prefab.transform);
+        tutorial.expressions = new[] { new Tutorial.Expression { type = Tutorial.Expression.Type.Normal, container = Ui<RectTransform>(prefab.transform),
+            mouth = Ui<Image>(prefab.transform), eyelids = Ui<Image>(prefab.transform), mouthOptions = new Sprite[2] } };
+        Prefab("Loading Tutorial", prefab);
+        var speech = new GameObject("Dialogue Canvas");
+        speech.transform.SetParent(prefabs.transform);
+        speech.AddComponent<Canvas>();
+        Prefab("Dialogue Canvas", speech);
+    }
+
+    [Fact]
+    public void ASceneChangeShowsDougWithALoadingTipThenLandsInTheScene()
+    {
+        Engine.Boot(typeof(LoadingTutorial).Assembly, "Title Screen");
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        LoadingTutorialPrefab();
+        SaveData.profile.tutorialComplete = true;
+        // The very first change of a run never shows a tip; from the second on, one shows.
+        Transition.ToScene("The Flock");
+        Assert.True(Reaches("The Flock"));
+        Assert.True(Engine.RunUntil(() => !Transition.transitioning, 600));
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>(); // the flock's camera
+
+        Transition.ToScene("Spring Meadows");
+        Assert.True(Engine.RunUntil(() => SaveData.profile.seenTutorials.Contains("o1"), 120));
+        Assert.True(LoadingTutorial.instance);
+        Assert.Equal("The Flock", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.True(Reaches("Spring Meadows"));
+        Assert.True(Engine.RunUntil(() => !Transition.transitioning, 600));
+    }
+
+    [Fact]
+    public void TheFirstFlockTutorialRunsOnlyWhenAskedAndDougOpensItAfterEating()
+    {
+        Engine.Boot(typeof(Tutorial).Assembly, "The Flock");
+        LoadingTutorialPrefab(); // holds the speech canvas too
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        FlockTests.MakeTimeManager(50);
+        var hud = new GameObject("HUD");
+        hud.SetActive(false);
+        FlockHUD.instance = hud.AddComponent<FlockHUD>();
+        FlockHUD.instance.menuPanelAnimation = FlockHUD.instance.mainPanelAnimation = hud.AddComponent<RopeAnimationUI>();
+        FlockHUD.instance.mainPanelAnimation.mainPanel = Ui<RectTransform>(hud.transform);
+        FlockHUD.instance.coinCounter = hud.AddComponent<CoinCounter>();
+        var coinPanel = Ui<RopeAnimationUI>(hud.transform);
+        coinPanel.mainPanel = coinPanel.transform;
+        FlockHUD.instance.coinCounter.coinPanel = coinPanel.gameObject;
+        FlockHUD.instance.panelButtons = new HUD.PanelButton[0];
+        FlockHUD.instance.menuAlertIcon = Ui<RectTransform>(hud.transform).gameObject;
+        FlockHUD.instance.coinCounter.coinCountText = Ui<TextMeshProUGUI>(hud.transform);
+        FlockHUD.instance.bgBlur = hud.AddComponent<CanvasGroup>();
+        hud.SetActive(true);
+        var cameraRig = new GameObject("Flock Camera");
+        cameraRig.SetActive(false);
+        FlockCamera.instance = cameraRig.AddComponent<FlockCamera>();
+        Tutorial Doug()
+        {
+            var go = new GameObject("Tutorial");
+            go.SetActive(false);
+            go.AddComponent<Canvas>();
+            var tutorial = go.AddComponent<Tutorial>();
+            tutorial.dougContainer = Ui<RectTransform>(go.transform);
+            var faces = Ui<RectTransform>(tutorial.dougContainer);
+            tutorial.expressions = Enum.GetValues(typeof(Tutorial.Expression.Type)).Cast<Tutorial.Expression.Type>().Select(type => new Tutorial.Expression
+            {
+                type = type, container = Ui<RectTransform>(faces), mouth = Ui<Image>(faces), eyelids = Ui<Image>(faces), mouthOptions = new Sprite[2]
+            }).ToArray();
+            tutorial.voiceClips = Enumerable.Range(0, 21).Select(i => new VoiceClip { clip = Resources.Load<AudioClip>("Doug " + i) }).ToArray();
+            (tutorial.continueButtonContainer, tutorial.continueButton, tutorial.darkGradient) = (Ui<RectTransform>(go.transform), Ui<ButtonMivoza>(go.transform), Ui<Image>(go.transform));
+            tutorial.arrow = new Tutorial.Arrow { gameObject = Ui<RectTransform>(go.transform).gameObject };
+            new GameObject("Tip").transform.SetParent(tutorial.arrow.gameObject.transform);
+            go.SetActive(true);
+            return tutorial;
+        }
+
+        Tutorial.showTutorial = false;
+        var unasked = Doug();
+        Engine.Frame();
+        Assert.False(unasked.gameObject.activeSelf);
+
+        Tutorial.showTutorial = true;
+        var tutorial = Doug();
+        Engine.Frames(60);
+        Assert.True(FlockCamera.instance.disableControls);
+        Assert.True(Engine.RunUntil(() => Dialogue.script?.instructions.LastOrDefault()?.message?.StartsWith("What?! You're here already?!") == true, 180));
+
+        // Leaving the flock ends the request, so a later visit does not replay it.
+        UnityEngine.SceneManagement.SceneManager.LoadScene("World Map");
+        Engine.Frames(2);
+        Assert.False(Tutorial.showTutorial);
+    }
+
     [Fact]
     public void ALoadingTipIsPickedByTheKindOfSceneAndASeenSetStartsAgain()
     {
-        Prefab("Loading Tutorial", new GameObject("Loading Tutorial", typeof(LoadingTutorial)));
+        LoadingTutorialPrefab();
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         string Tip(string scene)
         {
             LoadingTutorial.Show(scene, null);
-            return (string)Call(LoadingTutorial.instance, "PickTutorial");
+            Engine.Frame();
+            return SaveData.profile.seenTutorials.Last();
         }
-        try
-        {
-            Assert.Equal("Ducks in your *flock* need food and a place to live.", Tip("The Flock"));
-            Assert.Equal("Train your duck to raise its *skill levels*.", Tip("RunningBeginner"));
-            Assert.Equal("Races mix running, swimming and flying.", Tip("Race"));
-            Assert.Equal("Talk to the locals to find *races* and *tasks*.", Tip("Spring Meadows"));
-            SaveData.profile.flockDucks.Add(Duck.RandomDuck(0));
-            Assert.Equal("Each training game raises one *skill*.", Tip("SwimmingPro"));
+        Assert.Equal("f1", Tip("The Flock"));
+        Assert.Equal("p1", Tip("RunningBeginner"));
+        Assert.Equal("r1", Tip("Race"));
+        Assert.Equal("o1", Tip("Spring Meadows"));
+        SaveData.profile.flockDucks.Add(Duck.RandomDuck(0));
+        Assert.Equal("n1", Tip("SwimmingPro"));
 
-            Assert.Equal("*Build* new buildings to grow your flock.", Tip("The Flock"));
-            Assert.Equal("Ducks in your *flock* need food and a place to live.", Tip("The Flock"));
-            Assert.Equal(new[] { "p1", "r1", "o1", "n1", "f1" }, SaveData.profile.seenTutorials);
-        }
-        finally { LoadingTutorial.instance = null; }
+        Assert.Equal("f2", Tip("The Flock"));
+        Assert.Equal("f1", Tip("The Flock"));
+        Assert.Equal(new[] { "p1", "r1", "o1", "n1", "f1" }, SaveData.profile.seenTutorials);
     }
 
     [Fact]
