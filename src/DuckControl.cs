@@ -7,6 +7,8 @@ using Sirenix.OdinInspector;
 using Overworld;
 using Action = System.Action;
 
+namespace Overworld;
+
 /// <summary>
 /// Scene-wide singleton for the player's duck; path steering, control locking and the water check
 /// all go through the static instance.
@@ -23,13 +25,6 @@ public class DuckControl : MonoBehaviour
     public ParticleSystem clickParticleEffect;
     public ParticleSystem highlightTargetParticleEffect;
     float navMeshYOffset = 0.57f;
-    public Rigidbody rigidbody;
-    public Avatar avatar;
-    public bool canMove = true;
-    public bool dead;
-    public bool isJumping;
-    public bool inFans;
-    public Vector3 focusPosition => rigidbody.position;
 
     DuckMovement duckMovement { get { return DuckMovement.instance; } }
 
@@ -55,16 +50,6 @@ public class DuckControl : MonoBehaviour
             GetComponentInChildren<Avatar>().SetWaterLine(OverworldManager.instance.waterLevel);
         }
     }
-
-    public void Jump(float force)
-    {
-        isJumping = true;
-        rigidbody.velocity = new Vector3(rigidbody.velocity.x, force, rigidbody.velocity.z);
-    }
-
-    public void AddYVelocity(float force) => rigidbody.AddForce(Vector3.up * force, ForceMode.VelocityChange);
-
-    public void AddForce(Vector3 force) => rigidbody.AddForce(force, ForceMode.VelocityChange);
 
     /// <summary>
     /// Clearing the path along with setting the flag makes sure no queued steps run once controls

@@ -441,7 +441,7 @@ public class OverworldTests
     static CraneManager Beach(params float[] craneHeights)
     {
         var duck = Go("duck", false);
-        var control = duck.AddComponent<DuckControl>();
+        var control = duck.AddComponent<SunflowerTT.DuckControl>();
         control.enabled = false;
         control.rigidbody = Go("duck body").AddComponent<Rigidbody>();
         control.avatar = DuckAvatar();

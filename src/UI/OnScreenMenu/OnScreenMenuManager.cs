@@ -9,6 +9,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Mivoza;
+using Overworld;
 using TMPro;
 using Object = UnityEngine.Object;
 
