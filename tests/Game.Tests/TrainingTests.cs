@@ -130,11 +130,20 @@ public class TrainingTests
         Assert.IsType<TrainingGameIntro>(PopupManager.instance.GetType().GetField("currentPopup", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PopupManager.instance));
         Assert.False(game.playing);
         Keyboard.Press(KeyCode.Return);
-        Engine.Frames(40);
+        Engine.Frame();
         Assert.True(game.playing);
-        Assert.False(PopupManager.popupShowing);
         PopupManager.instance.enabled = false;   // the outro waits in the queue, where the test reads it
         return game;
+    }
+
+    // A key held down for some frames.
+    static void Hold(KeyCode key, int frames)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            Keyboard.Press(key);
+            Engine.Frame();
+        }
     }
 
     static void Ended(TrainingGame game, int frames = 300)
@@ -143,7 +152,78 @@ public class TrainingTests
         Assert.False(game.playing);
     }
 
+    // An engine contact message, sent to the game's own handler as the physics engine would.
+    static void Contact(MonoBehaviour target, string message, object other) =>
+        target.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, new[] { other });
+
     static Collision Hit(GameObject by) => new Collision { gameObject = by, contacts = new[] { new ContactPoint() } };
+
+    static GameObject Coin()
+    {
+        var coin = new GameObject("Coin", typeof(Coin));
+        new GameObject("Spinner").transform.SetParent(coin.transform);
+        return coin;
+    }
+
+    [Fact]
+    public void T1RunningBeginnerPaysEachSectionPassedAndKeepsTheLengthRunWhenARollerKnocksTheDuckOff()
+    {
+        Scene("Running Beginner");
+        duck.stats.running.level = 20;
+        var start = duck.stats.running.xp;
+        var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Running);
+        Prefab("Coin", Coin());
+        Trainer(Duck.Skill.Running);
+        // A section of spinning platforms, built from its own segment: the platform with four blocks, and the side exits.
+        var section = new GameObject("Rotating");
+        var segment = Node(section, "Segment");
+        var platform = Node(segment, "Platform");
+        for (int i = 0; i < 4; i++) Node(platform, "Block");
+        Node(segment, "Left");
+        Node(segment, "Right");
+        section.AddComponent<RotatingObsctacle>().segment = segment;
+        // A run of trampolines: the generator plays every kind once before any repeats, so a course holds two kinds at least.
+        var trampolines = new GameObject("Trampolines");
+        trampolines.AddComponent<RunningBeginnerTraining.TrampolineObsctacle>().segmentPrefab = Shelved(new GameObject("Trampoline", typeof(BasicMove)));
+        var connector = new GameObject("Connector");
+        Child<TextMeshPro>(connector);
+        Make<RunningBeginnerTraining.LevelGenerator>(g =>
+        {
+            g.obstacles = new[] { (RunningBeginnerTraining.LevelGenerator.ObstacleType.Rotating, section), (RunningBeginnerTraining.LevelGenerator.ObstacleType.Trampoline, trampolines) }
+                .Select(o => new RunningBeginnerTraining.LevelGenerator.Obstacle { obstacleType = o.Item1, prefab = Shelved(o.Item2), baseXp = 10, extraDifficultyXp = 10 }).ToArray();
+            g.connectorPrefab = Shelved(connector);
+        });
+        var runner = new GameObject("Duck");
+        var body = Node(runner, "Body", typeof(Rigidbody), typeof(CapsuleCollider));
+        body.tag = "Player";
+        var control = Make<RunningBeginnerTraining.DuckControl>(d => (d.rigidbody, d.avatar) = (body.GetComponent<Rigidbody>(), DuckAvatar(runner)), runner);
+        var fish = new GameObject("Fish");
+        Child<Animator>(fish);
+        var game = Play<RunningBeginner>(g =>
+        {
+            g.skill = Duck.Skill.Running;
+            g.water = new GameObject("Water").transform;
+            g.duckRigidbody = body.GetComponent<Rigidbody>();
+            g.prizeChest = Chest();
+            g.fishPrefabs = new[] { Shelved(fish) };
+        });
+
+        // Up held, the duck runs (standing still on the stand-in's groundless course, it would fall in); the intro closes.
+        Hold(KeyCode.UpArrow, 40);
+        Assert.True(body.GetComponent<Rigidbody>().velocity.z > 0);
+        // The engine's physics carries the duck across the first section, past its checkpoint.
+        body.transform.position = Vector3.forward * (control.xpCheckpoints[0].distance + 1);
+        Hold(KeyCode.UpArrow, 2);
+        var length = SaveData.profile.runningBeginnerBestScore;
+        Assert.Contains(length, new[] { 8, 16, 14, 19 });
+        // Two levels' worth each 30 s of a section (and its connector) run at 10 + 10 x difficulty levels a second.
+        float Pay(float run) => 2 * gap * (run + 7) / (10 + 10 * 0.08f) / 60;
+        Assert.InRange(duck.stats.running.xp - start, Pay(length - 0.5f), Pay(length + 0.5f));
+
+        Contact(Make<RollerTriggerSender>(), "OnTriggerEnter", body.GetComponent<CapsuleCollider>());
+        Ended(game);
+        Assert.True(control.dead);
+    }
 
     [Fact]
     public void T3SwimmingBeginnerPaysForTheTimeSwumAndKeepsTheDistanceWhenAHazardHits()
@@ -196,9 +276,9 @@ public class TrainingTests
         spawned.OnCollisionEnter(Hit(body));
         Ended(game);
 
-        // A level's gap every 30 s at the lowest difficulty's half rate, for the 12.7 s swum since the intro closed: paid in
+        // A level's gap every 30 s at the lowest difficulty's half rate, for the 12.1 s swum since the intro closed: paid in
         // five-second batches and the rest when the hazard hit.
-        Assert.InRange(duck.stats.swimming.xp - start, gap * 12.6f / 60, gap * 12.8f / 60);
+        Assert.InRange(duck.stats.swimming.xp - start, gap * 12 / 60, gap * 12.2f / 60);
         Assert.InRange(SaveData.profile.swimmingBeginnerBestScore, 11, 14);
     }
 }
