@@ -226,6 +226,58 @@ public class TrainingTests
     }
 
     [Fact]
+    public void T8ClimbingProPaysForEachStretchClimbedAndKeepsTheHeightWhenAnObstacleKnocksTheDuckDown()
+    {
+        Scene("Climbing Pro");
+        duck.stats.climbing.level = 60;
+        var start = duck.stats.climbing.xp;
+        var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Climbing);
+        // A wall section 40 high holding a prize chest, and a layout of plain tiles for part 2.
+        var background = new GameObject("Wall");
+        var chest = Chest();
+        chest.transform.SetParent(background.transform);
+        background.AddComponent<GameObjectStorage>().gameObjects = new[] { chest.gameObject };
+        var climber = new GameObject("Duck");
+        var body = Node(climber, "Body", typeof(Rigidbody), typeof(BoxCollider));
+        var control = Make<ClimbingPro.DuckControl>(d =>
+        {
+            (d.rigidbody, d.avatar, d.focusObject, d.bonkParticles) = (body.GetComponent<Rigidbody>(), DuckAvatar(climber), Node(climber, "Focus").transform, Child<ParticleSystem>(climber));
+            (d.minClimbSpeed, d.maxClimbSpeed) = (2, 4);
+        }, climber);
+        var plain = ClimbingPro.ObstacleSpawner.TileType.Normal;
+        var game = Play<ClimbingProTraining>(g =>
+        {
+            g.skill = Duck.Skill.Climbing;
+            g.pro = true;
+            (g.duckControl, g.backgrounds, g.backgroundParent) = (control, new[] { Shelved(background) }, new GameObject("Walls"));
+            (g.xpHeightGain, g.baseXpLevelPercentageGain) = (1, 0.1f);
+            g.prizeChestUI = new TrainingGame.PrizeChestUI { prizeBubbleContainer = chest.prizeBubbleContainer, icon = chest.icon, itemName = chest.itemName, quantity = chest.quantity };
+            var spawner = g.gameObject.AddComponent<ClimbingPro.ObstacleSpawner>();
+            (spawner.duckControl, spawner.meshParent) = (control, new GameObject("Tiles"));
+            spawner.prefabs = new[] { "NormalLeft", "NormalMiddle", "NormalRight" }.Select(n => Shelved(new GameObject(n))).ToList();
+            spawner.obstacles = new() { new() { minLevel = 1, obstacle = new() { new() { leftTileType = plain, middleTileType = plain, rightTileType = plain } } } };
+        });
+
+        Hold(KeyCode.UpArrow, 40);
+        Assert.True(body.GetComponent<Rigidbody>().velocity.y > 0);
+        // The engine's physics carries the duck up the wall, two units at a time.
+        for (int y = 2; y <= 10; y += 2)
+        {
+            body.transform.position = Vector3.up * y;
+            Hold(KeyCode.UpArrow, 2);
+        }
+        var obstacle = Node(null, "Saw", typeof(BoxCollider));
+        obstacle.tag = "Obstacle";
+        Contact(body.GetComponent<CollisionHelper.TriggerEnterDetector>(), "OnTriggerEnter", obstacle.GetComponent<BoxCollider>());
+        Ended(game);
+
+        Assert.True(control.dead);
+        // Each stretch over a unit climbed pays 8% to 12% of the level's gap, by difficulty: five stretches.
+        Assert.InRange(duck.stats.climbing.xp - start, 5 * 0.08f * gap, 5 * 0.12f * gap);
+        Assert.Equal(10, SaveData.profile.climbingProBestScore);
+    }
+
+    [Fact]
     public void T3SwimmingBeginnerPaysForTheTimeSwumAndKeepsTheDistanceWhenAHazardHits()
     {
         Scene("Swimming Beginner");
