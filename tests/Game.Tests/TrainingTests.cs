@@ -21,6 +21,7 @@ public class TrainingTests
 
     // Prefabs wait on an inactive shelf: they don't wake there, and their copies do. The scene's canvas holds the bubbles.
     static GameObject shelf, canvas;
+    static Camera camera;
 
     public TrainingTests()
     {
@@ -67,7 +68,7 @@ public class TrainingTests
         SaveData.profile = new SaveData.Profile { mainDuck = duck, flockDucks = new List<Duck> { duck } };
         Inventory.ForceLoad();
         FlockTests.MakeTimeManager(9);
-        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        camera = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 
         var ui = Node(null, "TrainingUI", typeof(Canvas));
         var meter = Node(ui, "Meter", typeof(CanvasGroup));
@@ -122,10 +123,12 @@ public class TrainingTests
         return a;
     }
 
-    // The game's own object, set up as its scene holds it; then the intro shows, and the Select key starts play.
-    static T Play<T>(Action<T> setup) where T : TrainingGame
+    // The game's own object, set up as its scene holds it, then the parts that wake after it; the intro shows, and the
+    // Select key starts play.
+    static T Play<T>(Action<T> setup, Action after = null) where T : TrainingGame
     {
         var game = Make(setup);
+        after?.Invoke();
         Engine.Frames(3);
         Assert.IsType<TrainingGameIntro>(PopupManager.instance.GetType().GetField("currentPopup", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PopupManager.instance));
         Assert.False(game.playing);
@@ -258,7 +261,7 @@ public class TrainingTests
             spawner.obstacles = new() { new() { minLevel = 1, obstacle = new() { new() { leftTileType = plain, middleTileType = plain, rightTileType = plain } } } };
         });
 
-        Hold(KeyCode.UpArrow, 40);
+        Hold(KeyCode.UpArrow, 40);   // while the intro closes
         Assert.True(body.GetComponent<Rigidbody>().velocity.y > 0);
         // The engine's physics carries the duck up the wall, two units at a time.
         for (int y = 2; y <= 10; y += 2)
@@ -275,6 +278,51 @@ public class TrainingTests
         // Each stretch over a unit climbed pays 8% to 12% of the level's gap, by difficulty: five stretches.
         Assert.InRange(duck.stats.climbing.xp - start, 5 * 0.08f * gap, 5 * 0.12f * gap);
         Assert.Equal(10, SaveData.profile.climbingProBestScore);
+    }
+
+    [Fact]
+    public void T10JumpingProPaysForEachRunOfFlumesRiddenAndKeepsTheDistanceWhenTheDuckFallsToTheDeathPlane()
+    {
+        Scene("Jumping Pro");
+        duck.stats.jumping.level = 50;
+        var start = duck.stats.jumping.xp;
+        var piece = new GameObject("Flume");
+        var flume = piece.AddComponent<Flume>();
+        (flume.canStartGroup, flume.endJointLocal, flume.coinGroups) = (true, new Vector3(0, -2, 10), new List<GameObject>());
+        flume.deathPlane = Child<BoxCollider>(piece, "Death plane");
+        var rider = new GameObject("Duck");
+        var body = Node(rider, "Body", typeof(Rigidbody), typeof(BoxCollider));
+        body.tag = "Player";
+        Make<JumpingProCamera>(null, camera.gameObject);
+        var game = Play<JumpingProTrainingGame>(g =>
+        {
+            g.skill = Duck.Skill.Jumping;
+            g.pro = true;
+            g.xpRate = 2;
+        }, () =>
+        {
+            Make<JumpingProDuck>(d => (d.rb, d.avatar, d.dust, d.jumpPower, d.leftRightSlideSpeed, d.maxMovementSpeed, d.maxVerticalSpeed) =
+                (body.GetComponent<Rigidbody>(), DuckAvatar(rider), Child<ParticleSystem>(rider), 10, 5, 30, 30), rider);
+            Make<FlumeLoader>(l =>
+            {
+                l.regularFlumes = l.largeFlumes = l.goldFlumes = new List<GameObject> { Shelved(piece) };
+                (l.chestPlatform, l.prizeChest) = (new GameObject("Chest platform"), Chest());
+            });
+        });
+
+        Hold(KeyCode.RightArrow, 40);   // while the intro closes
+        Assert.True(body.GetComponent<Rigidbody>().velocity.x > 0);
+        // The duck lands on the first run of flumes, and the engine's physics carries it down past the run's end.
+        var first = Object.FindObjectsOfType<FlumeGroup>().Where(g => g.GetFlumes().Count > 0).OrderBy(g => g.GetFlumes()[0].startJoint.z).First();
+        Contact(body.GetComponent<CollisionHelper.CollisionEnterDetector>(), "OnCollisionEnter", Hit(first.GetFlumes()[0].gameObject));
+        body.transform.position = first.GetEndJoint() + Vector3.forward;
+        Engine.Frames(40);
+        // Each flume of the run pays the xp rate, at part 1's rate.
+        Assert.Equal(first.GetFlumes().Count * 2, duck.stats.jumping.xp - start, 3);
+        Assert.Equal(Mathf.RoundToInt(first.GetEndJoint().z + 1), SaveData.profile.jumpingProBestScore);
+
+        Contact(first.GetFlumes()[0].deathPlane.GetComponent<CollisionHelper.TriggerEnterDetector>(), "OnTriggerEnter", body.GetComponent<BoxCollider>());
+        Ended(game);
     }
 
     [Fact]
