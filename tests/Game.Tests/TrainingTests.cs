@@ -93,14 +93,22 @@ public class TrainingTests
     }
 
 
+    // A prize chest's bubble on the scene's canvas.
+    static TrainingGame.PrizeChestUI ChestUI()
+    {
+        var bubble = Node(canvas, "Bubble", typeof(CanvasGroup));
+        return new TrainingGame.PrizeChestUI
+        {
+            prizeBubbleContainer = bubble.transform, icon = Child<RawImage>(Node(bubble, "Panel")),
+            itemName = Child<TextMeshProUGUI>(bubble), quantity = Child<TextMeshProUGUI>(bubble)
+        };
+    }
+
     static PrizeChest Chest() => Make<PrizeChest>(chest =>
     {
         chest.lid = Node(chest.gameObject, "Lid").transform;
-        var bubble = Node(canvas, "Bubble", typeof(CanvasGroup));
-        chest.prizeBubbleContainer = bubble.transform;
-        chest.icon = Child<RawImage>(Node(bubble, "Panel"));
-        chest.itemName = Child<TextMeshProUGUI>(bubble);
-        chest.quantity = Child<TextMeshProUGUI>(bubble);
+        var ui = ChestUI();
+        (chest.prizeBubbleContainer, chest.icon, chest.itemName, chest.quantity) = (ui.prizeBubbleContainer, ui.icon, ui.itemName, ui.quantity);
     });
 
     static InGameTrainer Trainer(Duck.Skill skill) => Make<InGameTrainer>(t =>
@@ -254,7 +262,7 @@ public class TrainingTests
             g.pro = true;
             (g.duckControl, g.backgrounds, g.backgroundParent) = (control, new[] { Shelved(background) }, new GameObject("Walls"));
             (g.xpHeightGain, g.baseXpLevelPercentageGain) = (1, 0.1f);
-            g.prizeChestUI = new TrainingGame.PrizeChestUI { prizeBubbleContainer = chest.prizeBubbleContainer, icon = chest.icon, itemName = chest.itemName, quantity = chest.quantity };
+            g.prizeChestUI = ChestUI();
             var spawner = g.gameObject.AddComponent<ClimbingPro.ObstacleSpawner>();
             (spawner.duckControl, spawner.meshParent) = (control, new GameObject("Tiles"));
             spawner.prefabs = new[] { "NormalLeft", "NormalMiddle", "NormalRight" }.Select(n => Shelved(new GameObject(n))).ToList();
@@ -322,6 +330,53 @@ public class TrainingTests
         Assert.Equal(Mathf.RoundToInt(first.GetEndJoint().z + 1), SaveData.profile.jumpingProBestScore);
 
         Contact(first.GetFlumes()[0].deathPlane.GetComponent<CollisionHelper.TriggerEnterDetector>(), "OnTriggerEnter", body.GetComponent<BoxCollider>());
+        Ended(game);
+    }
+
+    [Fact]
+    public void T12BalancingProPaysForEachSlopeRiddenAndKeepsTheDistanceWhenTheDuckHitsAnObstacle()
+    {
+        Scene("Balancing Pro");
+        duck.stats.balancing.level = 60;
+        var start = duck.stats.balancing.xp;
+        var slope = new GameObject("Slope");
+        slope.AddComponent<BalancingPro.BalancingProSegment>().length = 20;
+        var chestSlope = new GameObject("Chest slope");
+        var segment = chestSlope.AddComponent<BalancingPro.BalancingProSegment>();
+        (segment.length, segment.chestSegment, segment.chest, segment.chestTrigger) = (20, true, Chest(), Node(chestSlope, "Trigger", typeof(BoxCollider)));
+        segment.chest.transform.SetParent(chestSlope.transform);
+        var rider = new GameObject("Duck");
+        var body = Node(rider, "Body", typeof(Rigidbody), typeof(BoxCollider));
+        body.tag = "Player";
+        body.transform.position = Vector3.forward * 3;   // the middle of three lanes
+        var board = Node(rider, "Snowboard", typeof(BoxCollider));
+        Child<UnityEngine.Rendering.Universal.DecalProjector>(board);
+        var game = Play<BalancingPro.BalancingProTrainingGame>(g =>
+        {
+            g.skill = Duck.Skill.Balancing;
+            g.pro = true;
+            (g.defaultDuckSpeed, g.xpRate, g.bonkParticles, g.splashParticles, g.prizeChestUI) = (8, 0.5f, Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject), ChestUI());
+        }, () =>
+        {
+            Make<BalancingPro.BalancingProDuck>(d => (d.duckRb, d.duckAvatar, d.snowboard, d.snowboardTrail, d.jumpSpeed) =
+                (body.GetComponent<Rigidbody>(), DuckAvatar(rider), board, Child<TrailRenderer>(rider), new AnimationCurve()), rider);
+            Make<BalancingPro.BalancingProSegmentLoader>(l =>
+            {
+                l.easySegments = l.mediumSegments = l.hardSegments = new List<GameObject> { Shelved(slope) };
+                l.chestSegment = Shelved(chestSlope);
+            });
+        });
+
+        Hold(KeyCode.LeftArrow, 40);   // while the intro closes
+        Assert.True(body.GetComponent<Rigidbody>().velocity.z > 0);
+        // The engine's physics carries the duck down the first slope.
+        body.transform.position = new Vector3(21, 0, 5);
+        Engine.Frames(2);
+        // A slope pays its length at the xp rate.
+        Assert.Equal(10, duck.stats.balancing.xp - start, 3);
+        Assert.InRange(SaveData.profile.balancingProBestScore, 5, 6);   // 8 units a second for the 0.7 s ridden
+
+        Make<BalancingPro.BalancingProObstacle>().OnCollisionEnter(Hit(body));
         Ended(game);
     }
 
