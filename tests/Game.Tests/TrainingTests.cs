@@ -125,7 +125,13 @@ public class TrainingTests
         var go = Node(parent, "Avatar", typeof(Animator));
         go.SetActive(false);
         var a = go.AddComponent<Avatar>();
-        (a.front, a.back, a.forwards, a.backwards, a.frontSilhouette, a.backSilhouette, a.waterSettings) = (new(), new(), new(), new(), new(), new(), new());
+        a.isMainDuck = true;
+        Avatar.RendererGroup Group(string name)
+        {
+            var c = Node(go, name);
+            return new Avatar.RendererGroup { container = c, torso = Child<MeshRenderer>(c), head = Child<MeshRenderer>(c), wingFront = Child<MeshRenderer>(c), wingBack = Child<MeshRenderer>(c), footFront = Child<MeshRenderer>(c), footBack = Child<MeshRenderer>(c) };
+        }
+        (a.front, a.back, a.forwards, a.backwards, a.frontSilhouette, a.backSilhouette, a.waterSettings) = (Group("Front"), Group("Back"), Group("Forwards"), Group("Backwards"), new(), new(), new());
         go.AddComponent<DuckAnimation>();
         go.SetActive(true);
         return a;
@@ -378,6 +384,52 @@ public class TrainingTests
 
         Make<BalancingPro.BalancingProObstacle>().OnCollisionEnter(Hit(body));
         Ended(game);
+    }
+
+    // A course section: its curve, 100 long, says where the next one starts.
+    static GameObject Section(string name)
+    {
+        var section = new GameObject(name);
+        Child<Curve>(section).curveContainer = new Curve.CurveContainer { bezierCurves = { new BezierCurve(Vector3.zero, Vector3.right * 100, Vector3.right * 50) } };
+        return Shelved(section);
+    }
+
+    [Fact]
+    public void T4SwimmingProPaysForTheDistanceSwumAndKeepsTheFurthestPointWhenTheDuckHitsAWall()
+    {
+        Scene("Swimming Pro");
+        duck.stats.swimming.level = 50;
+        var start = duck.stats.swimming.xp;
+        var swimmer = Node(null, "Duck", typeof(Rigidbody2D), typeof(BoxCollider2D));
+        var body = swimmer.GetComponent<Rigidbody2D>();
+        body.position = Vector2.down * 2;
+        var sections = new[] { Section("Reef"), Section("Kelp") };
+        var game = Play<SwimmingPro>(g =>
+        {
+            g.skill = Duck.Skill.Swimming;
+            g.pro = true;
+            g.levels = new SwimmingPro.Levels { parts = new[] { new SwimmingPro.Part { easy = sections, medium = sections, hard = sections } } };
+            (g.chestLevel, g.coralLevel, g.thuds) = (Section("Chest"), Section("Coral"), new[] { new AudioClip() });
+            (g.duckRb, g.duckAnimation, g.prizeChestUI) = (body, DuckAvatar(null).duckAnimation, ChestUI());
+            (g.waters, g.sunbeams, g.background, g.trail, g.shield) = (new Transform[0], new GameObject("Sunbeams").transform, new GameObject("Background").transform, new GameObject("Trail"), new GameObject("Shield"));
+            (g.splashParticles, g.splashParticlesLower, g.bubbleParticles, g.sparkleParticles, g.areaBubbleParticles, g.bonkParticles) =
+                (Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject));
+        });
+
+        // Held under water, the action key dives; let go, the duck rises.
+        Hold(KeyCode.Space, 40);
+        Assert.True(body.velocity.y < 0);
+        // The engine's physics carries the duck on for 7 s.
+        body.position = new Vector2(60, -2);
+        Engine.Frames(7 * 60);
+        // Swimming pays 0.16 xp a unit at 10 units a second, in lumps of 10 at least: one lump by now.
+        Assert.InRange(duck.stats.swimming.xp - start, 10, 10.1f);
+        Assert.Equal(60, SaveData.profile.swimmingProBestScore);
+
+        var wall = new GameObject("Wall") { tag = "Obstacle" };
+        Contact(swimmer.GetComponent<CollisionHelper.CollisionEnterDetector2D>(), "OnCollisionEnter2D", new Collision2D { gameObject = wall, contacts = new[] { new ContactPoint2D() } });
+        Ended(game);
+        Assert.True(game.dead);
     }
 
     [Fact]
