@@ -390,7 +390,7 @@ public class TrainingTests
     static GameObject Section(string name)
     {
         var section = new GameObject(name);
-        Child<Curve>(section).curveContainer = new Curve.CurveContainer { bezierCurves = { new BezierCurve(Vector3.zero, Vector3.right * 100, Vector3.right * 50) } };
+        Line(section, Vector3.zero, Vector3.right * 100);
         return Shelved(section);
     }
 
@@ -430,6 +430,66 @@ public class TrainingTests
         Contact(swimmer.GetComponent<CollisionHelper.CollisionEnterDetector2D>(), "OnCollisionEnter2D", new Collision2D { gameObject = wall, contacts = new[] { new ContactPoint2D() } });
         Ended(game);
         Assert.True(game.dead);
+    }
+
+    static AnimationCurve Flat(float value) => new AnimationCurve(new Keyframe(0, value, 0, 0), new Keyframe(1, value, 0, 0));
+
+    static Curve Line(GameObject parent, Vector3 from, Vector3 to)
+    {
+        var curve = Child<Curve>(parent);
+        curve.curveContainer = new Curve.CurveContainer { bezierCurves = new List<BezierCurve> { new BezierCurve(from, to, (from + to) / 2) } };
+        return curve;
+    }
+
+    [Fact]
+    public void T6FlyingProPaysForEachSlopeFlownOverAndKeepsTheFurthestPointWhenTheDuckCrashes()
+    {
+        Scene("Flying Pro");
+        duck.stats.flying.level = 50;
+        var start = duck.stats.flying.xp;
+        FlyingProSegment Slope(string name, Vector3 from, Vector3 to)
+        {
+            var slope = new GameObject(name);
+            Child<ParticleSystem>(slope);
+            slope.AddComponent<FlyingProSegment>().curve = Line(slope, from, to);
+            return slope.GetComponent<FlyingProSegment>();
+        }
+        var first = Slope("First slope", new Vector3(-20, 0), new Vector3(80, -10));
+        var flyer = new GameObject("Duck");
+        var body = Node(flyer, "Body", typeof(Rigidbody), typeof(BoxCollider));
+        var game = Play<FlyingPro>(g =>
+        {
+            g.skill = Duck.Skill.Flying;
+            g.pro = true;
+            (g.duckAnimation, g.duckTransform, g.duckRb, g.duckTrail) = (DuckAvatar(flyer).duckAnimation, flyer.transform, body.GetComponent<Rigidbody>(), Child<TrailRenderer>(flyer));
+            (g.bonkParticles, g.whooshParticles, g.directionControlSpeed, g.maxSpeed, g.xpRate) = (Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject), 3, 30, 0.6f);
+            (g.distanceFromMaxAngleCurve, g.rampJumpAnimationSpeed) = (Flat(30), Flat(1));
+            g.rampFollowCurve = Line(g.gameObject, new Vector3(0, 5), new Vector3(10, 10));
+            g.segmentLoader = Make<FlyingProSegmentLoader>(l =>
+            {
+                (l.initialSegment, l.regularSegments) = (first.gameObject, new List<GameObject> { Shelved(Slope("Slope", Vector3.zero, new Vector3(100, -10)).gameObject) });
+                (l.smashableDoorSegments, l.alpineSegments, l.initialBackgrounds) = (new List<GameObject>(), new List<GameObject>(), new List<GameObject>());
+                (l.backgrounds, l.hills) = (new List<GameObject> { Shelved(new GameObject("Mountains")) }, new List<GameObject> { Shelved(new GameObject("Hill")) });
+            });
+        });
+
+        Engine.Frames(80);   // up the ramp and off, while the intro closes
+        var launched = body.transform.up.y;
+        Hold(KeyCode.LeftArrow, 15);
+        Assert.True(body.transform.up.y > launched);   // steered up, against gravity
+        // Pulling up with Left whenever the dive steepens, the duck glides on past the first slope.
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (body.transform.up.y < -0.3f) Keyboard.Press(KeyCode.LeftArrow);
+            return flyer.transform.position.x > 80;
+        }, 900));
+        Engine.Frame();
+        // The first slope, 100 long, pays a thirtieth of its length at the xp rate.
+        Assert.Equal(100 / 30f * 0.6f, duck.stats.flying.xp - start, 3);
+
+        Contact(body.GetComponent<CollisionHelper.CollisionEnterDetector>(), "OnCollisionEnter", Hit(new GameObject("Tree") { tag = "Obstacle" }));
+        Ended(game);
+        Assert.Equal(Mathf.RoundToInt(flyer.transform.position.x), SaveData.profile.flyingProBestScore);
     }
 
     [Fact]
