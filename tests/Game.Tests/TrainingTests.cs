@@ -493,6 +493,58 @@ public class TrainingTests
     }
 
     [Fact]
+    public void T7ClimbingBeginnerPaysForEachStoreyClimbedAndKeepsTheHeightWhenTheDuckFallsOffTheTower()
+    {
+        Scene("Climbing Beginner");
+        duck.stats.climbing.level = 5;
+        var start = duck.stats.climbing.xp;
+        var storeys = new GameObject("Two storeys");
+        (storeys.AddComponent<ClimbingBeginner.Segment>().floors, storeys.GetComponent<ClimbingBeginner.Segment>().monkeyCanClimb) = (2, true);
+        var segments = new List<GameObject> { Shelved(storeys) };
+        Trainer(Duck.Skill.Climbing);
+        var climber = new GameObject("Duck");
+        var body = Node(climber, "Body", typeof(Rigidbody2D));
+        Rigidbody2D Part(string name) => Node(climber, name, typeof(Rigidbody2D)).GetComponent<Rigidbody2D>();
+        Make<ClimbingBeginner.ClimbingBeginnerDuck>(d =>
+        {
+            (d.body, d.frontWing, d.backWing, d.feet, d.duckAvatar, d.jumpGuide, d.gripParticles) = (body.GetComponent<Rigidbody2D>(), Part("Front wing"), Part("Back wing"), Part("Feet"), DuckAvatar(climber), Child<LineRenderer>(climber), Child<ParticleSystem>(climber));
+            (d.jumpSound, d.grabSound, d.chompSound) = (new AudioClip(), new AudioClip(), new AudioClip());
+            (d.frontWingBone, d.backWingBone, d.frontElbowBone, d.backElbowBone, d.frontWingGraphic, d.backWingGraphic) =
+                (Node(climber, "Front wing bone").transform, Node(climber, "Back wing bone").transform, Node(climber, "Front elbow").transform, Node(climber, "Back elbow").transform, Node(climber, "Front wing graphic").transform, Node(climber, "Back wing graphic").transform);
+        }, climber);
+        Make<ClimbingBeginner.ClimbingBeginnerCamera>(c => c.duckTransform = body.transform, camera.gameObject);
+        var chest = Chest();
+        Child<Animator>(chest.gameObject);
+        var game = Play<ClimbingBeginner.ClimbingBeginnerTrainingGame>(g =>
+        {
+            g.skill = Duck.Skill.Climbing;
+            (g.xpRate, g.duckTransform, g.frontRig, g.backRig, g.prizeChest) = (1, body.transform, new GameObject("Front rig"), new GameObject("Back rig"), chest);
+            g.milestoneMarker = Make<ClimbingBeginner.MilestoneMarker>(m => (m.milestoneMarkerUI, m.milestoneText) = (Node(canvas, "Milestone").GetComponent<RectTransform>(), Child<TextMeshProUGUI>(canvas)));
+            g.segmentLoader = Make<ClimbingBeginner.SegmentLoader>(l =>
+            {
+                (l.duckTransform, l.prizeChest, l.startSegments, l.easySegments, l.mediumSegments, l.hardSegments) = (body.transform, chest, new List<GameObject> { storeys, storeys, storeys }, segments, segments, segments);
+                l.easyMovingGripSegments = l.mediumMovingGripSegments = l.hardMovingGripSegments = l.easyPoleGripSegments = l.mediumPoleGripSegments = l.hardPoleGripSegments = new List<GameObject>();
+                l.easySwitchGripSegments = l.mediumSwitchGripSegments = l.hardSwitchGripSegments = l.easyCrumblingGripSegments = l.mediumCrumblingGripSegments = l.hardCrumblingGripSegments = new List<GameObject>();
+            });
+        });
+
+        // Up aims a jump, and letting go of the action key leaps.
+        Hold(KeyCode.UpArrow, 40);
+        Keyboard.Press(KeyCode.Space);
+        Engine.Frames(2);
+        Assert.True(body.GetComponent<Rigidbody2D>().velocity.y > 0);
+        // The engine's physics carries the duck up past the first two storeys, four units each.
+        body.transform.position = Vector3.up * 9;
+        Engine.Frames(3);
+        // Two storeys at the xp rate, 0.6 each at part 1.
+        Assert.Equal(1.2f, duck.stats.climbing.xp - start, 3);
+        Assert.Equal(9, SaveData.profile.climbingBeginnerBestScore);
+
+        body.transform.position = new Vector3(7, 9);   // off the side of the tower
+        Ended(game);
+    }
+
+    [Fact]
     public void T3SwimmingBeginnerPaysForTheTimeSwumAndKeepsTheDistanceWhenAHazardHits()
     {
         Scene("Swimming Beginner");
