@@ -104,7 +104,9 @@ public class TrainingTests
         };
     }
 
-    static PrizeChest Chest() => Make<PrizeChest>(chest =>
+    static PrizeChest Chest() => Chest<PrizeChest>();
+
+    static T Chest<T>() where T : PrizeChest => Make<T>(chest =>
     {
         chest.lid = Node(chest.gameObject, "Lid").transform;
         var ui = ChestUI();
@@ -179,6 +181,7 @@ public class TrainingTests
     {
         var coin = new GameObject("Coin", typeof(Coin));
         new GameObject("Spinner").transform.SetParent(coin.transform);
+        coin.GetComponent<Coin>().collectFx = Shelved(new GameObject("Sparkle"));
         return coin;
     }
 
@@ -542,6 +545,51 @@ public class TrainingTests
 
         body.transform.position = new Vector3(7, 9);   // off the side of the tower
         Ended(game);
+    }
+
+    [Fact]
+    public void T9JumpingBeginnerPaysForTheTimeSkippedAndKeepsItWhenTheRopeCatchesTheDuck()
+    {
+        Scene("Jumping Beginner");
+        duck.stats.jumping.level = 5;
+        var start = duck.stats.jumping.xp;
+        var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Jumping);
+        Prefab("Coin", Coin());
+        var skipper = new GameObject("Duck");
+        var body = Node(skipper, "Body", typeof(Rigidbody), typeof(CapsuleCollider));
+        var avatar = DuckAvatar(skipper);
+        var rope = new GameObject("Rope").transform;
+        var chest = Chest<WaterPrizeChest>();
+        // The rope-skipping level of part 1, with Fred turning the rope.
+        var level = Make<JumpingBeginnerLevel1>(l =>
+        {
+            (l.rope, l.gameSpeed, l.gravity, l.jumpCurve, l.cogUp, l.cogForward) = (rope, 1, 5, new AnimationCurve(new Keyframe(0, 0, 4, 4), new Keyframe(0.5f, 1, 0, 0)), new GameObject("Cog").transform, new GameObject("Cog").transform);
+            (l.playerDuck, l.rigidbody, l.duckAnimation, l.hitParticles, l.hitSound) = (skipper, body.GetComponent<Rigidbody>(), avatar.duckAnimation, Child<ParticleSystem>(l.gameObject), new AudioClip());
+            (l.levelCameraLocation, l.levelDuckPosition, l.cameraTrackingObjects) = (new GameObject("Camera spot"), new GameObject("Duck spot"), new[] { rope.gameObject });
+            (l.fred, l.fredAnimator, l.fredGraphic) = (Trainer(Duck.Skill.Jumping), Child<Animator>(l.gameObject), new GameObject("Fred").transform);
+            (l.prizeChest, l.waterPrizeChest, l.splash, l.lilies, l.coinYCurve, l.coinBounce) = (chest, chest, Child<ParticleSystem>(l.gameObject), new Transform[0], Flat(0), Flat(0));
+            l.cameraAngles = Enum.GetValues<JumpingBeginnerLevel1.CameraDifficulty>().Select(d => new JumpingBeginnerLevel1.CameraAngle { cameraDifficulty = d }).ToArray();
+        });
+        var game = Play<JumpingBeginner>(g =>
+        {
+            g.skill = Duck.Skill.Jumping;
+            (g.levelScripts, g.xpCurve) = (new List<JumpingBeginnerLevel> { level }, Flat(1));
+        });
+
+        Hold(KeyCode.Space, 15);
+        Assert.True(body.transform.localPosition.y > 0);   // held, the action key jumps the rope
+        Engine.Frames(3 * 60);
+        // The rope comes round low while the duck stands: its own trigger catches the duck.
+        Assert.True(Engine.RunUntil(() => (360 - rope.localEulerAngles.z) / 360 > 0.7f && body.transform.localPosition.y == 0, 120));
+        var ropeCollider = Child<BoxCollider>(rope.gameObject);
+        ropeCollider.tag = "Obstacle";
+        Contact(body.GetComponent<CollisionHelper.TriggerEnterDetector>(), "OnTriggerEnter", ropeCollider);
+        Ended(game);
+
+        // A thirtieth of a level's gap a second, each spin of the rope doubling what has built up since the last payment.
+        var seconds = SaveData.profile.jumpingBeginnerBestScore;
+        Assert.InRange(seconds, 3, 5);
+        Assert.InRange(duck.stats.jumping.xp - start, gap * (seconds - 0.5f) / 30, 2 * gap * (seconds + 0.5f) / 30);
     }
 
     [Fact]
