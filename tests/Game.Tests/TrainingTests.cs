@@ -26,6 +26,7 @@ public class TrainingTests
     public TrainingTests()
     {
         Engine.Reset(data);
+        Transition.transitioning = false;
         shelf = new GameObject("Prefabs");
         shelf.SetActive(false);
         canvas = Node(null, "Canvas", typeof(Canvas));
@@ -590,6 +591,65 @@ public class TrainingTests
         var seconds = SaveData.profile.jumpingBeginnerBestScore;
         Assert.InRange(seconds, 3, 5);
         Assert.InRange(duck.stats.jumping.xp - start, gap * (seconds - 0.5f) / 30, 2 * gap * (seconds + 0.5f) / 30);
+    }
+
+    [Fact]
+    public void T11BalancingBeginnerPaysForAStackBuiltFromTheShelfAndCountsTheLevelUntilAPieceFalls()
+    {
+        Scene("Balancing Beginner");
+        duck.stats.balancing.level = 5;
+        var start = duck.stats.balancing.xp;
+        // The pieces of the shipped part 1 level: a stand fixed in place, and three blocks that fall once placed.
+        BalancingBeginner.PiecePrefab Piece(BalancingBeginner.LevelPiece kind, bool placed)
+        {
+            var piece = new GameObject(kind.ToString(), typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(MeshRenderer));
+            Child<ParticleSystem>(piece);
+            if (placed) piece.AddComponent<BalancingObject>().renderer = piece.GetComponent<MeshRenderer>();
+            return new BalancingBeginner.PiecePrefab { levelPiece = kind, prefab = Shelved(piece) };
+        }
+        Prefab("Highlighter RoundedRectangle", Node(null, "Highlighter", typeof(Image)));   // the selected shelf button's outline
+        var button = Node(null, "Shelf button");
+        Child<Image>(Node(button, "Frame"));
+        Child<ButtonMivoza>(button);
+        var shelfUi = Make<BalancingShelf>(s => (s.buttonPrefab, s.buttonContainer, s.container) = (Shelved(button), Node(canvas, "Buttons").transform, Node(canvas, "Shelf").GetComponent<RectTransform>()), Node(canvas, "Shelf panel", typeof(RopeAnimationUI)));
+        var spawned = new GameObject("Level");
+        var game = Play<BalancingBeginner>(g =>
+        {
+            g.skill = Duck.Skill.Balancing;
+            g.piecePrefabs = new[] { Piece(BalancingBeginner.LevelPiece.CircusStand, false) }
+                .Concat(new[] { BalancingBeginner.LevelPiece.Cube, BalancingBeginner.LevelPiece.Cube2, BalancingBeginner.LevelPiece.SquareBlock }.Select(k => Piece(k, true))).ToArray();
+            (g.levelCount, g.levelSpawnObject, g.minimumSpeed, g.countDown, g.itemResetCurve) = (1, spawned, 0.1f, 1, Flat(1));
+            (g.stage1, g.stage2, g.stage3, g.balancingShelf, g.zPlane, g.cameraDolly, g.part1Kat) = (new(), new(), new(), shelfUi, new GameObject("Z plane"), new GameObject("Dolly").transform, new GameObject("Kat"));
+            g.countDownRadialMask = Make<RadialMask>(m => (m.moveHand, m.backgroundFillImage) = (Node(canvas, "Hand").GetComponent<RectTransform>(), Child<Image>(canvas)), Node(canvas, "Countdown"));
+            (g.moveCountDownText, g.levelNameText, g.redCircle, g.prizeChest) = (Child<TextMeshProUGUI>(canvas), Child<TextMeshProUGUI>(canvas), Child<Image>(canvas), Chest());
+        });
+        Assert.Equal("101", game.levelNameText.text);   // stage 1, level 1, as the shipped file numbers it
+        Assert.Equal("3 left", game.moveCountDownText.text);
+
+        // Each shelf button brings a piece over the stand; the action key drops it.
+        BalancingObject Place()
+        {
+            shelfUi.buttonContainer.GetComponentsInChildren<ButtonMivoza>()[0].onClick.Invoke();
+            Engine.Frames(40);
+            var piece = spawned.GetComponentsInChildren<BalancingObject>().Single(p => p.GetComponent<Rigidbody2D>().bodyType != RigidbodyType2D.Dynamic);
+            Keyboard.Press(KeyCode.Space);
+            Engine.Frames(2);
+            Assert.Equal(RigidbodyType2D.Dynamic, piece.GetComponent<Rigidbody2D>().bodyType);
+            return piece;
+        }
+        for (int i = 0; i < 3; i++) Place();
+        Assert.Equal("0 left", game.moveCountDownText.text);
+        // Out of moves with nothing fallen, the stack holds through the countdown: the level is passed.
+        Assert.True(Engine.RunUntil(() => SaveData.profile.balancingBestScore == 1, 300));
+        Assert.Equal(duck.stats.GetXp(5) - duck.stats.GetXp(4), (duck.stats.balancing.xp - start) / 0.8f, 2);
+        Assert.Contains(101, SaveData.profile.balancingLevelsCompleted);
+
+        // The next level loads behind the transition; a piece that falls to the floor ends the run.
+        Assert.True(Engine.RunUntil(() => game.moveCountDownText.text == "3 left", 600));
+        var fallen = Place();
+        Engine.Frames(40);
+        Contact(fallen, "OnCollisionEnter2D", new Collision2D { gameObject = new GameObject("Floor") { tag = "Respawn" }, contacts = new[] { new ContactPoint2D() } });
+        Ended(game);
     }
 
     [Fact]
