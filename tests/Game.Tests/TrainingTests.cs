@@ -118,6 +118,8 @@ public class TrainingTests
     {
         t.skill = skill;
         t.head = t.transform;
+        Node(t.gameObject, "Body");
+        Node(t.gameObject, "Graphic");
         t.animator = t.gameObject.AddComponent<Animator>();
         t.bubbleContainer = Node(canvas, "Bubble", typeof(CanvasGroup)).GetComponent<RectTransform>();
         t.bubbleText = Child<TextMeshProUGUI>(t.bubbleContainer.gameObject);
@@ -649,6 +651,66 @@ public class TrainingTests
         var fallen = Place();
         Engine.Frames(40);
         Contact(fallen, "OnCollisionEnter2D", new Collision2D { gameObject = new GameObject("Floor") { tag = "Respawn" }, contacts = new[] { new ContactPoint2D() } });
+        Ended(game);
+    }
+
+    [Fact]
+    public void T5FlyingBeginnerPaysForALevelFlownIntoTheCannonAndCountsItUntilTheDuckHitsAnObstacle()
+    {
+        Scene("Flying Beginner");
+        duck.stats.flying.level = 5;
+        var start = duck.stats.flying.xp;
+        var flyer = new GameObject("Duck", typeof(Rigidbody2D), typeof(BoxCollider2D)) { tag = "Player" };
+        var avatar = DuckAvatar(flyer);
+        var chest = Chest();
+        var trainer = Trainer(Duck.Skill.Flying);
+        // A level: its curve, 40 long, ends at the cannon that fires the duck on to the next.
+        var level = new GameObject("Level");
+        Line(level, Vector3.zero, new Vector3(40, 0)).gameObject.AddComponent<FlyingBeginnerCurve>();
+        var cannon = Node(level, "Cannon");
+        cannon.transform.position = new Vector3(40, 0);
+        var barrel = cannon.AddComponent<FlyingBeginner.CannonBarrel>();
+        (barrel.prizeChest, barrel.inGameTrainer, barrel.parentTransform, barrel.cannonFireParticles) = (chest, trainer, level.transform, new ParticleSystem[0]);
+        var levels = new List<GameObject> { Shelved(level) };
+        var none = new List<GameObject>();
+        Make<FlyingBeginnerArrow>(a => (a.arrow, a.duck) = (Child<Image>(a.gameObject).transform, flyer.transform), Node(canvas, "Arrow", typeof(Canvas)));
+        var platform = Make<FlyingBeginner.StartingPlatform>(p => (p.duckAnimator, p.platformAnimator, p.breakSound) = (avatar.GetComponent<Animator>(), p.gameObject.AddComponent<Animator>(), new AudioClip()), new GameObject("Platform", typeof(BoxCollider2D)));
+        var game = Play<FlyingBeginnerTrainingGame>(g =>
+        {
+            g.skill = Duck.Skill.Flying;
+            (g.duckRb, g.duckAnimator, g.duckTransform, g.duckAvatar, g.bonkParticles) = (flyer.GetComponent<Rigidbody2D>(), avatar.GetComponent<Animator>(), flyer.transform, avatar, Child<ParticleSystem>(g.gameObject));
+        }, () =>
+        {
+            var movement = Make<FlyingBeginner.FlyingBeginnerMovement>(m =>
+            {
+                (m.duckAvatar, m.duckAnimator, m.duckRig, m.headBone, m.flapPower, m.maxSpeed, m.maxRotationDegrees) = (avatar, avatar.GetComponent<Animator>(), Node(flyer, "Rig"), Node(flyer, "Head").transform, 1, 20, 45);
+                (m.frontFootRocketBootsParticles, m.backFootRocketBootsParticles) = (Child<UnityEngine.VFX.VisualEffect>(flyer), Child<UnityEngine.VFX.VisualEffect>(flyer));
+                (m.frontFootMelter, m.backFootMelter) = (Node(flyer, "Melter", typeof(ParticleSystem), typeof(FlyingBeginner.IceMelter)).GetComponent<FlyingBeginner.IceMelter>(), Node(flyer, "Melter", typeof(ParticleSystem), typeof(FlyingBeginner.IceMelter)).GetComponent<FlyingBeginner.IceMelter>());
+            }, flyer);
+            Make<FlyingBeginner.LevelLoader>(l =>
+            {
+                (l.player, l.playerRb, l.flyingBeginnerMovement) = (flyer, flyer.GetComponent<Rigidbody2D>(), movement);
+                (l.beginnerLevels, l.easyLevels, l.mediumLevels, l.hardLevels) = (levels, levels, levels, levels);
+                l.easyVerticalLevels = l.mediumVerticalLevels = l.hardVerticalLevels = l.easyFanLevels = l.mediumFanLevels = l.hardFanLevels = none;
+                l.easyMovingObstacleLevels = l.mediumMovingObstacleLevels = l.hardMovingObstacleLevels = l.easyRocketBootsLevels = l.mediumRocketBootsLevels = l.hardRocketBootsLevels = none;
+                var ui = ChestUI();
+                (l.prizeBubbleContainer, l.icon, l.itemName, l.quantity, l.bubbleContainer, l.bubbleText) = (ui.prizeBubbleContainer, ui.icon, ui.itemName, ui.quantity, trainer.bubbleContainer, trainer.bubbleText);
+            });
+        });
+
+        // The action key takes off from the platform and flaps.
+        Hold(KeyCode.Space, 60);
+        Assert.False(platform.isActive);
+        Assert.True(flyer.GetComponent<Rigidbody2D>().velocity.y > 0);
+        // The engine's physics carries the duck along the level into the cannon's own trigger.
+        flyer.transform.position = new Vector3(40, 0);
+        Contact(Object.FindObjectOfType<FlyingBeginner.CannonBarrel>(), "OnTriggerEnter2D", flyer.GetComponent<BoxCollider2D>());
+        // A level pays a fifth of its length and one more, plus its difficulty (a beginner level's 0), at 0.4 in part 1.
+        Assert.Equal((40 + 5) / 5f * 0.4f, duck.stats.flying.xp - start, 3);
+        // The cannon fires the duck on to the next level, which counts the one completed.
+        Assert.True(Engine.RunUntil(() => SaveData.profile.flyingBeginnerBestScore == 1 && game.playing, 900));
+
+        Contact(Make<FlyingBeginner.Obstacle>(null, new GameObject("Spikes")), "OnCollisionEnter2D", new Collision2D { gameObject = flyer, contacts = new[] { new ContactPoint2D() } });
         Ended(game);
     }
 
