@@ -715,6 +715,57 @@ public class TrainingTests
     }
 
     [Fact]
+    public void T2RunningProPaysAsSectionsLoadAndKeepsTheDistanceWhenTheDuckFallsDownAHole()
+    {
+        Scene("Running Pro");
+        duck.stats.running.level = 50;
+        var start = duck.stats.running.xp;
+        // A section is a picture, a row of twelve panels a pixel row: forty rows of floor, then a ring of holes.
+        Texture2D Section(string name, int floorRows, bool holes)
+        {
+            var texture = new Texture2D(12, floorRows + (holes ? 1 : 0)) { name = name };
+            texture.SetPixels(Enumerable.Range(0, texture.width * texture.height).Select(i => i < 12 * floorRows ? Color.white : Color.black).ToArray());
+            return texture;
+        }
+        GameObject Panel(string name)
+        {
+            var panel = new GameObject(name);
+            Child<MeshRenderer>(Node(panel, "Pivot"));
+            return Shelved(panel);
+        }
+        var track = new GameObject("Track");
+        var curve = Line(track, Vector3.zero, Vector3.right * 1000);
+        Shelved(track);
+        var rig = new GameObject("Camera rig");
+        camera.transform.SetParent(rig.transform);
+        var runner = new GameObject("Duck");
+        Child<UnityEngine.Rendering.Universal.DecalProjector>(runner);
+        var avatar = DuckAvatar(runner);
+        var section = Section("Holes ahead", 40, true);
+        var game = Play<RunningPro>(g =>
+        {
+            g.skill = Duck.Skill.Running;
+            g.pro = true;
+            runner.transform.SetParent(g.transform);
+            runner.transform.localPosition = Vector3.down;
+            g.levels = new RunningPro.Levels { parts = new[] { new RunningPro.Levels.Part { easyLevels = new() { section }, mediumLevels = new() { section }, hardLevels = new() { section } } } };
+            g.levelObjects = new[] { new RunningPro.LevelObject { panelType = RunningPro.PanelType.Floor, colour = Color.white }, new RunningPro.LevelObject { panelType = RunningPro.PanelType.Hole, colour = Color.black } };
+            (g.chestLevel, g.curves, g.floorPanelPrefabs, g.panelColours) = (Section("Chest", 20, false), new[] { curve }, new[] { Panel("Floor"), Panel("Floor") }, new[] { Color.white });
+            (g.duckAnimation, g.duckTransform, g.levelContainer, g.smokeParticles, g.speedLines) = (avatar.duckAnimation, runner.transform, new GameObject("Panels").transform, Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject));
+            (g.segmentsCircumference, g.segmentLength, g.tubeRadius, g.prizeChestUI) = (12, 1, 1, ChestUI());
+        });
+
+        Hold(KeyCode.RightArrow, 40);   // while the intro closes
+        Assert.NotEqual(0, rig.transform.localEulerAngles.x);   // the view turns round the tube
+        // The duck runs on by itself, from three units in, to the ring of holes sixty rows on: it falls in.
+        Ended(game, 600);
+        var distance = SaveData.profile.runningProBestScore;
+        Assert.InRange(distance, 56, 58);
+        // Owed xp builds at 0.08 a unit run and is paid as each section loads: all but what built since the last load.
+        Assert.InRange(duck.stats.running.xp - start, 0.08f * 10, 0.08f * distance);
+    }
+
+    [Fact]
     public void T3SwimmingBeginnerPaysForTheTimeSwumAndKeepsTheDistanceWhenAHazardHits()
     {
         Scene("Swimming Beginner");
