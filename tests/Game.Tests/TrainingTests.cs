@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 
 // One run a training game, T1-T12, through the game's own behaviours as its scene holds them: the intro started with the
 // Select key, input through the host's keys, the run ended through the game's own handler; then the rules a run leaves out.
-public class TrainingTests
+public class TrainingTests : IDisposable
 {
     readonly Duck duck = new Duck { name = "Trainee" };
     readonly string data = Path.Combine(Path.GetTempPath(), "training-" + Path.GetRandomFileName());
@@ -26,11 +26,15 @@ public class TrainingTests
     public TrainingTests()
     {
         Engine.Reset(data);
-        Transition.transitioning = false;
+        Dispose();
         shelf = new GameObject("Prefabs");
         shelf.SetActive(false);
         canvas = Node(null, "Canvas", typeof(Canvas));
     }
+
+    // A run starts, and leaves, with no transition under way: one cut short would load its scene in the next test's, and
+    // Flying Beginner's cannon lengthens every later transition of the session.
+    public void Dispose() => (Transition.transitioning, Transition.OnTransitionMidpoint, Transition.OnTransitionFinish, Transition.midpointDuration) = (false, null, null, 0);
 
     static GameObject Shelved(GameObject prefab)
     {
@@ -93,7 +97,6 @@ public class TrainingTests
         Prefab("TrainingGameIntro", intro);
     }
 
-
     // A prize chest's bubble on the scene's canvas.
     static TrainingGame.PrizeChestUI ChestUI()
     {
@@ -146,10 +149,13 @@ public class TrainingTests
     // Select key starts play.
     static T Play<T>(Action<T> setup, Action after = null) where T : TrainingGame
     {
+        PopupManager.instance.enabled = true;
         var game = Make(setup);
         after?.Invoke();
         Engine.Frames(3);
-        Assert.IsType<TrainingGameIntro>(PopupManager.instance.GetType().GetField("currentPopup", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PopupManager.instance));
+        var intro = PopupManager.instance.window.GetComponentsInChildren<TextMeshProUGUI>();
+        Assert.Equal("PART " + (game.gameLevel + 1), intro[2].text);
+        Assert.Contains("<sprite=", intro[3].text);   // the part's controls, keys shown as icons
         Assert.False(game.playing);
         Keyboard.Press(KeyCode.Return);
         Engine.Frame();
@@ -647,7 +653,7 @@ public class TrainingTests
         Assert.Contains(101, SaveData.profile.balancingLevelsCompleted);
 
         // The next level loads behind the transition; a piece that falls to the floor ends the run.
-        Assert.True(Engine.RunUntil(() => game.moveCountDownText.text == "3 left", 600));
+        Assert.True(Engine.RunUntil(() => game.moveCountDownText.text == "3 left" && !Transition.transitioning, 600));
         var fallen = Place();
         Engine.Frames(40);
         Contact(fallen, "OnCollisionEnter2D", new Collision2D { gameObject = new GameObject("Floor") { tag = "Respawn" }, contacts = new[] { new ContactPoint2D() } });
@@ -708,7 +714,7 @@ public class TrainingTests
         // A level pays a fifth of its length and one more, plus its difficulty (a beginner level's 0), at 0.4 in part 1.
         Assert.Equal((40 + 5) / 5f * 0.4f, duck.stats.flying.xp - start, 3);
         // The cannon fires the duck on to the next level, which counts the one completed.
-        Assert.True(Engine.RunUntil(() => SaveData.profile.flyingBeginnerBestScore == 1 && game.playing, 900));
+        Assert.True(Engine.RunUntil(() => SaveData.profile.flyingBeginnerBestScore == 1 && game.playing && !Transition.transitioning, 900));
 
         Contact(Make<FlyingBeginner.Obstacle>(null, new GameObject("Spikes")), "OnCollisionEnter2D", new Collision2D { gameObject = flyer, contacts = new[] { new ContactPoint2D() } });
         Ended(game);
@@ -820,5 +826,52 @@ public class TrainingTests
         // five-second batches and the rest when the hazard hit.
         Assert.InRange(duck.stats.swimming.xp - start, gap * 12 / 60, gap * 12.2f / 60);
         Assert.InRange(SaveData.profile.swimmingBeginnerBestScore, 11, 14);
+    }
+
+    [Fact]
+    public void XpBatchesCloseGainsAndStopsABeginnerGameAtLevel50AndAProGameAt100()
+    {
+        Scene("Training");
+        var beginner = Play<TrainingGame>(g => g.skill = Duck.Skill.Swimming);
+        Engine.Frames(40);   // the intro closes
+        duck.stats.swimming.xp = duck.stats.GetXp(50) - 1;
+        beginner.AddXp(0.5f, Vector3.zero);   // under one xp waits for more
+        Assert.Equal(duck.stats.GetXp(50) - 1, duck.stats.swimming.xp, 3);
+        beginner.AddXp(100, Vector3.zero);
+        Assert.Equal(duck.stats.GetXp(50), duck.stats.swimming.xp, 3);
+        Engine.Frames(40);
+        beginner.AddXp(100, Vector3.zero);
+        Assert.Equal(50, duck.stats.GetLevel(Duck.Skill.Swimming));
+
+        Object.Destroy(beginner.gameObject);
+        var pro = Play<TrainingGame>(g => (g.skill, g.pro) = (Duck.Skill.Swimming, true));
+        Engine.Frames(40);
+        pro.AddXp(3, Vector3.zero);
+        Assert.Equal(duck.stats.GetXp(50) + 3, duck.stats.swimming.xp, 3);
+        pro.AddXp(3, Vector3.zero);   // within half a second of the last: held back
+        Assert.Equal(duck.stats.GetXp(50) + 3, duck.stats.swimming.xp, 3);
+        Engine.Frames(40);
+        pro.AddXp(100000, Vector3.zero);
+        Assert.Equal(duck.stats.GetXp(100), duck.stats.swimming.xp, 2);
+    }
+
+    [Fact]
+    public void PrizeChestDropTablesFillTheFirstShortfallFirst()
+    {
+        Scene("Training");
+        var chest = Chest();
+        Assert.True(chest.BeginnerDropTable().Roll() is CurrencyItem { id: 1, stackCount: >= 1 and <= 5 });
+        Assert.True(chest.ProDropTable().Roll() is CurrencyItem { id: 1, stackCount: >= 10 and <= 50 });
+
+        Inventory.AddItem(new CurrencyItem(1, 5));
+        Assert.All(Enumerable.Range(0, 20), _ => Assert.IsType<Meal>(chest.BeginnerDropTable().Roll()));
+        Inventory.AddItem(new Meal(20));
+        Assert.True(chest.ProDropTable().Roll() is MaterialItem { id: 2, stackCount: 5 });
+        Inventory.AddItem(new MaterialItem(2, 5));
+        Assert.IsType<Seed>(chest.BeginnerDropTable().Roll());
+        Inventory.AddItem(new Seed(0, 1));
+        var kinds = Enumerable.Range(0, 300).Select(_ => chest.ProDropTable().Roll().GetType()).Distinct().ToList();
+        foreach (var kind in new[] { typeof(CurrencyItem), typeof(MaterialItem), typeof(Meal), typeof(Seed) })
+            Assert.Contains(kind, kinds);
     }
 }
