@@ -194,6 +194,23 @@ public class TrainingTests : IDisposable
         return coin;
     }
 
+    // A course section: its curve, 100 long, says where the next one starts.
+    static GameObject Section(string name)
+    {
+        var section = new GameObject(name);
+        Line(section, Vector3.zero, Vector3.right * 100);
+        return Shelved(section);
+    }
+
+    static AnimationCurve Flat(float value) => new AnimationCurve(new Keyframe(0, value, 0, 0), new Keyframe(1, value, 0, 0));
+
+    static Curve Line(GameObject parent, Vector3 from, Vector3 to)
+    {
+        var curve = Child<Curve>(parent);
+        curve.curveContainer = new Curve.CurveContainer { bezierCurves = new List<BezierCurve> { new BezierCurve(from, to, (from + to) / 2) } };
+        return curve;
+    }
+
     [Fact]
     public void T1RunningBeginnerPaysEachSectionPassedAndKeepsTheLengthRunWhenARollerKnocksTheDuckOff()
     {
@@ -255,155 +272,111 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T8ClimbingProPaysForEachStretchClimbedAndKeepsTheHeightWhenAnObstacleKnocksTheDuckDown()
+    public void T2RunningProPaysAsSectionsLoadAndKeepsTheDistanceWhenTheDuckFallsDownAHole()
     {
-        Scene("Climbing Pro");
-        duck.stats.climbing.level = 60;
-        var start = duck.stats.climbing.xp;
-        var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Climbing);
-        // A wall section 40 high holding a prize chest, and a layout of plain tiles for part 2.
-        var background = new GameObject("Wall");
-        var chest = Chest();
-        chest.transform.SetParent(background.transform);
-        background.AddComponent<GameObjectStorage>().gameObjects = new[] { chest.gameObject };
-        var climber = new GameObject("Duck");
-        var body = Node(climber, "Body", typeof(Rigidbody), typeof(BoxCollider));
-        var control = Make<ClimbingPro.DuckControl>(d =>
+        Scene("Running Pro");
+        duck.stats.running.level = 50;
+        var start = duck.stats.running.xp;
+        // A section is a picture, a row of twelve panels a pixel row: forty rows of floor, then a ring of holes.
+        Texture2D Section(string name, int floorRows, bool holes)
         {
-            (d.rigidbody, d.avatar, d.focusObject, d.bonkParticles) = (body.GetComponent<Rigidbody>(), DuckAvatar(climber), Node(climber, "Focus").transform, Child<ParticleSystem>(climber));
-            (d.minClimbSpeed, d.maxClimbSpeed) = (2, 4);
-        }, climber);
-        var plain = ClimbingPro.ObstacleSpawner.TileType.Normal;
-        var game = Play<ClimbingProTraining>(g =>
-        {
-            g.skill = Duck.Skill.Climbing;
-            g.pro = true;
-            (g.duckControl, g.backgrounds, g.backgroundParent) = (control, new[] { Shelved(background) }, new GameObject("Walls"));
-            (g.xpHeightGain, g.baseXpLevelPercentageGain) = (1, 0.1f);
-            g.prizeChestUI = ChestUI();
-            var spawner = g.gameObject.AddComponent<ClimbingPro.ObstacleSpawner>();
-            (spawner.duckControl, spawner.meshParent) = (control, new GameObject("Tiles"));
-            spawner.prefabs = new[] { "NormalLeft", "NormalMiddle", "NormalRight" }.Select(n => Shelved(new GameObject(n))).ToList();
-            spawner.obstacles = new() { new() { minLevel = 1, obstacle = new() { new() { leftTileType = plain, middleTileType = plain, rightTileType = plain } } } };
-        });
-
-        Hold(KeyCode.UpArrow, 40);   // while the intro closes
-        Assert.True(body.GetComponent<Rigidbody>().velocity.y > 0);
-        // The engine's physics carries the duck up the wall, two units at a time.
-        for (int y = 2; y <= 10; y += 2)
-        {
-            body.transform.position = Vector3.up * y;
-            Hold(KeyCode.UpArrow, 2);
+            var texture = new Texture2D(12, floorRows + (holes ? 1 : 0)) { name = name };
+            texture.SetPixels(Enumerable.Range(0, texture.width * texture.height).Select(i => i < 12 * floorRows ? Color.white : Color.black).ToArray());
+            return texture;
         }
-        var obstacle = Node(null, "Saw", typeof(BoxCollider));
-        obstacle.tag = "Obstacle";
-        Contact(body.GetComponent<CollisionHelper.TriggerEnterDetector>(), "OnTriggerEnter", obstacle.GetComponent<BoxCollider>());
-        Ended(game);
-
-        Assert.True(control.dead);
-        // Each stretch over a unit climbed pays 8% to 12% of the level's gap, by difficulty: five stretches.
-        Assert.InRange(duck.stats.climbing.xp - start, 5 * 0.08f * gap, 5 * 0.12f * gap);
-        Assert.Equal(10, SaveData.profile.climbingProBestScore);
-    }
-
-    [Fact]
-    public void T10JumpingProPaysForEachRunOfFlumesRiddenAndKeepsTheDistanceWhenTheDuckFallsToTheDeathPlane()
-    {
-        Scene("Jumping Pro");
-        duck.stats.jumping.level = 50;
-        var start = duck.stats.jumping.xp;
-        var piece = new GameObject("Flume");
-        var flume = piece.AddComponent<Flume>();
-        (flume.canStartGroup, flume.endJointLocal, flume.coinGroups) = (true, new Vector3(0, -2, 10), new List<GameObject>());
-        flume.deathPlane = Child<BoxCollider>(piece, "Death plane");
-        var rider = new GameObject("Duck");
-        var body = Node(rider, "Body", typeof(Rigidbody), typeof(BoxCollider));
-        body.tag = "Player";
-        Make<JumpingProCamera>(null, camera.gameObject);
-        var game = Play<JumpingProTrainingGame>(g =>
+        GameObject Panel(string name)
         {
-            g.skill = Duck.Skill.Jumping;
+            var panel = new GameObject(name);
+            Child<MeshRenderer>(Node(panel, "Pivot"));
+            return Shelved(panel);
+        }
+        var track = new GameObject("Track");
+        var curve = Line(track, Vector3.zero, Vector3.right * 1000);
+        Shelved(track);
+        var rig = new GameObject("Camera rig");
+        camera.transform.SetParent(rig.transform);
+        var runner = new GameObject("Duck");
+        Child<UnityEngine.Rendering.Universal.DecalProjector>(runner);
+        var avatar = DuckAvatar(runner);
+        var section = Section("Holes ahead", 40, true);
+        var game = Play<RunningPro>(g =>
+        {
+            g.skill = Duck.Skill.Running;
             g.pro = true;
-            g.xpRate = 2;
-        }, () =>
-        {
-            Make<JumpingProDuck>(d => (d.rb, d.avatar, d.dust, d.jumpPower, d.leftRightSlideSpeed, d.maxMovementSpeed, d.maxVerticalSpeed) =
-                (body.GetComponent<Rigidbody>(), DuckAvatar(rider), Child<ParticleSystem>(rider), 10, 5, 30, 30), rider);
-            Make<FlumeLoader>(l =>
-            {
-                l.regularFlumes = l.largeFlumes = l.goldFlumes = new List<GameObject> { Shelved(piece) };
-                (l.chestPlatform, l.prizeChest) = (new GameObject("Chest platform"), Chest());
-            });
+            runner.transform.SetParent(g.transform);
+            runner.transform.localPosition = Vector3.down;
+            g.levels = new RunningPro.Levels { parts = new[] { new RunningPro.Levels.Part { easyLevels = new() { section }, mediumLevels = new() { section }, hardLevels = new() { section } } } };
+            g.levelObjects = new[] { new RunningPro.LevelObject { panelType = RunningPro.PanelType.Floor, colour = Color.white }, new RunningPro.LevelObject { panelType = RunningPro.PanelType.Hole, colour = Color.black } };
+            (g.chestLevel, g.curves, g.floorPanelPrefabs, g.panelColours) = (Section("Chest", 20, false), new[] { curve }, new[] { Panel("Floor"), Panel("Floor") }, new[] { Color.white });
+            (g.duckAnimation, g.duckTransform, g.levelContainer, g.smokeParticles, g.speedLines) = (avatar.duckAnimation, runner.transform, new GameObject("Panels").transform, Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject));
+            (g.segmentsCircumference, g.segmentLength, g.tubeRadius, g.prizeChestUI) = (12, 1, 1, ChestUI());
         });
 
         Hold(KeyCode.RightArrow, 40);   // while the intro closes
-        Assert.True(body.GetComponent<Rigidbody>().velocity.x > 0);
-        // The duck lands on the first run of flumes, and the engine's physics carries it down past the run's end.
-        var first = Object.FindObjectsOfType<FlumeGroup>().Where(g => g.GetFlumes().Count > 0).OrderBy(g => g.GetFlumes()[0].startJoint.z).First();
-        Contact(body.GetComponent<CollisionHelper.CollisionEnterDetector>(), "OnCollisionEnter", Hit(first.GetFlumes()[0].gameObject));
-        body.transform.position = first.GetEndJoint() + Vector3.forward;
-        Engine.Frames(40);
-        // Each flume of the run pays the xp rate, at part 1's rate.
-        Assert.Equal(first.GetFlumes().Count * 2, duck.stats.jumping.xp - start, 3);
-        Assert.Equal(Mathf.RoundToInt(first.GetEndJoint().z + 1), SaveData.profile.jumpingProBestScore);
-
-        Contact(first.GetFlumes()[0].deathPlane.GetComponent<CollisionHelper.TriggerEnterDetector>(), "OnTriggerEnter", body.GetComponent<BoxCollider>());
-        Ended(game);
+        Assert.NotEqual(0, rig.transform.localEulerAngles.x);   // the view turns round the tube
+        // The duck runs on by itself, from three units in, to the ring of holes sixty rows on: it falls in.
+        Ended(game, 600);
+        var distance = SaveData.profile.runningProBestScore;
+        Assert.InRange(distance, 56, 58);
+        // Owed xp builds at 0.08 a unit run and is paid as each section loads: all but what built since the last load.
+        Assert.InRange(duck.stats.running.xp - start, 0.08f * 10, 0.08f * distance);
     }
 
     [Fact]
-    public void T12BalancingProPaysForEachSlopeRiddenAndKeepsTheDistanceWhenTheDuckHitsAnObstacle()
+    public void T3SwimmingBeginnerPaysForTheTimeSwumAndKeepsTheDistanceWhenAHazardHits()
     {
-        Scene("Balancing Pro");
-        duck.stats.balancing.level = 60;
-        var start = duck.stats.balancing.xp;
-        var slope = new GameObject("Slope");
-        slope.AddComponent<BalancingPro.BalancingProSegment>().length = 20;
-        var chestSlope = new GameObject("Chest slope");
-        var segment = chestSlope.AddComponent<BalancingPro.BalancingProSegment>();
-        (segment.length, segment.chestSegment, segment.chest, segment.chestTrigger) = (20, true, Chest(), Node(chestSlope, "Trigger", typeof(BoxCollider)));
-        segment.chest.transform.SetParent(chestSlope.transform);
-        var rider = new GameObject("Duck");
-        var body = Node(rider, "Body", typeof(Rigidbody), typeof(BoxCollider));
+        Scene("Swimming Beginner");
+        duck.stats.swimming.level = 12;
+        SaveData.profile.swimmingBeginnerBestScore = 3;
+        var start = duck.stats.swimming.xp;
+        var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Swimming);
+        Trainer(Duck.Skill.Swimming);
+        var swimmer = new GameObject("Duck");
+        swimmer.SetActive(false);
+        var body = Node(swimmer, "Body", typeof(Rigidbody), typeof(CapsuleCollider));
         body.tag = "Player";
-        body.transform.position = Vector3.forward * 3;   // the middle of three lanes
-        var board = Node(rider, "Snowboard", typeof(BoxCollider));
-        Child<UnityEngine.Rendering.Universal.DecalProjector>(board);
-        var game = Play<BalancingPro.BalancingProTrainingGame>(g =>
+        DuckAvatar(swimmer);
+        var control = Make<SwimmingBeginnerTraining.DuckControl>(d =>
         {
-            g.skill = Duck.Skill.Balancing;
-            g.pro = true;
-            (g.defaultDuckSpeed, g.xpRate, g.bonkParticles, g.splashParticles, g.prizeChestUI) = (8, 0.5f, Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject), ChestUI());
-        }, () =>
+            d.depthDisc = Child<Shapes.Disc>(d.gameObject);
+            d.mouth = Node(d.gameObject, "Mouth");
+        }, swimmer);
+        // A hazard group for the duck's part: its first child holds the coin spots, which the game removes.
+        var group = new GameObject("Group");
+        group.AddComponent<SwimmingBeginnerTraining.CoinSpawner>().coinPositions = new[] { Node(Node(group, "Coins"), "Spot").transform };
+        Prefab("BuoyantCoin", new GameObject("BuoyantCoin"));
+        var spike = Node(group, "Spike", typeof(Rigidbody), typeof(SpikeBall));
+        spike.transform.position = Vector3.forward * 60;
+        spike.GetComponent<SpikeBall>().vitalPosition = true;
+        Child<ParticleSystem>(spike);
+        Child<MeshRenderer>(spike);
+        Shelved(group);
+        var game = Play<SwimmingBeginner>(g =>
         {
-            Make<BalancingPro.BalancingProDuck>(d => (d.duckRb, d.duckAvatar, d.snowboard, d.snowboardTrail, d.jumpSpeed) =
-                (body.GetComponent<Rigidbody>(), DuckAvatar(rider), board, Child<TrailRenderer>(rider), new AnimationCurve()), rider);
-            Make<BalancingPro.BalancingProSegmentLoader>(l =>
-            {
-                l.easySegments = l.mediumSegments = l.hardSegments = new List<GameObject> { Shelved(slope) };
-                l.chestSegment = Shelved(chestSlope);
-            });
+            g.skill = Duck.Skill.Swimming;
+            g.difficultyCurve = new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
+            g.useGameSpeed = true;
+            g.spawnEnemy = true;
+            g.spawnPosition = new GameObject("Spawn").transform;
+            g.enemyPrefabs = new[] { new SwimmingBeginner.EnemyGroup { prefab = group, part = 2 } };
+            g.followCamZ = new GameObject("Follow").transform;
+            g.redCircle = Child<Image>(canvas);
+            g.prizeChest = Chest();
+            g.prizeChest.transform.position = Vector3.forward * 1000;
         });
 
-        Hold(KeyCode.LeftArrow, 40);   // while the intro closes
-        Assert.True(body.GetComponent<Rigidbody>().velocity.z > 0);
-        // The engine's physics carries the duck down the first slope.
-        body.transform.position = new Vector3(21, 0, 5);
-        Engine.Frames(2);
-        // A slope pays its length at the xp rate.
-        Assert.Equal(10, duck.stats.balancing.xp - start, 3);
-        Assert.InRange(SaveData.profile.balancingProBestScore, 5, 6);   // 8 units a second for the 0.7 s ridden
-
-        Make<BalancingPro.BalancingProObstacle>().OnCollisionEnter(Hit(body));
+        Engine.Frames(12 * 60);
+        Keyboard.Press(KeyCode.LeftArrow);
+        Engine.Frames(3);
+        Assert.True(body.GetComponent<Rigidbody>().velocity.x < 0);
+        var spawned = Object.FindObjectsOfType<SpikeBall>().Single();
+        spawned.OnCollisionEnter(Hit(body));
         Ended(game);
-    }
 
-    // A course section: its curve, 100 long, says where the next one starts.
-    static GameObject Section(string name)
-    {
-        var section = new GameObject(name);
-        Line(section, Vector3.zero, Vector3.right * 100);
-        return Shelved(section);
+        // A level's gap every 30 s at the lowest difficulty's half rate, for the 12.1 s swum since play began: paid in
+        // five-second batches and the rest when the hazard hit.
+        Assert.InRange(duck.stats.swimming.xp - start, gap * 12 / 60, gap * 12.2f / 60);
+        Assert.InRange(SaveData.profile.swimmingBeginnerBestScore, 12, 13);   // the river runs a unit a second, on into the fall
     }
 
     [Fact]
@@ -444,13 +417,64 @@ public class TrainingTests : IDisposable
         Assert.True(game.dead);
     }
 
-    static AnimationCurve Flat(float value) => new AnimationCurve(new Keyframe(0, value, 0, 0), new Keyframe(1, value, 0, 0));
-
-    static Curve Line(GameObject parent, Vector3 from, Vector3 to)
+    [Fact]
+    public void T5FlyingBeginnerPaysForALevelFlownIntoTheCannonAndCountsItUntilTheDuckHitsAnObstacle()
     {
-        var curve = Child<Curve>(parent);
-        curve.curveContainer = new Curve.CurveContainer { bezierCurves = new List<BezierCurve> { new BezierCurve(from, to, (from + to) / 2) } };
-        return curve;
+        Scene("Flying Beginner");
+        duck.stats.flying.level = 5;
+        var start = duck.stats.flying.xp;
+        var flyer = new GameObject("Duck", typeof(Rigidbody2D), typeof(BoxCollider2D)) { tag = "Player" };
+        var avatar = DuckAvatar(flyer);
+        var chest = Chest();
+        var trainer = Trainer(Duck.Skill.Flying);
+        // A level: its curve, 40 long, ends at the cannon that fires the duck on to the next.
+        var level = new GameObject("Level");
+        Line(level, Vector3.zero, new Vector3(40, 0)).gameObject.AddComponent<FlyingBeginnerCurve>();
+        var cannon = Node(level, "Cannon");
+        cannon.transform.position = new Vector3(40, 0);
+        var barrel = cannon.AddComponent<FlyingBeginner.CannonBarrel>();
+        (barrel.prizeChest, barrel.inGameTrainer, barrel.parentTransform, barrel.cannonFireParticles) = (chest, trainer, level.transform, new ParticleSystem[0]);
+        var levels = new List<GameObject> { Shelved(level) };
+        var none = new List<GameObject>();
+        Make<FlyingBeginnerArrow>(a => (a.arrow, a.duck) = (Child<Image>(a.gameObject).transform, flyer.transform), Node(canvas, "Arrow", typeof(Canvas)));
+        var platform = Make<FlyingBeginner.StartingPlatform>(p => (p.duckAnimator, p.platformAnimator, p.breakSound) = (avatar.GetComponent<Animator>(), p.gameObject.AddComponent<Animator>(), new AudioClip()), new GameObject("Platform", typeof(BoxCollider2D)));
+        var game = Play<FlyingBeginnerTrainingGame>(g =>
+        {
+            g.skill = Duck.Skill.Flying;
+            (g.duckRb, g.duckAnimator, g.duckTransform, g.duckAvatar, g.bonkParticles) = (flyer.GetComponent<Rigidbody2D>(), avatar.GetComponent<Animator>(), flyer.transform, avatar, Child<ParticleSystem>(g.gameObject));
+        }, () =>
+        {
+            var movement = Make<FlyingBeginner.FlyingBeginnerMovement>(m =>
+            {
+                (m.duckAvatar, m.duckAnimator, m.duckRig, m.headBone, m.flapPower, m.maxSpeed, m.maxRotationDegrees) = (avatar, avatar.GetComponent<Animator>(), Node(flyer, "Rig"), Node(flyer, "Head").transform, 1, 20, 45);
+                (m.frontFootRocketBootsParticles, m.backFootRocketBootsParticles) = (Child<UnityEngine.VFX.VisualEffect>(flyer), Child<UnityEngine.VFX.VisualEffect>(flyer));
+                (m.frontFootMelter, m.backFootMelter) = (Node(flyer, "Melter", typeof(ParticleSystem), typeof(FlyingBeginner.IceMelter)).GetComponent<FlyingBeginner.IceMelter>(), Node(flyer, "Melter", typeof(ParticleSystem), typeof(FlyingBeginner.IceMelter)).GetComponent<FlyingBeginner.IceMelter>());
+            }, flyer);
+            Make<FlyingBeginner.LevelLoader>(l =>
+            {
+                (l.player, l.playerRb, l.flyingBeginnerMovement) = (flyer, flyer.GetComponent<Rigidbody2D>(), movement);
+                (l.beginnerLevels, l.easyLevels, l.mediumLevels, l.hardLevels) = (levels, levels, levels, levels);
+                l.easyVerticalLevels = l.mediumVerticalLevels = l.hardVerticalLevels = l.easyFanLevels = l.mediumFanLevels = l.hardFanLevels = none;
+                l.easyMovingObstacleLevels = l.mediumMovingObstacleLevels = l.hardMovingObstacleLevels = l.easyRocketBootsLevels = l.mediumRocketBootsLevels = l.hardRocketBootsLevels = none;
+                var ui = ChestUI();
+                (l.prizeBubbleContainer, l.icon, l.itemName, l.quantity, l.bubbleContainer, l.bubbleText) = (ui.prizeBubbleContainer, ui.icon, ui.itemName, ui.quantity, trainer.bubbleContainer, trainer.bubbleText);
+            });
+        });
+
+        // The action key takes off from the platform and flaps.
+        Hold(KeyCode.Space, 60);
+        Assert.False(platform.isActive);
+        Assert.True(flyer.GetComponent<Rigidbody2D>().velocity.y > 0);
+        // The engine's physics carries the duck along the level into the cannon's own trigger.
+        flyer.transform.position = new Vector3(40, 0);
+        Contact(Object.FindObjectOfType<FlyingBeginner.CannonBarrel>(), "OnTriggerEnter2D", flyer.GetComponent<BoxCollider2D>());
+        // A level pays a fifth of its length and one more, plus its difficulty (a beginner level's 0), at 0.4 in part 1.
+        Assert.Equal((40 + 5) / 5f * 0.4f, duck.stats.flying.xp - start, 3);
+        // The cannon fires the duck on to the next level, which counts the one completed.
+        Assert.True(Engine.RunUntil(() => SaveData.profile.flyingBeginnerBestScore == 1 && game.playing && !Transition.transitioning, 900));
+
+        Contact(Make<FlyingBeginner.Obstacle>(null, new GameObject("Spikes")), "OnCollisionEnter2D", new Collision2D { gameObject = flyer, contacts = new[] { new ContactPoint2D() } });
+        Ended(game);
     }
 
     [Fact]
@@ -557,6 +581,58 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
+    public void T8ClimbingProPaysForEachStretchClimbedAndKeepsTheHeightWhenAnObstacleKnocksTheDuckDown()
+    {
+        Scene("Climbing Pro");
+        duck.stats.climbing.level = 60;
+        var start = duck.stats.climbing.xp;
+        var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Climbing);
+        // A wall section 40 high holding a prize chest, and a layout of plain tiles for part 2.
+        var background = new GameObject("Wall");
+        var chest = Chest();
+        chest.transform.SetParent(background.transform);
+        background.AddComponent<GameObjectStorage>().gameObjects = new[] { chest.gameObject };
+        var climber = new GameObject("Duck");
+        var body = Node(climber, "Body", typeof(Rigidbody), typeof(BoxCollider));
+        var control = Make<ClimbingPro.DuckControl>(d =>
+        {
+            (d.rigidbody, d.avatar, d.focusObject, d.bonkParticles) = (body.GetComponent<Rigidbody>(), DuckAvatar(climber), Node(climber, "Focus").transform, Child<ParticleSystem>(climber));
+            (d.minClimbSpeed, d.maxClimbSpeed) = (2, 4);
+        }, climber);
+        var plain = ClimbingPro.ObstacleSpawner.TileType.Normal;
+        var game = Play<ClimbingProTraining>(g =>
+        {
+            g.skill = Duck.Skill.Climbing;
+            g.pro = true;
+            (g.duckControl, g.backgrounds, g.backgroundParent) = (control, new[] { Shelved(background) }, new GameObject("Walls"));
+            (g.xpHeightGain, g.baseXpLevelPercentageGain) = (1, 0.1f);
+            g.prizeChestUI = ChestUI();
+            var spawner = g.gameObject.AddComponent<ClimbingPro.ObstacleSpawner>();
+            (spawner.duckControl, spawner.meshParent) = (control, new GameObject("Tiles"));
+            spawner.prefabs = new[] { "NormalLeft", "NormalMiddle", "NormalRight" }.Select(n => Shelved(new GameObject(n))).ToList();
+            spawner.obstacles = new() { new() { minLevel = 1, obstacle = new() { new() { leftTileType = plain, middleTileType = plain, rightTileType = plain } } } };
+        });
+
+        Hold(KeyCode.UpArrow, 40);   // while the intro closes
+        Assert.True(body.GetComponent<Rigidbody>().velocity.y > 0);
+        // The engine's physics carries the duck up the wall, two units at a time.
+        for (int y = 2; y <= 10; y += 2)
+        {
+            body.transform.position = Vector3.up * y;
+            Hold(KeyCode.UpArrow, 2);
+        }
+        var obstacle = Node(null, "Saw", typeof(BoxCollider));
+        obstacle.tag = "Obstacle";
+        Contact(body.GetComponent<CollisionHelper.TriggerEnterDetector>(), "OnTriggerEnter", obstacle.GetComponent<BoxCollider>());
+        Ended(game);
+
+        Assert.True(control.dead);
+        // Each stretch over a unit climbed pays 8% to 12% of the level's gap, by difficulty: five stretches.
+        Assert.InRange(duck.stats.climbing.xp - start, 5 * 0.08f * gap, 5 * 0.12f * gap);
+        Assert.Equal(10, SaveData.profile.climbingProBestScore);
+    }
+
+    [Fact]
     public void T9JumpingBeginnerPaysForTheTimeSkippedAndKeepsItWhenTheRopeCatchesTheDuck()
     {
         Scene("Jumping Beginner");
@@ -599,6 +675,51 @@ public class TrainingTests : IDisposable
         var seconds = SaveData.profile.jumpingBeginnerBestScore;
         Assert.InRange(seconds, 3, 5);
         Assert.InRange(duck.stats.jumping.xp - start, gap * (seconds - 0.5f) / 30, 2 * gap * (seconds + 0.5f) / 30);
+    }
+
+    [Fact]
+    public void T10JumpingProPaysForEachRunOfFlumesRiddenAndKeepsTheDistanceWhenTheDuckFallsToTheDeathPlane()
+    {
+        Scene("Jumping Pro");
+        duck.stats.jumping.level = 50;
+        var start = duck.stats.jumping.xp;
+        var piece = new GameObject("Flume");
+        var flume = piece.AddComponent<Flume>();
+        (flume.canStartGroup, flume.endJointLocal, flume.coinGroups) = (true, new Vector3(0, -2, 10), new List<GameObject>());
+        flume.deathPlane = Child<BoxCollider>(piece, "Death plane");
+        var rider = new GameObject("Duck");
+        var body = Node(rider, "Body", typeof(Rigidbody), typeof(BoxCollider));
+        body.tag = "Player";
+        Make<JumpingProCamera>(null, camera.gameObject);
+        var game = Play<JumpingProTrainingGame>(g =>
+        {
+            g.skill = Duck.Skill.Jumping;
+            g.pro = true;
+            g.xpRate = 2;
+        }, () =>
+        {
+            Make<JumpingProDuck>(d => (d.rb, d.avatar, d.dust, d.jumpPower, d.leftRightSlideSpeed, d.maxMovementSpeed, d.maxVerticalSpeed) =
+                (body.GetComponent<Rigidbody>(), DuckAvatar(rider), Child<ParticleSystem>(rider), 10, 5, 30, 30), rider);
+            Make<FlumeLoader>(l =>
+            {
+                l.regularFlumes = l.largeFlumes = l.goldFlumes = new List<GameObject> { Shelved(piece) };
+                (l.chestPlatform, l.prizeChest) = (new GameObject("Chest platform"), Chest());
+            });
+        });
+
+        Hold(KeyCode.RightArrow, 40);   // while the intro closes
+        Assert.True(body.GetComponent<Rigidbody>().velocity.x > 0);
+        // The duck lands on the first run of flumes, and the engine's physics carries it down past the run's end.
+        var first = Object.FindObjectsOfType<FlumeGroup>().Where(g => g.GetFlumes().Count > 0).OrderBy(g => g.GetFlumes()[0].startJoint.z).First();
+        Contact(body.GetComponent<CollisionHelper.CollisionEnterDetector>(), "OnCollisionEnter", Hit(first.GetFlumes()[0].gameObject));
+        body.transform.position = first.GetEndJoint() + Vector3.forward;
+        Engine.Frames(40);
+        // Each flume of the run pays the xp rate, at part 1's rate.
+        Assert.Equal(first.GetFlumes().Count * 2, duck.stats.jumping.xp - start, 3);
+        Assert.Equal(Mathf.RoundToInt(first.GetEndJoint().z + 1), SaveData.profile.jumpingProBestScore);
+
+        Contact(first.GetFlumes()[0].deathPlane.GetComponent<CollisionHelper.TriggerEnterDetector>(), "OnTriggerEnter", body.GetComponent<BoxCollider>());
+        Ended(game);
     }
 
     [Fact]
@@ -661,171 +782,50 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T5FlyingBeginnerPaysForALevelFlownIntoTheCannonAndCountsItUntilTheDuckHitsAnObstacle()
+    public void T12BalancingProPaysForEachSlopeRiddenAndKeepsTheDistanceWhenTheDuckHitsAnObstacle()
     {
-        Scene("Flying Beginner");
-        duck.stats.flying.level = 5;
-        var start = duck.stats.flying.xp;
-        var flyer = new GameObject("Duck", typeof(Rigidbody2D), typeof(BoxCollider2D)) { tag = "Player" };
-        var avatar = DuckAvatar(flyer);
-        var chest = Chest();
-        var trainer = Trainer(Duck.Skill.Flying);
-        // A level: its curve, 40 long, ends at the cannon that fires the duck on to the next.
-        var level = new GameObject("Level");
-        Line(level, Vector3.zero, new Vector3(40, 0)).gameObject.AddComponent<FlyingBeginnerCurve>();
-        var cannon = Node(level, "Cannon");
-        cannon.transform.position = new Vector3(40, 0);
-        var barrel = cannon.AddComponent<FlyingBeginner.CannonBarrel>();
-        (barrel.prizeChest, barrel.inGameTrainer, barrel.parentTransform, barrel.cannonFireParticles) = (chest, trainer, level.transform, new ParticleSystem[0]);
-        var levels = new List<GameObject> { Shelved(level) };
-        var none = new List<GameObject>();
-        Make<FlyingBeginnerArrow>(a => (a.arrow, a.duck) = (Child<Image>(a.gameObject).transform, flyer.transform), Node(canvas, "Arrow", typeof(Canvas)));
-        var platform = Make<FlyingBeginner.StartingPlatform>(p => (p.duckAnimator, p.platformAnimator, p.breakSound) = (avatar.GetComponent<Animator>(), p.gameObject.AddComponent<Animator>(), new AudioClip()), new GameObject("Platform", typeof(BoxCollider2D)));
-        var game = Play<FlyingBeginnerTrainingGame>(g =>
+        Scene("Balancing Pro");
+        duck.stats.balancing.level = 60;
+        var start = duck.stats.balancing.xp;
+        var slope = new GameObject("Slope");
+        slope.AddComponent<BalancingPro.BalancingProSegment>().length = 20;
+        var chestSlope = new GameObject("Chest slope");
+        var segment = chestSlope.AddComponent<BalancingPro.BalancingProSegment>();
+        (segment.length, segment.chestSegment, segment.chest, segment.chestTrigger) = (20, true, Chest(), Node(chestSlope, "Trigger", typeof(BoxCollider)));
+        segment.chest.transform.SetParent(chestSlope.transform);
+        var rider = new GameObject("Duck");
+        var body = Node(rider, "Body", typeof(Rigidbody), typeof(BoxCollider));
+        body.tag = "Player";
+        body.transform.position = Vector3.forward * 3;   // the middle of three lanes
+        var board = Node(rider, "Snowboard", typeof(BoxCollider));
+        Child<UnityEngine.Rendering.Universal.DecalProjector>(board);
+        var game = Play<BalancingPro.BalancingProTrainingGame>(g =>
         {
-            g.skill = Duck.Skill.Flying;
-            (g.duckRb, g.duckAnimator, g.duckTransform, g.duckAvatar, g.bonkParticles) = (flyer.GetComponent<Rigidbody2D>(), avatar.GetComponent<Animator>(), flyer.transform, avatar, Child<ParticleSystem>(g.gameObject));
+            g.skill = Duck.Skill.Balancing;
+            g.pro = true;
+            (g.defaultDuckSpeed, g.xpRate, g.bonkParticles, g.splashParticles, g.prizeChestUI) = (8, 0.5f, Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject), ChestUI());
         }, () =>
         {
-            var movement = Make<FlyingBeginner.FlyingBeginnerMovement>(m =>
+            Make<BalancingPro.BalancingProDuck>(d => (d.duckRb, d.duckAvatar, d.snowboard, d.snowboardTrail, d.jumpSpeed) =
+                (body.GetComponent<Rigidbody>(), DuckAvatar(rider), board, Child<TrailRenderer>(rider), new AnimationCurve()), rider);
+            Make<BalancingPro.BalancingProSegmentLoader>(l =>
             {
-                (m.duckAvatar, m.duckAnimator, m.duckRig, m.headBone, m.flapPower, m.maxSpeed, m.maxRotationDegrees) = (avatar, avatar.GetComponent<Animator>(), Node(flyer, "Rig"), Node(flyer, "Head").transform, 1, 20, 45);
-                (m.frontFootRocketBootsParticles, m.backFootRocketBootsParticles) = (Child<UnityEngine.VFX.VisualEffect>(flyer), Child<UnityEngine.VFX.VisualEffect>(flyer));
-                (m.frontFootMelter, m.backFootMelter) = (Node(flyer, "Melter", typeof(ParticleSystem), typeof(FlyingBeginner.IceMelter)).GetComponent<FlyingBeginner.IceMelter>(), Node(flyer, "Melter", typeof(ParticleSystem), typeof(FlyingBeginner.IceMelter)).GetComponent<FlyingBeginner.IceMelter>());
-            }, flyer);
-            Make<FlyingBeginner.LevelLoader>(l =>
-            {
-                (l.player, l.playerRb, l.flyingBeginnerMovement) = (flyer, flyer.GetComponent<Rigidbody2D>(), movement);
-                (l.beginnerLevels, l.easyLevels, l.mediumLevels, l.hardLevels) = (levels, levels, levels, levels);
-                l.easyVerticalLevels = l.mediumVerticalLevels = l.hardVerticalLevels = l.easyFanLevels = l.mediumFanLevels = l.hardFanLevels = none;
-                l.easyMovingObstacleLevels = l.mediumMovingObstacleLevels = l.hardMovingObstacleLevels = l.easyRocketBootsLevels = l.mediumRocketBootsLevels = l.hardRocketBootsLevels = none;
-                var ui = ChestUI();
-                (l.prizeBubbleContainer, l.icon, l.itemName, l.quantity, l.bubbleContainer, l.bubbleText) = (ui.prizeBubbleContainer, ui.icon, ui.itemName, ui.quantity, trainer.bubbleContainer, trainer.bubbleText);
+                l.easySegments = l.mediumSegments = l.hardSegments = new List<GameObject> { Shelved(slope) };
+                l.chestSegment = Shelved(chestSlope);
             });
         });
 
-        // The action key takes off from the platform and flaps.
-        Hold(KeyCode.Space, 60);
-        Assert.False(platform.isActive);
-        Assert.True(flyer.GetComponent<Rigidbody2D>().velocity.y > 0);
-        // The engine's physics carries the duck along the level into the cannon's own trigger.
-        flyer.transform.position = new Vector3(40, 0);
-        Contact(Object.FindObjectOfType<FlyingBeginner.CannonBarrel>(), "OnTriggerEnter2D", flyer.GetComponent<BoxCollider2D>());
-        // A level pays a fifth of its length and one more, plus its difficulty (a beginner level's 0), at 0.4 in part 1.
-        Assert.Equal((40 + 5) / 5f * 0.4f, duck.stats.flying.xp - start, 3);
-        // The cannon fires the duck on to the next level, which counts the one completed.
-        Assert.True(Engine.RunUntil(() => SaveData.profile.flyingBeginnerBestScore == 1 && game.playing && !Transition.transitioning, 900));
+        Hold(KeyCode.LeftArrow, 40);   // while the intro closes
+        Assert.True(body.GetComponent<Rigidbody>().velocity.z > 0);
+        // The engine's physics carries the duck down the first slope.
+        body.transform.position = new Vector3(21, 0, 5);
+        Engine.Frames(2);
+        // A slope pays its length at the xp rate.
+        Assert.Equal(10, duck.stats.balancing.xp - start, 3);
+        Assert.InRange(SaveData.profile.balancingProBestScore, 5, 6);   // 8 units a second for the 0.7 s ridden
 
-        Contact(Make<FlyingBeginner.Obstacle>(null, new GameObject("Spikes")), "OnCollisionEnter2D", new Collision2D { gameObject = flyer, contacts = new[] { new ContactPoint2D() } });
+        Make<BalancingPro.BalancingProObstacle>().OnCollisionEnter(Hit(body));
         Ended(game);
-    }
-
-    [Fact]
-    public void T2RunningProPaysAsSectionsLoadAndKeepsTheDistanceWhenTheDuckFallsDownAHole()
-    {
-        Scene("Running Pro");
-        duck.stats.running.level = 50;
-        var start = duck.stats.running.xp;
-        // A section is a picture, a row of twelve panels a pixel row: forty rows of floor, then a ring of holes.
-        Texture2D Section(string name, int floorRows, bool holes)
-        {
-            var texture = new Texture2D(12, floorRows + (holes ? 1 : 0)) { name = name };
-            texture.SetPixels(Enumerable.Range(0, texture.width * texture.height).Select(i => i < 12 * floorRows ? Color.white : Color.black).ToArray());
-            return texture;
-        }
-        GameObject Panel(string name)
-        {
-            var panel = new GameObject(name);
-            Child<MeshRenderer>(Node(panel, "Pivot"));
-            return Shelved(panel);
-        }
-        var track = new GameObject("Track");
-        var curve = Line(track, Vector3.zero, Vector3.right * 1000);
-        Shelved(track);
-        var rig = new GameObject("Camera rig");
-        camera.transform.SetParent(rig.transform);
-        var runner = new GameObject("Duck");
-        Child<UnityEngine.Rendering.Universal.DecalProjector>(runner);
-        var avatar = DuckAvatar(runner);
-        var section = Section("Holes ahead", 40, true);
-        var game = Play<RunningPro>(g =>
-        {
-            g.skill = Duck.Skill.Running;
-            g.pro = true;
-            runner.transform.SetParent(g.transform);
-            runner.transform.localPosition = Vector3.down;
-            g.levels = new RunningPro.Levels { parts = new[] { new RunningPro.Levels.Part { easyLevels = new() { section }, mediumLevels = new() { section }, hardLevels = new() { section } } } };
-            g.levelObjects = new[] { new RunningPro.LevelObject { panelType = RunningPro.PanelType.Floor, colour = Color.white }, new RunningPro.LevelObject { panelType = RunningPro.PanelType.Hole, colour = Color.black } };
-            (g.chestLevel, g.curves, g.floorPanelPrefabs, g.panelColours) = (Section("Chest", 20, false), new[] { curve }, new[] { Panel("Floor"), Panel("Floor") }, new[] { Color.white });
-            (g.duckAnimation, g.duckTransform, g.levelContainer, g.smokeParticles, g.speedLines) = (avatar.duckAnimation, runner.transform, new GameObject("Panels").transform, Child<ParticleSystem>(g.gameObject), Child<ParticleSystem>(g.gameObject));
-            (g.segmentsCircumference, g.segmentLength, g.tubeRadius, g.prizeChestUI) = (12, 1, 1, ChestUI());
-        });
-
-        Hold(KeyCode.RightArrow, 40);   // while the intro closes
-        Assert.NotEqual(0, rig.transform.localEulerAngles.x);   // the view turns round the tube
-        // The duck runs on by itself, from three units in, to the ring of holes sixty rows on: it falls in.
-        Ended(game, 600);
-        var distance = SaveData.profile.runningProBestScore;
-        Assert.InRange(distance, 56, 58);
-        // Owed xp builds at 0.08 a unit run and is paid as each section loads: all but what built since the last load.
-        Assert.InRange(duck.stats.running.xp - start, 0.08f * 10, 0.08f * distance);
-    }
-
-    [Fact]
-    public void T3SwimmingBeginnerPaysForTheTimeSwumAndKeepsTheDistanceWhenAHazardHits()
-    {
-        Scene("Swimming Beginner");
-        duck.stats.swimming.level = 12;
-        SaveData.profile.swimmingBeginnerBestScore = 3;
-        var start = duck.stats.swimming.xp;
-        var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Swimming);
-        Trainer(Duck.Skill.Swimming);
-        var swimmer = new GameObject("Duck");
-        swimmer.SetActive(false);
-        var body = Node(swimmer, "Body", typeof(Rigidbody), typeof(CapsuleCollider));
-        body.tag = "Player";
-        DuckAvatar(swimmer);
-        var control = Make<SwimmingBeginnerTraining.DuckControl>(d =>
-        {
-            d.depthDisc = Child<Shapes.Disc>(d.gameObject);
-            d.mouth = Node(d.gameObject, "Mouth");
-        }, swimmer);
-        // A hazard group for the duck's part: its first child holds the coin spots, which the game removes.
-        var group = new GameObject("Group");
-        group.AddComponent<SwimmingBeginnerTraining.CoinSpawner>().coinPositions = new[] { Node(Node(group, "Coins"), "Spot").transform };
-        Prefab("BuoyantCoin", new GameObject("BuoyantCoin"));
-        var spike = Node(group, "Spike", typeof(Rigidbody), typeof(SpikeBall));
-        spike.transform.position = Vector3.forward * 60;
-        spike.GetComponent<SpikeBall>().vitalPosition = true;
-        Child<ParticleSystem>(spike);
-        Child<MeshRenderer>(spike);
-        Shelved(group);
-        var game = Play<SwimmingBeginner>(g =>
-        {
-            g.skill = Duck.Skill.Swimming;
-            g.difficultyCurve = new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
-            g.useGameSpeed = true;
-            g.spawnEnemy = true;
-            g.spawnPosition = new GameObject("Spawn").transform;
-            g.enemyPrefabs = new[] { new SwimmingBeginner.EnemyGroup { prefab = group, part = 2 } };
-            g.followCamZ = new GameObject("Follow").transform;
-            g.redCircle = Child<Image>(canvas);
-            g.prizeChest = Chest();
-            g.prizeChest.transform.position = Vector3.forward * 1000;
-        });
-
-        Engine.Frames(12 * 60);
-        Keyboard.Press(KeyCode.LeftArrow);
-        Engine.Frames(3);
-        Assert.True(body.GetComponent<Rigidbody>().velocity.x < 0);
-        var spawned = Object.FindObjectsOfType<SpikeBall>().Single();
-        spawned.OnCollisionEnter(Hit(body));
-        Ended(game);
-
-        // A level's gap every 30 s at the lowest difficulty's half rate, for the 12.1 s swum since the intro closed: paid in
-        // five-second batches and the rest when the hazard hit.
-        Assert.InRange(duck.stats.swimming.xp - start, gap * 12 / 60, gap * 12.2f / 60);
-        Assert.InRange(SaveData.profile.swimmingBeginnerBestScore, 11, 14);
     }
 
     [Fact]
