@@ -97,6 +97,14 @@ public class TrainingTests : IDisposable
         Prefab("TrainingGameIntro", intro);
     }
 
+    // The scene with the trainee at the given level of the game's skill; the skill's xp before the run.
+    float Trainee(string scene, Duck.Skill skill, int level)
+    {
+        Scene(scene);
+        duck.stats.GetStat(skill).level = level;
+        return duck.stats.GetXp(skill);
+    }
+
     // A prize chest's bubble on the scene's canvas.
     static TrainingGame.PrizeChestUI ChestUI()
     {
@@ -214,9 +222,7 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T1RunningBeginnerPaysEachSectionPassedAndKeepsTheLengthRunWhenARollerKnocksTheDuckOff()
     {
-        Scene("Running Beginner");
-        duck.stats.running.level = 20;
-        var start = duck.stats.running.xp;
+        var start = Trainee("Running Beginner", Duck.Skill.Running, 20);
         var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Running);
         Prefab("Coin", Coin());
         Trainer(Duck.Skill.Running);
@@ -274,9 +280,7 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T2RunningProPaysAsSectionsLoadAndKeepsTheDistanceWhenTheDuckFallsDownAHole()
     {
-        Scene("Running Pro");
-        duck.stats.running.level = 50;
-        var start = duck.stats.running.xp;
+        var start = Trainee("Running Pro", Duck.Skill.Running, 50);
         // A section is a picture, a row of twelve panels a pixel row: forty rows of floor, then a ring of holes.
         Texture2D Section(string name, int floorRows, bool holes)
         {
@@ -325,10 +329,8 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T3SwimmingBeginnerPaysForTheTimeSwumAndKeepsTheDistanceWhenAHazardHits()
     {
-        Scene("Swimming Beginner");
-        duck.stats.swimming.level = 12;
+        var start = Trainee("Swimming Beginner", Duck.Skill.Swimming, 12);
         SaveData.profile.swimmingBeginnerBestScore = 3;
-        var start = duck.stats.swimming.xp;
         var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Swimming);
         Trainer(Duck.Skill.Swimming);
         var swimmer = new GameObject("Duck");
@@ -382,9 +384,7 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T4SwimmingProPaysForTheDistanceSwumAndKeepsTheFurthestPointWhenTheDuckHitsAWall()
     {
-        Scene("Swimming Pro");
-        duck.stats.swimming.level = 50;
-        var start = duck.stats.swimming.xp;
+        var start = Trainee("Swimming Pro", Duck.Skill.Swimming, 50);
         var swimmer = Node(null, "Duck", typeof(Rigidbody2D), typeof(BoxCollider2D));
         var body = swimmer.GetComponent<Rigidbody2D>();
         body.position = Vector2.down * 2;
@@ -420,9 +420,7 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T5FlyingBeginnerPaysForALevelFlownIntoTheCannonAndCountsItUntilTheDuckHitsAnObstacle()
     {
-        Scene("Flying Beginner");
-        duck.stats.flying.level = 5;
-        var start = duck.stats.flying.xp;
+        var start = Trainee("Flying Beginner", Duck.Skill.Flying, 5);
         var flyer = new GameObject("Duck", typeof(Rigidbody2D), typeof(BoxCollider2D)) { tag = "Player" };
         var avatar = DuckAvatar(flyer);
         var chest = Chest();
@@ -480,9 +478,7 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T6FlyingProPaysForEachSlopeFlownOverAndKeepsTheFurthestPointWhenTheDuckCrashes()
     {
-        Scene("Flying Pro");
-        duck.stats.flying.level = 50;
-        var start = duck.stats.flying.xp;
+        var start = Trainee("Flying Pro", Duck.Skill.Flying, 50);
         FlyingProSegment Slope(string name, Vector3 from, Vector3 to)
         {
             var slope = new GameObject(name);
@@ -531,9 +527,7 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T7ClimbingBeginnerPaysForEachStoreyClimbedAndKeepsTheHeightWhenTheDuckFallsOffTheTower()
     {
-        Scene("Climbing Beginner");
-        duck.stats.climbing.level = 5;
-        var start = duck.stats.climbing.xp;
+        var start = Trainee("Climbing Beginner", Duck.Skill.Climbing, 5);
         var storeys = new GameObject("Two storeys");
         (storeys.AddComponent<ClimbingBeginner.Segment>().floors, storeys.GetComponent<ClimbingBeginner.Segment>().monkeyCanClimb) = (2, true);
         var segments = new List<GameObject> { Shelved(storeys) };
@@ -583,9 +577,7 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T8ClimbingProPaysForEachStretchClimbedAndKeepsTheHeightWhenAnObstacleKnocksTheDuckDown()
     {
-        Scene("Climbing Pro");
-        duck.stats.climbing.level = 60;
-        var start = duck.stats.climbing.xp;
+        var start = Trainee("Climbing Pro", Duck.Skill.Climbing, 60);
         var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Climbing);
         // A wall section 40 high holding a prize chest, and a layout of plain tiles for part 2.
         var background = new GameObject("Wall");
@@ -635,9 +627,7 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T9JumpingBeginnerPaysForTheTimeSkippedAndKeepsItWhenTheRopeCatchesTheDuck()
     {
-        Scene("Jumping Beginner");
-        duck.stats.jumping.level = 5;
-        var start = duck.stats.jumping.xp;
+        var start = Trainee("Jumping Beginner", Duck.Skill.Jumping, 5);
         var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Jumping);
         Prefab("Coin", Coin());
         var skipper = new GameObject("Duck");
@@ -680,9 +670,7 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T10JumpingProPaysForEachRunOfFlumesRiddenAndKeepsTheDistanceWhenTheDuckFallsToTheDeathPlane()
     {
-        Scene("Jumping Pro");
-        duck.stats.jumping.level = 50;
-        var start = duck.stats.jumping.xp;
+        var start = Trainee("Jumping Pro", Duck.Skill.Jumping, 50);
         var piece = new GameObject("Flume");
         var flume = piece.AddComponent<Flume>();
         (flume.canStartGroup, flume.endJointLocal, flume.coinGroups) = (true, new Vector3(0, -2, 10), new List<GameObject>());
@@ -725,9 +713,7 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T11BalancingBeginnerPaysForAStackBuiltFromTheShelfAndCountsTheLevelUntilAPieceFalls()
     {
-        Scene("Balancing Beginner");
-        duck.stats.balancing.level = 5;
-        var start = duck.stats.balancing.xp;
+        var start = Trainee("Balancing Beginner", Duck.Skill.Balancing, 5);
         // The pieces of the shipped part 1 level: a stand fixed in place, and three blocks that fall once placed.
         BalancingBeginner.PiecePrefab Piece(BalancingBeginner.LevelPiece kind, bool placed)
         {
@@ -784,9 +770,7 @@ public class TrainingTests : IDisposable
     [Fact]
     public void T12BalancingProPaysForEachSlopeRiddenAndKeepsTheDistanceWhenTheDuckHitsAnObstacle()
     {
-        Scene("Balancing Pro");
-        duck.stats.balancing.level = 60;
-        var start = duck.stats.balancing.xp;
+        var start = Trainee("Balancing Pro", Duck.Skill.Balancing, 60);
         var slope = new GameObject("Slope");
         slope.AddComponent<BalancingPro.BalancingProSegment>().length = 20;
         var chestSlope = new GameObject("Chest slope");
