@@ -322,8 +322,9 @@ public class TrainingTests : IDisposable
         Ended(game, 600);
         var distance = SaveData.profile.runningProBestScore;
         Assert.InRange(distance, 56, 58);
-        // Owed xp builds at 0.08 a unit run and is paid as each section loads: all but what built since the last load.
-        Assert.InRange(duck.stats.running.xp - start, 0.08f * 10, 0.08f * distance);
+        // Owed xp builds at 0.08 a unit run and is paid as each section loads: all but what built since the last load, a
+        // section (41 rows) at most.
+        Assert.InRange(duck.stats.running.xp - start, 0.08f * (distance - 41), 0.08f * distance);
     }
 
     [Fact]
