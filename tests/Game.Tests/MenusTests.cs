@@ -320,6 +320,8 @@ public class MenusTests
             new[] { duck.stats.running.grade, duck.stats.swimming.grade, duck.stats.flying.grade, duck.stats.climbing.grade,
                     duck.stats.jumping.grade, duck.stats.balancing.grade, duck.stats.energy.grade });
         Assert.True(Reaches("Intro News Studio"));
+        // The news transition plays its reveal half and clears its own block.
+        Assert.True(Engine.RunUntil(() => !UnityEngine.Object.FindObjectOfType<DnnTransition>(), 120));
     }
 
     [Fact]

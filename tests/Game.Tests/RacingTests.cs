@@ -358,6 +358,8 @@ public class RacingTests
         Contact(finalRace.duckRb.GetComponent<Collider>(), finalRace.finishLine.GetComponent<Collider>());
 
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Intro News Studio", 600));
+        // The news transition plays its reveal half and clears its own block.
+        Assert.True(Engine.RunUntil(() => !UnityEngine.Object.FindObjectOfType<DnnTransition>(), 120));
         Assert.True(IntroCutscene.ending);
         Assert.True(SaveData.GetOverworldArea(WorldMap.Area.VolcanoInterior).beatenTournamentChampion);
     }
