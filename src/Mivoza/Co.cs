@@ -166,7 +166,6 @@ namespace Mivoza
         private void Tick(Routine.Phase phase)
         {
             // Runs a copy, because steps start new chains and stop others while the list is run.
-            // Chains started here begin at the next call.
             foreach (Routine routine in routines.ToArray())
             {
                 routine.Tick(phase);
@@ -181,8 +180,9 @@ namespace Mivoza
         }
 
         /// <summary>
-        /// A chain of steps. Each step starts when the one before it ends; a step that ends during a
-        /// frame lets the next one start in that same frame. Stop ends the whole chain.
+        /// A chain of steps, taking its first step on the frame after the one it was started in. Each
+        /// step starts when the one before it ends; a step that ends during a frame lets the next one
+        /// start in that same frame. Stop ends the whole chain.
         /// </summary>
         public class Routine
         {
@@ -197,13 +197,19 @@ namespace Mivoza
             private class Step
             {
                 public Phase phase;
-                // Gets the time since its last call (0 on its first) and answers whether it has ended.
+                // Gets the time since its last call (on its first, since the step was reached) and answers whether it has ended.
                 public Func<float, bool> tick;
+                // Run every frame: an exception ends only that frame's call, not the chain.
+                public bool everyFrame;
             }
 
             private readonly List<Step> steps = new List<Step>();
             private int current;
             private bool stopped;
+            private readonly int startFrame = Time.frameCount;
+            // The frame the current step was reached in, and whether it has been called yet.
+            private int reachedFrame = Time.frameCount;
+            private bool stepCalled;
             /// <summary>
             /// Set (or Unscaled()) to run the whole chain on unscaled time.
             /// </summary>
@@ -240,13 +246,7 @@ namespace Mivoza
             public Routine Wait(float seconds)
             {
                 float elapsed = 0;
-                bool started = false;
-                return Add(Phase.Update, deltaTime =>
-                {
-                    if (started) elapsed += deltaTime;
-                    started = true;
-                    return elapsed >= seconds;
-                });
+                return Add(Phase.Update, deltaTime => (elapsed += deltaTime) >= seconds);
             }
 
             public Routine WaitUntil(Func<bool> condition) => Add(Phase.Update, _ => condition());
@@ -255,8 +255,7 @@ namespace Mivoza
 
             public Routine WaitForFrames(int frames)
             {
-                int count = -1;
-                return Add(Phase.Update, _ => ++count >= frames);
+                return Add(Phase.Update, _ => Time.frameCount - reachedFrame >= frames);
             }
 
             /// <summary>
@@ -265,15 +264,13 @@ namespace Mivoza
             public Routine DoForDuration(float duration, Action action)
             {
                 float elapsed = 0;
-                bool started = false;
                 return Add(Phase.Update, deltaTime =>
                 {
-                    if (started) elapsed += deltaTime;
-                    started = true;
+                    elapsed += deltaTime;
                     if (elapsed >= duration) return true;
                     action();
                     return false;
-                });
+                }, true);
             }
 
             /// <summary>
@@ -284,7 +281,7 @@ namespace Mivoza
                 if (until()) return true;
                 action();
                 return false;
-            });
+            }, true);
 
             /// <summary>
             /// The whole chain, before and after this call, runs on unscaled time.
@@ -312,11 +309,9 @@ namespace Mivoza
             internal Routine AddAnimate(Phase phase, float duration, Action<float> action, Func<float, float> ease)
             {
                 float elapsed = 0;
-                bool started = false;
                 return Add(phase, deltaTime =>
                 {
-                    if (started) elapsed += deltaTime;
-                    started = true;
+                    elapsed += deltaTime;
                     if (elapsed >= duration)
                     {
                         action(ease(1));
@@ -333,11 +328,11 @@ namespace Mivoza
                 if (!gameObject) return true;
                 if (gameObject.activeInHierarchy) action();
                 return false;
-            });
+            }, true);
 
-            private Routine Add(Phase phase, Func<float, bool> tick)
+            private Routine Add(Phase phase, Func<float, bool> tick, bool everyFrame = false)
             {
-                steps.Add(new Step { phase = phase, tick = tick });
+                steps.Add(new Step { phase = phase, tick = tick, everyFrame = everyFrame });
                 if (!stopped && !scheduled)
                 {
                     scheduled = true;
@@ -349,13 +344,15 @@ namespace Mivoza
 
             internal void Tick(Phase phase)
             {
+                if (Time.frameCount == startFrame) return;
                 while (running)
                 {
                     Step step = steps[current];
                     Phase stepPhase = step.phase == Phase.Update && lateUpdate ? Phase.LateUpdate : step.phase;
                     if (stepPhase != Phase.Any && stepPhase != phase) return;
 
-                    float deltaTime = stepPhase == Phase.FixedUpdate ? Time.fixedDeltaTime : unscaled ? Time.unscaledDeltaTime : Time.deltaTime;
+                    float deltaTime = !stepCalled && reachedFrame == Time.frameCount ? 0 : stepPhase == Phase.FixedUpdate ? Time.fixedDeltaTime : unscaled ? Time.unscaledDeltaTime : Time.deltaTime;
+                    stepCalled = true;
                     bool ended;
                     try
                     {
@@ -363,14 +360,17 @@ namespace Mivoza
                     }
                     catch (Exception exception)
                     {
-                        // As with a coroutine, an exception ends only its own chain.
+                        // As with a coroutine, an exception in a one-off step ends only its own chain; a
+                        // step run every frame runs again next frame, as an Update would.
                         Debug.LogError(exception.ToString());
-                        Stop();
+                        if (!step.everyFrame) Stop();
                         return;
                     }
 
                     if (!ended) return;
                     current++;
+                    reachedFrame = Time.frameCount;
+                    stepCalled = false;
                 }
             }
         }

@@ -149,7 +149,7 @@ public class ServicesTests
         foreach (Co.Ease ease in Enum.GetValues(typeof(Co.Ease)))
         {
             var values = new List<float>();
-            Co.Animate(0.2f, values.Add, ease);
+            Co.WaitOneFrame().Animate(0.2f, values.Add, ease);
             Engine.Frames(20);
             Assert.Equal(0, values.First());
             // Squash and Hump are bumps that come back down; every other curve ends at exactly 1.
