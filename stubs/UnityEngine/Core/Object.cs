@@ -53,7 +53,7 @@ namespace UnityEngine
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
             if (!Alive(go)) return;
-            if (go.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
+            if (go.transform.parent != null) { Debug.LogWarning($"DontDestroyOnLoad leaves '{go.name}' alone: it has a parent, and only a top-level object is kept."); return; }
             go.m_Scene = Engine.dontDestroyScene;
         }
 
@@ -63,16 +63,13 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type, bool includeInactive) => Engine.FindObjects(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.FindObjects(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => Engine.FindObjects(type, false).ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => Engine.FindObjects(type, includeInactive).ToArray();
         public static T FindAnyObjectByType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static Object FindAnyObjectByType(Type type) => FindObjectOfType(type);
 
         // --- Instantiate: copies the GameObject tree, then each component's fields, remapping references into the tree.
 
         static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion rotation)
         {
-            if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (!Alive(original)) throw new ArgumentException("Instantiate was given no object (null or destroyed).");
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var srcGo = original as GameObject ?? (original as Component)?.gameObject;
             if (srcGo == null)
