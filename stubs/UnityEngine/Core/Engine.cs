@@ -35,7 +35,8 @@ namespace StandIn
 
         public static void Reset(string persistentDataPath)
         {
-            foreach (var go in gameObjects.ToArray()) if (go.transform.m_Parent == null) DestroyNow(go);
+            // Roots made by OnDisable/OnDestroy during the pass (a Co chain's Co object) go too.
+            while (gameObjects.FirstOrDefault(g => !g.m_Destroyed && g.transform.m_Parent == null) is GameObject go) DestroyNow(go);
             gameObjects.Clear(); behaviours.Clear(); coroutines.Clear(); destroyQueue.Clear();
             pendingLoads.Clear(); pendingStarts.Clear(); later.Clear();
             time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = realtime = levelLoadTime = 0;
