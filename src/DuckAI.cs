@@ -503,7 +503,7 @@ public class DuckAI : AIDuckInteractable {
     bool ShouldWeUseTarget(AIDuckInteractable bestInteractable, int extraData) {
         var changed = bestInteractable != taskManager.currentTask.target;
         var differentFlock =
-            taskManager.currentTask.target.GetFlockNeed() !=
+            taskManager.currentTask.target?.GetFlockNeed() !=
             taskManager.originalFlockNeed && taskManager.currentTask.extraData != extraData;
         return changed || differentFlock;
     }
@@ -522,7 +522,7 @@ public class DuckAI : AIDuckInteractable {
 
         var changed = bestInteractable != taskManager.currentTask.target;
         var differentFlock =
-            taskManager.currentTask.target.GetFlockNeed() !=
+            taskManager.currentTask.target?.GetFlockNeed() !=
             taskManager.originalFlockNeed || taskManager.currentTask.extraData != extraData;
         return changed || differentFlock;
     }

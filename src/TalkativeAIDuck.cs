@@ -126,9 +126,12 @@ public class TalkativeAIDuck : DuckAI
         }
     }
 
+    /// <summary>
+    /// The duck in a chat with this one, whether this one speaks or listens.
+    /// </summary>
     public DuckAI GetTalkingDuck()
     {
-        return duckAISpeech.GetTalkingDuck();
+        return partner;
     }
 
     public void StartTalking(Action<ThoughtPositivity> action)

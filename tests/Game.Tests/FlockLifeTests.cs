@@ -53,8 +53,9 @@ public class FlockLifeTests
         return flockObject;
     }
 
-    static UtilityItem Urge(FlockNeed need, int max = 1) =>
-        new UtilityItem { need = need, maxValue = max, curve = new AnimationCurve(new Keyframe(0, 1, -1, -1), new Keyframe(1, 0, -1, -1)) };
+    // An urge falling from top when the duck has none of the need to 0 when it has max.
+    static UtilityItem Urge(FlockNeed need, int max = 1, float top = 1, params FlockNeed[] linked) =>
+        new UtilityItem { need = need, maxValue = max, secondaryLinkedNeeds = linked, curve = new AnimationCurve(new Keyframe(0, top, -top, -top), new Keyframe(1, 0, -top, -top)) };
 
     static UtilityBlock Block(float influence, params UtilityItem[] items)
     {
@@ -77,14 +78,17 @@ public class FlockLifeTests
         avatar.back = new Avatar.RendererGroup();
         avatar.forwards = new Avatar.RendererGroup();
         avatar.backwards = new Avatar.RendererGroup();
+        avatar.waterSettings = new Avatar.WaterSettings();
+        avatar.shadow = Child(avatarObject, "Shadow").transform;
         var clip = new AnimationClip { name = "ExpressionHappy" };
         avatarObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { clip } };
+        avatarObject.AddComponent<DuckAnimation>().treeCut = Resources.Load<AudioClip>("Tree Cut");
         var talking = avatarObject.AddComponent<DuckTalking>();
         talking.headRenderer = avatarObject.AddComponent<SkinnedMeshRenderer>();
         talking.neutralMouthSprites = talking.sadMouthSprites = talking.happyMouthSprites = new[] { new Texture2D(1, 1) };
         go.AddComponent<AIPathfinder>();
         go.AddComponent<NeedsManager>();
-        go.AddComponent<DuckAIAnimationControl>();
+        go.AddComponent<DuckAIAnimationControl>().runSpeed = 20;
         go.AddComponent<DuckAIMovementControl>();
         var speech = go.AddComponent<DuckAISpeech>();
         Set(speech, "thoughtLocation", Child(go, "Thought").transform);
@@ -95,16 +99,18 @@ public class FlockLifeTests
         var personality = ScriptableObject.CreateInstance<UtilityPersonality>();
         personality.currentTaskMultiplier = 1.2f;
         personality.distanceUtility = Block(0, Urge(FlockNeed.Other));
-        personality.coreUtility = Block(1, Urge(FlockNeed.Toilet), Urge(FlockNeed.Hunger), Urge(FlockNeed.Sleep), Urge(FlockNeed.Happiness));
-        personality.resourceUtility = Block(1, Urge(FlockNeed.Lumber, 10));
-        personality.trainingUtility = Block(1, Urge(FlockNeed.Other));
+        // A duck chats when it and its partner are unhappy, and chops when no need presses.
+        personality.coreUtility = Block(1, Urge(FlockNeed.Toilet), Urge(FlockNeed.Hunger), Urge(FlockNeed.Sleep), Urge(FlockNeed.Happiness, 2, 1, FlockNeed.Speaking));
+        personality.resourceUtility = Block(1, Urge(FlockNeed.Lumber, 10, 0.5f));
+        personality.trainingUtility = Block(1, Urge(FlockNeed.Other, 1, 0.3f));
         personality.constructionUtility = Block(1);
         ai.decisionMaking = new DecisionMaking { utilityPersonality = personality };
         ai.sleepingCollider = Child(go, "Sleeping Collider");
         ai.capsuleCollider = body;
         ai.shadow = Child(go, "Shadow");
         ai.sleepingParticleSystem = go.AddComponent<ParticleSystem>();
-        ai.seedTransform = go.transform;
+        ai.seedTransform = ai.backHandItem = go.transform;
+        ai.hatchet = new Tool(Tool.ToolType.Hatchet);
         foreach (var item in new[] { "water", "rake", "gloves", "plunger" })
             foreach (var side in new[] { "Front", "Back", "FrontFront", "BackBack" })
                 Set(ai, item + "Object" + side, Child(go, item + side));
@@ -113,8 +119,8 @@ public class FlockLifeTests
         return ai;
     }
 
-    static FlockObjectSerialized Saved(Category category, int id, int x, int z, int level = 1, int housingDuckID = -1) =>
-        new FlockObjectSerialized { category = category, id = id, position = new Vector3Int(x, 0, z), level = level, housingDuckID = housingDuckID, buildingSiteDuckID = -1 };
+    static FlockObjectSerialized Saved(Category category, int id, int x, int z, int level = 1, int housingDuckID = -1, int objectState = 0) =>
+        new FlockObjectSerialized { category = category, id = id, position = new Vector3Int(x, 0, z), level = level, housingDuckID = housingDuckID, buildingSiteDuckID = -1, objectState = objectState };
 
     // The flock scene as it holds its managers: the grid, construction and flock managers on one
     // object, the camera, clock, HUD and canvas, then the saved flock loaded by their Starts.
@@ -130,6 +136,7 @@ public class FlockLifeTests
         FlockCamera.instance = idle.AddComponent<FlockCamera>();
         Set(FlockCamera.instance, "cameraBounds", new List<FlockCamera.CameraBounds> { new() { bounds = new Bounds(Vector3.zero, Vector3.one * 40) } });
         var canvas = new GameObject("Canvas").AddComponent<Canvas>();
+        new GameObject("Menu Control").AddComponent<MenuControlHelper>();
 
         var ground = new GameObject("Ground");
         ground.AddComponent<BoxCollider>().size = new Vector3(20, 1, 20);
@@ -249,5 +256,92 @@ public class FlockLifeTests
 
         var shown = PopupManager.instance.window.GetComponentsInChildren<TextMeshProUGUI>();
         Assert.Equal("80", shown[9].text);
+    }
+
+    void FlockRows()
+    {
+        WellRow();
+        TentRow();
+        Row<ToiletFlockObject>(Category.Misc, 3, 1, t =>
+        {
+            t.buildingAnimator = t.gameObject.AddComponent<Animator>();
+            t.toiletDoorOpen = t.toiletDoorClose = new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
+            t.toiletDoor = Child(t.gameObject, "Door");
+            t.brokenParticleSystem = t.gameObject.AddComponent<ParticleSystem>();
+            t.toiletLength = 3;
+        });
+        Row<FoodPipe>(Category.Misc, 5, 1, f => f.countText = Child(f.gameObject, "Count").AddComponent<TextMeshPro>());
+        Row<LumberResource>(Category.Resources, 3, 1, tree =>
+        {
+            (tree.action, tree.toolType, tree.initialHealth, tree.timeToRefresh, tree.initialBreakChance) = (DuckAI.State.Chopping, AbstractUpgrade.UpgradeType.Hatchet, 3, 30, 1);
+            tree.graphicContainer = Child(tree.gameObject, "Graphics").transform;
+            tree.image = Child(tree.graphicContainer.gameObject, "Image").AddComponent<SpriteRenderer>();
+            tree.menuPoint = Child(tree.gameObject, "Menu Point").transform;
+            tree.cutMenuPoint = Child(tree.gameObject, "Cut Menu Point").transform;
+            tree.fullGrownCollider = Child(tree.graphicContainer.gameObject, "Grown Collider");
+            tree.cutCollider = Child(tree.graphicContainer.gameObject, "Cut Collider");
+        });
+    }
+
+    static List<Duck> RestedDucks(int count) => Enumerable.Range(1, count).Select(i =>
+    {
+        var duck = Duck.RandomDuck(i);
+        duck.id = i;
+        duck.attributes = new Duck.Attributes { happiness = 1, hunger = 1, sleepiness = 1, toilet = 1 };
+        return duck;
+    }).ToList();
+
+    [Fact]
+    public void TheFlocksDucksUseTheToiletChopLumberIntoTheBagAndEatFromThePipe()
+    {
+        FlockRows();
+        Prefab("Splinter Particles");
+        var collected = Prefab("Collected Item", ("Graphic", new[] { typeof(SpriteRenderer) }), ("Shadow", new Type[0]));
+        collected.AddComponent<Rigidbody>();
+        var item = collected.AddComponent<CollectedItem>();
+        item.graphic = collected.GetComponentInChildren<SpriteRenderer>(true);
+        item.shadow = collected.transform.GetChild(1);
+        item.items = new[] { new CollectedItem.Item { itemType = ItemGained.ItemType.Wood } };
+        var ducks = RestedDucks(3);
+        ducks[0].attributes.toilet = 0.05f;
+        ducks[1].attributes.hunger = 0.1f;
+        SaveData.profile.basicSeedCount = 5;
+        var flock = LoadFlock(ducks, Saved(Category.ShopsTrainingCenter, 10, 0, 0, 2),
+            Saved(Category.Housing, 1, -6, 6, 1, 1), Saved(Category.Housing, 1, 0, 6, 1, 2), Saved(Category.Housing, 1, 6, 6, 1, 3),
+            Saved(Category.Misc, 3, -6, -3), Saved(Category.Misc, 5, 6, -3), Saved(Category.Resources, 3, 0, -6, objectState: 3));
+        Engine.Frames(2);
+        var (needy, hungry, rested) = (flock.duckAIs[0], flock.duckAIs[1], flock.duckAIs[2]);
+
+        bool usedToilet = false, ate = false, chopped = false;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            usedToilet |= needy.state == DuckAI.State.Toilet;
+            ate |= hungry.state == DuckAI.State.Seeding;
+            chopped |= rested.state == DuckAI.State.Chopping;
+            return usedToilet && ate && chopped;
+        }, 60 * 30));
+        // The hatchet clip's hit event, which the engine sends while the chopping animation plays.
+        rested.GetComponentInChildren<DuckAnimation>().Splinter();
+        Engine.Frames(60 * 5);
+
+        Assert.Equal(1, Inventory.GetCount(new MaterialItem(MaterialItem.MaterialType.Lumber)));
+        Assert.True(needy.GetDuck().attributes.toilet > 0.9f);
+        Assert.True(hungry.GetDuck().attributes.hunger >= 0.35f);
+        Assert.True(SaveData.profile.basicSeedCount < 5);
+    }
+
+    [Fact]
+    public void TwoUnhappyDucksNearEachOtherChatAndEachKeepsTheThought()
+    {
+        WellRow();
+        TentRow();
+        var ducks = RestedDucks(2);
+        foreach (var duck in ducks) duck.attributes.happiness = 0.2f;
+        var flock = LoadFlock(ducks, Saved(Category.ShopsTrainingCenter, 10, 0, 0, 2),
+            Saved(Category.Housing, 1, -3, 3, 1, 1), Saved(Category.Housing, 1, 3, 3, 1, 2));
+
+        Assert.True(Engine.RunUntil(() => ducks.All(d => d.thoughts.thoughts.Any(t => t.type == TalkativeAIDuck.ThoughtType.ChatWithDuck)), 60 * 30));
+        // The speaker taught the listener as it talked, which starts their friendship.
+        Assert.True(ducks.All(d => d.friendProgressions.Any(f => ducks.Any(other => other != d && other.id == f.duckId))));
     }
 }
