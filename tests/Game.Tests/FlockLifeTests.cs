@@ -26,6 +26,7 @@ public class FlockLifeTests
         SaveData.profile = new SaveData.Profile();
         Inventory.ForceLoad();
         Tutorial.showTutorial = false;
+        Mivoza.Transition.transitioning = false; // a scene change left mid-way freezes the ducks
         shelf = new GameObject("Prefabs");
         shelf.SetActive(false);
     }
