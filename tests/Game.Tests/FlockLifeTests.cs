@@ -345,4 +345,16 @@ public class FlockLifeTests
         // The speaker taught the listener as it talked, which starts their friendship.
         Assert.True(ducks.All(d => d.friendProgressions.Any(f => ducks.Any(other => other != d && other.id == f.duckId))));
     }
+
+    [Fact]
+    public void TheSettingsHelperOutlivesFramesWithNoCameraAndThenSetsTheAntiAliasing()
+    {
+        Engine.Boot(typeof(PopupManager).Assembly, "Title Screen");
+        Engine.Frames(3); // no camera yet: each frame's step throws and is logged
+
+        var camera = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        Engine.Frames(2);
+
+        Assert.Equal(UnityEngine.Rendering.Universal.AntialiasingMode.FastApproximateAntialiasing, camera.GetComponent<UnityEngine.Rendering.Universal.UniversalAdditionalCameraData>().antialiasing);
+    }
 }
