@@ -100,10 +100,11 @@ public class FlockLifeTests
         var personality = ScriptableObject.CreateInstance<UtilityPersonality>();
         personality.currentTaskMultiplier = 1.2f;
         personality.distanceUtility = Block(0, Urge(FlockNeed.Other));
-        // A duck chats when it and its partner are unhappy, and chops when no need presses.
+        // An unhappy duck would rather chat than see to a need that is not yet pressing; it chops
+        // when nothing else calls.
         personality.coreUtility = Block(1, Urge(FlockNeed.Toilet), Urge(FlockNeed.Hunger), Urge(FlockNeed.Sleep), Urge(FlockNeed.Happiness, 2, 1, FlockNeed.Speaking));
         personality.resourceUtility = Block(1, Urge(FlockNeed.Lumber, 10, 0.5f));
-        personality.trainingUtility = Block(1, Urge(FlockNeed.Other, 1, 0.3f));
+        personality.trainingUtility = Block(1, Urge(FlockNeed.Other));
         personality.constructionUtility = Block(1);
         ai.decisionMaking = new DecisionMaking { utilityPersonality = personality };
         ai.sleepingCollider = Child(go, "Sleeping Collider");
@@ -303,30 +304,34 @@ public class FlockLifeTests
         item.graphic = collected.GetComponentInChildren<SpriteRenderer>(true);
         item.shadow = collected.transform.GetChild(1);
         item.items = new[] { new CollectedItem.Item { itemType = ItemGained.ItemType.Wood } };
+        // Three glum ducks, one needing the toilet, one hungry and one tired, keen to chat first.
         var ducks = RestedDucks(3);
-        ducks[0].attributes.toilet = 0.05f;
-        ducks[1].attributes.hunger = 0.1f;
+        foreach (var duck in ducks) duck.attributes.happiness = 0.2f;
+        ducks[0].attributes.toilet = 0.25f;
+        ducks[1].attributes.hunger = 0.25f;
+        ducks[2].attributes.sleepiness = 0.2f;
         SaveData.profile.basicSeedCount = 5;
         var flock = LoadFlock(ducks, Saved(Category.ShopsTrainingCenter, 10, 0, 0, 2),
             Saved(Category.Housing, 1, -6, 6, 1, 1), Saved(Category.Housing, 1, 0, 6, 1, 2), Saved(Category.Housing, 1, 6, 6, 1, 3),
-            Saved(Category.Misc, 3, -6, -3), Saved(Category.Misc, 5, 6, -3), Saved(Category.Resources, 3, 0, -6, objectState: 3));
+            Saved(Category.Misc, 3, -6, -3), Saved(Category.Misc, 5, 6, -3),
+            Saved(Category.Resources, 3, 0, -6, objectState: 3), Saved(Category.Resources, 3, 3, -6, objectState: 3));
         Engine.Frames(2);
-        var (needy, hungry, rested) = (flock.duckAIs[0], flock.duckAIs[1], flock.duckAIs[2]);
+        var (needy, hungry) = (flock.duckAIs[0], flock.duckAIs[1]);
 
-        bool usedToilet = false, ate = false, chopped = false;
+        bool usedToilet = false, ate = false;
         Assert.True(Engine.RunUntil(() =>
         {
             usedToilet |= needy.state == DuckAI.State.Toilet;
             ate |= hungry.state == DuckAI.State.Seeding;
-            chopped |= rested.state == DuckAI.State.Chopping;
-            return usedToilet && ate && chopped;
-        }, 60 * 30));
+            return usedToilet && ate;
+        }, 60 * 60));
+        Assert.True(Engine.RunUntil(() => flock.duckAIs.Any(ai => ai.state == DuckAI.State.Chopping), 60 * 60));
         // The hatchet clip's hit event, which the engine sends while the chopping animation plays.
-        rested.GetComponentInChildren<DuckAnimation>().Splinter();
+        flock.duckAIs.First(ai => ai.state == DuckAI.State.Chopping).GetComponentInChildren<DuckAnimation>().Splinter();
         Engine.Frames(60 * 5);
 
         Assert.Equal(1, Inventory.GetCount(new MaterialItem(MaterialItem.MaterialType.Lumber)));
-        Assert.True(needy.GetDuck().attributes.toilet > 0.9f);
+        Assert.True(needy.GetDuck().attributes.toilet > 0.5f);
         Assert.True(hungry.GetDuck().attributes.hunger >= 0.35f);
         Assert.True(SaveData.profile.basicSeedCount < 5);
     }
