@@ -42,9 +42,16 @@ public class TrainingTests : IDisposable
         return prefab;
     }
 
+    static GameObject With<T>(GameObject go) where T : Component
+    {
+        go.AddComponent<T>();
+        return go;
+    }
+
     static GameObject Node(GameObject parent, string name, params Type[] components)
     {
-        var go = new GameObject(name, typeof(RectTransform));
+        var go = new GameObject(name);
+        go.AddComponent<RectTransform>();
         if (parent) go.transform.SetParent(parent.transform, false);
         foreach (var c in components) go.AddComponent(c);
         return go;
@@ -196,7 +203,8 @@ public class TrainingTests : IDisposable
 
     static GameObject Coin()
     {
-        var coin = new GameObject("Coin", typeof(Coin));
+        var coin = new GameObject("Coin");
+        coin.AddComponent<Coin>();
         new GameObject("Spinner").transform.SetParent(coin.transform);
         coin.GetComponent<Coin>().collectFx = Shelved(new GameObject("Sparkle"));
         return coin;
@@ -236,7 +244,7 @@ public class TrainingTests : IDisposable
         section.AddComponent<RotatingObsctacle>().segment = segment;
         // A run of trampolines: the generator plays every kind once before any repeats, so a course holds two kinds at least.
         var trampolines = new GameObject("Trampolines");
-        trampolines.AddComponent<RunningBeginnerTraining.TrampolineObsctacle>().segmentPrefab = Shelved(new GameObject("Trampoline", typeof(BasicMove)));
+        trampolines.AddComponent<RunningBeginnerTraining.TrampolineObsctacle>().segmentPrefab = Shelved(With<BasicMove>(new GameObject("Trampoline")));
         var connector = new GameObject("Connector");
         Child<TextMeshPro>(connector);
         Make<RunningBeginnerTraining.LevelGenerator>(g =>
@@ -422,7 +430,9 @@ public class TrainingTests : IDisposable
     public void T5FlyingBeginnerPaysForALevelFlownIntoTheCannonAndCountsItUntilTheDuckHitsAnObstacle()
     {
         var start = Trainee("Flying Beginner", Duck.Skill.Flying, 5);
-        var flyer = new GameObject("Duck", typeof(Rigidbody2D), typeof(BoxCollider2D)) { tag = "Player" };
+        var flyer = new GameObject("Duck") { tag = "Player" };
+        flyer.AddComponent<Rigidbody2D>();
+        flyer.AddComponent<BoxCollider2D>();
         var avatar = DuckAvatar(flyer);
         var chest = Chest();
         var trainer = Trainer(Duck.Skill.Flying);
@@ -436,7 +446,7 @@ public class TrainingTests : IDisposable
         var levels = new List<GameObject> { Shelved(level) };
         var none = new List<GameObject>();
         Make<FlyingBeginnerArrow>(a => (a.arrow, a.duck) = (Child<Image>(a.gameObject).transform, flyer.transform), Node(canvas, "Arrow", typeof(Canvas)));
-        var platform = Make<FlyingBeginner.StartingPlatform>(p => (p.duckAnimator, p.platformAnimator, p.breakSound) = (avatar.GetComponent<Animator>(), p.gameObject.AddComponent<Animator>(), new AudioClip()), new GameObject("Platform", typeof(BoxCollider2D)));
+        var platform = Make<FlyingBeginner.StartingPlatform>(p => (p.duckAnimator, p.platformAnimator, p.breakSound) = (avatar.GetComponent<Animator>(), p.gameObject.AddComponent<Animator>(), new AudioClip()), With<BoxCollider2D>(new GameObject("Platform")));
         var game = Play<FlyingBeginnerTrainingGame>(g =>
         {
             g.skill = Duck.Skill.Flying;
@@ -718,7 +728,7 @@ public class TrainingTests : IDisposable
         // The pieces of the shipped part 1 level: a stand fixed in place, and three blocks that fall once placed.
         BalancingBeginner.PiecePrefab Piece(BalancingBeginner.LevelPiece kind, bool placed)
         {
-            var piece = new GameObject(kind.ToString(), typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(MeshRenderer));
+            var piece = With<MeshRenderer>(With<BoxCollider2D>(With<Rigidbody2D>(new GameObject(kind.ToString()))));
             Child<ParticleSystem>(piece);
             if (placed) piece.AddComponent<BalancingObject>().renderer = piece.GetComponent<MeshRenderer>();
             return new BalancingBeginner.PiecePrefab { levelPiece = kind, prefab = Shelved(piece) };
