@@ -47,7 +47,7 @@ namespace UnityEngine
 
         public bool Equals(Vector2Int other) => x == other.x && y == other.y;
         public override bool Equals(object other) => other is Vector2Int v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y);
+        public override int GetHashCode() => unchecked(x * 397 ^ y);
         public override string ToString() => "(" + x + ", " + y + ")";
     }
 
@@ -72,7 +72,7 @@ namespace UnityEngine
 
         public bool Equals(Vector3Int other) => x == other.x && y == other.y && z == other.z;
         public override bool Equals(object other) => other is Vector3Int v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        public override int GetHashCode() => unchecked((x * 397 ^ y) * 397 ^ z);
         public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
     }
 }

@@ -58,7 +58,7 @@ namespace UnityEngine
 
         public bool Equals(Vector2 other) => x.Equals(other.x) && y.Equals(other.y);
         public override bool Equals(object other) => other is Vector2 v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y);
+        public override int GetHashCode() => Hash.Of(x, y);
         public override string ToString() =>
             "(" + x.ToString("F2", CultureInfo.InvariantCulture) + ", " + y.ToString("F2", CultureInfo.InvariantCulture) + ")";
     }
@@ -146,7 +146,7 @@ namespace UnityEngine
 
         public bool Equals(Vector3 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z);
         public override bool Equals(object other) => other is Vector3 v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z);
+        public override int GetHashCode() => Hash.Of(x, y, z);
         public override string ToString() =>
             "(" + x.ToString("F2", CultureInfo.InvariantCulture) + ", " + y.ToString("F2", CultureInfo.InvariantCulture) + ", "
             + z.ToString("F2", CultureInfo.InvariantCulture) + ")";
@@ -169,9 +169,21 @@ namespace UnityEngine
 
         public bool Equals(Vector4 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
         public override bool Equals(object other) => other is Vector4 v && Equals(v);
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
+        public override int GetHashCode() => Hash.Of(x, y, z, w);
         public override string ToString() =>
             "(" + x.ToString("F2", CultureInfo.InvariantCulture) + ", " + y.ToString("F2", CultureInfo.InvariantCulture) + ", "
             + z.ToString("F2", CultureInfo.InvariantCulture) + ", " + w.ToString("F2", CultureInfo.InvariantCulture) + ")";
+    }
+
+    // Value hashes that are the same on every run (HashCode.Combine is seeded afresh in each process), so a set of
+    // vectors is walked in the same order each time, as in the engine.
+    internal static class Hash
+    {
+        public static int Of(params float[] values)
+        {
+            int hash = 17;
+            foreach (var v in values) hash = unchecked(hash * 397 ^ v.GetHashCode());
+            return hash;
+        }
     }
 }
