@@ -39,9 +39,6 @@ public class MenusTests
     internal static void Prefab(string name, GameObject prefab) =>
         ((Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", Hidden).GetValue(null))[name] = prefab;
 
-    static object Call(object target, string method) =>
-        (target as Type ?? target.GetType()).GetMethod(method, Hidden, Type.EmptyTypes).Invoke(target is Type ? null : target, null);
-
     static SaveData.Profile Saved()
     {
         var first = Duck.RandomDuck(0);
@@ -472,8 +469,9 @@ public class MenusTests
     [Fact]
     public void ADeveloperCodeTypedOnTheKeyboardChangesTheProfile()
     {
-        Call(typeof(DevDaemon), "Init");
-        var duck = SaveData.profile.mainDuck;
+        Engine.Boot(typeof(DevDaemon).Assembly, "Title Screen");
+        SaveData.profile.flockDucks = new List<Duck> { Duck.RandomDuck(0) };
+        var duck = SaveData.profile.mainDuck = SaveData.profile.flockDucks[0];
         Keyboard.Type("wixdevrun");
         Engine.Frame();
         Assert.Equal(50, duck.stats.running.level);
