@@ -17,8 +17,8 @@ public class FlockLifeTests
 {
     const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
     // Prefabs sit under an inactive holder, so they wake only as the copies the game instantiates.
-    readonly GameObject shelf;
-    readonly List<FlockObjectScriptable> catalogue = new List<FlockObjectScriptable>();
+    static GameObject shelf;
+    static readonly List<FlockObjectScriptable> catalogue = new List<FlockObjectScriptable>();
 
     public FlockLifeTests()
     {
@@ -27,6 +27,13 @@ public class FlockLifeTests
         Inventory.ForceLoad();
         Tutorial.showTutorial = false;
         Mivoza.Transition.transitioning = false; // a scene change left mid-way freezes the ducks
+        NewShelf();
+    }
+
+    // An empty shelf and catalogue for the next scene's prefabs.
+    internal static void NewShelf()
+    {
+        catalogue.Clear();
         shelf = new GameObject("Prefabs");
         shelf.SetActive(false);
     }
@@ -41,7 +48,7 @@ public class FlockLifeTests
     }
 
     // A catalogue row and its one-tile prefab, worked from the tile in front of it.
-    T Row<T>(Category category, int id, int levels = 1, Action<T> setup = null) where T : FlockObject
+    static T Row<T>(Category category, int id, int levels = 1, Action<T> setup = null) where T : FlockObject
     {
         var data = ScriptableObject.CreateInstance<FlockObjectScriptable>();
         (data.menuCategory, data.id) = (category, id);
@@ -67,7 +74,7 @@ public class FlockLifeTests
     }
 
     // The flock's duck prefab: a talkative duck with its body, avatar, speech and held items.
-    TalkativeAIDuck DuckPrefab()
+    static TalkativeAIDuck DuckPrefab()
     {
         var go = Child(shelf, "Duck AI");
         var body = Child(go, "Body");
@@ -121,12 +128,12 @@ public class FlockLifeTests
         return ai;
     }
 
-    static FlockObjectSerialized Saved(Category category, int id, int x, int z, int level = 1, int housingDuckID = -1, int objectState = 0) =>
+    internal static FlockObjectSerialized Saved(Category category, int id, int x, int z, int level = 1, int housingDuckID = -1, int objectState = 0) =>
         new FlockObjectSerialized { category = category, id = id, position = new Vector3Int(x, 0, z), level = level, housingDuckID = housingDuckID, buildingSiteDuckID = -1, objectState = objectState };
 
     // The flock scene as it holds its managers: the grid, construction and flock managers on one
     // object, the camera, clock, HUD and canvas, then the saved flock loaded by their Starts.
-    TheFlockManager LoadFlock(List<Duck> ducks, params FlockObjectSerialized[] saved)
+    internal static TheFlockManager LoadFlock(List<Duck> ducks, params FlockObjectSerialized[] saved)
     {
         SaveData.profile.flockDucks = ducks;
         SaveData.profile.mainDuck = ducks[0];
@@ -169,14 +176,14 @@ public class FlockLifeTests
         return flock;
     }
 
-    Well WellRow() => Row<Well>(Category.ShopsTrainingCenter, 10, 3, w =>
+    internal static Well WellRow() => Row<Well>(Category.ShopsTrainingCenter, 10, 3, w =>
     {
         w.upgradeAnimator = w.gameObject.AddComponent<Animator>();
         w.mesh = w.mainGraphic;
         w.gameObject.AddComponent<DrawHighlight>();
     });
 
-    HouseFlockObject TentRow() => Row<HouseFlockObject>(Category.Housing, 1, 1, h =>
+    internal static HouseFlockObject TentRow() => Row<HouseFlockObject>(Category.Housing, 1, 1, h =>
     {
         h.sleepy = h.gameObject.AddComponent<ParticleSystem>();
         h.iconRenderer = Child(h.gameObject, "Icon").AddComponent<MeshRenderer>();
@@ -208,7 +215,7 @@ public class FlockLifeTests
 
     // A prefab the code instantiates by name: its parts are built under the shelf and it is registered
     // where ResourcesCache and the engine's Resources look it up.
-    GameObject Prefab(string name, params (string child, Type[] components)[] parts)
+    static GameObject Prefab(string name, params (string child, Type[] components)[] parts)
     {
         var prefab = Child(shelf, name);
         foreach (var (child, components) in parts)
@@ -219,6 +226,15 @@ public class FlockLifeTests
         ((Dictionary<string, GameObject>)typeof(Mivoza.ResourcesCache).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[name] = prefab;
         ((Dictionary<(string, Type), UnityEngine.Object>)typeof(Resources).GetField("cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[(name, typeof(GameObject))] = prefab;
         return prefab;
+    }
+
+    // The prefab a duck's picture is drawn with: its avatar and the camera on it.
+    internal static void AvatarImageHelper()
+    {
+        var helper = Prefab("Avatar Image Helper", ("Avatar", new[] { typeof(Avatar), typeof(Animator), typeof(DuckAnimation) }), ("Camera", new[] { typeof(Camera) }));
+        var avatar = helper.GetComponentInChildren<Avatar>(true);
+        avatar.front = avatar.back = avatar.forwards = avatar.backwards = new Avatar.RendererGroup();
+        avatar.waterSettings = new Avatar.WaterSettings();
     }
 
     static (string, Type[])[] Many(int count, string name, params Type[] components) => Enumerable.Repeat((name, components), count).ToArray();
@@ -243,10 +259,7 @@ public class FlockLifeTests
         var outro = Prefab("TrainingGameOutro", Many(16, "Image", typeof(Image)).Concat(Many(11, "Text", text)).Concat(Many(3, "Icon", typeof(RawImage)))
             .Concat(Many(2, "Button", typeof(Button), typeof(CanvasGroup))).Append(("Rope", new[] { typeof(RopeAnimationUI) })).ToArray());
         outro.AddComponent<OutroStorage>();
-        var helper = Prefab("Avatar Image Helper", ("Avatar", new[] { typeof(Avatar), typeof(DuckAnimation) }), ("Camera", new[] { typeof(Camera) }));
-        var avatar = helper.GetComponentInChildren<Avatar>(true);
-        avatar.front = avatar.back = avatar.forwards = avatar.backwards = new Avatar.RendererGroup();
-        avatar.waterSettings = new Avatar.WaterSettings();
+        AvatarImageHelper();
         var game = FlockTests.Make<TrainingGame>(g => g.skill = Duck.Skill.Swimming);
 
         Engine.Frames(2);

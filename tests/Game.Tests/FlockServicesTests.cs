@@ -10,6 +10,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static FlockTests;
+using static FlockLifeTests;
+using Category = UpgradeManager.UpgradeUICategory;
 
 public class FlockServicesTests
 {
@@ -448,17 +450,21 @@ public class FlockServicesTests
     [Fact]
     public void ARecruitJoinsOnlyWithAFreeHouseAndAFlockBelowFifteen()
     {
+        NewShelf();
+        WellRow();
+        TentRow();
+        AvatarImageHelper();
+        Music.Init();
         var main = Duck.RandomDuck(0);
-        SaveData.profile.flockDucks = new List<Duck> { main };
-        var recruit = Duck.RandomDuck(0);
-        recruit.appearance.hat.id = recruit.appearance.costume.id = recruit.appearance.shoe.id = -1;
-        SaveData.profile.recruitmentQueue.Add(new RecruitQueue.RecruitQueueDuck { duck = recruit, areaRaceId = -1 });
-        var flock = new GameObject("The Flock Manager");
-        flock.SetActive(false);
-        flock.AddComponent<ConstructionManager>();
-        flock.AddComponent<TheFlockManager>().directFlag = new GameObject("Direct Flag");
-        flock.GetComponent<TheFlockManager>().jellyCoinMachineAlert = new GameObject("Alert");
-        flock.SetActive(true);
+        main.id = 1;
+        var (recruit, next) = (Duck.RandomDuck(0), Duck.RandomDuck(1));
+        foreach (var duck in new[] { recruit, next })
+        {
+            duck.appearance.hat.id = duck.appearance.costume.id = duck.appearance.shoe.id = -1;
+            SaveData.profile.recruitmentQueue.Add(new RecruitQueue.RecruitQueueDuck { duck = duck, areaRaceId = -1 });
+        }
+        var flock = LoadFlock(new List<Duck> { main }, Saved(Category.ShopsTrainingCenter, 10, 0, 0, 2),
+            Saved(Category.Housing, 1, -3, 3, housingDuckID: 1), Saved(Category.Housing, 1, 3, 3));
         // The scene's HUD, which hides while the welcome plays.
         var hud = new GameObject("HUD");
         hud.SetActive(false);
@@ -477,6 +483,7 @@ public class FlockServicesTests
             w.title = new GameObject("Title").AddComponent<TextMeshProUGUI>();
             w.name = new GameObject("Name").AddComponent<TextMeshProUGUI>();
         });
+        Engine.Frames(2);
         Recruitment.RecruitWindowManager OpenWindow()
         {
             T Ui<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
@@ -495,31 +502,32 @@ public class FlockServicesTests
             return window;
         }
 
-        // One house, one duck: no room.
-        var house = new GameObject("Tent");
-        house.SetActive(false);
-        ConstructionManager.instance.spawnedFlockObjects.Add(house.AddComponent<The_Flock.HouseFlockObject>());
+        // Two houses, one duck: the welcome plays for the recruit, who then joins the flock.
         var window = OpenWindow();
+        Assert.Equal("1", window.houseCount.text);
+        window.addButton.onClick.Invoke();
+        Assert.Empty(PopupManager.instance.popupQueue);
+        Assert.True(welcome.gameObject.activeSelf);
+        Assert.Equal(recruit.name, welcome.name.text);
+        Assert.Equal(TheFlockManager.State.Animating, flock.state);
+        Assert.True(Engine.RunUntil(() => !welcome.gameObject.activeSelf, 60 * 10));
+        Assert.Equal(new[] { main, recruit }, SaveData.profile.flockDucks);
+        Assert.Equal(new[] { main, recruit }, flock.duckAIs.Select(ai => ai.GetDuck()));
+        Assert.Equal(TheFlockManager.State.Idle, flock.state);
+        Assert.Same(next, RecruitQueue.Get().Single().duck);
+        Engine.Frames(60); // the music comes back up
+
+        // Two houses, two ducks: no room for the next one.
+        window = OpenWindow();
         Assert.Equal("0", window.houseCount.text);
         window.addButton.onClick.Invoke();
         Assert.Contains("build a tent", PopupManager.instance.popupQueue.OfType<SingleButtonNoTitle>().Single().message);
         Assert.IsType<Recruitment.RecruitWindow>(PopupManager.instance.popupQueue.Last());
         Assert.False(welcome.gameObject.activeSelf);
 
-        // A second house: the welcome starts for the recruit.
-        PopupManager.instance.popupQueue.Clear();
-        var house2 = Object.Instantiate(house);
-        ConstructionManager.instance.spawnedFlockObjects.Add(house2.GetComponent<The_Flock.HouseFlockObject>());
-        window = OpenWindow();
-        Assert.Equal("1", window.houseCount.text);
-        window.addButton.onClick.Invoke();
-        Assert.Empty(PopupManager.instance.popupQueue);
-        Assert.True(welcome.gameObject.activeSelf);
-        Assert.Equal(recruit.name, welcome.name.text);
-        Assert.Equal(TheFlockManager.State.Animating, TheFlockManager.instance.state);
-
         // Fifteen ducks fill the flock whatever the houses: the window offers retirement instead.
-        SaveData.profile.flockDucks.AddRange(Enumerable.Range(1, 14).Select(i => Duck.RandomDuck(0)));
+        PopupManager.instance.popupQueue.Clear();
+        SaveData.profile.flockDucks.AddRange(Enumerable.Range(3, 13).Select(i => Duck.RandomDuck(0)));
         window = OpenWindow();
         window.addButton.onClick.Invoke();
         Assert.Equal("The Flock is full", PopupManager.instance.popupQueue.OfType<TwoButtonTitle>().Single().title);
