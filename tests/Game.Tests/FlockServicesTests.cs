@@ -25,6 +25,7 @@ public class FlockServicesTests
         MallardTasks.activeTaskIds.Clear();
         TrophyManager.completedTrophyIds.Clear();
         TrophyManager.missedTrophiesChecked.Clear();
+        RecruitQueue.ResetUpdatedStatus(); // a new run has queued no recruit since the last flock visit
         PopupManager.instance = new GameObject("Popup Manager").AddComponent<PopupManager>();
     }
 
