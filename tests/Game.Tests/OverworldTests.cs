@@ -305,15 +305,15 @@ public class OverworldTests
     }
 
     // The area HUD as far as hiding and showing it goes: its rope panels, coin panel and blurred background.
-    static void Hud()
+    static T Hud<T>() where T : HUD
     {
         RopeAnimationUI Rope(string name) => Go(name).AddComponent<RopeAnimationUI>();
-        var hud = Go("hud", false).AddComponent<OverworldHUD>();
+        var hud = Go("hud", false).AddComponent<T>();
         (hud.menuPanelAnimation, hud.closePanelAnimation, hud.mainPanelAnimation) = (Rope("menu"), Rope("close"), Rope("main"));
         hud.coinCounter = Go("coins", false).AddComponent<CoinCounter>();
         hud.coinCounter.coinPanel = Rope("coin panel").gameObject;
         hud.bgBlur = Go("blur").AddComponent<CanvasGroup>();
-        OverworldHUD.instance = hud;
+        return hud;
     }
 
     static void ContextMenuPrefab()
@@ -336,7 +336,7 @@ public class OverworldTests
     {
         BootMiniGame("Crystal Desert");
         PopupManager.instance.enabled = false;        // popups wait in the queue, where the test reads them
-        Hud();
+        OverworldHUD.instance = Hud<OverworldHUD>();
         ContextMenuPrefab();
         Go("npc manager").AddComponent<OverworldNpcManager>();
         var duck = OverworldDuck(new Vector3(-4, 0, -6));
@@ -358,8 +358,7 @@ public class OverworldTests
         {
             Enter(gate.insideTrigger.transform, duck.GetComponent<Collider>());
             Engine.Frame();                                                      // the menu opens without its close button
-            var unlock = ContextMenu.instance.GetComponentsInChildren<ButtonMivoza>().Single(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == "Unlock");
-            unlock.onClick.Invoke();
+            Choose("Unlock");
             Assert.True(Engine.RunUntil(() => duck.state == OverworldDuckMovement.State.Disabled, 300));   // walked up to it
             Assert.True(Vector3.Distance(duck.agent.transform.position, new Vector3(0, 0, -2)) < 0.5f);
             Assert.True(Engine.RunUntil(() => duck.state == OverworldDuckMovement.State.Running && !Transition.transitioning, 600));
@@ -414,7 +413,7 @@ public class OverworldTests
     static OverworldDuckMovement TalkToPimplesUpToHisQuestion()
     {
         BootMiniGame("Crystal Desert");
-        Hud();
+        OverworldHUD.instance = Hud<OverworldHUD>();
         OverworldHUD.instance.speechBubbleContainer = Go("speech bubbles").transform;
         OverworldManager.instance = Go("area", false).AddComponent<OverworldManager>();
         UI.Notifications.NotificationsManager.instance = Go("notifications", false).AddComponent<UI.Notifications.NotificationsManager>();
@@ -517,38 +516,71 @@ public class OverworldTests
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Crystal Desert", 600));
     }
 
-    static DuckAI FlockDuck(Duck duck)
+    static CastleStairs Stairs() => Make<CastleStairs>(s =>
     {
-        var go = Go("duck ai", false);
-        Go("body").AddComponent<Rigidbody>().transform.SetParent(go.transform);
-        DuckAvatar().transform.SetParent(go.transform);
-        go.AddComponent<DuckAIAnimationControl>();
-        var ai = go.AddComponent<DuckAI>();
-        go.SetActive(true);
-        typeof(DuckAI).GetField("duck", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ai, duck);
-        return ai;
-    }
+        var canvas = Go("canvas").AddComponent<Canvas>().gameObject;
+        (s.muds, s.alert, s.preStairs) = (new[] { Go("mud") }, Child<UnityEngine.UI.Image>(canvas, "alert").gameObject, Go("pre-stairs"));
+        var chest = s.prizeChest = Go("chest").AddComponent<PrizeChest>();
+        (chest.lid, chest.prizeBubbleContainer, chest.icon) = (Go("lid").transform, Child<CanvasGroup>(canvas, "bubble").transform, Child<UnityEngine.UI.RawImage>(canvas, "icon"));
+        Child<RectTransform>(Child<RectTransform>(chest.prizeBubbleContainer.gameObject, "panel").gameObject, "pointer");   // shown while the chest is on screen
+        (chest.itemName, chest.quantity) = (Child<TMPro.TextMeshProUGUI>(canvas, "name"), Child<TMPro.TextMeshProUGUI>(canvas, "quantity"));
+    });
 
-    static CastleStairs Stairs() => Make<CastleStairs>(s => { s.muds = new[] { Go("mud") }; s.alert = Go("alert"); s.preStairs = Go("pre-stairs"); });
+    static void Choose(string label) =>
+        ContextMenu.instance.GetComponentsInChildren<ButtonMivoza>().Single(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>()?.text == label).onClick.Invoke();
 
     [Fact]
     public void TheMuddyStairsLetUpOnlyADuckWithRunningLevelThree()
     {
+        // The flock with one rested duck, its HUD, context menu, popups and the energy trainer by the stairs.
         Tutorial.showTutorial = false;
-        var duck = new Duck { name = "Runner" };
-        duck.stats.running.level = 2;
-        SaveData.profile.flockDucks.Add(duck);
-        TheFlockManager.instance = Go("flock", false).AddComponent<TheFlockManager>();
-        TheFlockManager.instance.duckAIs = new List<DuckAI> { FlockDuck(duck) };
+        FlockLifeTests.NewShelf();
+        FlockLifeTests.WellRow();
+        FlockLifeTests.TentRow();
+        var duck = Duck.RandomDuck(0);
+        (duck.id, duck.stats.running.level, duck.attributes) = (1, 2, new Duck.Attributes { happiness = 1, hunger = 1, sleepiness = 1, toilet = 1 });
+        var flock = FlockLifeTests.LoadFlock(new List<Duck> { duck }, FlockLifeTests.Saved(UpgradeManager.UpgradeUICategory.ShopsTrainingCenter, 10, 0, 0, 2),
+            FlockLifeTests.Saved(UpgradeManager.UpgradeUICategory.Housing, 1, -3, 3, 1, 1));
+        var avatar = flock.duckAIPrefab.GetComponentInChildren<Avatar>(true);
+        (avatar.frontSilhouette, avatar.backSilhouette) = (new() { container = Go("front silhouette") }, new() { container = Go("back silhouette") });
+        FlockHUD.instance = Hud<FlockHUD>();
+        ContextMenuPrefab();
+        PopupManager.instance = Go("popups").AddComponent<PopupManager>();
+        PopupManager.instance.enabled = false;        // popups wait in the queue, where the test reads them
+        var trainer = Make<InGameTrainer>(t =>
+        {
+            var canvas = Go("trainer canvas").AddComponent<Canvas>().gameObject;
+            (t.skill, t.head, t.animator) = (Duck.Skill.Energy, Go("head").transform, t.gameObject.AddComponent<Animator>());
+            (t.bubbleContainer, t.bubbleText) = (Child<RectTransform>(canvas, "bubble"), Child<TMPro.TextMeshProUGUI>(canvas, "text"));
+            t.bubbleContainer.gameObject.AddComponent<CanvasGroup>();
+        });
         var stairs = Stairs();
-        var climb = typeof(CastleStairs).GetMethod("RunAnimation", BindingFlags.NonPublic | BindingFlags.Instance);
+        Engine.Frames(2);
         Assert.True(stairs.preStairs.activeSelf);
+        var runner = flock.duckAIs.Single();
 
-        climb.Invoke(stairs, null);
+        // The player clicks the stairs (the flock's mouse raycast, which hits nothing in the stand-in, hands the click to their
+        // Click) and picks "Run up": the duck runs to their foot, where the climb starts.
+        void RunUp()
+        {
+            stairs.Click();
+            Choose("Run up");
+            Assert.Equal(DecisionMaking.AIState.Stopped, runner.decisionMaking.state);
+        }
+        RunUp();
+        Assert.True(Engine.RunUntil(() => PopupManager.instance.popupQueue.Count > 0, 60 * 60));
+        Assert.Equal("You need level 3 running to make it up these stairs!", PopupManager.instance.popupQueue.OfType<SingleButtonNoTitle>().Single().message);
+        Assert.Equal("Time for more running training!", trainer.bubbleText.text);
+        Assert.Equal(DecisionMaking.AIState.Running, runner.decisionMaking.state);
         Assert.False(SaveData.profile.hasRunUpFlockStairs);
+
+        PopupManager.instance.popupQueue.Clear();
         duck.stats.running.level = 3;
-        climb.Invoke(stairs, null);
-        Assert.True(SaveData.profile.hasRunUpFlockStairs);
+        RunUp();
+        Assert.True(Engine.RunUntil(() => SaveData.profile.hasRunUpFlockStairs, 60 * 60));
+        Assert.True(Engine.RunUntil(() => Inventory.ContainsItem(new CurrencyItem(1, 3)), 60 * 10));   // the chest opens on the way up
+        Assert.Empty(PopupManager.instance.popupQueue);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Spring Meadows", 600));
 
         // From then on the stairs load without mud.
         var open = Stairs();
