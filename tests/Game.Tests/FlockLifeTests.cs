@@ -48,7 +48,7 @@ public class FlockLifeTests
     }
 
     // A catalogue row and its one-tile prefab, worked from the tile in front of it.
-    static T Row<T>(Category category, int id, int levels = 1, Action<T> setup = null) where T : FlockObject
+    internal static T Row<T>(Category category, int id, int levels = 1, Action<T> setup = null) where T : FlockObject
     {
         var data = ScriptableObject.CreateInstance<FlockObjectScriptable>();
         (data.menuCategory, data.id) = (category, id);
@@ -176,6 +176,18 @@ public class FlockLifeTests
         return flock;
     }
 
+    // The scene's HUD, which hides while a menu, build mode or the welcome holds the screen.
+    internal static void FlockHud()
+    {
+        var hud = new GameObject("HUD");
+        hud.SetActive(false);
+        FlockHUD.instance = hud.AddComponent<FlockHUD>();
+        FlockHUD.instance.menuPanelAnimation = FlockHUD.instance.mainPanelAnimation = hud.AddComponent<RopeAnimationUI>();
+        FlockHUD.instance.coinCounter = hud.AddComponent<CoinCounter>();
+        FlockHUD.instance.coinCounter.coinPanel = hud;
+        FlockHUD.instance.bgBlur = hud.AddComponent<CanvasGroup>();
+    }
+
     internal static Well WellRow() => Row<Well>(Category.ShopsTrainingCenter, 10, 3, w =>
     {
         w.upgradeAnimator = w.gameObject.AddComponent<Animator>();
@@ -215,7 +227,7 @@ public class FlockLifeTests
 
     // A prefab the code instantiates by name: its parts are built under the shelf and it is registered
     // where ResourcesCache and the engine's Resources look it up.
-    static GameObject Prefab(string name, params (string child, Type[] components)[] parts)
+    internal static GameObject Prefab(string name, params (string child, Type[] components)[] parts)
     {
         var prefab = Child(shelf, name);
         foreach (var (child, components) in parts)

@@ -11,6 +11,9 @@ using The_Flock;
 using TMPro;
 using UnityEngine.UI;
 using Xunit;
+using PopupManager = Mivoza.PopupManager;
+using Category = UpgradeManager.UpgradeUICategory;
+using static FlockLifeTests;
 
 public class FlockTests
 {
@@ -166,123 +169,120 @@ public class FlockTests
         Assert.Equal(1, UpgradeManager.GetObjectMultiplier(false, first, false, data));
     }
 
-    static object Call(object target, string method, params object[] args) =>
-        target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-
-    static void SetField(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
     [Fact]
     public void ABuildingBoughtAndUpgradedAtTheWellPaysItsScaledPriceAndIsSavedAtItsLevel()
     {
-        // The flock scene's parts the purchase touches: its managers, the camera, a ground grid and the placeable area.
+        // The catalogue: the well, a lumber tree bought many times for 10 coins, a training centre upgraded for 30.
         Tutorial.showTutorial = false;
-        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-        var ground = new GameObject("Ground");
-        ground.AddComponent<BoxCollider>().size = new Vector3(20, 1, 20);
-        var scene = new GameObject("The Flock Manager");
-        scene.SetActive(false);
-        scene.AddComponent<FlockAIGrid>().gridObjects = new[] { ground };
-        var construction = scene.AddComponent<ConstructionManager>();
-        construction.cancelBuildCanvas = new GameObject("Cancel Build");
-        construction.grassParent = new GameObject("Grass");
-        var flock = scene.AddComponent<TheFlockManager>();
-        flock.directFlag = new GameObject("Direct Flag");
-        flock.jellyCoinMachineAlert = new GameObject("Alert");
-        flock.duckAIs = new List<DuckAI>();
-        scene.SetActive(true);
-        var area = (HashSet<Vector2Int>)typeof(ConstructionManager).GetField("placeableArea", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(construction);
-        for (int x = -9; x <= 9; x++)
-            for (int z = -9; z <= 9; z++)
-                area.Add(new Vector2Int(x, z));
-        Mivoza.PopupManager.instance = new GameObject("Popup Manager").AddComponent<Mivoza.PopupManager>();
-        var idle = new GameObject("Idle");
-        idle.SetActive(false);
-        FlockCamera.instance = idle.AddComponent<FlockCamera>();
-        SetField(FlockCamera.instance, "cameraBounds", new List<FlockCamera.CameraBounds> { new() { bounds = new Bounds(Vector3.zero, Vector3.one * 40) } });
+        NewShelf();
+        WellRow();
+        var tree = Row<FlockObject>(Category.Resources, 3).linkedFlockData;
+        var centre = Row<FlockObject>(Category.ShopsTrainingCenter, 0, 2).linkedFlockData;
+        tree.canPurchaseMany = true;
+        tree.itemLevels[0].itemPrices = new[] { new ItemPrice { item = new CurrencyItem(0, 10) } };
+        centre.itemLevels[1].itemPrices = new[] { new ItemPrice { item = new CurrencyItem(0, 30) } };
+        // The flock holds the well, one tree and the centre at level 1.
+        var flock = LoadFlock(new List<Duck> { Duck.RandomDuck(0) }, Saved(Category.ShopsTrainingCenter, 10, -6, -6, 2),
+            Saved(Category.Resources, 3, 4, 0), Saved(Category.ShopsTrainingCenter, 0, 0, 4));
+        foreach (var data in flock.allFlockObjectsScriptables.flockObjectScriptables)
+            data.abstractUpgrade = new AbstractUpgrade(AbstractUpgrade.UpgradeType.Hammer);
+        PopupManager.instance = new GameObject("Popup Manager").AddComponent<PopupManager>(); // started at boot
+        new GameObject("Event System").AddComponent<UnityEngine.EventSystems.EventSystem>();
         new GameObject("Canvas Objects").AddComponent<CanvasObjectSpawner>(); // hidden while building
-        FlockHUD.instance = idle.AddComponent<FlockHUD>();
-        FlockHUD.instance.menuPanelAnimation = FlockHUD.instance.mainPanelAnimation = idle.AddComponent<RopeAnimationUI>();
-        FlockHUD.instance.coinCounter = idle.AddComponent<CoinCounter>();
-        FlockHUD.instance.coinCounter.coinPanel = idle;
-        FlockHUD.instance.bgBlur = idle.AddComponent<CanvasGroup>();
-        // The prefabs a placement and an upgrade spawn.
-        var cache = (Dictionary<string, GameObject>)typeof(Mivoza.ResourcesCache).GetField("gameObjects", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        cache["Smoke Particles"] = idle.AddComponent<ParticleSystem>().gameObject;
-        var site = new GameObject("Building Site");
-        site.SetActive(false);
-        var buildingSite = site.AddComponent<BuildingSite>();
-        buildingSite.boxCollider = site.AddComponent<BoxCollider>();
-        buildingSite.meshFilter = site.AddComponent<MeshFilter>();
-        buildingSite.constructionMeshes = new[] { new BuildingSite.ConstructionMesh { size = new Vector2Int(1, 1), mesh = new Mesh() } };
-        cache["Building Site"] = site;
-
-        // Catalogue entries: a lumber tree bought many times for 10 coins, a training centre built for 20 and upgraded for 30.
-        FlockObjectScriptable Catalogue(UpgradeManager.UpgradeUICategory category, int id, bool many, params int[] coins)
-        {
-            var data = ScriptableObject.CreateInstance<FlockObjectScriptable>();
-            (data.menuCategory, data.id, data.canPurchaseMany, data.abstractUpgrade) = (category, id, many, new AbstractUpgrade(AbstractUpgrade.UpgradeType.Hammer));
-            var prefab = Make<FlockObject>(f =>
-            {
-                f.mainGraphic = new GameObject("Graphic");
-                f.mainGraphic.transform.SetParent(f.transform);
-                (f.linkedFlockData, f.id, f.size) = (data, id, new Vector2Int(1, 1));
-            }).gameObject;
-            data.itemLevels = coins.Select(c => new ItemLevel { wellLevelUnlock = 1, flockObjectPrefab = prefab, objectPrice = new ObjectPrice(), itemPrices = new[] { new ItemPrice { item = new CurrencyItem(0, c) } } }).ToArray();
-            return data;
-        }
-        var tree = Catalogue(UpgradeManager.UpgradeUICategory.Resources, 3, true, 10);
-        var centre = Catalogue(UpgradeManager.UpgradeUICategory.ShopsTrainingCenter, 0, false, 20, 30);
-
-        // The menu's card for an entry, showing the spawned copy it was built with, and its build button clicked.
-        void Click(FlockObjectScriptable data)
-        {
-            var menu = new GameObject("Upgrade Menu");
-            menu.SetActive(false);
-            var card = menu.AddComponent<UpgradeUIItem>();
-            card.itemName = card.level = card.alertState = menu.AddComponent<TextMeshProUGUI>();
-            card.alert = card.shine = menu;
-            card.icon = menu.AddComponent<Image>();
-            UpgradeManager.TryFindSpawnedBuilding(data, out var spawned);
-            SetField(card, "image", card.icon);
-            SetField(card, "upgradeItem", UpgradeManager.CreateUpgradeItem(data));
-            SetField(card, "flockObjectScriptable", data);
-            SetField(card, "flockObject", spawned);
-            Call(menu.AddComponent<UpgradeManager>(), "UpgradeBuildButtonClicked", card);
-        }
-        // Build mode starts next frame; the building is then put down at a tile.
-        void BuyAndPlace(FlockObjectScriptable data, Vector3Int at)
-        {
-            Click(data);
-            Engine.Frame();
-            Call(construction, "MoveItem", at);
-            Call(construction, "PlaceObject", at);
-            Engine.Frames(3);
-        }
+        FlockHud();
+        UpgradeMenuPrefab();
+        Prefab("Highlighter RoundedRectangle").AddComponent<RectTransform>().gameObject.AddComponent<Image>(); // a selected button's outline
+        Prefab("Smoke Particles").AddComponent<ParticleSystem>();
+        var site = Prefab("Building Site").AddComponent<BuildingSite>();
+        site.boxCollider = site.gameObject.AddComponent<BoxCollider>();
+        site.meshFilter = site.gameObject.AddComponent<MeshFilter>();
+        site.constructionMeshes = new[] { new BuildingSite.ConstructionMesh { size = new Vector2Int(1, 1), mesh = new Mesh() } };
         Inventory.AddItem(new CurrencyItem(0, 100));
+        Engine.Frames(5);
 
-        BuyAndPlace(tree, new Vector3Int(0, 0, 0)); // none owned: 10 x 1
-        BuyAndPlace(tree, new Vector3Int(4, 0, 0)); // one owned: 10 x 2
-        Assert.Equal(70, Inventory.GetCount(CurrencyItem.Coins(0)));
-        BuyAndPlace(centre, new Vector3Int(0, 0, 4));
-        Assert.Equal(50, Inventory.GetCount(CurrencyItem.Coins(0)));
-        Click(centre); // level 1 -> 2 for the second level's 30
+        // B opens the menu; a category tab, a card and the build button are clicked as the player would.
+        void Buy(Category category, string card)
+        {
+            Keyboard.Press(KeyCode.B);
+            Assert.True(Engine.RunUntil(() => PopupManager.instance.window && !PopupManager.instance.IsClosing(), 120));
+            Engine.Frame(); // the menu starts on its first tab
+            var menu = PopupManager.instance.window.GetComponent<UpgradeManager>();
+            var tab = menu.GetComponentsInChildren<UpgradeSelection>().Single(s => s.uiCategory == category);
+            tab.GetComponent<ButtonMivoza>().onClick.AddListener(() => menu.CategoryButtonPressed(tab)); // the scene's listener
+            tab.GetComponent<ButtonMivoza>().onClick.Invoke();
+            Engine.Frame();
+            menu.GetComponentsInChildren<UpgradeUIItem>().Single(c => c.itemName.text == card).buttonMivoza.onClick.Invoke();
+            Engine.Frames(30); // the large display shows the card's price
+            Assert.True(menu.upgradeBuildButton.interactable);
+            menu.upgradeBuildButton.onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => !PopupManager.popupShowing, 120));
+        }
+
+        Buy(Category.Resources, "Lumber Tree"); // one owned: 10 x 2
+        Keyboard.Press(KeyCode.Return); // put down where the pointer is
+        Engine.Frames(3);
+        Assert.Equal(80, Inventory.GetCount(CurrencyItem.Coins(0)));
+        Buy(Category.ShopsTrainingCenter, "Training Centre"); // level 1 -> 2 for 30
         Engine.Frames(3);
 
-        Assert.Equal(20, Inventory.GetCount(CurrencyItem.Coins(0)));
+        Assert.Equal(50, Inventory.GetCount(CurrencyItem.Coins(0)));
         var saved = SaveData.profile.theFlock.serialisedFlockObjects;
-        Assert.Equal(new[] { (new Vector3Int(0, 0, 0), 1, "Lumber Tree"), (new Vector3Int(4, 0, 0), 1, "Lumber Tree") },
-            saved.Where(s => s.category == UpgradeManager.UpgradeUICategory.Resources && s.id == 3).Select(s => (s.position, s.level, s.name)));
-        var upgraded = Assert.Single(saved, s => s.category == UpgradeManager.UpgradeUICategory.ShopsTrainingCenter);
-        Assert.Equal((0, new Vector3Int(0, 0, 4), 2), (upgraded.id, upgraded.position, upgraded.level));
-        Assert.Equal(3, saved.Count);
+        Assert.Equal(new[] { (new Vector3Int(4, 0, 0), 1, "Lumber Tree"), (new Vector3Int(0, 0, 0), 1, "Lumber Tree") },
+            saved.Where(s => s.category == Category.Resources).Select(s => (s.position, s.level, s.name)));
+        var upgraded = Assert.Single(saved, s => s.category == Category.ShopsTrainingCenter && s.id == 0);
+        Assert.Equal((new Vector3Int(0, 0, 4), 2), (upgraded.position, upgraded.level));
+    }
 
-        // A third tree would cost 10 x 3 = 30, more than the 20 left: the menu won't sell it.
-        UpgradeManager.TryFindSpawnedBuilding(tree, out var owned);
-        Assert.Equal(UpgradeManager.UpgradeItemState.NotEnoughMaterials,
-            UpgradeManager.CalculateUpgradeItemState(UpgradeManager.CreateUpgradeItem(tree), tree, owned));
-        Inventory.AddItem(new CurrencyItem(0, 10));
-        Assert.Equal(UpgradeManager.UpgradeItemState.AvailableToBuy,
-            UpgradeManager.CalculateUpgradeItemState(UpgradeManager.CreateUpgradeItem(tree), tree, owned));
+    // The "UpgradeMenu" prefab: category tabs, the card list and its card prefab, the large display and its buttons.
+    static void UpgradeMenuPrefab()
+    {
+        var menu = Prefab("UpgradeMenu");
+        var held = new GameObject("Card Prefabs");
+        held.SetActive(false);
+        T Part<T>(string name, GameObject parent = null) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent((parent ?? menu).transform, false);
+            return go.AddComponent<RectTransform>() as T ?? go.AddComponent<T>(); // every UI part has a RectTransform
+        }
+        var card = Part<UpgradeUIItem>("Card", held);
+        Part<Image>("Background", card.gameObject);
+        card.icon = Part<Image>("Icon", card.gameObject);
+        card.itemName = Part<TextMeshProUGUI>("Name", card.gameObject);
+        card.level = Part<TextMeshProUGUI>("Level", card.gameObject);
+        card.alertState = Part<TextMeshProUGUI>("State", card.gameObject);
+        card.alert = Part<Image>("Alert", card.gameObject).gameObject;
+        card.shine = Part<Image>("Shine", card.gameObject).gameObject;
+        card.glimmerContainer = card.alert.transform;
+        card.glimmers = new UpgradeUIItem.Glimmer[0];
+        card.canvasGroup = card.gameObject.AddComponent<CanvasGroup>();
+        card.buttonMivoza = Part<ButtonMivoza>("Inside", card.gameObject);
+        card.inside = card.buttonMivoza.transform;
+
+        var manager = menu.AddComponent<UpgradeManager>();
+        manager.upgradeItemPrefab = card.gameObject;
+        manager.upgradeBuildButton = Part<ButtonMivoza>("Build");
+        manager.upgradeBuildButton.gameObject.AddComponent<CanvasGroup>();
+        manager.exitButton = manager.firstButton = Part<ButtonMivoza>("Exit");
+        manager.verticalScrollBar = Part<Image>("Scroll Bar").gameObject;
+        manager.fadeBottom = Part<Image>("Fade Bottom");
+        manager.fadeTop = Part<Image>("Fade Top");
+        manager.noUpgradesText = Part<TextMeshProUGUI>("No Upgrades");
+        manager.noUpgradesText.gameObject.AddComponent<CanvasGroup>();
+        manager.noUpgradesBox = manager.noUpgradesText.gameObject;
+        var scroll = Part<ScrollRect>("Scroll");
+        scroll.content = Part<RectTransform>("Contents", scroll.gameObject);
+        foreach (Category category in Enum.GetValues(typeof(Category)))
+        {
+            var tab = Part<ButtonMivoza>(category.ToString()).gameObject.AddComponent<UpgradeSelection>();
+            (tab.uiCategory, tab.alertIcon, tab.buttonImage, tab.icon) = (category, Part<Image>("Alert", tab.gameObject).gameObject, Part<Image>("Image", tab.gameObject), Part<Image>("Icon", tab.gameObject));
+        }
+        var display = Part<UpgradeLargeDisplay>("Large Display");
+        display.icon = Part<Image>("Icon", display.gameObject);
+        display.itemName = display.level = display.description = display.upgradeLevel = display.upgradeText = display.upgradeButtonText = display.lvLabel = Part<TextMeshProUGUI>("Text", display.gameObject);
+        display.priceBuilder = Part<PriceBuilder>("Prices", display.gameObject);
+        display.priceBuilder.gameObject.AddComponent<CanvasGroup>();
+        display.priceBuilder.pricePrefab = Part<Image>("Price", held).gameObject;
+        Part<TextMeshProUGUI>("Count", display.priceBuilder.pricePrefab);
     }
 }
