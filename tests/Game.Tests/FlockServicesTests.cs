@@ -467,13 +467,7 @@ public class FlockServicesTests
         var flock = LoadFlock(new List<Duck> { main }, Saved(Category.ShopsTrainingCenter, 10, 0, 0, 2),
             Saved(Category.Housing, 1, -3, 3, housingDuckID: 1), Saved(Category.Housing, 1, 3, 3));
         // The scene's HUD, which hides while the welcome plays.
-        var hud = new GameObject("HUD");
-        hud.SetActive(false);
-        FlockHUD.instance = hud.AddComponent<FlockHUD>();
-        FlockHUD.instance.menuPanelAnimation = FlockHUD.instance.mainPanelAnimation = hud.AddComponent<RopeAnimationUI>();
-        FlockHUD.instance.coinCounter = hud.AddComponent<CoinCounter>();
-        FlockHUD.instance.coinCounter.coinPanel = hud;
-        FlockHUD.instance.bgBlur = hud.AddComponent<CanvasGroup>();
+        FlockHud();
         var welcome = Make<WelcomeToTheFlock>(w =>
         {
             w.beams1 = new GameObject("Beams1").AddComponent<Image>();
