@@ -140,10 +140,7 @@ public class FlockLifeTests
         SaveData.profile.theFlock.serialisedFlockObjects = saved.ToList();
         new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         FlockTests.MakeTimeManager(50);
-        var idle = new GameObject("Idle");
-        idle.SetActive(false);
-        FlockCamera.instance = idle.AddComponent<FlockCamera>();
-        Set(FlockCamera.instance, "cameraBounds", new List<FlockCamera.CameraBounds> { new() { bounds = new Bounds(Vector3.zero, Vector3.one * 40) } });
+        FlockTests.Make<FlockCamera>(c => c.initialBounds = new FlockCamera.CameraBounds { bounds = new Bounds(Vector3.zero, Vector3.one * 40) });
         var canvas = new GameObject("Canvas").AddComponent<Canvas>();
         new GameObject("Menu Control").AddComponent<MenuControlHelper>();
 
