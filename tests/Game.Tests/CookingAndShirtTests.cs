@@ -175,8 +175,7 @@ public class CookingAndShirtTests
         ui.chooseDuckPanel = Ui<RopeAnimationUI>(ui.rightPanel.transform);
         ui.duckChooser = MakeDuckChooser(ui.chooseDuckPanel.transform);
 
-        var cache = (Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        cache["CookingUI"] = ui.gameObject;
+        MenusTests.Prefab("CookingUI", ui.gameObject);
     }
 
     CookingUIManager OpenCooking()

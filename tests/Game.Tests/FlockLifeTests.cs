@@ -232,7 +232,7 @@ public class FlockLifeTests
             var go = Child(prefab, child);
             foreach (var type in components) go.AddComponent(type);
         }
-        ((Dictionary<string, GameObject>)typeof(Mivoza.ResourcesCache).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[name] = prefab;
+        MenusTests.Prefab(name, prefab);
         ((Dictionary<(string, Type), UnityEngine.Object>)typeof(Resources).GetField("cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[(name, typeof(GameObject))] = prefab;
         return prefab;
     }

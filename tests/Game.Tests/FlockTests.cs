@@ -27,9 +27,9 @@ public class FlockTests
     }
 
     // A component on an object that wakes only once setup has filled its fields, as a prefab would.
-    internal static T Make<T>(Action<T> setup = null) where T : Component
+    internal static T Make<T>(Action<T> setup = null, GameObject go = null) where T : Component
     {
-        var go = new GameObject(typeof(T).Name);
+        go ??= new GameObject(typeof(T).Name);
         go.SetActive(false);
         var c = go.AddComponent<T>();
         setup?.Invoke(c);

@@ -26,15 +26,7 @@ public class OverworldTests
     }
 
     // Builds a component on an inactive object, so its fields are set before Awake runs on activation.
-    static T Make<T>(Action<T> setup = null, GameObject go = null) where T : Component
-    {
-        go ??= new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        var c = go.AddComponent<T>();
-        setup?.Invoke(c);
-        go.SetActive(true);
-        return c;
-    }
+    static T Make<T>(Action<T> setup = null, GameObject go = null) where T : Component => FlockTests.Make(setup, go);
 
     static GameObject Go(string name = "go", bool active = true)
     {
@@ -791,8 +783,7 @@ public class OverworldTests
     }
 
     // Prefabs are not shipped: the test builds the one the game instantiates by name.
-    static void Prefab(string name, GameObject prefab) =>
-        ((Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[name] = prefab;
+    static void Prefab(string name, GameObject prefab) => MenusTests.Prefab(name, prefab);
 
     static T Child<T>(GameObject parent, string name) where T : Component
     {

@@ -56,8 +56,7 @@ public class RacingTests
     // A prefab's root: active itself, kept out of play under an inactive holder, as an asset is out of the scene.
     static GameObject PrefabRoot(string name) => Go(name, Go("Prefabs", null, false).transform);
 
-    static void CachedPrefab(string name, GameObject prefab) =>
-        ((Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[name] = prefab;
+    static void CachedPrefab(string name, GameObject prefab) => MenusTests.Prefab(name, prefab);
 
     static Curve Road(string name, Transform parent, float length)
     {

@@ -24,11 +24,7 @@ public class ServicesTests
     }
 
     // Popup windows are prefabs, which the stand-in has none of: the test builds the one the popup names.
-    static void Prefab(string name, GameObject prefab)
-    {
-        var cache = (Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        cache[name] = prefab;
-    }
+    static void Prefab(string name, GameObject prefab) => MenusTests.Prefab(name, prefab);
 
     static GameObject Child(GameObject parent, string name)
     {

@@ -58,8 +58,7 @@ public class ShopsTests
         return b;
     }
 
-    static void Prefab(string name, GameObject prefab) =>
-        ((Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[name] = prefab;
+    static void Prefab(string name, GameObject prefab) => MenusTests.Prefab(name, prefab);
 
     // A duck avatar with every view's renderers, as the shops' preview ducks are built.
     static Avatar Duck(Transform parent = null)

@@ -60,18 +60,9 @@ public class TrainingTests : IDisposable
     static T Child<T>(GameObject parent, string name = null) where T : Component => Node(parent, name ?? typeof(T).Name, typeof(T)).GetComponent<T>();
 
     // A behaviour on an object that wakes once its serialized fields are set, as a scene holds it.
-    static T Make<T>(Action<T> setup = null, GameObject go = null) where T : Component
-    {
-        go ??= new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        var c = go.AddComponent<T>();
-        setup?.Invoke(c);
-        go.SetActive(true);
-        return c;
-    }
+    static T Make<T>(Action<T> setup = null, GameObject go = null) where T : Component => FlockTests.Make(setup, go);
 
-    static void Prefab(string name, GameObject prefab) =>
-        ((Dictionary<string, GameObject>)typeof(ResourcesCache).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[name] = Shelved(prefab);
+    static void Prefab(string name, GameObject prefab) => MenusTests.Prefab(name, Shelved(prefab));
 
     // The training scene's frame: the player's start, the day clock, the camera, and the prefabs the frame loads by name.
     void Scene(string name)
