@@ -522,6 +522,7 @@ public class Tournament : MonoBehaviour {
         Race.enemyDucks = new List<Duck> {
             championDuck
         };
+        (Race.overworldDuckOpponent, Race.overworldDuckRaceId) = (null, -1);
         
         PrizeRevealScene.PrizeRevealManager.PopulatePrizes(
             PrizeRevealScene.PrizeRevealManager.PrizeRarity.SuperRare,
@@ -719,6 +720,7 @@ public class Tournament : MonoBehaviour {
         // player's duck in slot N always meets the computer ducks in slot N. Every team must hold
         // at least currentRaceId + 1 ducks.
         Race.enemyDucks = teams.Skip(1).Select(t => t.ducks[currentRaceId]).ToList();
+        (Race.overworldDuckOpponent, Race.overworldDuckRaceId) = (null, -1);
         // The player's main duck is overwritten for the race. BeginQualifiers stores the previous
         // one in mainDuckBeforeTournament so it can be put back afterwards.
         SaveData.profile.mainDuck = teams[0].ducks[currentRaceId];

@@ -196,7 +196,7 @@ public class OverworldTests
 
     // The overworld duck as an area scene holds it: agent, movement and main duck on one object tagged Player, its body
     // (the rigidbody) riding above the agent and its avatar as children; the main camera with the world camera framing it.
-    static OverworldDuckMovement OverworldDuck(Vector3 at)
+    internal static OverworldDuckMovement OverworldDuck(Vector3 at)
     {
         var go = Go("duck", false);
         go.tag = "Player";
@@ -373,7 +373,7 @@ public class OverworldTests
     // The dialogue prefabs the game instantiates by name: the canvas with its exit button; the message bubble (arrow
     // shadow, background, arrow, sized background, then its text and the speaker's name); the answer bubble (background
     // shadow, arrow shadow, arrow, two masked highlight circles, then its text).
-    static void DialoguePrefabs()
+    internal static void DialoguePrefabs()
     {
         var canvas = Go("Dialogue Canvas");
         canvas.AddComponent<Canvas>();

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Mivoza;
 using Overworld;
+using Overworld.PostTournamentCutscenes;
 using PrizeRevealScene;
 using StandIn;
 using SteamCloudSaving;
@@ -125,7 +126,8 @@ public class RacingTests
         settings.mainRaceCurve = Road("Road", trackPrefab.transform, 100);
         var zones = settings.mainRaceCurve.gameObject.AddComponent<RaceCameraZones>();
         zones.zones = new List<RaceCameraZones.Zone> { new() { raceCameraZones = zones, length = 200 } };
-        settings.raceSettings = new List<RaceSettings.Settings> { new() { raceName = "Straight", skillsInvolved = new[] { Duck.Skill.Running }, startLine = 0, finishLine = 1 } };
+        // One straight course under each race id the areas' tables name.
+        settings.raceSettings = Enumerable.Range(0, 4).Select(_ => new RaceSettings.Settings { raceName = "Straight", skillsInvolved = new[] { Duck.Skill.Running }, startLine = 0, finishLine = 1 }).ToList();
         Prefab(track, trackPrefab);
         var headShots = PrefabRoot("Avatar Image Helper");
         DuckAvatar(headShots.transform);
@@ -242,6 +244,43 @@ public class RacingTests
         Assert.Equal(new[] { 5, 4, 3, 1 }, Tournament.teams.Select(t => t.points));
         Assert.Single(PopupManager.instance.popupQueue.OfType<TournamentStandings>());
         Assert.Equal(coins, Inventory.GetCount(new CurrencyItem(0)));
+    }
+
+    // The notifications manager the game's start instantiates and keeps across scenes.
+    static void NotificationsManagerKept()
+    {
+        var notifications = Go("Notifications Manager", null, false);
+        var manager = notifications.AddComponent<NotificationsManager>();
+        manager.notificationPopup = Add<Button>("Popup", notifications.transform).gameObject;
+        manager.notificationPopup.AddComponent<Notification>();
+        manager.scenesToShowNotifications = new List<string>();
+        notifications.SetActive(true);
+        UnityEngine.Object.DontDestroyOnLoad(notifications);
+        UnityEngine.Object.DontDestroyOnLoad(FlockTests.MakeTimeManager(12).gameObject);
+    }
+
+    [Fact]
+    public void AQualifierWonAfterLosingToAnOverworldDuckLeavesThatDucksRaceAsItWas()
+    {
+        NotificationsManagerKept();
+        var rival = NewDuck("Puddles Mcgee");
+        Race.enemyDucks = new List<Duck> { new() { name = rival.name, stats = rival.stats }, NewDuck("Gale"), NewDuck("Set") };
+        (Race.overworldDuckOpponent, Race.areaRaceId, Race.recruitAfterRace, Race.id, Race.raceName) = (rival, 2, true, 0, "SpringMeadowsRaceA");
+        PrizeRevealManager.prizes = new();
+        Cross(RaceScene("SpringMeadowsRaceA"), 1, 0, 2, 3);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Race Results", 600));
+
+        // The news studio after the duck select page sets up the first qualifier.
+        Tournament.teams = Enumerable.Range(0, 4).Select(t => new Tournament.Team { teamName = "Team " + t, ducks = new[] { NewDuck("Duck " + t) } }).ToArray();
+        Tournament.inQualifiers = true;
+        Tournament.SetUpQualifierRace();
+        PopupManager.instance.enabled = false;
+        Cross(RaceScene(Race.raceName), 0, 1, 2, 3);
+        Engine.Frames(90);
+
+        Assert.Equal(5, Tournament.teams[0].points);
+        Assert.Equal(SaveData.RaceState.RacedAndLost, SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows).raceStates[2]);
+        Assert.Empty(RecruitQueue.Get());
     }
 
     // The "Tournament" scene's main page: the three buttons, the ticks on them, and the race button.
@@ -414,14 +453,25 @@ public class RacingTests
         Assert.True(names.Distinct().Count() > 20);
     }
 
-    // The overworld's post-tournament cutscene, with its champion hidden until it plays.
-    static void PostTournamentCutsceneInScene()
+    // Spring Meadows' post-tournament cutscene: Tenzing hidden until it plays, and the bramble clip's container.
+    static SpringMeadowsPostTournamentCutscene PostTournamentCutsceneInScene()
     {
         var cutscene = Go("Cutscene", null, false);
-        var postTournament = cutscene.AddComponent<PostTournamentCutscene>();
-        postTournament.area = WorldMap.Area.SpringMeadows;
-        postTournament.championDuck = Go("Champion", null, false).AddComponent<OverworldNpcDuck>();
+        var postTournament = cutscene.AddComponent<SpringMeadowsPostTournamentCutscene>();
+        (postTournament.area, postTournament.clearObstacle) = (WorldMap.Area.SpringMeadows, true);
+        (postTournament.npcToHide, postTournament.animationContainer, postTournament.machete) = (Go("Bramble guard"), Go("Bramble clip", null, false), Go("Machete").transform);
+        var champion = Go("Champion", null, false);
+        var avatar = DuckAvatar(champion.transform);
+        var icon = Go("Talk icon", champion.transform);
+        Add<Image>("Inner", Go("Float", Go("Bubble", icon.transform).transform).transform);
+        postTournament.championDuck = champion.AddComponent<OverworldNpcDuck>();
+        var npc = postTournament.championDuck;
+        (npc.npcName, npc.sceneName, npc.duck, npc.npcRig, npc.overheadIcon) = ("Tenzing", "Spring Meadows", new Duck(), avatar.transform, icon.transform);
+        (npc.headRenderer, npc.neutralMouthSprites, npc.interactTriggerRadius) = (Add<SkinnedMeshRenderer>("Head", champion.transform), new[] { new Texture2D(1, 1) }, Go("Talk ring", champion.transform));
+        npc.interactTriggerRadius.AddComponent<SphereCollider>();
+        npc.voiceClips = new[] { new VoiceClip { clip = new AudioClip() }, new VoiceClip { clip = new AudioClip() } };
         cutscene.SetActive(true);
+        return postTournament;
     }
 
     [Theory]
@@ -444,48 +494,73 @@ public class RacingTests
     }
 
     [Fact]
-    public void AfterTheTournamentTheBeatenChampionIsQueuedToJoinTheFlock()
+    public void AfterTheTournamentTheBeatenChampionTalksClearsTheBramblesAndIsQueuedToJoinTheFlock()
     {
+        Engine.Boot(typeof(Race).Assembly, "Spring Meadows");   // the game's start, with its music player
+        SaveData.profile0 = SaveData.profile = new SaveData.Profile { currentArea = WorldMap.Area.SpringMeadows };
+        Inventory.ForceLoad();
         var area = SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows);
         area.beatenTournamentChampion = true;
-        FlockTests.MakeTimeManager(12);
         var overworld = Go("Overworld Manager", null, false);
         var overworldManager = overworld.AddComponent<OverworldManager>();
         (overworldManager.area, overworldManager.npcsContainer) = (WorldMap.Area.SpringMeadows, Go("NPCs"));
         overworldManager.characterNpcs = new();
         overworld.SetActive(true);
         Go("NPC Manager").AddComponent<OverworldNpcManager>();
-        var notifications = Go("Notifications Manager", null, false);
-        var manager = notifications.AddComponent<NotificationsManager>();
-        manager.notificationPopup = Add<Button>("Popup", notifications.transform).gameObject;
-        manager.scenesToShowNotifications = new List<string>();
-        notifications.SetActive(true);
-        var duck = Go("Player", null, false);
-        var movement = duck.AddComponent<OverworldDuckMovement>();
-        (movement.rb, movement.agent, movement.avatar) = (duck.AddComponent<Rigidbody>(), duck.AddComponent<UnityEngine.AI.NavMeshAgent>(), DuckAvatar(duck.transform));
-        movement.duckAnimation = movement.avatar.duckAnimation;
-        duck.SetActive(true);
+        Go("Event System").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        OverworldTests.DialoguePrefabs();
+        foreach (var smoke in new[] { "Smoke Particles", "Smoke Particles Small" }) CachedPrefab(smoke, PrefabRoot(smoke));
+        NotificationsManagerKept();
+        var movement = OverworldTests.OverworldDuck(new Vector3(5, 0, 0));
         var hudObject = Go("HUD", null, false);
         var hud = hudObject.AddComponent<OverworldHUD>();
         (hud.overworldPanel, hud.flockPanel, hud.playerOverheadIcon) = (Go("Overworld", hudObject.transform), Go("Flock", hudObject.transform), Go("Icon", hudObject.transform));
         hud.menuPanelAnimation = hud.closePanelAnimation = hud.mainPanelAnimation = Add<RopeAnimationUI>("Panel", hudObject.transform);
         var travel = new HUD.PanelButton { buttonType = HUD.ButtonType.Travel, buttonMivoza = Add<ButtonMivoza>("Travel", hud.mainPanelAnimation.transform), alertIcon = Go("Alert", hudObject.transform) };
-        (hud.panelButtons, hud.menuAlertIcon) = (new[] { travel }, Go("Menu alert", hudObject.transform));
+        (hud.panelButtons, hud.menuAlertIcon, hud.speechBubbleContainer) = (new[] { travel }, Go("Menu alert", hudObject.transform), Go("Speech bubbles", hudObject.transform).transform);
         hud.darkCover = Add<ButtonMivoza>("Dark cover", hudObject.transform);
         Go("Icon image", hud.playerOverheadIcon.transform);
         hud.bgBlur = Add<CanvasGroup>("Blur", hudObject.transform);
         hud.coinCounter = Add<CoinCounter>("Coins", hudObject.transform);
         (hud.coinCounter.coinPanel, hud.coinCounter.coinCountText) = (Add<RopeAnimationUI>("Coin panel", hudObject.transform).gameObject, Text(hudObject.transform));
-        Go("Main Camera").AddComponent<Camera>().tag = "MainCamera";
         hudObject.SetActive(true);
+        float PanelHeight() => hud.menuPanelAnimation.transform.localPosition.y;
 
-        PostTournamentCutsceneInScene();
+        var cutscene = PostTournamentCutsceneInScene();
         Engine.Frames(2);
 
         var recruit = Assert.Single(RecruitQueue.Get());
         Assert.Equal(("Tenzing", -1), (recruit.duck.name, recruit.areaRaceId));
         Assert.True(area.postTournamentCutsceneViewed);
         Assert.Equal(OverworldDuckMovement.State.Disabled, movement.state);
+
+        // Tenzing's shipped lines, each read out and then moved on with Select.
+        Assert.True(Engine.RunUntil(() => Dialogue.showing, 600));
+        string Said() => Dialogue.instance.GetComponentsInChildren<CanvasGroup>().Single(g => !g.GetComponent<Button>()).GetComponentInChildren<TextMeshProUGUI>().text;
+        var lines = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Resources", "Dialogue/Overworld/Spring Meadows/Tenzing.txt")).Select(l => l.Split('|')[1]);
+        foreach (var line in lines)
+        {
+            Assert.True(Engine.RunUntil(() => Said().StartsWith(line) && !Dialogue.IsTextScrolling(), 600));
+            Engine.Frames(40);
+            Assert.True(PanelHeight() > 100);                  // the HUD is out of sight while they talk
+            Keyboard.Press(KeyCode.Return);
+        }
+        Assert.True(Engine.RunUntil(() => cutscene.animationContainer.activeSelf, 300));
+        Assert.False(cutscene.npcToHide.activeSelf);
+
+        // The bramble clip's animation events, sent one by one as the clip plays.
+        foreach (Action clipEvent in new Action[] { () => cutscene.BrambleHit(0), cutscene.BrambleSlice, cutscene.BrambleExplosion, cutscene.End })
+        {
+            Engine.Frames(30);
+            clipEvent();
+        }
+
+        // The clip's end wipes back to the area: the champion gone, the duck free, the HUD back and the camera following.
+        Assert.True(Engine.RunUntil(() => !cutscene.championDuck.gameObject.activeSelf, 600));
+        Assert.False(cutscene.animationContainer.activeSelf);
+        Assert.True(Engine.RunUntil(() => movement.state == OverworldDuckMovement.State.Running && Math.Abs(PanelHeight()) < 1, 300));
+        Assert.True(WorldCamera.instance.enabled);
+        Assert.Single(RecruitQueue.Get());
     }
 
     [Fact]
