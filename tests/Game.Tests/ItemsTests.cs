@@ -12,7 +12,7 @@ public class ItemsTests
     public ItemsTests()
     {
         Engine.Reset(Path.Combine(Path.GetTempPath(), "items-" + Path.GetRandomFileName()));
-        SaveData.profile = new SaveData.Profile();
+        SaveData.profile = SaveData.profile0 = new SaveData.Profile();
         Inventory.ForceLoad();
         MallardTasks.completedMallardTaskIds.Clear();
     }
@@ -57,10 +57,11 @@ public class ItemsTests
     }
 
     [Fact]
-    public void ASmugglerItemPickedFromTheListIsBoughtThroughTheBuyButton()
+    public void TheSmugglerSellsAnItemPickedFromTheListForItsPriceAndRefusesOneTheCoinsCannotPayIntoTheSave()
     {
         for (int id = 0; id < 5; id++) MallardTasks.completedMallardTaskIds.Add(id);
-        SaveData.profile.coins = 100;
+        var (seed, ability) = (new Seed(0), new AbilityItem(1));
+        SaveData.profile.coins = seed.GetPrice() + ability.GetPrice() - 1;
         var item = new GameObject("Item");
         item.SetActive(false);
         var display = item.AddComponent<ItemDisplay>();
@@ -85,34 +86,22 @@ public class ItemsTests
         manager.SetActive(true);
         Engine.Frames(5);
 
-        shop.scrollContents.GetChild(2).GetComponent<Button>().onClick.Invoke(); // the first seed
-        Assert.True(Engine.RunUntil(() => shop.itemLargeDisplay.itemName.text == new Seed(0).name, 120));
-        shop.itemLargeDisplay.useButton.onClick.Invoke();
-
-        Assert.Equal(1, Inventory.GetCount(new Seed(0)));
-        Assert.Equal(100 - new Seed(0).GetPrice(), SaveData.profile.coins);
+        void Buy(int index, InventoryItem wanted)
+        {
+            shop.scrollContents.GetChild(index).GetComponent<Button>().onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => shop.itemLargeDisplay.itemName.text == wanted.name, 120));
+            shop.itemLargeDisplay.useButton.onClick.Invoke();
+        }
+        Buy(2, seed); // the first seed
+        Assert.Equal("1 in bag", shop.itemLargeDisplay.inBagText.text);
+        Buy(0, ability); // the first ability, a coin short
         Engine.Frame();
         Assert.Equal(SaveData.profile.coins.ToString(), shop.coinCount.text);
-    }
 
-    [Fact]
-    public void TheSmugglerShopSellsAnItemForItsPriceAndRefusesWhatTheCoinsCannotPay()
-    {
-        var shop = SmugglerLargeDisplay();
-        var seed = new Seed(1);
-        shop.UpdateUI(seed);
-        Engine.RunUntil(() => shop.itemName.text == seed.name, 120);
-        Assert.Equal(15, seed.GetPrice());
-
-        SaveData.profile.coins = 20;
-        shop.useButton.onClick.Invoke();
-        Assert.Equal(5, SaveData.profile.coins);
-        Assert.Equal(1, Inventory.GetCount(new Seed(1)));
-        Assert.Equal("1 in bag", shop.inBagText.text);
-
-        shop.useButton.onClick.Invoke();
-        Assert.Equal(5, SaveData.profile.coins);
-        Assert.Equal(1, Inventory.GetCount(new Seed(1)));
+        ShopsTests.Saved();
+        Assert.Equal(ability.GetPrice() - 1, SaveData.profile.coins);
+        Assert.Equal(1, Inventory.GetCount(seed));
+        Assert.Equal(0, Inventory.GetCount(ability));
     }
 
     [Fact]

@@ -17,7 +17,7 @@ public class ServerTests : IDisposable
 
     public void Dispose() => UnityWebRequest.localHandler = null;
 
-    static string Printed(Action act)
+    internal static string Printed(Action act)
     {
         var log = new StringWriter();
         var console = Console.Out;

@@ -103,7 +103,7 @@ public class ShopsTests
     static VoiceClip[] Voices() => Enumerable.Range(0, 4).Select(_ => new VoiceClip { clip = Resources.Load<AudioClip>("Voice") }).ToArray();
 
     // The profile as the game saves it to its slot on leaving the shop (the scene change saves first), with its bag.
-    static IEnumerable<InventoryItem> Saved()
+    internal static IEnumerable<InventoryItem> Saved()
     {
         SaveData.Save();
         SaveData.profile = SaveLoadFile.Load("SaveData0");
@@ -234,9 +234,12 @@ public class ShopsTests
     }
 
     [Fact]
-    public void TheFoodShopSellsMealsAtTheirPriceAndBagsThem()
+    public void TheFoodShopSellsMealsAtTheirPriceFeedsOneToADuckAndBagsTheOther()
     {
         var shop = FoodShop(100);
+        var duck = SaveData.profile.flockDucks[0];
+        duck.attributes.hunger = 0.5f; // a hungry duck
+        var xp = duck.stats.energy.xp;
         shop.GetComponentsInChildren<EquippableShopItemIcon>()[1].selectable.onClick.Invoke();
         Assert.True(Engine.RunUntil(() => shop.itemDetailsWindowBig.activeSelf, 60));
         Engine.Frames(30);
@@ -246,11 +249,16 @@ public class ShopsTests
 
         var price = new Meal(20).GetPrice();
         Assert.Equal(100 - 2 * price, SaveData.profile.coins);
+        var card = (DuckPreviewCooking)shop.duckChooserBig.GetDuckPreview(duck);
+        card.GetComponent<Button>().onClick.AddListener(card.Click); // as the card's prefab joins them
+        card.GetComponent<Button>().onClick.Invoke();
         shop.addToBagButtonBig.onClick.Invoke();
-        shop.addToBagButtonBig.onClick.Invoke();
-        Assert.True(Engine.RunUntil(() => !shop.itemDetailsWindowBig.activeSelf, 120));
+        Assert.True(Engine.RunUntil(() => !shop.itemDetailsWindowBig.activeSelf, 240));
         var meal = Assert.Single(Saved().OfType<Meal>());
-        Assert.Equal((20, 2), (meal.id, meal.stackCount));
+        Assert.Equal((20, 1), (meal.id, meal.stackCount));
+        var fed = SaveData.profile.flockDucks[0];
+        Assert.Equal(0.5f + meal.hungerRestored, fed.attributes.hunger, 4);
+        Assert.Equal(xp + meal.xpGained, fed.stats.energy.xp, 2);
     }
 
     // A salon slot (hair, colour or eyes): its button with the price, its icon, its label, and its clear button.
@@ -266,7 +274,6 @@ public class ShopsTests
 
     static SalonManager Salon(int coins)
     {
-        Engine.Boot(typeof(SalonManager).Assembly, "Salon");
         SaveData.profile.coins = coins;
         var duck = global::Duck.RandomDuck(0);
         (duck.appearance.hairId, duck.appearance.bodyColourId) = (0, 0);
@@ -288,6 +295,7 @@ public class ShopsTests
         (s.duckPreviewAvatar, s.selectedEyesPreviewAvatar) = (Duck(t), Duck(t));
         Ui<SkinnedMeshRenderer>(s.selectedEyesPreviewAvatar.transform);
         (s.hairButtonObject, s.colourButtonObject, s.eyesButtonObject) = (Slot(t), Slot(t), Slot(t));
+        s.eyesButtonObject.GetComponentInChildren<RawImage>(true).texture = new RenderTexture(512, 512, 0); // the eye icon's render texture
         (s.hairButtonHighlight, s.colourButtonHighlight, s.eyesButtonHighlight) = (Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject, Ui<Transform>(t).gameObject);
         s.eyeColourSubWindowColourGrid = Ui<Transform>(s.eyeColourSubWindow.transform).gameObject;
         for (int i = 0; i < 10; i++) Ui<Image>(s.eyeColourSubWindowColourGrid.transform).gameObject.AddComponent<ButtonMivoza>();
@@ -318,10 +326,18 @@ public class ShopsTests
     [Fact]
     public void TheSalonCutsHairAndDyesTheDuckForTheirPricesIntoTheSavedFlock()
     {
-        var salon = Salon(100);
-        var paid = Pick(salon, salon.hairButtonObject) + Pick(salon, salon.colourButtonObject);
-        Engine.Frames(20);
-        salon.buyButton.onClick.Invoke();
+        Engine.Boot(typeof(SalonManager).Assembly, "Salon");
+        Engine.Frame(); // the boot's own loads end (in one test process, their statics hold an earlier boot's)
+        var paid = 0;
+        var log = ServerTests.Printed(() =>
+        {
+            var salon = Salon(100); // no art of its own: the hair textures are the blank placeholders
+            paid = Pick(salon, salon.hairButtonObject) + Pick(salon, salon.colourButtonObject);
+            Engine.Frames(20);
+            salon.buyButton.onClick.Invoke();
+        });
+
+        Assert.DoesNotContain("Exception", log);
 
         Assert.Equal(10 + 15, paid);
         Assert.Equal(100 - paid, SaveData.profile.coins);

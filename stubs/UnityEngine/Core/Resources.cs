@@ -20,7 +20,8 @@ namespace UnityEngine
 
     // A path is a file Resources/<path>.<any extension>. A text file loads as a TextAsset, or, asked for as a ScriptableObject
     // type, fills a new instance through JsonUtility. Art (any other engine asset type) that has no file gets a blank object of
-    // the asked type named after the path. A missing prefab, TextAsset or ScriptableObject is null, as in Unity.
+    // the asked type named after the path (for a texture, a small blank one made through its constructor, its pixels readable). A
+    // missing prefab, TextAsset or ScriptableObject is null, as in Unity.
     public static partial class Resources
     {
         internal static readonly Dictionary<(string, Type), Object> cache = new Dictionary<(string, Type), Object>();
@@ -82,7 +83,7 @@ namespace UnityEngine
         {
             if (type.IsAbstract || type == typeof(Object) || type == typeof(GameObject) || type == typeof(TextAsset)
                 || typeof(Component).IsAssignableFrom(type) || typeof(ScriptableObject).IsAssignableFrom(type)) return null;
-            var blank = (Object)Object.NewRaw(type);
+            var blank = type == typeof(Texture2D) ? new Texture2D(4, 4) : type == typeof(RenderTexture) ? new RenderTexture(4, 4, 0) : (Object)Object.NewRaw(type);
             blank.name = Path.GetFileNameWithoutExtension(path);
             return blank;
         }
