@@ -25,6 +25,13 @@ public partial class TShirtMachine
 			eyeDropper.position = Input.mousePosition;
 		}
 
+		// The marker sits on the chosen colour's selector, and only the chosen size's background shows.
+		colourSelection.position = colourSelectors[colourId].image.transform.position;
+		for (var i = 0; i < sizeButtonBgs.Length; i++)
+		{
+			sizeButtonBgs[i].enabled = i == stampId;
+		}
+
 		if (pickingColour)
 		{
 			PickColour();

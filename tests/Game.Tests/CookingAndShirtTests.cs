@@ -225,7 +225,8 @@ public class CookingAndShirtTests
     }
 
     // The T-shirt machine's scene: a main camera, a full-screen 1920x1080 canvas with the 500-unit shirt canvas at its
-    // centre, the gamepad cursor, the modes' containers and three stamps of 5x5 white, the first colour red.
+    // centre, the gamepad cursor, the modes' containers, three stamps of 5x5 white with their size buttons' backgrounds,
+    // the colours black and red with their buttons, and the colour marker.
     static TShirtMachine TShirtScene()
     {
         var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
@@ -251,7 +252,20 @@ public class CookingAndShirtTests
         var stamp = new Texture2D(5, 5);
         stamp.SetPixels(Enumerable.Repeat(Color.white, 25).ToArray());
         machine.stamps = new[] { stamp, stamp, stamp };
-        machine.colourSelectors = new[] { new TShirtMachine.ColourSelector { image = Ui<Image>(canvas.transform), colour = Color.red } };
+        machine.sizeButtonBgs = Enumerable.Range(0, 3).Select(i =>
+        {
+            var button = Ui<Button>(canvas.transform, "Size " + i);
+            button.onClick.AddListener(() => machine.SetStampID(i));
+            return Ui<Image>(button.transform, "Background");
+        }).ToArray();
+        machine.colourSelectors = new[] { Color.black, Color.red }.Select((colour, i) =>
+        {
+            var image = Ui<Image>(canvas.transform, "Colour " + i);
+            image.transform.position = new Vector3(100 * i, -400);
+            With<Button>(image).onClick.AddListener(() => machine.SetColourID(i));
+            return new TShirtMachine.ColourSelector { image = image, colour = colour };
+        }).ToArray();
+        machine.colourSelection = Ui<RectTransform>(canvas.transform, "Colour Selection");
         machine.spraySound = Resources.Load<AudioClip>("Spray");
         machine.gameObject.SetActive(true);
         Engine.Frame();
@@ -263,6 +277,8 @@ public class CookingAndShirtTests
     {
         var machine = TShirtScene();
         machine.DrawButton();
+        machine.colourSelectors[1].image.GetComponent<Button>().onClick.Invoke(); // red
+        machine.sizeButtonBgs[1].GetComponentInParent<Button>().onClick.Invoke();
 
         // From the shirt canvas's centre (pixel 102, 0.8 of the way to its middle) 50 units right (pixel 123).
         Mouse.Hold(new Vector2(960, 540));
@@ -271,6 +287,8 @@ public class CookingAndShirtTests
         Engine.Frames(2);
         Mouse.Release();
         Engine.Frames(2);
+        Assert.Equal(machine.colourSelectors[1].image.transform.position, machine.colourSelection.position);
+        Assert.Equal(new[] { false, true, false }, machine.sizeButtonBgs.Select(bg => bg.enabled));
         machine.SaveTShirt();
 
         var png = Png.Open(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "TShirtFront0.png")));
