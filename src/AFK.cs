@@ -331,8 +331,7 @@ public class AFK : MonoBehaviour
                         chance = 1f;
                         break;
                     default:
-                        // A grade outside these three, such as None, throws here and ends the
-                        // farming coroutine.
+                        // A grade outside these three throws here and ends the farming coroutine.
                         throw new ArgumentOutOfRangeException();
                 }
 
@@ -907,6 +906,11 @@ public class AFK : MonoBehaviour
             // the loop then only runs on the following frame.
             var percentageToAdd = (float) ducks.Count / farmingPatches.Count;
             percentageToAdd = Mathf.Min(percentageToAdd, 1);
+            if (percentageToAdd <= 0)
+            {
+                yield return null;
+                continue;
+            }
             // With fewer ducks than patches, farming slows down. For example, 2 ducks and 4
             // patches give 0.5, which makes the wait 40 seconds.
             var waitTime = 20 / percentageToAdd;
