@@ -148,16 +148,15 @@ public class AFKTracker : MonoBehaviour
         if (screen == 3) {
             if (Input.GetKeyDown(KeyCode.Minus)) {
                 currentPage -= 1;
-                // Integer division happens before FloorToInt. For example, 12 ducks give 12/5 = 2
-                // pages, and at least 1 page always exists. With 12 ducks the last two never
-                // appear.
-                currentPage = Mivoza.ExtensionMethods.Clamp(currentPage, 1, Mathf.FloorToInt(SaveData.profile.flockDucks.Count / 5).Max(1));
+                // A partial last page counts as a page. For example, 12 ducks give 3 pages, and
+                // at least 1 page always exists.
+                currentPage = Mivoza.ExtensionMethods.Clamp(currentPage, 1, Mathf.CeilToInt(SaveData.profile.flockDucks.Count / 5f).Max(1));
 
                 UpdateData();
             }
-            if (Input.GetKeyDown(KeyCode.Plus)) {
+            if (Input.GetKeyDown(KeyCode.Plus) || Input.GetKeyDown(KeyCode.Equals)) {
                 currentPage += 1;
-                currentPage = Mivoza.ExtensionMethods.Clamp(currentPage, 1, Mathf.FloorToInt(SaveData.profile.flockDucks.Count / 5).Max(1));
+                currentPage = Mivoza.ExtensionMethods.Clamp(currentPage, 1, Mathf.CeilToInt(SaveData.profile.flockDucks.Count / 5f).Max(1));
 
                 UpdateData();
             }
@@ -311,7 +310,7 @@ public class AFKTracker : MonoBehaviour
     {
         // Each page holds 5 ducks. Page 2 starts at index 5.
         var initial = (currentPage - 1) * 5;
-        int maxPages = Mathf.FloorToInt(SaveData.profile.flockDucks.Count / 5).Max(1);
+        int maxPages = Mathf.CeilToInt(SaveData.profile.flockDucks.Count / 5f).Max(1);
 
         string _crystalDebugString = $"// Duck stats +- update every 5 seconds| Page {currentPage}/{maxPages} \\\\\n\n";
 
