@@ -610,14 +610,14 @@ public static class AIUtilityCalculator
                 continue;
             }
 
-            // These checks compare the caller's own duck id, so a duck inside the training centre
-            // or museum gets no duck candidates at all, not just one fewer.
-            if (TrainingCentre.insideDuck != null && TrainingCentre.insideDuck.id == duckAI.GetDuck().id)
+            // These checks compare the candidate duck's id, so a duck inside the training centre
+            // or museum is not offered as a talk partner.
+            if (TrainingCentre.insideDuck != null && TrainingCentre.insideDuck.id == talkativeAIDuck.GetDuck().id)
             {
                 continue;
             }
 
-            if (Museum.insideDuck != null && Museum.insideDuck.id == duckAI.GetDuck().id)
+            if (Museum.insideDuck != null && Museum.insideDuck.id == talkativeAIDuck.GetDuck().id)
             {
                 continue;
             }
