@@ -233,7 +233,7 @@ public class ArcheryManager : MonoBehaviour
             DuckBow.instance.ResetOffset();
             DuckMovementArchery.instance.forceRun = true;
         }).DoUntil(() => Vector3.Distance(currentPosition, newPosition) < 0.01f, () => {
-            gameZone.transform.position += (newPosition - currentPosition).normalized * (Time.deltaTime * DuckMovementArchery.instance.GetComponentInChildren<Avatar>().duckAnimation.GetRunSpeedMultiplier() * 13);
+            gameZone.transform.position = Vector3.MoveTowards(currentPosition, newPosition, Time.deltaTime * DuckMovementArchery.instance.GetComponentInChildren<Avatar>().duckAnimation.GetRunSpeedMultiplier() * 13);
             currentPosition = gameZone.transform.position;
             }).Then(() => {
             // The old room is only destroyed once the zone has fully moved past it.

@@ -102,6 +102,12 @@ namespace UnityEngine
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) =>
             new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+        public static Vector3 MoveTowards(Vector3 from, Vector3 to, float maxStep)
+        {
+            var gap = to - from;
+            float length = gap.magnitude;
+            return length <= maxStep || length == 0f ? to : from + gap * (maxStep / length);
+        }
 
         public static float Angle(Vector3 from, Vector3 to)
         {
