@@ -24,8 +24,8 @@ public class BackgroundScaler : MonoBehaviour
         // Scale image if world is bigger than the picture
         if (background.bounds.size.y < sizeInWorld.y)
         {
-            // Visible height 10 and sprite height 8 give 1.25 + 0.01 = 1.26.
-            transform.localScale *= (sizeInWorld.y / background.bounds.size.y) + Offset;
+            // Visible height 10 and sprite height 8 give at least 1.25 + 0.01 = 1.26; the larger of both ratios is used.
+            transform.localScale *= Mathf.Max(sizeInWorld.y / background.bounds.size.y, sizeInWorld.x / background.bounds.size.x) + Offset;
         }
         else if (background.bounds.size.x < sizeInWorld.x)
         {
