@@ -791,7 +791,7 @@ public class BalancingBeginner : TrainingGame
             {
                 return false;
             }
-            instance.MoveMade(true, true);
+            instance.MoveMade(true, false);
             // Always returns false even after a successful click, so callers treat stage 3 clicks
             // as unhandled.
             return false;
