@@ -76,10 +76,14 @@ public class BalloonManager : MonoBehaviour
     }
 
     /// <summary>
-    /// No dead or repeat guard here, so every key collision grants the item and ticket again.
+    /// Ignored once the game has ended, so the item and ticket are granted only once.
     /// </summary>
     public void FinishedGame()
     {
+        if (dead)
+            return;
+
+        dead = true;
         Debug.Log("You won");
         Inventory.AddItem(new SpecialItem(21));
         SaveData.WinTournamentTicket("PimplesTheClown");
