@@ -16,11 +16,13 @@ public class BubbleShield : MonoBehaviour
     private void Update()
     {
         if (collected) return;
+        // Only shown while the camera is below y = 0.
+        bool visible = CameraFinder.position.y < 0;
+        foreach (var r in GetComponentsInChildren<Renderer>(true)) r.enabled = visible;
+        if (!visible) return;
+
         // Collection radius is 2 units around the duck.
         if (Vector2.Distance(duckPos, transform.position) < 2f) Collect();
-
-        // Only shown while the camera is below y = 0.
-        gameObject.SetActive(CameraFinder.position.y < 0);
         
         // While a shield is already active, pickups up to 20 units ahead of the camera are
         // removed.
