@@ -94,7 +94,7 @@ public class ButtonMivoza : Button
             
             // The sprite is captured on enable so that deselecting can restore it after it has
             // been swapped to the highlighted sprite.
-            if(highlighterType == HighlighterType.SpriteSwap) originalSprite = image.sprite;
+            if(highlighterType == HighlighterType.SpriteSwap && (originalSprite == null || image.sprite != highlightedSprite)) originalSprite = image.sprite;
         }
     }
 
