@@ -68,7 +68,7 @@ public class CaveEntrance : MonoBehaviour
             OpenMenu();
         }
 
-        if (nearby && GameInputManager.GetKeyDown(GameInputManager.Control.Select))
+        if (nearby && !Overworld.OverworldNpcManager.instance.dialogueInProgress && GameInputManager.GetKeyDown(GameInputManager.Control.Select))
         {
             ButtonAction();
         }

@@ -45,7 +45,7 @@ public class MinigameEntrance : MonoBehaviour
 
     protected virtual void Update()
     {
-        if (insideTrigger && GameInputManager.GetKeyDown(GameInputManager.Control.Select))
+        if (insideTrigger && !Overworld.OverworldNpcManager.instance.dialogueInProgress && GameInputManager.GetKeyDown(GameInputManager.Control.Select))
         {
             Enter();
         }
