@@ -143,6 +143,11 @@ namespace ClimbingBeginner
             else
             {
                 jumpGuide.enabled = false;
+                // The drag aim is kept for the release frame so the mouse jump can still fire.
+                if (!GameInputManager.GetKeyUp(GameInputManager.Control.LeftMouse))
+                {
+                    jumpVector = Vector3.zero;
+                }
             }
 
             // Releases of 0.02 or less are dropped, so a tap does not jump.

@@ -560,10 +560,12 @@ public class TrainingTests : IDisposable
             });
         });
 
-        // Up aims a jump, and letting go of the action key leaps.
+        // Up aims a jump, and letting go of the action key while still aiming leaps.
         Hold(KeyCode.UpArrow, 40);
+        Keyboard.Press(KeyCode.UpArrow);
         Keyboard.Press(KeyCode.Space);
-        Engine.Frames(2);
+        Engine.Frame();
+        Hold(KeyCode.UpArrow, 1);
         Assert.True(body.GetComponent<Rigidbody2D>().velocity.y > 0);
         // The engine's physics carries the duck up past the first two storeys, four units each.
         body.transform.position = Vector3.up * 9;

@@ -1,6 +1,8 @@
 // The stand-in player's typed text and key presses (the host's part, not an engine type). Nothing is typed or pressed unless the
-// host does it: the text given to Type is what Input.inputString returns during the next frame, and only then; the key given to
-// Press is down and held during the next frame only, and up the frame after.
+// host does it: the text given to Type is what Input.inputString returns during the next frame, and only then; each key given to
+// Press is down and held during the next frame only, and up the frame after, so keys pressed together are held together.
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace StandIn
@@ -9,8 +11,7 @@ namespace StandIn
     {
         static string typed = "";
         static int frame = -1;
-        static KeyCode pressed;
-        static int pressFrame = -1;
+        static readonly Dictionary<KeyCode, int> pressFrames = new();
 
         public static void Type(string text)
         {
@@ -20,16 +21,19 @@ namespace StandIn
 
         public static void Press(KeyCode key)
         {
-            pressed = key;
-            pressFrame = Engine.frameCount + 1;
+            pressFrames[key] = Engine.frameCount + 1;
         }
 
         // A new run (Engine.Reset) starts with nothing typed or pressed.
-        internal static void Clear() => frame = pressFrame = -1;
+        internal static void Clear()
+        {
+            frame = -1;
+            pressFrames.Clear();
+        }
 
         internal static string inputString => Engine.frameCount == frame ? typed : "";
-        internal static bool anyDown => Engine.frameCount == pressFrame;
-        internal static bool Down(KeyCode key) => anyDown && key == pressed;
-        internal static bool Up(KeyCode key) => Engine.frameCount == pressFrame + 1 && key == pressed;
+        internal static bool anyDown => pressFrames.Values.Contains(Engine.frameCount);
+        internal static bool Down(KeyCode key) => pressFrames.TryGetValue(key, out var pressFrame) && Engine.frameCount == pressFrame;
+        internal static bool Up(KeyCode key) => pressFrames.TryGetValue(key, out var pressFrame) && Engine.frameCount == pressFrame + 1;
     }
 }
