@@ -19,6 +19,7 @@ namespace ClimbingBeginner
 
         private int floorsCleared = 0;
         private bool beatenBest = false;
+        private int startingBestScore;
 
         private float maxDuckHeight;
         private int lastScoredHeight;
@@ -45,6 +46,7 @@ namespace ClimbingBeginner
             lastScoredHeight = 0;
             floorsCleared = 0;
             beatenBest = false;
+            startingBestScore = SaveData.profile.climbingBeginnerBestScore;
 
             // Trainer placement waits one frame, so the segment loader has time to set up its
             // segments.
@@ -113,7 +115,7 @@ namespace ClimbingBeginner
                 floorsCleared += highestSegmentReached.floors;
                 highestSegmentReached.passed = true;
                 var newBest = false;
-                if (floorsCleared > 5 && maxDuckHeight > SaveData.profile.climbingBeginnerBestScore)
+                if (floorsCleared > 5 && maxDuckHeight > startingBestScore)
                 {
                     // The best score is compared in height but then stored as floorsCleared.
                     SaveData.profile.climbingBeginnerBestScore = floorsCleared;
