@@ -54,9 +54,9 @@ namespace ClimbingBeginner.Grippables
                 // 90 degrees per second while turning; the turn runs 1 s, giving a quarter turn.
                 transform.Rotate(-Vector3.forward, 90 * rotationDirection * Time.fixedDeltaTime);
             }
-            // Moves a fixed distance per physics step, not per second; at speed 1 that is 1 unit
-            // each step, much more than the 0.05 arrival margin.
-            Vector2 movement = (currentTarget - (Vector2)transform.position).normalized * movementSpeed;
+            // Moves movementSpeed units per second, scaled to the physics step so each step
+            // stays within the 0.05 arrival margin at default speed.
+            Vector2 movement = (currentTarget - (Vector2)transform.position).normalized * movementSpeed * Time.fixedDeltaTime;
             rb.MovePosition(rb.position + movement);
             if (((Vector2)transform.position - currentTarget).magnitude < 0.05f)
             {
