@@ -159,10 +159,9 @@ namespace ClimbingBeginner
             }
             RollForNextSegment();
             GameObject tempSegment = Instantiate(currentSegment, transform);
-            // Rerolls until the prefab allows the trainer to climb. The chest reference being set
-            // is enough to force this, so every segment after the start must pass; with no such
-            // prefab in the rolled lists this never ends.
-            while((monkey || prizeChest) && !currentSegment.GetComponent<Segment>().monkeyCanClimb)
+            // Rerolls until the prefab allows the trainer to climb when the trainer or the chest
+            // is to be placed on it; with no such prefab in the rolled lists this never ends.
+            while((monkey || spawnPrizeChest) && !currentSegment.GetComponent<Segment>().monkeyCanClimb)
             {
                 Destroy(tempSegment);
                 RollForNextSegment();
