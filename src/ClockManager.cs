@@ -91,12 +91,14 @@ public class ClockManager : MonoBehaviour
                          .If(() =>
                          {
                              // When Stay is pending the slide-out is skipped and the panel stays
-                             // on screen, although hidden is still true.
+                             // on screen and is marked as shown.
                              if (!toStay)
                              {
                                  return true;
                              }
 
+                             hidden = false;
+                             toStay = false;
                              animating = false;
                              return false;
                          })
@@ -124,11 +126,12 @@ public class ClockManager : MonoBehaviour
 
     public void Stay()
     {
-        // A Stay during an animation only sets the flag that the Show sequence checks before
-        // sliding out.
+        // A Stay during an animation cancels a queued Hide and sets the flag that the Show
+        // sequence checks before sliding out.
         if (animating)
         {
             toStay = true;
+            toHide = false;
             return;
         }
 
