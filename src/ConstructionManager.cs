@@ -189,7 +189,7 @@ public partial class ConstructionManager : MonoBehaviour
 
         if (flockObject.IsUnityNull())
         {
-            selectedObject.transform.parent.GetComponent<FlockObject>();
+            flockObject = selectedObject.transform.parent.GetComponent<FlockObject>();
         }
 
         if (flockObject.IsUnityNull())
@@ -592,6 +592,7 @@ public partial class ConstructionManager : MonoBehaviour
                 rightButtonAction = () =>
                 {
                     pausePlaced = false;
+                    savedObjectSelected = false;
                     // The refund runs before DeleteBuilding, while the object is still present.
                     RefundBuilding(currentSelectedObject.GetComponent<FlockObject>());
                     DeleteBuilding(currentSelectedObject.GetComponent<FlockObject>());
