@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -25,6 +26,7 @@ public class Cookbook3D : MonoBehaviour {
     public AudioClip pageTurnSound;
 	int currentPageId;
 	bool turning;
+	readonly Dictionary<Material, Texture2D> generatedTextures = new Dictionary<Material, Texture2D>();
     public Transform closeButton;
 
 	[Serializable] public class Page {
@@ -73,7 +75,11 @@ public class Cookbook3D : MonoBehaviour {
 		pageCamera.Render();
 		// The render texture is reused for every face, so each page is copied into its own
 		// Texture2D before the next render overwrites it.
-		material.SetTexture("_Main_Texture", pageRenderTexture.ToTexture2D());
+		Texture2D oldTexture;
+		if(generatedTextures.TryGetValue(material, out oldTexture) && oldTexture) Destroy(oldTexture);
+		var texture = pageRenderTexture.ToTexture2D();
+		material.SetTexture("_Main_Texture", texture);
+		generatedTextures[material] = texture;
 	}
 	void Start() {
 		var container = transform.parent;
