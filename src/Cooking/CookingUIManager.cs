@@ -994,7 +994,7 @@ namespace Cooking
                 {
                     // Bag clicks and duck feeding share activeMealQuantity; once it reaches zero
                     // activeMeal becomes null and later clicks do nothing.
-                    if (activeMeal == null) return;
+                    if (activeMeal == null || DuckPreviewCooking.chomping) return;
                     
                     Inventory.AddItem(activeMeal);
                     activeMealQuantity -= 1;
