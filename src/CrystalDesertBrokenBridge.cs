@@ -48,6 +48,7 @@ public class CrystalDesertBrokenBridge : MonoBehaviour
             fixedBridge.GetComponent<DrawHighlight>().enabled = true;
 
             SaveData.profile.hasFixedCrystalDesertBridge = true;
+            fixedBridgeColliders.ForEach(c => c.SetActive(true));
             Destroy(blocker);
         });
     }
