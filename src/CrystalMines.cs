@@ -233,9 +233,9 @@ public class CrystalMines : MonoBehaviour
         // wrong frame.
         wasBraking = braking;
 
-        // Braking counts as activity, so the idle restart below only fires after 3 s of coasting
-        // slower than 1.
-        if (frontCart.velocity.magnitude > 1 | braking)
+        // Braking or the ending sequence counts as activity, so the idle restart below only fires
+        // after 3 s of coasting slower than 1.
+        if (frontCart.velocity.magnitude > 1 | braking | ending)
         {
             timeLastMoved = Time.timeSinceLevelLoad;
         }

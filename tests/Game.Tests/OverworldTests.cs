@@ -629,6 +629,40 @@ public class OverworldTests
         Assert.True(SaveData.GetOverworldArea(WorldMap.Area.CrystalDesert).beatenMiniGame);
     }
 
+    [Fact]
+    public void AMineCartThatComesToRestInTheLastZoneReturnsToTheDesertRatherThanRestarting()
+    {
+        BootMiniGame("Crystal Mines");
+        Go("camera").AddComponent<Camera>().tag = "MainCamera";
+        Collider2D Zone(string name) => Go(name).AddComponent<BoxCollider2D>();
+        var track = Go("track").AddComponent<Curve>();     // also the mine's roof, above the cart
+        track.curveContainer = new Curve.CurveContainer();
+        track.curveContainer.bezierCurves[0] = new BezierCurve(new Vector3(0, 5), new Vector3(100, 5), new Vector3(50, 5));
+        var mines = Make<CrystalMines>(m =>
+        {
+            m.duckAnimation = DuckAvatar().duckAnimation;
+            m.leftLoop = Zone("left loop"); m.rightLoop = Zone("right loop"); m.loopTrigger = Zone("loop");
+            m.zone5mph = Zone("5 mph"); m.zone0mph = Zone("0 mph");
+            (m.frontCart, m.midCart) = (Go("cart").AddComponent<Rigidbody2D>(), Go("mid cart").AddComponent<Rigidbody2D>());
+            m.duckRb = Go("duck").AddComponent<Rigidbody2D>();
+            (m.wheels, m.cartShadows, m.cartBodies) = (new Rigidbody2D[0], new Transform[0], new Transform[0]);
+            (m.chestLid, m.headBone, m.curve, m.ceiling) = (Go("lid").transform, Go("head").transform, track, track);
+        });
+        Engine.Frame();
+        PopupManager.instance.enabled = false;        // popups wait in the queue, where the test reads them
+        PopupManager.instance.popupQueue.Clear();     // the intro is read and closed
+
+        // The ride is physics: the cart rolls into the stop zone and comes to rest there.
+        mines.zone0mph.GetComponent<CollisionHelper.TriggerEnterDetector2D>().action(null);
+        mines.frontCart.velocity = Vector2.zero;
+        Assert.True(Engine.RunUntil(() => PopupManager.instance.popupQueue.OfType<NewThing>().Any(), 60 * 5));
+        Engine.Frames(60);                            // the ticket popup is read for a second, then closed
+        PopupManager.instance.popupQueue.Clear();
+
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Crystal Desert", 60 * 10));
+        Assert.Equal(1, Inventory.GetCount(SpecialItem.TournamentTicketForArea(WorldMap.Area.CrystalDesert)));
+    }
+
     static Rigidbody Skydive()
     {
         var duckRb = Go("duck").AddComponent<Rigidbody>();
