@@ -249,7 +249,7 @@ public class Curve : MonoBehaviour
             return c.EvaluateRotationAtDistance(distance - progress);
         }
 
-        return curveContainer.bezierCurves.Last().EvaluateRotationAtDistance(1);
+        return curveContainer.bezierCurves.Last().EvaluateRotationAtDistance(curveContainer.bezierCurves.Last().length);
     }
 
     public void OnDrawGizmos()
