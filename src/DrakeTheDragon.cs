@@ -224,7 +224,7 @@ public class DrakeTheDragon : MonoBehaviour
         // Highlight when hovered or close enough to talk, and never during dialogue.
         var showHighlight = (hovered || inManualDialogueRange) && !Overworld.OverworldNpcManager.instance.dialogueInProgress;
         
-        if (inManualDialogueRange && GameInputManager.GetKeyUp(GameInputManager.Control.Select))
+        if (inManualDialogueRange && !Overworld.OverworldNpcManager.instance.dialogueInProgress && GameInputManager.GetKeyUp(GameInputManager.Control.Select))
         {
             TriggerDragonCutscene();
         }
