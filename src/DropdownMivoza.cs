@@ -66,7 +66,7 @@ public class DropdownMivoza : MonoBehaviour
     {
     	// Every instance checks Cancel, but only the open dropdown is closed.
     	if (GameInputManager.GetKeyDown(GameInputManager.Control.Cancel) && openDropdown)
-    		openDropdown.Close(oldOption);
+    		openDropdown.Close(openDropdown.oldOption);
     }
 
 	public void ApplySelectedSort() 
@@ -117,6 +117,11 @@ public class DropdownMivoza : MonoBehaviour
 		var buttons = dropdownOptions.Select(p => p.GetComponentInChildren<ButtonMivoza>()).ToArray();
 		
 		if (buttons.Length < 1) return;
+		if (buttons.Length == 1)
+		{
+			buttons[0].Select();
+			return;
+		}
 		
 		// Navigation wraps around: Up from the first option goes to the last, and Down from the
 		// last goes to the first.

@@ -218,6 +218,26 @@ public class MenusTests
         Assert.Equal("Slow", menu.textSpeedDropdown.buttonLabel.text);
     }
 
+    [Fact]
+    public void TheResolutionDropdownWithTheScreensOneModeOpensAndPicksIt()
+    {
+        var menu = Ui<SettingsManager>();
+        menu.resolutionDropdown = Dropdown(); menu.modeDropdown = Dropdown(); menu.antiAliasingDropdown = Dropdown();
+        menu.vSyncDropdown = Dropdown(); menu.textSpeedDropdown = Dropdown();
+        menu.musicSlider = Ui<Slider>(); menu.sfxSlider = Ui<Slider>(); menu.voicesSlider = Ui<Slider>();
+        menu.exitToTitle = Ui<ButtonMivoza>(); menu.closeButton = Ui<ButtonMivoza>();
+        menu.Init(true);
+        // The dropdown's button opens it, as the prefab wires it; the stand-in screen has one mode.
+        var open = menu.resolutionDropdown.button.AddComponent<Button>();
+        open.onClick.AddListener(menu.resolutionDropdown.Open);
+
+        open.onClick.Invoke();
+        Assert.True(menu.resolutionDropdown.openMenu.activeSelf);
+        menu.resolutionDropdown.menuContainer.GetComponentsInChildren<DropdownOption>()[0].button.onClick.Invoke();
+        Assert.False(menu.resolutionDropdown.openMenu.activeSelf);
+        Assert.Equal($"{Screen.currentResolution.width}x{Screen.currentResolution.height}", menu.resolutionDropdown.buttonLabel.text);
+    }
+
     static List<(KeyCode?, Func<bool>)> Mapping(Control control) =>
         ((Dictionary<Control, List<(KeyCode?, Func<bool>)>>)typeof(GameInputManager).GetField("keyActionMapping", Hidden).GetValue(null))[control];
 
