@@ -581,13 +581,13 @@ public class Duck
             stats.balancing.level = (baseLevel + r.Next(-maxOffset, maxOffset)).Max(0);
             stats.energy.level = (baseLevel + r.Next(-maxOffset, maxOffset)).Max(0);
 
-            stats.running.grade = GetRandomGrade(seed);
-            stats.swimming.grade = GetRandomGrade(seed);
-            stats.flying.grade = GetRandomGrade(seed);
-            stats.climbing.grade = GetRandomGrade(seed);
-            stats.jumping.grade = GetRandomGrade(seed);
-            stats.balancing.grade = GetRandomGrade(seed);
-            stats.energy.grade = GetRandomGrade(seed);
+            stats.running.grade = GetRandomGrade(r.Next());
+            stats.swimming.grade = GetRandomGrade(r.Next());
+            stats.flying.grade = GetRandomGrade(r.Next());
+            stats.climbing.grade = GetRandomGrade(r.Next());
+            stats.jumping.grade = GetRandomGrade(r.Next());
+            stats.balancing.grade = GetRandomGrade(r.Next());
+            stats.energy.grade = GetRandomGrade(r.Next());
 
             return stats;
         }

@@ -578,7 +578,7 @@ public class RacingTests
         // Worked values: what the name "Gale" gives, the same in every process.
         var skills = Enum.GetValues(typeof(Duck.Skill)).Cast<Duck.Skill>();
         Assert.Equal(new[] { 16, 15, 17, 18, 20, 18, 23 }, skills.Select(s => ducks[0].stats.GetStat(s).level));
-        Assert.All(skills, s => Assert.Equal(Duck.Stats.Grade.E, ducks[0].stats.GetStat(s).grade));
+        Assert.Equal(new[] { Duck.Stats.Grade.S, Duck.Stats.Grade.B, Duck.Stats.Grade.E, Duck.Stats.Grade.B, Duck.Stats.Grade.C, Duck.Stats.Grade.E, Duck.Stats.Grade.D }, skills.Select(s => ducks[0].stats.GetStat(s).grade));
         Assert.NotSame(ducks[0], config.enemyDucks[0]);
         Assert.Equal(33, ducks[1].stats.running.level);
     }
