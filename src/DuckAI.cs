@@ -713,14 +713,14 @@ public class DuckAI : AIDuckInteractable {
             }
             Debug.LogError("Some how we have a tool with no home, this should be impossible");
         }
-        // This loop returns on its first building, so the seed handling below only runs when there
-        // is no shed or janitor station.
+        // This loop removes this duck from every building's pending returns before the seed
+        // handling below.
         foreach (var toolBuilding in toolBuildings) {
             if (toolBuilding.returnObjects.ContainsKey(this)) {
                 toolBuilding.returnObjects.Remove(this);
             }
 
-            return;
+            continue;
         }
         if(seed != null) {
             // The icon and any inventory fallback use a copy with a count of 1, while the seed box
