@@ -27,8 +27,8 @@ namespace DuckLife1
                     sr.sprite = amateurbg;
                 }
             }
-            // The default of 2 is kept if no slot holds the player.
-            playerposition = 2;
+            // The default of 0 is kept if no slot holds the player, so no placing is shown.
+            playerposition = 0;
             // Built before awarding, for every outcome; GetPrize returns "" outside races 1–12.
             string firstsuccess = MultiTranslate("You came first!\n\nYou win 100 coins\nand have unlocked\n"
                 + "the " + GetPrize(Globals.currentrace) + "\n(you can purchase\nthis in the shop for\n100" +
