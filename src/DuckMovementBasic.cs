@@ -248,12 +248,13 @@ public class DuckMovementBasic : MonoBehaviour
                     duck.animator.Play("Run", 0, duck.animationTime);
                 }
 
+                var wasMoving = duck.moving;
                 duck.moving = false;
                 duck.facingBack = false;
                 // Waits until the clip has played past 80% of its first loop, or the animator is
                 // gone. The Stand crossfade is dropped if running has started again in the
                 // meantime.
-                Co.WaitUntil(() => !duck.animator || duck.animationTimeUnmodded > 0.8f).If(() => !duck.moving).Then(() => {
+                if (wasMoving) Co.WaitUntil(() => !duck.animator || duck.animationTimeUnmodded > 0.8f).If(() => !duck.moving).Then(() => {
                     if(duck.animator) {
                         duck.animator.CrossFadeInFixedTime("Stand", 0.05f);
                     }
