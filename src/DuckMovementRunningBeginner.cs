@@ -191,6 +191,7 @@ public class DuckMovementRunningBeginner : MonoBehaviour {
                 // Vertical speed is kept from the body so it can float or sink independently of
                 // input.
                 duck.animationVelocity = new Vector3(normalisedVelocity.x * swimSpeed, duck.rigidbody.velocity.y, normalisedVelocity.z * swimSpeed);
+                duck.rigidbody.velocity = duck.animationVelocity;
             } else {
                 // Disabled movement stops the body fully, including vertical speed, so the
                 // following y reads zero.
