@@ -84,8 +84,8 @@ public class DuckSelectionPanel : MonoBehaviour
 
     public void Populate(DuckSelectionPanelContext context, Action<Duck, GameObject> onPickAction, Action<Duck, GameObject, DuckSelectionPanelDuck.InventoryDisplayItem> onItemClick)
     {
-        // Destroy is deferred to the end of the frame, and duckSelectionPanelDucks is never
-        // cleared, so repeated calls keep the old entries and break the wrap links.
+        // Destroy is deferred to the end of the frame; duckSelectionPanelDucks is cleared
+        // when the list is rebuilt below.
         foreach (Transform child in duckListParent) {
             Destroy(child.gameObject);
         }
@@ -93,6 +93,7 @@ public class DuckSelectionPanel : MonoBehaviour
         int index = 0;
 
         Action method = () => {
+            duckSelectionPanelDucks.Clear();
             // index follows the sorted order, not the order in the save.
             ducks.OrderByDescending(x => x.stats.GetTotalLevel())
                  .ForEach(duck => {
@@ -117,8 +118,10 @@ public class DuckSelectionPanel : MonoBehaviour
                 duckSelectionPanelDucks[i].InitialiseNavigation(context);
             }
             insideNavigation.defaultNavigationTarget = GetComponent<Selectable>();
-            // Throws on an empty list since index 0 is read.
-            insideNavigation.innerNavigationTarget = duckSelectionPanelDucks[0].GetNavigationTarget(false);
+            // Set from the first entry when the list is not empty.
+            if (duckSelectionPanelDucks.Count > 0) {
+                insideNavigation.innerNavigationTarget = duckSelectionPanelDucks[0].GetNavigationTarget(false);
+            }
         };
 
         // Before Awake has loaded data the build is delayed one frame.
@@ -140,6 +143,8 @@ public class DuckSelectionPanel : MonoBehaviour
         foreach (Transform child in duckListParent) {
             Destroy(child.gameObject);
         }
+
+        duckSelectionPanelDucks.Clear();
 
         int index = 0;
 
