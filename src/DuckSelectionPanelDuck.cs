@@ -162,7 +162,7 @@ public class DuckSelectionPanelDuck : MonoBehaviour
         Populate(duckData, index, context, onPickAction, onItemClick, inUseMainDuck);
         // Relabels the pick button after Populate so the text is not overwritten. It reuses the
         // same index-4 button.
-        GetComponentsInChildren<Button>(true)[4].GetComponentInChildren<TextMeshProUGUI>().text = "FEED"; 
+        GetComponentsInChildren<Button>(true)[4].GetComponentInChildren<TextMeshProUGUI>(true).text = "FEED"; 
     }
 
     public void Populate(
