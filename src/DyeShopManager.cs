@@ -150,7 +150,7 @@ public class DyeShopManager : MonoBehaviour
 
     protected virtual void Update()
     {
-        if (GameInputManager.GetKeyDown(GameInputManager.Control.Cancel))
+        if (GameInputManager.GetKeyDown(GameInputManager.Control.Cancel) && !busy && controlsCanvasGroup.interactable)
             ExitShop();
 
         // Dims the controls to half opacity while they are not interactable.
@@ -276,6 +276,7 @@ public class DyeShopManager : MonoBehaviour
     public void SelectItem(EquippableItem item)
     {
         selectedItem = item;
+        selectedColourIndex = -1;
         noItemSelected.SetActive(false);
         selectedItemName.enabled = true;
         selectedItemName.text = item.GetName();
