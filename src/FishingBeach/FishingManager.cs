@@ -367,6 +367,7 @@ namespace FishingBeach
             Overworld.OverworldDuckMovement.instance.ToggleMovement(true, true);
             Co.Animate(0.5f, f => Music.Dip(f.Lerp(0.5f, 1)), Co.Ease.Linear);
             activeSpot.StopFishing();
+            fishingRodLine.gameObject.SetActive(false);
             fishing = false;
             fighting = false;
             canFish = true;
