@@ -379,7 +379,7 @@ namespace FishingBeach
                      hookedFishPositionMarker.transform.localPosition.z);
             }, FishingManager.instance.fishBiteAnimationCurve).Then(() => {
                 rodFishingState = RodFishingState.RodIn;
-                if (overheadIcon) overheadIcon.Hide();
+                if (overheadIcon && hookedFishMoveSpeed <= 5) overheadIcon.Hide();
             });
         }
     }
