@@ -151,6 +151,10 @@ public class FlockPath : InteractiveFlockObject
 
     public void UpdatePathGraphic()
     {
+        if (pathType == PathType.Random && pathGraphic != null)
+        {
+            return;
+        }
         PathGraphic newPathGraphic = GetPathGraphic();
         // This is a reference comparison. An unchanged graphic keeps its existing instance, so a
         // Random rotation is not re-rolled.
