@@ -49,6 +49,7 @@ public class FlumeLoader : MonoBehaviour
 	/// reached.
 	/// </summary>
 	private float chestDistance = 50;
+	private bool chestTriggered;
 	/// <summary>
 	/// One spot per section, midway between the previous end point and the new start point, so
 	/// chests sit in the gaps the duck jumps across.
@@ -86,10 +87,11 @@ public class FlumeLoader : MonoBehaviour
 			chestPlatform.transform.position = chestLocations.Where(c => c.z > chestDistance).OrderBy(c => (c - duck.rb.position).sqrMagnitude).First();
 			chestDistance = chestPlatform.transform.position.z;
 		}
-		// Fires once the duck is within 12 units before the chest; the distance bump of 30 and the
-		// opened flag keep it from retriggering every frame.
-		if (duck.rb.position.z > chestPlatform.transform.position.z - 12 && !prizeChest.opened && chestPlatform.transform.position.z > duck.rb.position.z)
+		// Fires once the duck is within 12 units before the chest; chestTriggered keeps it from
+		// retriggering until the opened chest is filled again.
+		if (duck.rb.position.z > chestPlatform.transform.position.z - 12 && !prizeChest.opened && !chestTriggered && chestPlatform.transform.position.z > duck.rb.position.z)
 		{
+			chestTriggered = true;
 			chestDistance += 30;
 			Co.Animate(0.1f, f =>
 				{
@@ -103,7 +105,11 @@ public class FlumeLoader : MonoBehaviour
 				{
 					Time.timeScale = f.Lerp(0.25f, 1);
 					Time.fixedDeltaTime = f.Lerp(0.005f, 0.02f);
-				}).Wait(1).Then(() => prizeChest.Init(prizeChest.ProDropTable().Roll()));
+				}).Wait(1).Then(() =>
+				{
+					prizeChest.Init(prizeChest.ProDropTable().Roll());
+					chestTriggered = false;
+				});
 		}
 	}
 
@@ -261,6 +267,8 @@ public class FlumeLoader : MonoBehaviour
 							obj = group[Random.Range(0, group.Count)];
 					}
 					flumeObj = Instantiate(obj, container.transform);
+					if (i == 0)
+						flumeObj.transform.position = flumeObj.transform.position.WithX(xThreshold - 5);
 					if (i > 0)
 						flumeObj.transform.position =
 							sideFlumeGroup.GetFlumes()[^1].endJoint - flumeObj.GetComponent<Flume>().startJointLocal;
