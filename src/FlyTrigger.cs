@@ -188,9 +188,9 @@ public class FlyTrigger : MonoBehaviour
 
             raceDuck.FlyToPoint(GetLandingPosition(jumpStats, raceDuck.offset), GetTargetCurve(jumpStats));
 
-            // Uses jumping skill with integer-style division by 1000, unlike the flying stat used
-            // for the landing.
-            if (Tournament.inQualifiers && raceDuck == Race.instance.playerDuck && raceDuck.duck.stats.jumping.skillPoints / 1000 > 0.5f && multipleRoutes)
+            // Uses the same flying stat and 0.5 split that chose the upper route for the
+            // landing.
+            if (Tournament.inQualifiers && raceDuck == Race.instance.playerDuck && jumpStats / 1000f >= 0.5f && multipleRoutes)
             {
                 Fruitflop.instance.flyingOntoShortcut = true;
                 // The shortcut flag stays set only while the racer is in the Flying state.
