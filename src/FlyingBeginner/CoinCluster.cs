@@ -9,10 +9,10 @@ namespace FlyingBeginner
     public class CoinCluster : Obstacle
     {
         /// <summary>
-        /// Searched again on every access; GetComponentsInChildren skips inactive children by
-        /// default, so Respawn only reaches coins that are still active.
+        /// Searched again on every access; inactive children are included, so Respawn reaches
+        /// every coin under the cluster.
         /// </summary>
-        FlyingBeginnerCoin[] coins => GetComponentsInChildren< FlyingBeginnerCoin >();
+        FlyingBeginnerCoin[] coins => GetComponentsInChildren< FlyingBeginnerCoin >( true );
         
         public override void Activate()
         {
