@@ -70,6 +70,8 @@ namespace FlyingBeginner
             base.Activate();
             normalizedAmountLeft = 1;
             meltRate = 1f;
+            material.SetFloat( "_AlphaMultiply", 1 );
+            material.SetFloat( "_SubSurfaceFresnel", 0 );
         }
     }
 }
