@@ -35,7 +35,10 @@ namespace FlyingBeginner
                 // Strength grows as the block gets closer: with a range of 5, a hit at distance
                 // 2.5 gives 2, and a hit at 5 gives 1.
                 float meltStrength = meltRange / hit.distance;
-                currentTarget = hit.collider.gameObject.GetComponent<IceBlock>();
+                var newTarget = hit.collider.gameObject.GetComponent<IceBlock>();
+                if (currentTarget != null && currentTarget != newTarget)
+                    currentTarget.ToggleMelting(false, 1);
+                currentTarget = newTarget;
                 currentTarget.ToggleMelting(true, meltStrength);
             }
 
