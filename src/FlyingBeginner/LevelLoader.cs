@@ -149,6 +149,8 @@ namespace FlyingBeginner
 
             // The obstacle chance must be set before the first spawn, because SpawnCurrentLevel
             // reads it.
+            RecalculateGravityScale();
+            RecalculateLevelSelectionDifficultyBias();
             RecalculateObstacleActivationProbability();
             ChooseNextLevel();
             SpawnCurrentLevel();
@@ -293,8 +295,8 @@ namespace FlyingBeginner
                 child.GenerateCollider2D();
             }
 
-            // The activation pass reads obstacles from the pool entry, not from the spawned copy.
-            Obstacle[] obstacles = levelList[currentLevelIndex].GetComponentsInChildren<Obstacle>(true);
+            // The activation pass reads obstacles from the spawned copy, not from the pool entry.
+            Obstacle[] obstacles = currentLevel.GetComponentsInChildren<Obstacle>(true);
             foreach (Obstacle obstacle in obstacles)
             {
                 // An always-active obstacle stays on. Any other is switched off if it fails the
