@@ -39,7 +39,7 @@ public class FlyingBeginnerTrainingGame : TrainingGame
 
         // At moveT 0 this is just the duck view; at moveT 1 it is half the duck view plus half the
         // cannon position. Depth is kept from the duck view.
-        duckLocation = duckLocation / (1f + moveT) + cannonLocation.WithZ(tempZ) * moveT / 2;
+        duckLocation = duckLocation * (1f - moveT / 2f) + cannonLocation.WithZ(tempZ) * moveT / 2;
 
         duckLocation.z = tempZ;
 
