@@ -62,6 +62,10 @@ public static class GameInputManager
     static Dictionary<GamepadAxis, (int, bool)> gamepadAxisMapping;
     static float[] storedAxisValue;
     /// <summary>
+    /// Per axis predicate: frame sampled, value on the previous frame, value on that frame.
+    /// </summary>
+    static Dictionary<Func<bool>, (int, bool, bool)> axisPredicateStates = new Dictionary<Func<bool>, (int, bool, bool)>();
+    /// <summary>
     /// Probes "Axis 1" to "Axis 28"; each of those names has to exist in the Input Manager or
     /// Input.GetAxis throws.
     /// </summary>
@@ -498,7 +502,7 @@ public static class GameInputManager
             }
             else if (action.Item2 != null)
             {
-	            // Axis predicates have no edge state, so GetKeyDown and GetKeyUp stay true for as
+	            // Axis predicates have no edge state, so GetKeyDown stays true for as
 	            // long as the axis is held past 0.5.
 	            ret |= action.Item2();
             }
@@ -522,10 +526,23 @@ public static class GameInputManager
             }
             else if (action.Item2 != null)
             {
-	            ret |= action.Item2();
+	            ret |= AxisPredicateReleased(action.Item2);
             }
         }
         return ret;
+    }
+
+    private static bool AxisPredicateReleased(Func<bool> predicate)
+    {
+        int frame = Time.frameCount;
+        axisPredicateStates.TryGetValue(predicate, out var state);
+        if (state.Item1 != frame)
+        {
+            bool wasHeld = state.Item1 == frame - 1 && state.Item3;
+            state = (frame, wasHeld, predicate());
+            axisPredicateStates[predicate] = state;
+        }
+        return state.Item2 && !state.Item3;
     }
 
     static float GetAxisValue((int, bool) axisMapping)
