@@ -14,7 +14,6 @@ public class GrassSquasher : MonoBehaviour
     /// </summary>
     void OnTriggerStay(Collider other)
     {
-        hit = false;
         if (other.gameObject.layer == LayerMask.NameToLayer("FlockObject"))
         {
             renderer.enabled = false;
