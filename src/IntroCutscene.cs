@@ -27,8 +27,8 @@ public class IntroCutscene : NewsCutscene
     public float spotlightSpeed;
 
     /// <summary>
-    /// Static because it has to survive the trip to the race scene and back. Once set, every later
-    /// load of this cutscene plays the outro.
+    /// Static because it has to survive the trip to the race scene and back. Once set, later loads
+    /// of this cutscene play the outro until it finishes or is skipped.
     /// </summary>
     static bool outro;
     /// <summary>
@@ -88,6 +88,7 @@ public class IntroCutscene : NewsCutscene
 
         if (currentDialogue == 0)
         {
+            voiceClipId = 0;
             ShowDialogueNewsRoom("Welcome to today’s special coverage of the Adventure District grand open *race* on DNN. I’m *Fruitflop*", fruitflop);
             fruitflop.lookingAtCamera = true;
         }
@@ -187,6 +188,7 @@ public class IntroCutscene : NewsCutscene
                 // Set before leaving, so the flyover and the scene after it open with the
                 // tutorial.
                 Tutorial.showTutorial = true;
+                outro = false;
                 DnnTransition.ToScene("Intro Flyover");
                 Dialogue.EndImmediately();
             });
@@ -246,6 +248,7 @@ public class IntroCutscene : NewsCutscene
             Co.Animate(0.5f, (f) => musicDipAmount = f.Lerp(0.25f, 0f), Co.Ease.Linear)
            .Then(() =>
            {
+               ending = false;
                DnnTransition.ToScene("Credits");
                Dialogue.EndImmediately();
            });
@@ -325,6 +328,7 @@ public class IntroCutscene : NewsCutscene
             Co.Animate(0.5f, (f) => musicDipAmount = f.Lerp(0.25f, 0f), Co.Ease.Linear)
             .Then(() =>
             {
+                ending = false;
                 DnnTransition.ToScene("Credits");
                 Dialogue.EndImmediately();
             });
@@ -332,6 +336,7 @@ public class IntroCutscene : NewsCutscene
         }
         else
         {
+            outro = false;
             base.SkipAction(); 
         }
     }

@@ -341,6 +341,60 @@ public class MenusTests
         Assert.True(Engine.RunUntil(() => !UnityEngine.Object.FindObjectOfType<DnnTransition>(), 120));
     }
 
+    // The news studio as its scene holds it: the two anchors, the TV and its screens, a voice clip for every spoken line,
+    // the skip button, the main camera and the dialogue prefabs.
+    static IntroCutscene NewsStudio()
+    {
+        OverworldTests.DialoguePrefabs();
+        NewsCutscene.Anchor Anchor(string name) => new NewsCutscene.Anchor
+        {
+            name = name, mouth = Ui<Image>(), eyelids = Ui<Image>(), eyesForward = Ui<Image>(),
+            mouthOptions = new[] { new Sprite() }, inside = new GameObject("inside").transform
+        };
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        var go = new GameObject("News Studio");
+        go.SetActive(false);
+        var studio = go.AddComponent<IntroCutscene>();
+        (studio.fruitflop, studio.rosebud) = (Anchor("Fruitflop"), Anchor("Rosebud"));
+        studio.tv = new GameObject("TV").transform;
+        for (int i = 0; i < 6; i++) Ui<RawImage>(studio.tv);
+        studio.spotlights = new Transform[0];
+        VoiceClip[] Clips(int n) => Enumerable.Range(0, n).Select(_ => new VoiceClip { clip = Resources.Load<AudioClip>("DNN") }).ToArray();
+        (studio.voiceClips, studio.endingVoiceClips) = (Clips(9), Clips(6));
+        studio.skipButton = Ui<ButtonMivoza>();
+        studio.skipButton.gameObject.AddComponent<CanvasGroup>();
+        go.SetActive(true);
+        return studio;
+    }
+
+    [Fact]
+    public void ASecondNewGameInOneRunOpensTheNewsStudioWithTheIntroAgain()
+    {
+        Engine.Boot(typeof(IntroCutscene).Assembly, "Intro News Studio");
+        var transition = new GameObject("DNN Transition");
+        transition.transform.SetParent(new GameObject("Prefabs").transform);
+        transition.transform.parent.gameObject.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(transition.transform.parent.gameObject);   // an asset outlives the scenes
+        var dnn = transition.AddComponent<DnnTransition>();
+        (dnn.bg, dnn.logo) = (Ui<Image>(transition.transform), Ui<Image>(transition.transform));
+        Prefab("DNN Transition", transition);
+
+        bool Shows(string scene) => Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene
+            && !UnityEngine.Object.FindObjectOfType<DnnTransition>(), 6000);
+        NewsStudio();
+        Assert.True(Shows("Race"));
+        DnnTransition.ToScene("Intro News Studio");             // the intro race's finish line
+        Assert.True(Reaches("Intro News Studio"));
+        NewsStudio();
+        Assert.True(Shows("Intro Flyover"));
+
+        // A second profile's hatched duck comes to the studio in the same run: the intro plays again, not the outro.
+        DnnTransition.ToScene("Intro News Studio");
+        Assert.True(Reaches("Intro News Studio"));
+        NewsStudio();
+        Assert.True(Shows("Race"));
+    }
+
     [Fact]
     public void AGradeTheEggInfoDoesNotNameIsE()
     {
