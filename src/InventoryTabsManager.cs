@@ -368,9 +368,9 @@ public class InventoryTabsManager : MonoBehaviour
 	}
 
     private void RefreshContentSize() {
-        // Integer division runs before CeilToInt, so a partial last row is not counted: 9 items at
-        // width 4 gives 9 / 4 = 2 rows, not 3.
-        int currentRows = Mathf.CeilToInt(scrollContents.Count / inventoryItemWidth);
+        // Float division runs before CeilToInt, so a partial last row is counted: 9 items at
+        // width 4 gives 3 rows.
+        int currentRows = Mathf.CeilToInt(scrollContents.Count / (float)inventoryItemWidth);
         GridLayoutGroup scrollContentLayout = scrollObject.GetComponent<GridLayoutGroup>();
         float contentHeight = scrollContentLayout.cellSize.y + scrollContentLayout.spacing.y;
         RectTransform scrollObjectTransform = scrollObject.GetComponent<RectTransform>();
