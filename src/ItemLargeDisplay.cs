@@ -113,13 +113,13 @@ public class ItemLargeDisplay : MonoBehaviour
         }, Co.Ease.In).Then(() =>
         {
             currentDescriptionSection.gameObject.Deactivate();
-            // Uses item from this call, while currentItem takes targetItem; if the target changed
-            // mid-fade, the layout can follow the older item until the catch-up call below.
-            currentDescriptionSection = item is Meal ? food : item is EquippableItem ? equippable : normal;
+            // Uses targetItem, the latest request, so the layout matches the item that becomes
+            // currentItem even if the target changed mid-fade.
+            currentDescriptionSection = targetItem is Meal ? food : targetItem is EquippableItem ? equippable : normal;
             currentDescriptionSection.gameObject.Activate();
             currentItem = targetItem;
             itemName.text = currentItem.name;
-            if (item is Meal meal)
+            if (currentItem is Meal meal)
             {
                 energyText.text = "+" + meal.xpGained + "xp";
                 // The minus sign is only shown in the text; hungerRestored is a fraction, so 0.25
