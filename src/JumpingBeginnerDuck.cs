@@ -95,13 +95,15 @@ public class JumpingBeginnerDuck : MonoBehaviour {
         }
         holdingJumpButton = GameInputManager.GetKey(GameInputManager.Control.Jump);
 
-        // Invincibility lasts about 0.2 s of accumulated time. The timer is never reset here, so
-        // after one use any later invincible flag ends on the next frame.
+        // Invincibility lasts about 0.2 s of accumulated time. The timer is reset whenever the
+        // duck is not invincible, so each later invincible flag gets the full period.
         if (invincible) {
             invincibleTimer += Time.deltaTime;
             if (invincibleTimer > 0.2f) {
                 invincible = false;
             }
+        } else {
+            invincibleTimer = 0;
         }
     }
 
