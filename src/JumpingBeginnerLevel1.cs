@@ -130,8 +130,8 @@ public class JumpingBeginnerLevel1 : JumpingBeginnerLevel
             }
         });
 
-        // The starting difficulty is 0..0.2 from the skill level. In Update it grows by 300 per
-        // second, so its 0..1 start range lasts only a few frames.
+        // The starting difficulty is 0..0.2 from the skill level. In Update it grows by 1/300 per
+        // second, so it climbs from that start toward 1 over a few minutes of play.
         difficulty = ExtensionMethods.Remap(TrainingGame.duck.stats.jumping.level, 0, 10, 0, 0.2f);
 
         duckAnimation.onFinishedLand = () =>
@@ -210,7 +210,7 @@ public class JumpingBeginnerLevel1 : JumpingBeginnerLevel
 
         if (!dead)
         {
-            difficulty += Time.deltaTime * 300;
+            difficulty += Time.deltaTime / 300;
             // A turn is complete when this frame's step would take z through 0. Unity then wraps
             // the angle back near 360.
             if (rope.localEulerAngles.z + ropeRotationAmount <= 0)
