@@ -19,10 +19,9 @@ public static class MathHelpers
 
         var s = Mathf.Pow(v, 2) + Mathf.Pow(w, 3);
 
-        // Complex roots handle s < 0 (three real roots); principal cube roots are used, so r·t may
-        // not equal -w and x2, x3 can be off.
+        // Complex roots handle s < 0 (three real roots); t is paired with r so that r·t equals -w.
         var r = Complex.Pow(v + Complex.Sqrt(s), 1.0f / 3.0f);
-        var t = Complex.Pow(v - Complex.Sqrt(s), 1.0f / 3.0f);
+        var t = r == Complex.Zero ? Complex.Pow(v - Complex.Sqrt(s), 1.0f / 3.0f) : -w / r;
 
         // Primitive cube roots of unity rotate r and t to give the other two roots.
         Complex cubeRoot1 = new(-0.5, Mathf.Sqrt(3) / 2);
