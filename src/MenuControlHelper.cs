@@ -44,7 +44,10 @@ public class MenuControlHelper : MonoBehaviour
         else
         {
             dragVector = Vector3.zero;
-            mouseClickValid = true;
+            if(!GameInputManager.GetKeyUp(GameInputManager.Control.LeftMouse))
+            {
+                mouseClickValid = true;
+            }
         }
     }
 
