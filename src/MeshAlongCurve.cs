@@ -106,11 +106,10 @@ public class MeshAlongCurve : MonoBehaviour
 				rotation = curve.EvaluateRotation(1);
 			}
 
-			// minX and maxX are reset to the extremes and only updated after each vertex is used,
-			// so a ring's U values come from the range of the vertices before it, not the whole
-			// piece.
-			minX = float.MaxValue;
-			maxX = float.MinValue;
+			// minX and maxX are taken from the whole piece before any vertex is used, so a ring's
+			// U values come from the range of the whole piece.
+			minX = mesh0.vertices.Min(v => v.x);
+			maxX = mesh0.vertices.Max(v => v.x);
 			foreach (var vertex in mesh0.vertices)
 			{
 				Vector3 position = GetModifiedPosition(vertex, evaluateDistance, rotation, offsetPosition);
@@ -143,7 +142,7 @@ public class MeshAlongCurve : MonoBehaviour
 		{
 			// Loop closes the strip by copying the first ring's positions onto the end, after the
 			// last ring.
-			vertices.AddRange(vertices.Take(verticesRequired));
+			vertices.AddRange(vertices.Take(verticesRequired).ToArray());
 
 			minX = mesh0.vertices.Min(v => v.x);
 			maxX = mesh0.vertices.Max(v => v.x);
