@@ -33,12 +33,15 @@ public class MinigameEntrance : MonoBehaviour
         });
         CollisionHelper.OnTriggerExit(gameObject, other =>
         {
-            // The popup may already be gone, for example after it was used. Without it,
-            // insideTrigger is not cleared here.
-            if (other.gameObject.CompareTag("Player") && enterPopup)
+            // The popup may already be gone, for example after it was used, so it is
+            // only destroyed when still present.
+            if (other.gameObject.CompareTag("Player"))
             {
-                Destroy(enterPopup);
                 insideTrigger = false;
+                if (enterPopup)
+                {
+                    Destroy(enterPopup);
+                }
             }
         });
     }
