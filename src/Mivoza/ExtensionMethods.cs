@@ -446,7 +446,7 @@ namespace Mivoza
                 tm.text = text.Substring(0, i);
 
                 shuffleCount.Times(() => tm.text += letters.Random());
-                tm.text += "<alpha=#00>" + text.Substring(tm.text.Length);
+                tm.text += "<alpha=#00>" + text.Substring(Mathf.Min(tm.text.Length, text.Length));
 
                 
                 counter += Time.unscaledDeltaTime * 60;
@@ -479,7 +479,7 @@ namespace Mivoza
                 tm.text = text.Substring(0, i);
 
                 shuffleCount.Times(() => tm.text += letters.Random());
-                tm.text += "<alpha=#00>" + text.Substring(tm.text.Length);
+                tm.text += "<alpha=#00>" + text.Substring(Mathf.Min(tm.text.Length, text.Length));
 
                 counter++;
                 if (counter > shuffleLength)
@@ -950,7 +950,7 @@ namespace Mivoza
         public static float Max(this float f, float other) => Mathf.Max(f, other);
         public static float Round(this float value, float toTheNearest = 1) => Mathf.Round(value / toTheNearest) * toTheNearest;
         public static float RoundToClosest(this float value, params float[] options) => options.OrderBy(x => Mathf.Abs(x - value)).First();
-        public static float CeilToClosest(this float value, params float[] options) => value.RoundToClosest(options.Where(x => x > value).ToArray());
+        public static float CeilToClosest(this float value, params float[] options) => value.RoundToClosest(options.Any(x => x > value) ? options.Where(x => x > value).ToArray() : options);
         public static int RoundToInt(this float value, int toTheNearest = 1) => Mathf.RoundToInt(value / toTheNearest) * toTheNearest;
         public static float Floor(this float value, float toTheNearest = 1) => Mathf.Floor(value / toTheNearest) * toTheNearest;
         public static float Ceil(this float value, float toTheNearest = 1) => Mathf.Ceil(value / toTheNearest) * toTheNearest;
