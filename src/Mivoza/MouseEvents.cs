@@ -38,7 +38,7 @@ namespace Mivoza
 					int hitLayer = hitBuffer[i].collider.gameObject.layer;
 
 					// Check if it's a blocker
-					if ((blockerLayerMask & (1 << hitLayer)) != 0)
+					if ((blockerLayerMask & (1 << hitLayer)) != 0 && hitBuffer[i].collider != targetCollider)
 					{
 						blockerHits.Add(hitBuffer[i].point);
 					}
@@ -110,7 +110,7 @@ namespace Mivoza
 					int hitLayer = hitBuffer[i].collider.gameObject.layer;
 
 					// CHECK THE HIT LAYER AGAINST BLOCKER LAYER
-					if ((blockerLayerMask & (1 << hitLayer)) != 0)
+					if ((blockerLayerMask & (1 << hitLayer)) != 0 && hitBuffer[i].rigidbody != targetRigidbody)
 					{
 						blockerHits.Add(hitBuffer[i].point);
 					}
@@ -330,6 +330,7 @@ namespace Mivoza
 				// ALREADY CLICKED CHECK
 				if (mouseStates[collider.gameObject].clicked)
 				{
+					action?.Invoke();
 					return;
 				}
 
@@ -406,6 +407,7 @@ namespace Mivoza
 				// CHECK CLICK STATE HERE
 				if (mouseStates[rigidbody.gameObject].clicked)
 				{
+					action?.Invoke();
 					return;
 				}
 
@@ -474,6 +476,7 @@ namespace Mivoza
 				// CHECK CLICK STATE HERE
 				if (mouseStates[rigidbody.gameObject].clicked)
 				{
+					action?.Invoke();
 					return;
 				}
 
