@@ -269,6 +269,7 @@ namespace Mivoza
                     Destroy(popupContainer);
                     if (fromBackgroundClick)
                         currentPopup.onBackgroundClose?.Invoke();
+                    currentPopup = null;
                 });
             }
             else
@@ -300,6 +301,7 @@ namespace Mivoza
                     Destroy(popupContainer);
                     if (fromBackgroundClick)
                         currentPopup.onBackgroundClose?.Invoke();
+                    currentPopup = null;
                     if (justClosed)
                         ShowPopup(popupQueue.Dequeue());
                 });
