@@ -124,7 +124,7 @@ namespace Mivoza
 				return null;
 			}
 
-			AudioSource clip = PlayClip(audioClip);
+			AudioSource clip = PlayClip(new Clip() { clip = audioClip, loop = true });
 
 			if (clip == null)
 			{
