@@ -52,6 +52,7 @@ public class Movement
     /// </summary>
     public void StartMoving(bool forceWait = false)
     {
+        StopDuckWaitRoutine();
         StopMoving();
         if (TheFlockManager.instance.focussedDuck && TheFlockManager.instance.focussedDuck == duckAi)
         {
