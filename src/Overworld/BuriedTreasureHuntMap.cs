@@ -218,6 +218,7 @@ namespace Overworld
 
         void OpenChest()
         {
+            if (SaveData.profile.quackbeardsCoveTreasureHuntProgress >= 4) return;
             openable = false;
             chestOpenTrigger.enabled = false;
             // Reaching 4 is what the final stage's dig spot waits for.
