@@ -115,6 +115,7 @@ namespace Overworld
         {
             // An unlocked lift runs at once; otherwise a held gem is used up, and with neither the
             // duck is frozen until the hint popup is closed.
+            if (animating) return;
             if (unlocked)
             {
                 insideTrigger = false;
