@@ -63,6 +63,7 @@ public abstract class OverheadIconTriggerZone : MonoBehaviour
     {
         if (NeverShowIf())
         {
+            triggersInside = 0;
             Destroy(gameObject);
         }
     }
