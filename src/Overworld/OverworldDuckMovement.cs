@@ -219,7 +219,7 @@ public class OverworldDuckMovement : MonoBehaviour
                         );
                     }
                 }
-                else
+                else if (hit.collider.gameObject.layer != LayerMask.NameToLayer("NPC"))
                 {
                     highlightTargetParticleEffect.Stop();
                 }
@@ -348,6 +348,7 @@ public class OverworldDuckMovement : MonoBehaviour
             preAutoMovementState = state;
         }
         state = State.Auto;
+        movementDirection = Vector3.zero;
     }
 
     public void SetDestination(Vector3 destination, Action<List<Vector3>> onPathCreated = null)
