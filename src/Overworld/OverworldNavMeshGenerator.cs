@@ -48,6 +48,7 @@ namespace Overworld
         {
             return FindObjectsOfType<Collider>()
                 .Where(coll => !coll.isTrigger && coll.enabled)
+                .Where(coll => coll.GetComponent<MeshFilter>() != null || coll is SphereCollider || coll is CapsuleCollider || coll is BoxCollider)
                 .Select(coll =>
                 {
                     NavMeshModifier mod = coll.gameObject.GetComponent<NavMeshModifier>();
