@@ -239,6 +239,7 @@ namespace Overworld
                 Co.WaitUntil(() => Vector3.Distance(OverworldDuckMovement.instance.rb.position, playerDestination) < 0.5f)
                     .Then(() =>
                     {
+                        if (!canTalk) return;
                         OverworldNpcManager.instance.dialogueInProgress = true;
                         StartDialogue();
                     });

@@ -400,9 +400,8 @@ public class OverworldTests
         Prefab("Answer Bubble", answer);
     }
 
-    // Pimples in the desert with the duck nearby: the duck stands in his ring and presses Select, walks up to him, reads
-    // his lines one by one with Select, and is left at his question.
-    static OverworldDuckMovement TalkToPimplesUpToHisQuestion()
+    // Pimples in the desert with the duck nearby.
+    static (OverworldDuckMovement, OverworldNpc) PimplesWithTheDuckNearby()
     {
         BootMiniGame("Crystal Desert");
         OverworldHUD.instance = Hud<OverworldHUD>();
@@ -425,6 +424,14 @@ public class OverworldTests
             n.interactTriggerRadius.AddComponent<SphereCollider>();
         });
         Engine.Frames(2);
+        return (duck, pimples);
+    }
+
+    // The duck stands in Pimples' ring and presses Select, walks up to him, reads his lines one by one with Select, and
+    // is left at his question.
+    static OverworldDuckMovement TalkToPimplesUpToHisQuestion()
+    {
+        var (duck, pimples) = PimplesWithTheDuckNearby();
 
         // The duck stands in Pimples' ring and presses Select: it walks up to him and he starts talking.
         pimples.interactTriggerRadius.GetComponent<CollisionHelper.TriggerStayDetector>().action(duck.GetComponent<Collider>());
@@ -456,6 +463,23 @@ public class OverworldTests
         TalkToPimplesUpToHisQuestion();
         Keyboard.Press(KeyCode.Return);                       // the first answer is the one chosen
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Hot Air Balloon", 600));
+    }
+
+    [Fact]
+    public void SteppingOutOfTheRingDuringTheWalkUpLetsTheDuckTalkWhenItComesBack()
+    {
+        var (duck, pimples) = PimplesWithTheDuckNearby();
+        var ring = pimples.interactTriggerRadius;
+        ring.GetComponent<CollisionHelper.TriggerStayDetector>().action(duck.GetComponent<Collider>());
+        Keyboard.Press(KeyCode.Return);
+        Engine.Frame();
+        ring.GetComponent<CollisionHelper.TriggerExitDetector>().action(duck.GetComponent<Collider>());   // out of the ring before he is reached
+        Engine.Frames(300);
+        Assert.False(Dialogue.InProgress());
+
+        ring.GetComponent<CollisionHelper.TriggerStayDetector>().action(duck.GetComponent<Collider>());   // back in, and Select again
+        Keyboard.Press(KeyCode.Return);
+        Assert.True(Engine.RunUntil(() => Dialogue.showing, 600));
     }
 
     [Fact]
