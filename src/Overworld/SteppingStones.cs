@@ -128,7 +128,7 @@ namespace Overworld
             {
                 if((insideTrigger || hovered) && h.colour != GlobalHighlighter.Colour.White)
                     h.WhiteHighlight();
-                else
+                else if(!insideTrigger && !hovered)
                     h.RemoveWhiteHighlight();
             }
         }
