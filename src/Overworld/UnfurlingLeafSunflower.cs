@@ -252,7 +252,7 @@ namespace Overworld {
                     UI.OverworldAchievementPopup.ShowForAchievement( UI.OverworldAchievementPopup.OverworldAchievement.SunflowerRavineLeafUnfurled );
                 })
                 .WaitUntil(() => !PopupManager.popupShowing)
-                .Then(() => { OverworldDuckMovement.instance.ToggleMovement(true); });
+                .Then(() => { OverworldDuckMovement.instance.ToggleMovement(true); OverworldHUD.instance.StopHiding(); });
         }
     }
 }
