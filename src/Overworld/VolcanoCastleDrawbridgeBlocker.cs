@@ -24,10 +24,11 @@ namespace Overworld {
             Debug.Log("Gate open: " + drawbridgeShouldLower);
             
             if (drawbridgeShouldLower && !SaveData.profile.hasDroppedCastleDrawbridge) {
-                // The wait lets the scene settle, then waits for a dialogue to start and end, so
-                // the cutscene follows any post-race talk.
+                // The wait lets the scene settle, then waits for a post-race talk, when one is due, to
+                // start and end, so the cutscene follows it.
+                var raceTalkDue = OverworldManager.instance.raceDucks.Any(duck => duck.areaRaceDuckId == OverworldMainDuck.GetCachedRaceDuckId());
                 Co.WaitForFrames(20)
-                    .WaitUntil(Dialogue.InProgress)
+                    .WaitUntil(() => !raceTalkDue || Dialogue.InProgress())
                     .Then(() => {
                         Debug.Log("Dialogue in progress!");
                     })
