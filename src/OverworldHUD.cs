@@ -91,7 +91,7 @@ public class OverworldHUD : HUD
     {
         // Relies on the child order: index 1 is the icon image, index 2 is the question mark,
         // found including inactive children.
-        var rawImage = playerOverheadIcon.GetComponentsInChildren<RawImage>()[1];
+        var rawImage = playerOverheadIcon.GetComponentsInChildren<RawImage>(true)[1];
         rawImage.texture = texture;
         rawImage.SetNativeSize();
         
