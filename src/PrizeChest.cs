@@ -335,8 +335,8 @@ public class PrizeChest : MonoBehaviour
             (new Seed(0, Random.Range(5, 11)), 10),
             (new Seed(1, Random.Range(5, 11)), 10),
             (new Seed(2, Random.Range(5, 11)), 10),
-            (new Seed(2, Random.Range(1, 6)), 5),
-            (new Seed(2, Random.Range(1, 6)), 3)
+            (new Seed(3, Random.Range(1, 6)), 5),
+            (new Seed(4, Random.Range(1, 6)), 3)
         );
     }
 
