@@ -63,7 +63,7 @@ namespace PrizeRevealScene
 
             // Set color for all cone lights and ray type VFX.
             FindObjectsOfType<Light>().ToList().ForEach(l => l.color = color);
-            lightRays.GetComponentsInChildren<LightRay>().ToList().ForEach(ray => ray.SetInitialColor(color));
+            lightRays.GetComponentsInChildren<LightRay>(true).ToList().ForEach(ray => ray.SetInitialColor(color));
 
             // Color the chest's sparkles and light rays VFX.
             foreach (var ray in inChestLightRays)
