@@ -23,6 +23,7 @@ public class Pulse : MonoBehaviour
         })
         .Then(() =>
         {
+            Destroy(pulse.GetComponent<Renderer>().material);
             Destroy(pulse.gameObject);
         });
 	}
