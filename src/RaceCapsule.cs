@@ -25,7 +25,7 @@ public class RaceCapsule : DuckCapsule
         this.raceId = raceId;
 
         // The labels fill in only once loading completes; until then raceSettings is null, and a
-        // click before that can fail when it reads skillsInvolved.
+        // click before that does nothing.
         Addressables.LoadAssetAsync<GameObject>(trackName).Completed += handle =>
         {
             raceSettings = handle.Result.GetComponent<RaceSettings>().raceSettings[raceId];
@@ -62,7 +62,7 @@ public class RaceCapsule : DuckCapsule
         
         // Only one chooser can be open at a time, so a second click while one is open does
         // nothing.
-        if(DuckChooser.instance) return;
+        if(DuckChooser.instance || raceSettings == null) return;
 
         // Ducks already assigned to any race card are excluded, so a duck cannot enter two races.
         var alreadyChosenDucks = Tournament.instance.raceCapsules.Where(rc => rc.duckSelected).Select(rc => rc.duck).ToArray();
