@@ -516,7 +516,7 @@ public class RaceDuck : MonoBehaviour {
     }
     float currentDistanceNormalised {
         get {
-            return currentDistance / raceTrackCurve.length;
+            return currentDistance;
         }
     }
     Vector3 GetTargetPosition() {
@@ -614,7 +614,7 @@ public class RaceDuck : MonoBehaviour {
         }
         Log($"Changing state to {newState.ToString()}");
         state = newState;
-        rigidbody.isKinematic = !(state == State.WaitingToStart || state == State.Finished || state == State.Jumping || state == State.GroundSlamming);
+        rigidbody.isKinematic = (state == State.WaitingToStart || state == State.Finished || state == State.Jumping || state == State.GroundSlamming);
         rigidbody.useGravity = state != State.Balancing;
         animator.speed = 1f;
         if (state == State.Climbing) {
