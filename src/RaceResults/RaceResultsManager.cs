@@ -309,11 +309,13 @@ namespace RaceResults
             CameraFinder.main.GetComponent<RaceResultsCamera>().SkipToEnd();
             var wonRace = playerRacePosition == 0;
             doneButton.gameObject.SetActive(true);
+            doneButton.interactable = true;
             doneButton.Select();
             // The alpha is set back to full, since a stopped fade can leave a button partly
             // see-through.
             doneButton.GetComponent<Image>().color = Color.white;
             retryButton.gameObject.SetActive(!wonRace);
+            retryButton.interactable = true;
             retryButton.GetComponent<Image>().color = Color.white;
             youWinText.SetActive(wonRace);
             youWinText.GetComponent<Image>().color = Color.white;
