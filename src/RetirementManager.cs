@@ -43,7 +43,6 @@ public class RetirementManager : MonoBehaviour
                 message = "You cannot retire this duck, your flock isn't big enough",
                 buttonLabel = "Okay"
             });
-            PopupManager.AddToQueue(new Retirement());
             PopupManager.Close(false);
             return;
         }
