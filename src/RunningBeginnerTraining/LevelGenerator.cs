@@ -155,7 +155,7 @@ namespace RunningBeginnerTraining
 			var availableObstacles = obstacles.Where(o => o.minLevel <= TrainingGame.instance.gameLevel).ToList();
 			
 			// Each type is used once per cycle; on exhaustion the cycle restarts keeping only the
-			// last type, so the same type is not chosen twice in a row.
+			// last type when other types are available, so the same type is not chosen twice in a row.
 			foreach (var obstacle in availableObstacles.Shuffle())
 			{
 				if (!usedObstacleTypes.Contains(obstacle.obstacleType))
@@ -164,7 +164,7 @@ namespace RunningBeginnerTraining
 					return obstacle;
 				}
 			}
-			if (usedObstacleTypes.Count > 0)
+			if (usedObstacleTypes.Count > 0 && availableObstacles.Select(o => o.obstacleType).Distinct().Count() > 1)
 			{
 				var last = usedObstacleTypes.Last();
 				usedObstacleTypes = new List<ObstacleType>() { last };
