@@ -529,7 +529,12 @@ public class RunningPro : TrainingGame
         {
             for(int i = 0; i < segmentsCircumference; i++)
             {
-                Destroy(panels.RemoveAtAndGet(0).gameObject);
+                var oldPanel = panels.RemoveAtAndGet(0);
+                if (oldPanel.panelType == PanelType.Floor || oldPanel.panelType == PanelType.Coin)
+                {
+                    Destroy(oldPanel.gameObject.GetComponentInChildren<Renderer>().material);
+                }
+                Destroy(oldPanel.gameObject);
             }
         }
 
