@@ -234,7 +234,7 @@ public class SeedBox : ItemStorageBuilding
                         return;
                     }
                 }
-                Inventory.AddItem(new Seed(duckAI.seed.id, duckAI.seed.stackCount));
+                Inventory.AddItem(new Seed(duckAI.seed.id, 1));
             }
         }
 
