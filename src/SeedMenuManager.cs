@@ -257,6 +257,10 @@ public class SeedMenuManager : MonoBehaviour
                 {
                     current.SetSelectOnDown(seedDisplays[4].GetComponent<ButtonMivoza>());
                 }
+                else if (i + 3 < seedCount)
+                {
+                    current.SetSelectOnDown(seedDisplays[i + 3].GetComponent<ButtonMivoza>());
+                }
                 else if (seedCount == 4)
                 {
                     current.SetSelectOnDown(seedDisplays[3].GetComponent<ButtonMivoza>());
@@ -309,6 +313,10 @@ public class SeedMenuManager : MonoBehaviour
                 if (inventoryCount == 5 && i == 2)
                 {
                     current.SetSelectOnDown(inventoryDisplays[4].GetComponent<ButtonMivoza>());
+                }
+                else if (i + 3 < inventoryCount)
+                {
+                    current.SetSelectOnDown(inventoryDisplays[i + 3].GetComponent<ButtonMivoza>());
                 }
                 else if (inventoryCount == 4)
                 {
