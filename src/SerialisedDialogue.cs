@@ -157,8 +157,11 @@ public class SerialisedDialogue : MonoBehaviour
         }
         if(actionText.Contains("IncrementCloudSkillGemProgress"))
         {
-            int duckId = actionText.Split('-')[1].ToInt();
-            SaveData.profile.cloudKingdomSkillDucksDefeated.Add(duckId);
+            return () =>
+            {
+                int duckId = actionText.Split('-')[1].ToInt();
+                SaveData.profile.cloudKingdomSkillDucksDefeated.Add(duckId);
+            };
         }
         if (actionText.Contains("CollectCloudSkillGem"))
         {
