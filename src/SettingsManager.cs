@@ -145,8 +145,6 @@ public class SettingsManager : MonoBehaviour
 
     public void ResetSettings()
     {
-        // The list is sorted widest first, so the last entry is the smallest mode.
-        Screen.SetResolution(resolutions[resolutions.Count - 1].width, resolutions[resolutions.Count - 1].height, true);
         Screen.fullScreen = true;
         SaveData.settings.antiAliasing = true;
         QualitySettings.antiAliasing = 2;
@@ -162,12 +160,13 @@ public class SettingsManager : MonoBehaviour
         var index = 0;
         for(int i = 0; i < resolutionOptions.Length; i++)
         {
-            // Selects the last mode 2560 wide in the dropdown, or the first entry if none; this
-            // can differ from the resolution applied above.
+            // Selects the last mode 2560 wide in the dropdown, or the first entry if none; the
+            // same mode is applied below.
             if(resolutions[i].width == 2560)
                 index = i;
         }
 
+        Screen.SetResolution(resolutions[index].width, resolutions[index].height, true);
         resolutionDropdown.Init(resolutionOptions, index);
         modeDropdown.Init(modeOptions, 0);
         antiAliasingDropdown.Init(antiAliasingOptions, 1);
