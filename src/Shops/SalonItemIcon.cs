@@ -27,6 +27,7 @@ namespace Shops
         Button button;
         Avatar model;
         SalonManager.ItemType itemType;
+        RenderTexture renderTexture;
 
         /// <summary>
         /// This must be called before AddOnClickListener, since it sets button; every instance
@@ -46,7 +47,8 @@ namespace Shops
             GetComponentInChildren<TextMeshProUGUI>().text = price.ToString() + "<sprite=8>";
 
             // Create render texture
-            RenderTexture renderTexture = new RenderTexture(512, 512, 32);
+            ReleaseRenderTexture();
+            renderTexture = new RenderTexture(512, 512, 32);
             modelRenderCam.targetTexture = renderTexture;
             hairIcon.GetComponentInChildren<RawImage>().texture = renderTexture;
             eyesIcon.GetComponentInChildren<RawImage>().texture = renderTexture;
@@ -94,6 +96,19 @@ namespace Shops
             }
         }
 
+        void ReleaseRenderTexture()
+        {
+            if (renderTexture == null) return;
+            renderTexture.Release();
+            Destroy(renderTexture);
+            renderTexture = null;
+        }
+
+        void OnDestroy()
+        {
+            ReleaseRenderTexture();
+        }
+
         public void AddOnClickListener(Action<SalonItemIcon> action)
         {
             button.onClick.AddListener(() => action(this));
@@ -126,7 +141,7 @@ namespace Shops
             modelBody.SetActive(true);
             modelWing.SetActive(true);
             modelHead.GetComponent<SkinnedMeshRenderer>().material.SetColor("_Body_Color", Color.white);
-            GraphicsCache.GetBeak(0, texture => modelHead.GetComponent<SkinnedMeshRenderer>().material.SetTexture("Beak", texture));
+            GraphicsCache.GetBeak(0, texture => modelHead.GetComponent<SkinnedMeshRenderer>().material.SetTexture("_Beak", texture));
         }
     }
 }
