@@ -25,6 +25,7 @@ namespace Shops
         private Button button;
         private Avatar model;
         private TattooShopManager.ItemType itemType;
+        private RenderTexture modelRenderTexture;
 
         public void Initialise(TattooShopManager.ItemType type, int id, int price)
         {
@@ -40,7 +41,8 @@ namespace Shops
 
             // Each icon gets its own 512×512 render texture, so every icon's preview is rendered
             // separately.
-            RenderTexture modelRenderTexture = new RenderTexture(512, 512, 32);
+            ReleaseModelRenderTexture();
+            modelRenderTexture = new RenderTexture(512, 512, 32);
             modelRenderCam.targetTexture = modelRenderTexture;
             tattooIcon.GetComponentInChildren<RawImage>().texture = modelRenderTexture;
             tattooIcon.SetActive(false);
@@ -73,6 +75,22 @@ namespace Shops
             // The icon passes itself to the handler, so one handler can serve every icon.
             // Initialise must run first, because it sets the button.
             button.onClick.AddListener(() => { action.Invoke(this); });
+        }
+
+        private void OnDestroy()
+        {
+            ReleaseModelRenderTexture();
+        }
+
+        private void ReleaseModelRenderTexture()
+        {
+            if (modelRenderTexture == null)
+                return;
+            if (modelRenderCam != null && modelRenderCam.targetTexture == modelRenderTexture)
+                modelRenderCam.targetTexture = null;
+            modelRenderTexture.Release();
+            Destroy(modelRenderTexture);
+            modelRenderTexture = null;
         }
     }
 }
