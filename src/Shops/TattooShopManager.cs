@@ -96,7 +96,7 @@ namespace Shops
             // Tiers unlock cumulatively: level 2 adds tier two, 3 adds tier three and 4 adds tier
             // four.
             int buildingUpgradeLevel = GetBuildingUpgradeLevel();
-            availableItemIds = tierOneItemIds;
+            availableItemIds = new List<int>(tierOneItemIds);
             if (buildingUpgradeLevel >= 2) availableItemIds.AddRange(tierTwoItemIds);
             if (buildingUpgradeLevel >= 3) availableItemIds.AddRange(tierThreeItemIds);
             if (buildingUpgradeLevel >= 4) availableItemIds.AddRange(tierFourItemIds);
