@@ -43,7 +43,7 @@ public class SpeedrunEvent : MonoBehaviour
             print("finished!");
             finished = true;
             speedrunning = false;
-            // Freezes game time while the results popup is shown; Exit sets it back to 1.
+            // Freezes game time while the results popup is shown; Retry and Exit set it back to 1.
             Time.timeScale = 0;
             
             Mivoza.PopupManager.AddToQueue(new TwoButtonTitle
@@ -54,6 +54,7 @@ public class SpeedrunEvent : MonoBehaviour
                 leftButtonLabel = "Exit",
                 rightButtonAction = () =>
                 {
+                    Time.timeScale = 1;
                     SetUp();
                     Mivoza.Transition.ToScene(Mivoza.Game.sceneName);
                 },

@@ -541,6 +541,24 @@ public class MenusTests
     }
 
     [Fact]
+    public void RetryingAFinishedSpeedrunStartsTheGameClockAgain()
+    {
+        PopupPrefabs();
+        var canvas = new GameObject("Speedrun Canvas");
+        Ui<TextMeshProUGUI>(canvas.transform);
+        Prefab("Speedrun Canvas", canvas);
+        SpeedrunEvent.SetUp();
+        SpeedrunEvent.Begin();
+        Engine.Frame();
+        SaveData.profile.flockDucks[0].stats.running.level = 35;   // the run's goal
+        Engine.Frame();
+        Assert.Equal(0, Time.timeScale);   // frozen while the results show
+        PopupButton(1).onClick.Invoke(); // "Retry"
+        Assert.Equal(1, Time.timeScale);
+        SpeedrunEvent.speedrunning = false;
+    }
+
+    [Fact]
     public void ADeveloperCodeTypedOnTheKeyboardChangesTheProfile()
     {
         Engine.Boot(typeof(DevDaemon).Assembly, "Title Screen");
