@@ -104,11 +104,21 @@ public static class SaveData
 
     /// <summary>
     /// Replaces the profile in play with one given as JSON; it takes the slot of the profile it
-    /// replaces and is saved there.
+    /// replaces and is saved there. Text that does not parse changes nothing.
     /// </summary>
     public static void LoadProfileFromString(string json)
     {
-        var loaded = CleanseProfile(SaveLoadFile.GetProfileFromJson(json));
+        Profile parsed;
+        try
+        {
+            parsed = JsonUtility.FromJson<Profile>(json);
+        }
+        catch (Exception e)
+        {
+            Debug.LogError("Error parsing save data" + e);
+            return;
+        }
+        var loaded = CleanseProfile(parsed);
         var key = SlotKeyOf(profile);
         if (key == ProfileKey(0)) profile0 = loaded;
         else if (key == ProfileKey(1)) profile1 = loaded;

@@ -53,7 +53,14 @@ public static class SaveLoadFile
 		return Base64Decode(File.ReadAllText(path));
 	}
 	public static void SaveString(string saveDataKey, string data) {
-		Save(GetProfileFromJson(data), saveDataKey);
+		SaveData.Profile profile;
+		try {
+			profile = JsonUtility.FromJson<SaveData.Profile>(string.IsNullOrEmpty(data) ? "{}" : data);
+		} catch (Exception e) {
+			Debug.LogError("Error parsing save data" + e);
+			return;
+		}
+		Save(profile, saveDataKey);
 	}
 
 	public static SaveData.Profile GetProfileFromJson(string profile) {
