@@ -34,7 +34,7 @@ public class SwimProFish : MonoBehaviour {
             following = false;
         }
 
-        if (following == false && Vector2.Distance(swimmingPro.duckRb.position, transform.position) < 3) {
+        if (following == false && !swimmingPro.dead && Vector2.Distance(swimmingPro.duckRb.position, transform.position) < 3) {
             LatchOn();
         }
 
