@@ -94,7 +94,7 @@ public class Swing : MonoBehaviour
             rotationSpeedAdjust = false;
             if ((speed > 1 && slamLeft) || (speed < 1 && slamRight))
             {
-                speed += maxSpeed * 2.5f * Time.deltaTime * Mathf.Sign(maxSpeed);
+                speed += maxSpeed * 2.5f * Time.deltaTime * Mathf.Sign(speed);
             }
         }
     }
