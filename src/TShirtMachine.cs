@@ -242,7 +242,9 @@ public partial class TShirtMachine : MonoBehaviour
 		// Crops to the centre after scaling the short side to 256. A 512x256 image becomes 512x256
 		// and loses 128 pixels on each side. Resize ignores the target for the short side, so a
 		// target other than 256 would crop wrongly.
-		loadedTexture = Resize(loadedTexture, canvasSize.x, canvasSize.y);
+		var fullSizeTexture = loadedTexture;
+		loadedTexture = Resize(fullSizeTexture, canvasSize.x, canvasSize.y);
+		Destroy(fullSizeTexture);
 		// Runs before the copy so that transparent pixels take the colour already on the current
 		// side. The loop assumes both textures hold the same number of pixels, which the 256x256
 		// crop provides.
