@@ -44,8 +44,9 @@ public class TempPathPosInput : MonoBehaviour
         if (Physics.Raycast(this.gameObject.transform.position, Vector3.left, out hit, 1))
         {
             Debug.Log("hit01");
-            // A neighbour on the left without TempPathPosInput throws here.
-            if (hit.transform.gameObject.GetComponent<TempPathPosInput>().type == 0)
+            // A neighbour on the left without TempPathPosInput is skipped.
+            TempPathPosInput _hitInput = hit.transform.gameObject.GetComponent<TempPathPosInput>();
+            if (_hitInput != null && _hitInput.type == 0)
             {
                 Debug.Log("hit02");
                 GameObject _tempObj = hit.transform.gameObject;
