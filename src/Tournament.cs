@@ -511,9 +511,10 @@ public class Tournament : MonoBehaviour {
         // The champion can only be beaten once; pressing the button again afterwards does nothing.
         if (SaveData.GetCurrentOverworldArea().beatenTournamentChampion) return;
 
-        // This throws if no champion has the current area as its home area. The volcano town
+        // Nothing happens if no champion has the current area as its home area. The volcano town
         // qualifiers, for example, have no champion whose home area matches.
-        Duck championDuck = champions.First(c => c.homeArea == SaveData.profile.currentArea);
+        Duck championDuck = champions.FirstOrDefault(c => c.homeArea == SaveData.profile.currentArea);
+        if (championDuck == null) return;
         // A missing voice line is allowed: the taunt becomes an empty string and the clip becomes
         // null.
         ChampionVoiceLine voiceLine = championVoiceLines.FirstOrDefault(clip => clip.area == championDuck.homeArea);

@@ -329,6 +329,21 @@ public class RacingTests
         Assert.False(SaveData.GetOverworldArea(WorldMap.Area.SpringMeadows).collectedTournamentTicket);
     }
 
+    [Fact]
+    public void TheChampionButtonAfterTheVolcanoTownQualifiersHasNoChampionToRace()
+    {
+        SaveData.profile.currentArea = WorldMap.Area.VolcanoTown;
+        var area = SaveData.GetOverworldArea(WorldMap.Area.VolcanoTown);
+        area.collectedTournamentTicket = area.beatenTournamentQualifiers = true;
+        var tournament = TournamentScene();
+
+        // The prize reveal brings the winner back here, with the champion button open.
+        tournament.championButton.GetComponent<ButtonMivoza>().onClick.Invoke();
+        Engine.Frames(60);
+        Assert.False(Tournament.inChampionRace);
+        Assert.False(area.beatenTournamentChampion);
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
