@@ -462,6 +462,8 @@ public class Race : MonoBehaviour
                 rightButtonAction = () =>
                 {
                     Time.timeScale = 1;
+                    if (Tournament.inQualifiers)
+                        SaveData.profile.mainDuck = Tournament.mainDuckBeforeTournament;
                     Tournament.inQualifiers = false;
                     // Quitting a race against an overworld duck counts as a loss. The id is then
                     // reset to -1 so the loss is recorded only once.

@@ -69,7 +69,12 @@ public class TournamentStandingsManager : MonoBehaviour
 			message = "Are you sure you want to exit? You will lose all progress in the tournament",
 			rightButtonLabel = "Exit",
 			leftButtonLabel = "Cancel",
-			rightButtonAction = () => Transition.ToScene(WorldMap.GetSceneName(SaveData.profile.currentArea)),
+			rightButtonAction = () =>
+			{
+				Tournament.inQualifiers = false;
+				SaveData.profile.mainDuck = Tournament.mainDuckBeforeTournament;
+				Transition.ToScene(WorldMap.GetSceneName(SaveData.profile.currentArea));
+			},
 			leftButtonAction = () => PopupManager.AddToQueue(new TournamentStandings())
 		});
 		PopupManager.Close();
