@@ -250,9 +250,9 @@ public class TrainingGame : MonoBehaviour
             var lvl = duck.stats.GetLevel(instance.skill);
             // Xp needed to cross the current level.
             var start = duck.stats.GetXp(lvl + 1) - duck.stats.GetXp(lvl);
-            var extra = level - i;
-            // Each loop pass asks for (level - i) whole levels, so the passes ask for decreasing
-            // amounts, e.g. level = 2 requests 2 levels' worth and then 1. The batching and caps
+            var extra = Mathf.Min(level - i, 1f);
+            // Each loop pass asks for one level, or the remaining fraction on the last pass, e.g.
+            // level = 2.5 requests 1, 1 and then 0.5 levels' worth. The batching and caps
             // in AddXp still apply to each request.
             if (extra > 0) start *= extra;
             AddXp(start, worldPosition);
@@ -261,8 +261,6 @@ public class TrainingGame : MonoBehaviour
     public virtual void GameOver(bool evenIfNotPlaying = false)
     {
         if (!playing && !evenIfNotPlaying) return;
-        // Resets the balancing best score whenever any training game ends.
-        SaveData.profile.balancingBestScore = 0;
         playing = false;
 
         PopupManager.AddToQueue(new TrainingGameOutro { trainingGame = this });
