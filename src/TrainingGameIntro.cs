@@ -90,8 +90,7 @@ public class TrainingGameIntro : PopupManager.Popup
             }
             if (GameInputManager.GetKeyDown(GameInputManager.Control.Cancel))
             {
-                Time.timeScale = 1;
-                ToScene("The Flock");
+                exit.onClick.Invoke();
             }
         });
     }
