@@ -353,7 +353,7 @@ public class TrainingGameOutro : Popup
 			levelText.text = duck.stats.GetLevel(trainingGame.skill).ToString();
 			levelsUntilNumberText.text = (10 - level % 10).ToString();
 			levelsUntilText.text = level % 10 == 9 ? "level until" : "levels until";
-			partText.text = $"PART 0{Mathf.Floor(level / 10f) + 2}".Replace("010", "10");
+			partText.text = $"PART 0{Mathf.Floor(level / 10f) + 2 + (TrainingGame.instance.pro ? -5 : 0)}".Replace("010", "10");
 			xpBarText.text = $"{(int)Mathf.Floor(xpSinceLastLevel)}/{(int)Mathf.Ceil(totalXpForLevel)}";
 			window.GetComponentsInChildren<Image>().Extract(9, out var xpBarBg, out var xpBarStart, out var xpBarParent, out var xpBarInner, out var xpBarEnd, out var xpBarMiddle, out var xpBarFlash);
 			xpBarFlash.color = new Color(xpBarFlash.color.r, xpBarFlash.color.g, xpBarFlash.color.g, 0);
