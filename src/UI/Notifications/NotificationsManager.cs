@@ -176,7 +176,7 @@ public class NotificationsManager : MonoBehaviour
 				if (RegularNotificationStillRelevant(regularPush.type))
 				{
 					regularPushes.Remove(regularPush);
-					PushNotificationImmediately(regularPush.type);
+					unpushedNotifications.Add(NotificationData.FromType(regularPush.type).WithPushTime(currentGameTime));
 					regularPushes.Add(new SaveData.Profile.RegularNotificationPush(regularPush.type, currentGameTime + (float)secondsBetweenRegularNotifications));
 				}
 			}
