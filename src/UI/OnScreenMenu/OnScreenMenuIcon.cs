@@ -99,6 +99,7 @@ namespace UI.OnScreenMenu
 			}
             else
             {
+                animation?.Stop();
                 iconButton.enabled = false;
                 // A random delay of up to 0.2s spreads out the icons' exit animations.
                 Co.Wait(Random.value * 0.2f).Then(ropeAnimation.AnimateOut);
