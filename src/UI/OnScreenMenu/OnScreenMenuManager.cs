@@ -32,6 +32,7 @@ namespace UI.OnScreenMenu {
         private Button mainMenuButton;
         private bool open;
         private bool frozen;
+        private bool menuFrozen;
         
         /// <summary>
         /// Icons of these types are told to show their update notifier when the menu opens.
@@ -126,7 +127,7 @@ namespace UI.OnScreenMenu {
             Co.Animate(0.1f, f => mainMenuButton.transform.SetScaleXYZ(f.Lerp(1, 1.2f)), Co.Ease.Squash);
             Co.Animate(0.17f, f => { }, Co.Ease.InOut)
                 .Then(() => {
-                    frozen = false;
+                    frozen = menuFrozen;
                     mainMenuButton.interactable = true;
                 })
             // requires timeScale != 0 to work
@@ -134,7 +135,7 @@ namespace UI.OnScreenMenu {
                     if (active && !fromClick) {
                         mainMenuButton.Select();
                     } else {
-                        DeactivateEventSystem();
+                        EventSystem.current.SetSelectedGameObject(null);
                     }
                 });
         }
@@ -161,7 +162,8 @@ namespace UI.OnScreenMenu {
 
         public void FreezeMenu() {
             // Closes first so the icons are hidden, then sets frozen after ToggleMenu, which
-            // itself sets and later clears frozen.
+            // itself sets frozen and later clears it only while the menu is not frozen.
+            menuFrozen = true;
             if (open) ToggleMenu(false, false);
             frozen = true;
 
@@ -174,6 +176,7 @@ namespace UI.OnScreenMenu {
 
         public void UnfreezeMenu() {
             // Visibility is restored at once but the fade back in starts only after a 1s wait.
+            menuFrozen = false;
             frozen = false;
             mainMenuButton.gameObject.SetActive(true);
             
