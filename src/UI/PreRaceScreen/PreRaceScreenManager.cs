@@ -235,8 +235,9 @@ namespace UI.PreRaceScreen
             {
                 isEnemyTalking = false;
                 // Resets the beak to the first sprite so the mouth does not stay on a talking
-                // frame; this needs the enemy head renderer to be loaded.
-                enemyAvatarHeadRenderer.material.SetTexture("_Beak", talkingMouthSprites[0]);
+                // frame; this is skipped if the enemy head renderer has not loaded yet.
+                if (enemyAvatarHeadRenderer)
+                    enemyAvatarHeadRenderer.material.SetTexture("_Beak", talkingMouthSprites[0]);
 
                 ducksButton.interactable = true;
                 raceButton.interactable = true;
