@@ -50,11 +50,13 @@ public class UpgradeSelection : MonoBehaviour
             
             buttonMivoza.onClick.Invoke();
 
-            // This also unpresses this tab. The onClick above is expected to Press the chosen tab
-            // again through onSelect, which leaves only one tab pressed.
+            // Every other tab is unpressed, which leaves only this one pressed.
             foreach (UpgradeSelection u in allUpgradeSelections)
             {
-                u.Unpress();
+                if (u != this)
+                {
+                    u.Unpress();
+                }
             }
         }
 
