@@ -258,7 +258,8 @@ public class WorldCamera : MonoBehaviour
 
         public void SnapToTargetPositionAndRotation()
         {
-            transform.position = CalculateTargetPositionForCamera(longitude, latitude, distance);
+            (rotation, distance) = CalculateTargetValuesForCamera();
+            transform.position = smoothTargetPosition + (rotation * Vector3.back * distance);
             transform.LookAt(target);
         }
 
