@@ -33,19 +33,22 @@ public class MinigameEntrance : MonoBehaviour
         });
         CollisionHelper.OnTriggerExit(gameObject, other =>
         {
-            // The popup may already be gone, for example after it was used. Without it,
-            // insideTrigger is not cleared here.
-            if (other.gameObject.CompareTag("Player") && enterPopup)
+            // The popup may already be gone, for example after it was used, so it is
+            // only destroyed when still present.
+            if (other.gameObject.CompareTag("Player"))
             {
-                Destroy(enterPopup);
                 insideTrigger = false;
+                if (enterPopup)
+                {
+                    Destroy(enterPopup);
+                }
             }
         });
     }
 
     protected virtual void Update()
     {
-        if (insideTrigger && GameInputManager.GetKeyDown(GameInputManager.Control.Select))
+        if (insideTrigger && !Overworld.OverworldNpcManager.instance.dialogueInProgress && GameInputManager.GetKeyDown(GameInputManager.Control.Select))
         {
             Enter();
         }

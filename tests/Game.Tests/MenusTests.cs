@@ -218,6 +218,26 @@ public class MenusTests
         Assert.Equal("Slow", menu.textSpeedDropdown.buttonLabel.text);
     }
 
+    [Fact]
+    public void TheResolutionDropdownWithTheScreensOneModeOpensAndPicksIt()
+    {
+        var menu = Ui<SettingsManager>();
+        menu.resolutionDropdown = Dropdown(); menu.modeDropdown = Dropdown(); menu.antiAliasingDropdown = Dropdown();
+        menu.vSyncDropdown = Dropdown(); menu.textSpeedDropdown = Dropdown();
+        menu.musicSlider = Ui<Slider>(); menu.sfxSlider = Ui<Slider>(); menu.voicesSlider = Ui<Slider>();
+        menu.exitToTitle = Ui<ButtonMivoza>(); menu.closeButton = Ui<ButtonMivoza>();
+        menu.Init(true);
+        // The dropdown's button opens it, as the prefab wires it; the stand-in screen has one mode.
+        var open = menu.resolutionDropdown.button.AddComponent<Button>();
+        open.onClick.AddListener(menu.resolutionDropdown.Open);
+
+        open.onClick.Invoke();
+        Assert.True(menu.resolutionDropdown.openMenu.activeSelf);
+        menu.resolutionDropdown.menuContainer.GetComponentsInChildren<DropdownOption>()[0].button.onClick.Invoke();
+        Assert.False(menu.resolutionDropdown.openMenu.activeSelf);
+        Assert.Equal($"{Screen.currentResolution.width}x{Screen.currentResolution.height}", menu.resolutionDropdown.buttonLabel.text);
+    }
+
     static List<(KeyCode?, Func<bool>)> Mapping(Control control) =>
         ((Dictionary<Control, List<(KeyCode?, Func<bool>)>>)typeof(GameInputManager).GetField("keyActionMapping", Hidden).GetValue(null))[control];
 
@@ -319,6 +339,60 @@ public class MenusTests
         Assert.True(Reaches("Intro News Studio"));
         // The news transition plays its reveal half and clears its own block.
         Assert.True(Engine.RunUntil(() => !UnityEngine.Object.FindObjectOfType<DnnTransition>(), 120));
+    }
+
+    // The news studio as its scene holds it: the two anchors, the TV and its screens, a voice clip for every spoken line,
+    // the skip button, the main camera and the dialogue prefabs.
+    static IntroCutscene NewsStudio()
+    {
+        OverworldTests.DialoguePrefabs();
+        NewsCutscene.Anchor Anchor(string name) => new NewsCutscene.Anchor
+        {
+            name = name, mouth = Ui<Image>(), eyelids = Ui<Image>(), eyesForward = Ui<Image>(),
+            mouthOptions = new[] { new Sprite() }, inside = new GameObject("inside").transform
+        };
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        var go = new GameObject("News Studio");
+        go.SetActive(false);
+        var studio = go.AddComponent<IntroCutscene>();
+        (studio.fruitflop, studio.rosebud) = (Anchor("Fruitflop"), Anchor("Rosebud"));
+        studio.tv = new GameObject("TV").transform;
+        for (int i = 0; i < 6; i++) Ui<RawImage>(studio.tv);
+        studio.spotlights = new Transform[0];
+        VoiceClip[] Clips(int n) => Enumerable.Range(0, n).Select(_ => new VoiceClip { clip = Resources.Load<AudioClip>("DNN") }).ToArray();
+        (studio.voiceClips, studio.endingVoiceClips) = (Clips(9), Clips(6));
+        studio.skipButton = Ui<ButtonMivoza>();
+        studio.skipButton.gameObject.AddComponent<CanvasGroup>();
+        go.SetActive(true);
+        return studio;
+    }
+
+    [Fact]
+    public void ASecondNewGameInOneRunOpensTheNewsStudioWithTheIntroAgain()
+    {
+        Engine.Boot(typeof(IntroCutscene).Assembly, "Intro News Studio");
+        var transition = new GameObject("DNN Transition");
+        transition.transform.SetParent(new GameObject("Prefabs").transform);
+        transition.transform.parent.gameObject.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(transition.transform.parent.gameObject);   // an asset outlives the scenes
+        var dnn = transition.AddComponent<DnnTransition>();
+        (dnn.bg, dnn.logo) = (Ui<Image>(transition.transform), Ui<Image>(transition.transform));
+        Prefab("DNN Transition", transition);
+
+        bool Shows(string scene) => Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene
+            && !UnityEngine.Object.FindObjectOfType<DnnTransition>(), 6000);
+        NewsStudio();
+        Assert.True(Shows("Race"));
+        DnnTransition.ToScene("Intro News Studio");             // the intro race's finish line
+        Assert.True(Reaches("Intro News Studio"));
+        NewsStudio();
+        Assert.True(Shows("Intro Flyover"));
+
+        // A second profile's hatched duck comes to the studio in the same run: the intro plays again, not the outro.
+        DnnTransition.ToScene("Intro News Studio");
+        Assert.True(Reaches("Intro News Studio"));
+        NewsStudio();
+        Assert.True(Shows("Race"));
     }
 
     [Fact]
@@ -463,6 +537,24 @@ public class MenusTests
         Assert.Same(duck, SaveData.profile.mainDuck);
         Assert.NotSame(SaveData.profile0, SaveData.profile);
         Assert.True(SpeedrunEvent.speedrunning);
+        SpeedrunEvent.speedrunning = false;
+    }
+
+    [Fact]
+    public void RetryingAFinishedSpeedrunStartsTheGameClockAgain()
+    {
+        PopupPrefabs();
+        var canvas = new GameObject("Speedrun Canvas");
+        Ui<TextMeshProUGUI>(canvas.transform);
+        Prefab("Speedrun Canvas", canvas);
+        SpeedrunEvent.SetUp();
+        SpeedrunEvent.Begin();
+        Engine.Frame();
+        SaveData.profile.flockDucks[0].stats.running.level = 35;   // the run's goal
+        Engine.Frame();
+        Assert.Equal(0, Time.timeScale);   // frozen while the results show
+        PopupButton(1).onClick.Invoke(); // "Retry"
+        Assert.Equal(1, Time.timeScale);
         SpeedrunEvent.speedrunning = false;
     }
 
