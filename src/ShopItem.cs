@@ -1,109 +1,52 @@
-using System;
-using System.Linq;
+using System.Collections.Generic;
 using UnityEngine;
+using System;
+using UnityEngine.AddressableAssets;
 
-using UnityEngine.SceneManagement;
-using Mivoza;
-
-#pragma warning disable 0612
-/// <summary>
-/// Base for all items; the name and description properties forward to the abstract getters.
-/// </summary>
 [Serializable]
-public abstract class Item
+public abstract class ShopItem : Item
 {
-    public int id;
-
-    public string name => GetName();
-    public string description => GetDescription();
-
-    public abstract string GetName();
-
-    public abstract string GetDescription();
-
-    protected Item(int id)
+    protected abstract ItemInfo GetInfo();
+    public abstract int GetCount();
+    protected abstract string GetIconName();
+    public int price => GetPrice();
+    static Dictionary<string, Sprite> cachedIcons = new Dictionary<string, Sprite>();
+    protected ItemInfo GetInfo(string textAssetName)
     {
-        this.id = id;
+        // The JSON is parsed again on every call, and each name, description or price lookup goes
+        // through here.
+        var infos = JsonUtility.FromJson<ItemInfos>(Mivoza.ResourcesCache.LoadTextAsset(textAssetName).text);
+        // Ids past the end of the list return a placeholder instead of throwing.
+        if (infos.itemInfos.Length - 1 < id) return new ItemInfo() { name = "N/A", description = "Item ID doesnt exist" };
+        return infos.itemInfos[id];
     }
-}
-
-[Serializable]
-public class ItemInfos
-{
-    public ItemInfo[] itemInfos;
-}
-
-[Serializable]
-public class ItemInfo
-{
-    public int id;
-    public int price;
-    public string name;
-    public string description;
-    public ItemStats stats;
-}
-
-
-/// <summary>
-/// Per-skill stat bonuses; the single letters match the skills in ForSkill (r Running, s Swimming,
-/// f Flying, c Climbing, j Jumping, b Balancing).
-/// </summary>
-[Serializable]
-public class ItemStats
-{
-    public int f;
-    public int r;
-    public int s;
-    public int c;
-    public int j;
-    public int b;
-
-    /// <summary>
-    /// Counts only positive stats, so zero or negative entries are not counted.
-    /// </summary>
-    public int statCount => new[] { f, r, s, c, j, b }.Count(i => i > 0);
-
-    public int ForSkill(Duck.Skill skill)
+    protected int GetCount(string textAssetName) => JsonUtility.FromJson<ItemInfos>(Mivoza.ResourcesCache.LoadTextAsset(textAssetName).text).itemInfos.Length;
+    public override string GetName() => GetInfo().name;
+    public override string GetDescription() => GetInfo().description;
+    public int GetPrice() => GetInfo().price;
+    public void GetIcon(Action<Sprite> then)
     {
-        switch (skill)
+        if (Application.isEditor)
         {
-            case Duck.Skill.Running:
-                return r;
-            case Duck.Skill.Swimming:
-                return s;
-            case Duck.Skill.Flying:
-                return f;
-            case Duck.Skill.Climbing:
-                return c;
-            case Duck.Skill.Jumping:
-                return j;
-            case Duck.Skill.Balancing:
-                return b;
-            default:
-                return 0;
+            // In the editor a key with no valid handle is logged and the callback is never called.
+            if (!Addressables.LoadAssetAsync<Sprite>(GetIconName()).IsValid())
+            {
+                Debug.Log("Could not load icon: " + GetIconName() + ". Make sure the icon exists in the project and has the correct addressable key");
+                return;
+            }
         }
-    }
+        if (cachedIcons.ContainsKey(GetIconName()))
+        {
+            then(cachedIcons[GetIconName()]);
+            return;
+        }
+        Addressables.LoadAssetAsync<Sprite>(GetIconName()).Completed += handle =>
+        {
 
-    /// <summary>
-    /// Hides rather than overrides object.ToString, so it runs only when called through an
-    /// ItemStats reference.
-    /// </summary>
-    public new string ToString()
-    {
-        var str1 = GetString(Duck.Skill.Running) + GetString(Duck.Skill.Swimming)
-            + GetString(Duck.Skill.Flying) + GetString(Duck.Skill.Climbing) + GetString(Duck.Skill.Jumping) + GetString(Duck.Skill.Balancing);
-
-        return str1;
+            then(handle.Result);
+            // TryAdd keeps the first result if loads for the same key overlap.
+            cachedIcons.TryAdd(GetIconName(), handle.Result);
+        };
     }
-
-    /// <summary>
-    /// Gives "Skill: +n" plus a newline for positive values and an empty string otherwise, e.g. r =
-    /// 2 gives "Running: +2\n".
-    /// </summary>
-    private string GetString(Duck.Skill skill)
-    {
-        var f = ForSkill(skill);
-        if (f <= 0) return "";
-        return $"{skill}: +{f}" + "\n";
-    }
+    protected ShopItem(int id) : base(id) { }
 }
