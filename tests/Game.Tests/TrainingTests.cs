@@ -12,7 +12,7 @@ using UnityEngine.Video;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// One run a training game, T1-T12, through the game's own behaviours as its scene holds them: the intro started with the
+// One run a training game through the game's own behaviours as its scene holds them: the intro started with the
 // Select key, input through the host's keys, the run ended through the game's own handler; then the rules a run leaves out.
 public class TrainingTests : IDisposable
 {
@@ -219,7 +219,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T1RunningBeginnerPaysEachSectionPassedAndKeepsTheLengthRunWhenARollerKnocksTheDuckOff()
+    public void RunningBeginnerPaysEachSectionPassedAndKeepsTheLengthRunWhenARollerKnocksTheDuckOff()
     {
         var start = Trainee("Running Beginner", Duck.Skill.Running, 20);
         var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Running);
@@ -277,7 +277,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T2RunningProPaysAsSectionsLoadAndKeepsTheDistanceWhenTheDuckFallsDownAHole()
+    public void RunningProPaysAsSectionsLoadAndKeepsTheDistanceWhenTheDuckFallsDownAHole()
     {
         var start = Trainee("Running Pro", Duck.Skill.Running, 50);
         // A section is a picture, a row of twelve panels a pixel row: forty rows of floor, then a ring of holes.
@@ -327,7 +327,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T3SwimmingBeginnerPaysForTheTimeSwumAndKeepsTheDistanceWhenAHazardHits()
+    public void SwimmingBeginnerPaysForTheTimeSwumAndKeepsTheDistanceWhenAHazardHits()
     {
         var start = Trainee("Swimming Beginner", Duck.Skill.Swimming, 12);
         SaveData.profile.swimmingBeginnerBestScore = 3;
@@ -382,7 +382,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T4SwimmingProPaysForTheDistanceSwumAndKeepsTheFurthestPointWhenTheDuckHitsAWall()
+    public void SwimmingProPaysForTheDistanceSwumAndKeepsTheFurthestPointWhenTheDuckHitsAWall()
     {
         var start = Trainee("Swimming Pro", Duck.Skill.Swimming, 50);
         var swimmer = Node(null, "Duck", typeof(Rigidbody2D), typeof(BoxCollider2D));
@@ -418,7 +418,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T5FlyingBeginnerPaysForALevelFlownIntoTheCannonAndCountsItUntilTheDuckHitsAnObstacle()
+    public void FlyingBeginnerPaysForALevelFlownIntoTheCannonAndCountsItUntilTheDuckHitsAnObstacle()
     {
         var start = Trainee("Flying Beginner", Duck.Skill.Flying, 5);
         var flyer = new GameObject("Duck") { tag = "Player" };
@@ -478,7 +478,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T6FlyingProPaysForEachSlopeFlownOverAndKeepsTheFurthestPointWhenTheDuckCrashes()
+    public void FlyingProPaysForEachSlopeFlownOverAndKeepsTheFurthestPointWhenTheDuckCrashes()
     {
         var start = Trainee("Flying Pro", Duck.Skill.Flying, 50);
         FlyingProSegment Slope(string name, Vector3 from, Vector3 to)
@@ -527,7 +527,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T7ClimbingBeginnerPaysForEachStoreyClimbedAndKeepsTheHeightWhenTheDuckFallsOffTheTower()
+    public void ClimbingBeginnerPaysForEachStoreyClimbedAndKeepsTheHeightWhenTheDuckFallsOffTheTower()
     {
         var start = Trainee("Climbing Beginner", Duck.Skill.Climbing, 5);
         var storeys = new GameObject("Two storeys");
@@ -579,7 +579,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T8ClimbingProPaysForEachStretchClimbedAndKeepsTheHeightWhenAnObstacleKnocksTheDuckDown()
+    public void ClimbingProPaysForEachStretchClimbedAndKeepsTheHeightWhenAnObstacleKnocksTheDuckDown()
     {
         var start = Trainee("Climbing Pro", Duck.Skill.Climbing, 60);
         var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Climbing);
@@ -629,7 +629,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T9JumpingBeginnerPaysForTheTimeSkippedAndKeepsItWhenTheRopeCatchesTheDuck()
+    public void JumpingBeginnerPaysForTheTimeSkippedAndKeepsItWhenTheRopeCatchesTheDuck()
     {
         var start = Trainee("Jumping Beginner", Duck.Skill.Jumping, 5);
         var gap = duck.stats.GetXPGapAtLevel(Duck.Skill.Jumping);
@@ -672,7 +672,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T10JumpingProPaysForEachRunOfFlumesRiddenAndKeepsTheDistanceWhenTheDuckFallsToTheDeathPlane()
+    public void JumpingProPaysForEachRunOfFlumesRiddenAndKeepsTheDistanceWhenTheDuckFallsToTheDeathPlane()
     {
         var start = Trainee("Jumping Pro", Duck.Skill.Jumping, 50);
         var piece = new GameObject("Flume");
@@ -715,7 +715,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T11BalancingBeginnerPaysForAStackBuiltFromTheShelfAndCountsTheLevelUntilAPieceFalls()
+    public void BalancingBeginnerPaysForAStackBuiltFromTheShelfAndCountsTheLevelUntilAPieceFalls()
     {
         var start = Trainee("Balancing Beginner", Duck.Skill.Balancing, 5);
         // The pieces of the shipped part 1 level: a stand fixed in place, and three blocks that fall once placed.
@@ -772,7 +772,7 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
-    public void T12BalancingProPaysForEachSlopeRiddenAndKeepsTheDistanceWhenTheDuckHitsAnObstacle()
+    public void BalancingProPaysForEachSlopeRiddenAndKeepsTheDistanceWhenTheDuckHitsAnObstacle()
     {
         var start = Trainee("Balancing Pro", Duck.Skill.Balancing, 60);
         var slope = new GameObject("Slope");
