@@ -318,7 +318,7 @@ public class Duck
         {
             // Inverse of the level setter: solving xp = 10L + 0.4225L² for L gives L = (-10 +
             // √(100 + 1.69·xp)) / 0.845, floored so partial progress stays at the lower level.
-            get { return Mathf.FloorToInt((-10f + Mathf.Sqrt(100f + ((float)1.69f) * xp)) / 0.845f); }
+            get { return Mathf.FloorToInt((-10f + Mathf.Sqrt(100f + 1.69f * xp)) / 0.845f); }
             // The level is capped at 100 before conversion, and the extra 0.01 keeps the getter's
             // floor from landing one level low through float rounding. For example, level 10 gives
             // 100 + 42.25 + 0.01 = 142.26 xp, which reads back as 10.0006 and floors to 10. Level
@@ -399,7 +399,7 @@ public class Duck
         
         public int GetLevel(float xp)
         {
-            return Mathf.FloorToInt((-10f + Mathf.Sqrt(100f + ((float)1.69f) * xp)) / 0.845f);
+            return Mathf.FloorToInt((-10f + Mathf.Sqrt(100f + 1.69f * xp)) / 0.845f);
         }
 
         public float GetXp(int level)

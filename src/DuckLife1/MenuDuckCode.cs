@@ -75,7 +75,7 @@ namespace DuckLife1
                 {
                     if (anim.GetCurrentAnimatorStateInfo(0).nameHash == Animator.StringToHash("Base Layer.Still"))
                     {
-                        if ((int)Mathf.RoundToInt(Random.value) == 1 && transform.position.x > -boundary)
+                        if (Mathf.RoundToInt(Random.value) == 1 && transform.position.x > -boundary)
                         {
                             HopLeft();
 

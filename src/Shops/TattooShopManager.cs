@@ -877,10 +877,10 @@ namespace Shops
                             containerItems[i + 1],
                         selectOnUp = firstRowItem ?
                             null :
-                            containerItems[i - (int)columns],
+                            containerItems[i - columns],
                         selectOnDown = lastRowItem ?
                             null :
-                            containerItems[(int)Mathf.Min(i + columns, containerItems.Count() - 1)]
+                            containerItems[Mathf.Min(i + columns, containerItems.Count() - 1)]
                     };
                 }
             }

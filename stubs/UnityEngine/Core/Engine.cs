@@ -74,7 +74,7 @@ namespace StandIn
         {
             frameCount++;
             unscaledDeltaTime = step;
-            deltaTime = (float)(step * Time.timeScale);
+            deltaTime = step * Time.timeScale;
             unscaledTime += step; realtime += step; time += deltaTime;
 
             RunLater();
