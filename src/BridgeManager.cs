@@ -37,7 +37,7 @@ public class BridgeManager : MonoBehaviour
     {
         bridgeCount++;
         // The distance sets both the beam length and the plank count.
-        float num = Vector3.Distance(startPosition, endPosition);
+        float length = Vector3.Distance(startPosition, endPosition);
         Quaternion rotation = Quaternion.LookRotation(endPosition - startPosition);
         Transform spawnTransform = CreateSpawnTransform();
         if (firstBridge)
@@ -45,8 +45,8 @@ public class BridgeManager : MonoBehaviour
             SpawnWoodBlocker(startPosition, spawnTransform);
         }
 
-        Vector3 forwardDirection = SpawnStart(startPosition, num, spawnTransform, rotation);
-        SpawnPlanks(startPosition, num, spawnTransform, forwardDirection, rotation);
+        Vector3 forwardDirection = SpawnStart(startPosition, length, spawnTransform, rotation);
+        SpawnPlanks(startPosition, length, spawnTransform, forwardDirection, rotation);
         SpawnWoodBlocker(endPosition, spawnTransform);
     }
 
@@ -66,7 +66,7 @@ public class BridgeManager : MonoBehaviour
         GameObject gameObject = Instantiate(beamPrefab, startPosition, rotation, spawnTransform);
         // The beam's z scale grows linearly with length, so a length of 10 gives a z scale of
         // 0.634.
-        gameObject.transform.localScale = new Vector3(beamBaseScale, beamBaseScale, 0.0634f * size);
+        gameObject.transform.localScale = new Vector3(beamBaseScale, beamBaseScale, beamScaleMapping * size);
         return gameObject.transform.forward;
     }
 
@@ -75,12 +75,12 @@ public class BridgeManager : MonoBehaviour
         Vector3 a = startPosition + plankStartingOffset;
         // That is about 4.3 planks per unit, spaced 0.23 apart, so a length of 10 gives 43 planks
         // covering about 9.9 units.
-        int num = Mathf.RoundToInt(size * 4.3f);
-        for (int i = 0; i < num; i++)
+        int plankCount = Mathf.RoundToInt(size * plankSpawnMapping);
+        for (int i = 0; i < plankCount; i++)
         {
-            if (i >= 0)
+            if (i >= plankSkipCount)
             {
-                Vector3 position = a + forwardDirection * (0.23f * i);
+                Vector3 position = a + forwardDirection * (plankSpacing * i);
                 // Planks are turned 90 degrees about y so they lie across the bridge direction.
                 Instantiate(plankPrefabs.Random(), position, rotation * UnityEngine.Quaternion.Euler(new Vector3(0f, 90f, 0f)), spawnTransform);
             }

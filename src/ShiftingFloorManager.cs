@@ -26,11 +26,11 @@ public class ShiftingFloorManager : MonoBehaviour
     /// </summary>
     private void Awake()
     {
-        gridPositions = new Vector3[][] { new Vector3[5], new Vector3[5], new Vector3[5], new Vector3[5], new Vector3[5] };
-        tiles = new Tile[][] { new Tile[5], new Tile[5], new Tile[5], new Tile[5], new Tile[5] };
-        previousGrid = new bool[][] { new bool[5], new bool[5], new bool[5], new bool[5], new bool[5] };
-        for (var i = 0; i < 5; ++i)
-        for (var j = 0; j < 5; ++j)
+        gridPositions = new Vector3[][] { new Vector3[gridSize], new Vector3[gridSize], new Vector3[gridSize], new Vector3[gridSize], new Vector3[gridSize] };
+        tiles = new Tile[][] { new Tile[gridSize], new Tile[gridSize], new Tile[gridSize], new Tile[gridSize], new Tile[gridSize] };
+        previousGrid = new bool[][] { new bool[gridSize], new bool[gridSize], new bool[gridSize], new bool[gridSize], new bool[gridSize] };
+        for (var i = 0; i < gridSize; ++i)
+        for (var j = 0; j < gridSize; ++j)
             previousGrid[j][i] = false;
     }
 
@@ -44,8 +44,8 @@ public class ShiftingFloorManager : MonoBehaviour
         spawnPosition = spawnPosition - new Vector3(tileSize, 0, 0) * gridSize * .425f;
         spawnPosition = spawnPosition - new Vector3(0, 0, tileSize) * .23f;
 
-        for (var z = 0; z < 5; z++)
-        for (var x = 0; x < 5; x++)
+        for (var z = 0; z < gridSize; z++)
+        for (var x = 0; x < gridSize; x++)
         {
             Vector3 newPosition = new Vector3(spawnPosition.x + tileSize * x, spawnPosition.y, spawnPosition.z + z * tileSize);
             // Perlin noise above 0.5 decides which cells hold tiles, so the same seed and scale
@@ -76,12 +76,12 @@ public class ShiftingFloorManager : MonoBehaviour
     {
         // Snapshots occupancy before any move, so a tile can only move into a cell that was empty
         // before this shift started.
-        for (var z = 0; z < 5; z++)
-        for (var x = 0; x < 5; x++)
+        for (var z = 0; z < gridSize; z++)
+        for (var x = 0; x < gridSize; x++)
             previousGrid[x][z] = tiles[x][z] != null;
 
-        for (var z = 0; z < 5; z++)
-        for (var x = 0; x < 5; x++)
+        for (var z = 0; z < gridSize; z++)
+        for (var x = 0; x < gridSize; x++)
             CalculateNewPosition(x, z);
 
         // Moved tiles slide over one second, and the tile state is cleared once the animation

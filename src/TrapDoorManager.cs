@@ -57,8 +57,8 @@ public class TrapDoorManager : MonoBehaviour
         //Middle the tiles.
         spawnPosition = spawnPosition - new Vector3(tileSize, 0, 0) * 2;
         spawnPosition = spawnPosition  + new Vector3(0, 0, tileSize) * .5f;
-        for (var z = 0; z < 4; z++)
-        for (var x = 0; x < 4; x++)
+        for (var z = 0; z < gridSize; z++)
+        for (var x = 0; x < gridSize; x++)
         {
             Vector3 newPosition = new Vector3(spawnPosition.x + tileSize * x, spawnPosition.y, spawnPosition.z + z * tileSize);
             var shouldSpawn = Mathf.PerlinNoise((x + seed) * scale, (z + seed) * scale) > .5f;
@@ -77,7 +77,7 @@ public class TrapDoorManager : MonoBehaviour
             if (x % 2 == 1)
             {
                 rotation = new Vector3(0, facingLeft, 0);
-                spawnedTile.transform.position += new Vector3(1.98f,0,0);
+                spawnedTile.transform.position += new Vector3(tileSize,0,0);
             }
 
             spawnedTile.transform.Rotate(rotation);

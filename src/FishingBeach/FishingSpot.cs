@@ -85,7 +85,7 @@ namespace FishingBeach
 
                     // Net spots need special item 18 and rod spots item 1; the same ids appear in
                     // useable.
-                    GraphicsCache.GetSpecialItemIcon((int) type == 0 ? 18 : 1,
+                    GraphicsCache.GetSpecialItemIcon(type == FishingSpotType.Net ? 18 : 1,
                         texture =>
                         {
                             // The icon loads asynchronously, so any earlier icon is hidden before
@@ -124,7 +124,7 @@ namespace FishingBeach
         /// Checked in both trigger callbacks, so the gear must be held on entry and on exit for
         /// either to take effect.
         /// </summary>
-        public bool useable => Inventory.ContainsItem(new SpecialItem((int) type == 0 ? 18 : 1));
+        public bool useable => Inventory.ContainsItem(new SpecialItem(type == FishingSpotType.Net ? 18 : 1));
         
         void Update()
         {
@@ -265,7 +265,7 @@ namespace FishingBeach
             }[currentFish.id];
 
             // Net catches pop the item at the jumping fish, rod catches just above the spot.
-            var itemPosition = (int) type == 0 ? jumpingFishObject.transform.GetChild(0).position : transform.position + Vector3.up;
+            var itemPosition = type == FishingSpotType.Net ? jumpingFishObject.transform.GetChild(0).position : transform.position + Vector3.up;
             ItemGained.Create(1, itemType, itemPosition, true, 2f);
 
             // fishCaught stores each species once; AddFishingId is called on every catch.
@@ -280,7 +280,7 @@ namespace FishingBeach
                 SaveData.profile.caughtWhopper = true;
             currentFish = null;
 
-            if ((int) type == 0) {
+            if (type == FishingSpotType.Net) {
                 print("NET");
                 var smoke = ResourcesCache.Instantiate("Smoke Particles Small");
                 smoke.transform.position = jumpingFishObject.transform.GetChild(0).position;
