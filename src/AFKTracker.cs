@@ -531,10 +531,10 @@ public class AFKTracker : MonoBehaviour
 
         var farmingPatchGroup = farmingPatches.GroupBy(x => x.cropStage).OrderBy(x => x.Key);
 
-        foreach (var num in seedPipes) {
+        foreach (var seedPipe in seedPipes) {
             // Seed pipe entries use id 1 for super and 0 for basic. GetFlockBuildingData returns
             // empty text for them, but calling it still registers the key.
-            _debugString += $"{GetSeedPipeIdString(num.super)}: {GetSeedPipeCountString(num.super)} :  {GetFlockBuildingData(BuildingData.SeedPipe, num.super ? 1 : 0)}\n"; 
+            _debugString += $"{GetSeedPipeIdString(seedPipe.super)}: {GetSeedPipeCountString(seedPipe.super)} :  {GetFlockBuildingData(BuildingData.SeedPipe, seedPipe.super ? 1 : 0)}\n"; 
         }
 
         foreach (var group in resourcesGroup) {
@@ -551,13 +551,13 @@ public class AFKTracker : MonoBehaviour
 
         if (seedBoxes.Count > 0) {
             _debugString += "\n SeedBoxes\n";
-            foreach (var num in seedBoxes) {
-                if (num.flockObjectSerialized.seeds.All(x => x.stackCount == 0)) {
+            foreach (var seedBox in seedBoxes) {
+                if (seedBox.flockObjectSerialized.seeds.All(x => x.stackCount == 0)) {
                     _debugString += "No seeds\n";
                     continue;
                 }
 
-                foreach (var seed in num.flockObjectSerialized.seeds) {
+                foreach (var seed in seedBox.flockObjectSerialized.seeds) {
                     _debugString += $"{GetSeedIdString(seed.id)}: {seed.stackCount}: : {GetFlockBuildingData(BuildingData.Seed, seed.id)}\n";
                 }
 

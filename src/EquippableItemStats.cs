@@ -46,8 +46,8 @@ public class EquippableItemStats : MonoBehaviour
         }
 
         var count = item.stats.statCount;
-        var stats111 = allStats[count - 2];
-        stats111.container.Activate();
+        var layout = allStats[count - 2];
+        layout.container.Activate();
 
         var i = 0;
         // Slots fill in a fixed order (running, swimming, flying, climbing, jumping, balancing)
@@ -56,44 +56,44 @@ public class EquippableItemStats : MonoBehaviour
         {
             // Layouts with more than three stats drop the "+" sign. Layouts with five or more keep
             // their prefab icons.
-            stats111.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.r.ToString();
-            stats111.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Running);
-            if (count < 5) stats111.stats[i].icon.sprite = skillIcons[0];
+            layout.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.r.ToString();
+            layout.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Running);
+            if (count < 5) layout.stats[i].icon.sprite = skillIcons[0];
             i++;
         }
         if (item.stats.s > 0) 
         {
-            stats111.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.s.ToString();
-            stats111.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Swimming);
-            if (count < 5) stats111.stats[i].icon.sprite = skillIcons[1];
+            layout.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.s.ToString();
+            layout.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Swimming);
+            if (count < 5) layout.stats[i].icon.sprite = skillIcons[1];
             i++;
         }
         if (item.stats.f > 0)
         {
-            stats111.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.f.ToString();
-            stats111.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Flying);
-            if (count < 5) stats111.stats[i].icon.sprite = skillIcons[2];
+            layout.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.f.ToString();
+            layout.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Flying);
+            if (count < 5) layout.stats[i].icon.sprite = skillIcons[2];
             i++;
         }
         
         if (item.stats.c > 0) 
         {
-            stats111.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.c.ToString();
-            stats111.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Climbing);
-            if (count < 5) stats111.stats[i].icon.sprite = skillIcons[3];
+            layout.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.c.ToString();
+            layout.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Climbing);
+            if (count < 5) layout.stats[i].icon.sprite = skillIcons[3];
             i++;
         }
         if (item.stats.j > 0) 
         {
-            stats111.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.j.ToString();
-            stats111.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Jumping);
-            if (count < 5) stats111.stats[i].icon.sprite = skillIcons[4];
+            layout.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.j.ToString();
+            layout.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Jumping);
+            if (count < 5) layout.stats[i].icon.sprite = skillIcons[4];
             i++;
         }
         if (item.stats.b > 0) {
-            stats111.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.b.ToString();
-            stats111.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Balancing);
-            if (count < 5) stats111.stats[i].icon.sprite = skillIcons[5];
+            layout.stats[i].level.text = (count > 3 ? "" : "+")+ item.stats.b.ToString();
+            layout.stats[i].bg.color = Duck.GetSkillColour(Duck.Skill.Balancing);
+            if (count < 5) layout.stats[i].icon.sprite = skillIcons[5];
         }
     }
 }

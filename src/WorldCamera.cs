@@ -168,8 +168,8 @@ public class WorldCamera : MonoBehaviour
             float longitudeAverage = 0, latitudeAverage = 0, distanceAverage = 0;
 
             // Create a list to store all the rotations and their corresponding weights
-            var getBiggestQuaternionOrSomeShit = new List<Quaternion>();
-            var weightIdk = new List<float>();
+            var rotations = new List<Quaternion>();
+            var weights = new List<float>();
 
             foreach(var zone in zones)
             {
@@ -180,8 +180,8 @@ public class WorldCamera : MonoBehaviour
                 var weight = Ease.InOut.GetCurve().Evaluate((1 - (distance / totalDistance)).Max(0));
 
                 var rotation = GetRotation(zone.longitude, zone.latitude);
-                getBiggestQuaternionOrSomeShit.Add(rotation);
-                weightIdk.Add(weight);
+                rotations.Add(rotation);
+                weights.Add(weight);
 
                 totalWeight += weight;
                 longitudeAverage += zone.longitude * weight;
