@@ -90,10 +90,8 @@ public class ItemStats
     /// </summary>
     public new string ToString()
     {
-        var str1 = GetString(Duck.Skill.Running) + GetString(Duck.Skill.Swimming)
+        return GetString(Duck.Skill.Running) + GetString(Duck.Skill.Swimming)
             + GetString(Duck.Skill.Flying) + GetString(Duck.Skill.Climbing) + GetString(Duck.Skill.Jumping) + GetString(Duck.Skill.Balancing);
-
-        return str1;
     }
 
     /// <summary>

@@ -153,16 +153,14 @@ namespace Mivoza
         {
             var i = Mathf.RoundToInt(vector3.x);
             var z = Mathf.RoundToInt(vector3.z);
-            var v = new Vector2Int(i, z);
-            return v;
+            return new Vector2Int(i, z);
         }
         
         public static Vector2Int ConvertToVector2Int(this Vector3Int vector3)
         {
             var i = vector3.x;
             var z = vector3.z;
-            var v = new Vector2Int(i, z);
-            return v; 
+            return new Vector2Int(i, z);
         }
 
         public static Vector3Int ToVector3Int(this Vector3 vector3)
@@ -170,8 +168,7 @@ namespace Mivoza
             var i = Mathf.RoundToInt(vector3.x);
             var j = Mathf.RoundToInt(vector3.y);
             var k = Mathf.RoundToInt(vector3.z);
-            var v = new Vector3Int(i, j, k);
-            return v;
+            return new Vector3Int(i, j, k);
         }
         
         public static void SetAlphaOfChildren(this Transform transform, float a)
@@ -1305,8 +1302,7 @@ namespace Mivoza
         public static Vector2 AngleToVector(this float angle)
         {
             var rad = angle * Mathf.Deg2Rad;
-            var vec = new Vector2(Mathf.Cos(rad), Mathf.Sin(rad));
-            return vec;
+            return new Vector2(Mathf.Cos(rad), Mathf.Sin(rad));
         }
 
         public static Texture2D ToTexture2D(this RenderTexture rTex)

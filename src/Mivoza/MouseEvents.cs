@@ -162,9 +162,7 @@ namespace Mivoza
 			// Projects the mouse to a fixed world depth of 5.5. The blocker mask is ignored for 2D
 			// bodies.
 			Vector3 point = CameraFinder.GetWorldMousePosition(3.5f + 2f);
-			bool hit = targetRigidbody.OverlapPoint(point);
-
-			return hit;
+			return targetRigidbody.OverlapPoint(point);
 		}
 
 		/// <summary>

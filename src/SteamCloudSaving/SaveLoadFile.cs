@@ -70,8 +70,7 @@ public static class SaveLoadFile
 			profile = "{}";
 		}
 		try {
-			var jsonProfile = JsonUtility.FromJson<SaveData.Profile>(profile);
-			return jsonProfile;
+			return JsonUtility.FromJson<SaveData.Profile>(profile);
 		} catch (Exception e) {
 			Debug.LogError("Error loading save file" + e);
 
@@ -80,8 +79,7 @@ public static class SaveLoadFile
 	}
 
 	public static string SendProfileToJson(SaveData.Profile profile) {
-		var jsonString = JsonUtility.ToJson(profile);
-		return jsonString;
+		return JsonUtility.ToJson(profile);
 	}
 
 	public static string Base64Encode(string plainText) {
