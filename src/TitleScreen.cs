@@ -69,9 +69,9 @@ public class TitleScreen : MonoBehaviour
         {
             // A card grows to 105% while either of its buttons is selected; SmoothDamp eases the
             // scale over about 0.05 s.
-            var mod = new[] { button.gameObject, binButton.gameObject }.Contains(EventSystem.current.currentSelectedGameObject) ? 1.05f : 1f;
-            var smol = Mathf.SmoothDamp(gameObject.transform.localScale.x, mod, ref velocity, 0.05f);
-            gameObject.transform.SetScaleXYZ(smol);
+            var targetScale = new[] { button.gameObject, binButton.gameObject }.Contains(EventSystem.current.currentSelectedGameObject) ? 1.05f : 1f;
+            var scale = Mathf.SmoothDamp(gameObject.transform.localScale.x, targetScale, ref velocity, 0.05f);
+            gameObject.transform.SetScaleXYZ(scale);
         }
     }
 
@@ -594,8 +594,8 @@ public class TitleScreen : MonoBehaviour
     /// </summary>
     private void NewGameButtonUpdate()
     {
-        var mod = EventSystem.current.currentSelectedGameObject == newGame ? 1.05f : 1f;
-        var smol = Mathf.SmoothDamp(newGame.transform.localScale.x, mod, ref velocity, 0.05f);
-        newGame.transform.SetScaleXYZ(smol);
+        var targetScale = EventSystem.current.currentSelectedGameObject == newGame ? 1.05f : 1f;
+        var scale = Mathf.SmoothDamp(newGame.transform.localScale.x, targetScale, ref velocity, 0.05f);
+        newGame.transform.SetScaleXYZ(scale);
     }
 }
