@@ -190,16 +190,23 @@ public class MenusTests
         return d;
     }
 
-    [Fact]
-    public void SettingsResetToTheirDefaultsAndAreSavedOnClose()
+    // The settings menu as its prefab holds it: a dropdown or slider for each setting, and its two buttons.
+    static SettingsManager SettingsMenu()
     {
-        SaveData.settings.textSpeed = 3; SaveData.settings.musicVolume = 0.2f; SaveData.settings.sfxVolume = 0.1f;
-        SaveData.settings.voiceVolume = 0; SaveData.settings.rumble = false; SaveData.settings.antiAliasing = false;
         var menu = Ui<SettingsManager>();
         menu.resolutionDropdown = Dropdown(); menu.modeDropdown = Dropdown(); menu.antiAliasingDropdown = Dropdown();
         menu.vSyncDropdown = Dropdown(); menu.textSpeedDropdown = Dropdown();
         menu.musicSlider = Ui<Slider>(); menu.sfxSlider = Ui<Slider>(); menu.voicesSlider = Ui<Slider>();
         menu.exitToTitle = Ui<ButtonMivoza>(); menu.closeButton = Ui<ButtonMivoza>();
+        return menu;
+    }
+
+    [Fact]
+    public void SettingsResetToTheirDefaultsAndAreSavedOnClose()
+    {
+        SaveData.settings.textSpeed = 3; SaveData.settings.musicVolume = 0.2f; SaveData.settings.sfxVolume = 0.1f;
+        SaveData.settings.voiceVolume = 0; SaveData.settings.rumble = false; SaveData.settings.antiAliasing = false;
+        var menu = SettingsMenu();
 
         menu.Init(true);
         Assert.Equal("Fast", menu.textSpeedDropdown.buttonLabel.text);
@@ -221,11 +228,7 @@ public class MenusTests
     [Fact]
     public void TheResolutionDropdownWithTheScreensOneModeOpensAndPicksIt()
     {
-        var menu = Ui<SettingsManager>();
-        menu.resolutionDropdown = Dropdown(); menu.modeDropdown = Dropdown(); menu.antiAliasingDropdown = Dropdown();
-        menu.vSyncDropdown = Dropdown(); menu.textSpeedDropdown = Dropdown();
-        menu.musicSlider = Ui<Slider>(); menu.sfxSlider = Ui<Slider>(); menu.voicesSlider = Ui<Slider>();
-        menu.exitToTitle = Ui<ButtonMivoza>(); menu.closeButton = Ui<ButtonMivoza>();
+        var menu = SettingsMenu();
         menu.Init(true);
         // The dropdown's button opens it, as the prefab wires it; the stand-in screen has one mode.
         var open = menu.resolutionDropdown.button.AddComponent<Button>();
