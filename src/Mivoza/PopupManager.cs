@@ -251,7 +251,7 @@ namespace Mivoza
 
         void ClosePopup(bool fromBackgroundClick = false)
         {
-            if (!popupContainer || closing)
+            if (!popupContainer || closing || currentPopup == null)
             {
                 Debug.LogError($"Tried to close an already closing popup container {popupContainer} Closing {closing}");
                 return;

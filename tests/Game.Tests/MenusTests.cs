@@ -168,6 +168,30 @@ public class MenusTests
         Assert.Equal("Beta", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
+    [Fact]
+    public void SelectHeldWhileTheNewThingPopupClosesLeavesTheNextPopupFreeToOpenAndClose()
+    {
+        Engine.Boot(typeof(NewThingManager).Assembly, "Title Screen");
+        PopupPrefabs();
+        var prefabs = new GameObject("Prefabs"); // inactive, so only the prefab's copy runs
+        prefabs.SetActive(false);
+        var newThing = new GameObject("NewThing");
+        newThing.transform.SetParent(prefabs.transform);
+        Ui<ButtonMivoza>(newThing.transform);
+        var shown = Ui<NewThingManager>(newThing.transform);
+        (shown.titleIcon, shown.titleIconShadow, shown.sunbeam, shown.icon) = (Ui<Image>(), Ui<Image>(), Ui<Image>(), Ui<RawImage>());
+        (shown.titleLabel, shown.itemName, shown.description) = (Ui<TextMeshProUGUI>(), Ui<TextMeshProUGUI>(), Ui<TextMeshProUGUI>());
+        shown.vinesUnlock = Sprite.Create(new Texture2D(4, 4), default, default);
+        Prefab("NewThing", newThing);
+        PopupManager.AddToQueue(new NewThing().InitFlockUnlock(true));
+        Assert.True(Engine.RunUntil(() => PopupManager.instance.window, 60));
+
+        Assert.True(Engine.RunUntil(() => { Keyboard.Press(KeyCode.Return); return !PopupManager.popupShowing; }, 120));
+        PopupManager.AddToQueue(new SingleButtonNoTitle { message = "Next", buttonLabel = "Okay" });
+        PopupButton(0).onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => !PopupManager.popupShowing, 120));
+    }
+
     internal static string PopupText()
     {
         PopupButton(0);
