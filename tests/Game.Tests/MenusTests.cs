@@ -181,7 +181,7 @@ public class MenusTests
         var shown = Ui<NewThingManager>(newThing.transform);
         (shown.titleIcon, shown.titleIconShadow, shown.sunbeam, shown.icon) = (Ui<Image>(), Ui<Image>(), Ui<Image>(), Ui<RawImage>());
         (shown.titleLabel, shown.itemName, shown.description) = (Ui<TextMeshProUGUI>(), Ui<TextMeshProUGUI>(), Ui<TextMeshProUGUI>());
-        shown.vinesUnlock = Sprite.Create(new Texture2D(4, 4), default, default);
+        shown.vinesUnlock = Sprite.Create(null, default, default);
         Prefab("NewThing", newThing);
         PopupManager.AddToQueue(new NewThing().InitFlockUnlock(true));
         Assert.True(Engine.RunUntil(() => PopupManager.instance.window, 60));
