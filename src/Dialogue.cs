@@ -177,10 +177,11 @@ public class Dialogue : MonoBehaviour
                     else
                     {
                         // An option with no action only moves the step on; an action that ends
-                        // the dialogue leaves no script to step.
-                        script.GetAction(selectedOptionIndex)?.Invoke();
+                        // the dialogue leaves no script to step. Options are listed last to first,
+                        // so the script's own index counts from the end of the list.
+                        script.GetAction(options.Count - 1 - selectedOptionIndex)?.Invoke();
                         if (script == null) return;
-                        if(script.GetOptionMessage(selectedOptionIndex) != "...")
+                        if(script.GetOptionMessage(options.Count - 1 - selectedOptionIndex) != "...")
                         {
                             OverworldMainDuck.instance.AnimateMouth();
                         }
@@ -924,8 +925,8 @@ public class Dialogue : MonoBehaviour
                 }
                 else
                 {
-                    script.instructions[currentStep].actions[selectedOptionIndex].Invoke();
-                    if(script.GetOptionMessage(selectedOptionIndex) != "...")
+                    script.instructions[currentStep].actions[options.Count - 1 - selectedOptionIndex].Invoke();
+                    if(script.GetOptionMessage(options.Count - 1 - selectedOptionIndex) != "...")
                     {
                         OverworldMainDuck.instance.AnimateMouth();
                     }
@@ -1064,8 +1065,8 @@ public class Dialogue : MonoBehaviour
                     if (script == null) return;
                     
                     // Reads selectedOptionIndex rather than this option's own index. Pointer enter
-                    // updates the index before the click.
-                    if(script.instructions[currentStep].options[selectedOptionIndex] != "...")
+                    // updates the index before the click; options are listed last to first.
+                    if(script.instructions[currentStep].options[options.Count - 1 - selectedOptionIndex] != "...")
                     {
                         OverworldMainDuck.instance.AnimateMouth();
                         var audioSource = SFX.PlayClip(GlobalSFX.quack1);

@@ -461,7 +461,9 @@ public class OverworldTests
     public void TalkingToPimplesLineByLineAndTakingHisBalloonFliesToItsMiniGame()
     {
         TalkToPimplesUpToHisQuestion();
-        Keyboard.Press(KeyCode.Return);                       // the first answer is the one chosen
+        Keyboard.Press(KeyCode.UpArrow);                      // up from the last answer, highlighted first, to the first
+        Engine.Frames(2);
+        Keyboard.Press(KeyCode.Return);                       // and that answer is the one chosen
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Hot Air Balloon", 600));
     }
 
