@@ -59,7 +59,7 @@ namespace BalancingPro
             loadedSegments = new List<GameObject>();
 
             // Three pieces are loaded up front so there is track ahead. This also makes sure index
-            // 0 exists for the read below and index 1 exists for the first clear in Update.
+            // 0 exists for the read below and the piece after it exists for the first clear in Update.
             LoadSegment();
             LoadSegment();
             LoadSegment();
@@ -75,8 +75,10 @@ namespace BalancingPro
             {
                 duckPositionXAtLastSegmentClear = duckPositionX;
                 BalancingProTrainingGame.childInstance.AddScaledXp(currentSegmentLength);
-                // This read happens before the removal below shifts the list down by one.
-                currentSegmentLength = loadedSegments[1].GetComponent<BalancingProSegment>().length;
+                // The piece after the one just cleared is second from the end: the list holds three
+                // pieces before the first clear and four after it. This read happens before the
+                // removal below shifts the list down by one.
+                currentSegmentLength = loadedSegments[loadedSegments.Count - 2].GetComponent<BalancingProSegment>().length;
 
                 if(loadedSegments.Count >= 4)
                 {
