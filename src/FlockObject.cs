@@ -654,7 +654,6 @@ public class FlockObject : AIDuckInteractable
 	{
 		// Spawn the objects
 		TheFlockManager.instance.constructionManager.spawnedFlockObjects.Add(this);
-		if (setBuildTimer && buildingSite) buildingSite.SetBuildTimer(buildTimeRemaining);
 		if (this is InteractiveFlockObject obj)
 		{
 			obj.SetObjectState(objectState, timeSinceOpen);
@@ -685,9 +684,10 @@ public class FlockObject : AIDuckInteractable
 			// If a house is made with no ducks, alert the construction manager.
 			ConstructionManager.instance.emptyHouseFound = true;
 		}
-		// Placement runs last, after timers and states are restored, because it may create the
-		// building site and start construction.
+		// Placement runs after states are restored, because it may create the building site and
+		// start construction; the saved build timer is then applied to that site.
 		ObjectPlaced(position, forced, shake, startBuilding);
+		if (setBuildTimer && buildingSite) buildingSite.SetBuildTimer(buildTimeRemaining);
 	}
 
 	public virtual void UpdateBuildingData(Vector3Int inPosition, int inLevel, int inId, AIGrid newGrid, bool inIsPickedUp)

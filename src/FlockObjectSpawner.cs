@@ -72,7 +72,7 @@ public class FlockObjectSpawner : MonoBehaviour
                         // The last argument is the current game time minus the stored value, which
                         // turns a saved duration back into a timestamp. For example, with gameTime
                         // 500 and timeSinceUsable 120, this passes 380.
-                        spawnedFlockObjectScript.SpawnBuilding(serializedObject.buildTimeRemaining, !serializedObject.isUnderConstruction, false, serializedObject.housingDuckID, SaveData.profile.gameTime - serializedObject.timeSinceUsable, serializedObject.objectState, true, serializedObject.isWatered, serializedObject.cropGrowTimeRemaining, serializedObject.varianceOptions);
+                        spawnedFlockObjectScript.SpawnBuilding(serializedObject.buildTimeRemaining, !serializedObject.isUnderConstruction, false, serializedObject.housingDuckID, SaveData.profile.gameTime - serializedObject.timeSinceUsable, serializedObject.objectState, true, serializedObject.isWatered, serializedObject.cropGrowTimeRemaining, serializedObject.varianceOptions, serializedObject.isUnderConstruction);
                         return;
                     }
                 }
