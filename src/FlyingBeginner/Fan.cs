@@ -12,11 +12,11 @@ namespace FlyingBeginner
 
         bool areFansMoving;
         
-        void Start()
+        void Awake()
         {
             playerRb = FlyingBeginnerMovement.instance.gameObject.GetComponent< Rigidbody2D >();
             areFansMoving = false;
-            // Set in Start, so it overrides any Inspector value.
+            // Set in Awake, so it overrides any Inspector value before the loader's activation pass.
             minimumGameLevel = 2;
         }
 

@@ -32,10 +32,10 @@ namespace FlyingBeginner
         private System.Action<float> animationCycleAction;
         private Vector3 initialPosition;
 
-        private void Start()
+        private void Awake()
         {
-            // Set in Start, which runs only after the loader's first activation pass, so that
-            // first pass may see the default level of 0 instead.
+            // Set in Awake, which runs when the loader instantiates the level, so its activation
+            // pass sees this level.
             this.minimumGameLevel = 3;
             animationCycleInProgress = false;
             animationCycleAction = GetAnimationCycleAction();
