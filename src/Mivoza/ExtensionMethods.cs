@@ -228,7 +228,7 @@ namespace Mivoza
             catch
             {
                 failAction.Invoke();
-                return list[id];
+                return default;
             }
         }
         public static string Truncate(this string variable, int length)
