@@ -180,12 +180,12 @@ namespace Overworld
             Debug.Log("duck rb pos y: " + duckMovement.rb.position.y);
             Debug.Log("vine pos y: " + transform.position.y);
             insideClimbTrigger = false;
-            // Both triggers are turned off for the whole climb so passing through the far trigger
-            // cannot start another climb; they come back on in the last step.
-            this.bottom.GetComponent<Collider>().enabled = false;
-            this.top.GetComponent<Collider>().enabled = false;
             if (!climbing && duckMovement.state != OverworldDuckMovement.State.Disabled) {
                 climbing = true;
+                // Both triggers are turned off for the whole climb so passing through the far trigger
+                // cannot start another climb; they come back on in the last step.
+                this.bottom.GetComponent<Collider>().enabled = false;
+                this.top.GetComponent<Collider>().enabled = false;
                 duckMovement.ToggleMovement(false, false);
                 Debug.Log("At bottom: " + atBottom);
                 // All four choices read atBottom before the duck moves, so they agree on one
