@@ -11,11 +11,10 @@ public class RunningBlock : MonoBehaviour {
     public bool killZoneHit = false;
     private void Start() {
         killZone.GetComponent<Rigidbody>().OnCollisionEnter(otherCollision => {
-            // Only the first collision of any body is handled; later hits, even from the player,
-            // are ignored.
+            // Only the player's first fall is handled; other bodies and later hits are ignored.
             if (killZoneHit) return;
-            killZoneHit = true;
             if (otherCollision.gameObject.CompareTag("Player")) {
+                killZoneHit = true;
                 // Water line is set at the player's height so the avatar appears to sink, then
                 // reset after half a second before game over.
                 DuckMovementRunningBeginner.instance.GetComponentInChildren<Avatar>().SetWaterLine(DuckMovementRunningBeginner.instance.GetComponentInChildren<Rigidbody>().position.y);
