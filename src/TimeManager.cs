@@ -340,6 +340,17 @@ public class TimeManager : MonoBehaviour
             }
         }
 
+        // School entries count down in unscaled time and only while time is enabled, also
+        // while visuals are paused.
+        for (int i = 0; i < SaveData.profile.schoolDucks.Count; i++)
+        {
+            SaveData.Profile.SchoolDuck entry = SaveData.profile.schoolDucks[i];
+            if (entry != null)
+            {
+                entry.timeLeft -= Time.unscaledDeltaTime;
+            }
+        }
+
         if(pauseVisuals)
         {
             emission.rateOverTime = 0f;
@@ -358,16 +369,6 @@ public class TimeManager : MonoBehaviour
         }
 
         Limiter.DoEveryXFrames(500, () => Resources.UnloadUnusedAssets());
-
-        // School entries count down in unscaled time and only while time is enabled.
-        for (int i = 0; i < SaveData.profile.schoolDucks.Count; i++)
-        {
-            SaveData.Profile.SchoolDuck entry = SaveData.profile.schoolDucks[i];
-            if (entry != null)
-            {
-                entry.timeLeft -= Time.unscaledDeltaTime;
-            }
-        }
     }
     
     SwatchName GetSwatchName()
