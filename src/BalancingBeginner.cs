@@ -95,6 +95,13 @@ public class BalancingBeginner : TrainingGame
         instance = this;
     }
 
+    private void OnDestroy()
+    {
+        // Stops any pending settle or judgement so it can't fire once the level is left. The pause
+        // menu stops time, which holds the wait until it is closed.
+        gameOverWait?.Stop();
+    }
+
     private void Start()
     {
         base.Start();
@@ -905,8 +912,6 @@ public class BalancingBeginner : TrainingGame
     }
 
     protected override void OpenPauseMenu() {
-        // Stops any pending settle or judgement so it can't fire while the menu is open.
-        gameOverWait?.Stop();
         if (countDownRadialMask.gameObject.activeInHierarchy) {
             base.OpenPauseMenu();
             return;
