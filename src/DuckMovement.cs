@@ -611,8 +611,8 @@ public class DuckMovement : MonoBehaviour
             {
                 progress = 0f;
                 duck.rigidbody.velocity = Vector3.zero;
-                duck.rigidbody.isKinematic = true;
                 if (duck.usingNavMesh) {
+                    duck.rigidbody.isKinematic = true;
                     duck.navMeshAgent.enabled = true;
                 }
                 duck.state = State.Running;
