@@ -1710,9 +1710,9 @@ public class Dialogue : MonoBehaviour
         // The bubble runs first so it can see a step change made by a button click before the
         // interpreter steps over non-Show instructions.
         bubble?.Update();
-        // Update stops one short of the last instruction. A control instruction (Skip, Goto and so
-        // on) placed last is never run, while a final Show still displays through the bubble.
-        if (script == null || script.currentStep >= script.instructions.Count - 1)
+        // Update stops past the last instruction, so a control instruction (End, Skip and so on)
+        // placed last is run too, while a final Show still displays through the bubble.
+        if (script == null || script.currentStep >= script.instructions.Count)
         {
             if (bubble == null)
             {
