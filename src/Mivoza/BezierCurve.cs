@@ -83,10 +83,9 @@ namespace Mivoza
 
 		public float GetLength(float accuracy = 5)
 		{
-			// The cache key is the hash of the sum of the three points, so any change that keeps
-			// the sum the same reuses the old length. Changing accuracy alone also reuses the
-			// cached value.
-			int newPositionHash = (startPosition + endPosition + anchorPosition).GetHashCode();
+			// The cache key is the hash of the three points together, so moving any of them
+			// measures again. Changing accuracy alone reuses the cached value.
+			int newPositionHash = HashCode.Combine(startPosition, endPosition, anchorPosition);
 			if (newPositionHash == positionHash)
 			{
 				return cachedLength;
