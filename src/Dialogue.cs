@@ -97,13 +97,14 @@ public class Dialogue : MonoBehaviour
             }
         
             // The cinematic flag is set only here and cleared only when a Show step ends a
-            // cinematic run.
-            if(script.GetInstruction().methodName == MethodName.Cinematic)
+            // cinematic run. Past the last instruction there is no step to read; the step change
+            // below then closes the bubble.
+            if(script.currentStep < script.instructions.Count && script.GetInstruction().methodName == MethodName.Cinematic)
             {
                 cinematic = true;
             }
 
-            if(script.GetInstruction().methodName == MethodName.Show)
+            if(script.currentStep < script.instructions.Count && script.GetInstruction().methodName == MethodName.Show)
             {
                 if(cinematic)
                 {
