@@ -499,6 +499,22 @@ public class OverworldTests
     }
 
     [Fact]
+    public void ARowAfterTheLastAnswerOfADialogueFileRunsAndEndsTheTalk()
+    {
+        // Pimples starts a talk as an NPC does, from a file whose last row follows its last answer.
+        var (_, pimples) = PimplesWithTheDuckNearby();
+        OverworldNpcManager.instance.StartDialogue(pimples);
+        (Dialogue.npcScreenPosition, Dialogue.playerScreenPosition) = (new Vector3(900, 600), new Vector3(700, 400));
+        Dialogue.Show(SerialisedDialogue.ConvertToInstructions(new TextAsset("Show|Here, take this key.|Thanks!\nGiveSpecialItem|19")));
+        Assert.True(Engine.RunUntil(() => Dialogue.showing && !Dialogue.IsTextScrolling(), 600));
+        Engine.Frames(40);
+        Keyboard.Press(KeyCode.Return);
+
+        Assert.True(Engine.RunUntil(() => !Dialogue.InProgress(), 120));
+        Assert.Equal(1, Inventory.GetCount(new SpecialItem(19)));
+    }
+
+    [Fact]
     public void AFiredArrowFollowsItsBallisticPath()
     {
         var arrow = Go("arrow").AddComponent<Rigidbody>().gameObject.AddComponent<Arrow>();
