@@ -112,6 +112,16 @@ public class ServicesTests
     }
 
     [Fact]
+    public void ACurvesLengthIsMeasuredAgainWhenItsEndsMoveApartAroundTheSameMiddle()
+    {
+        var curve = new BezierCurve(new Vector3(0, 0, 0), new Vector3(4, 0, 0), new Vector3(2, 0, 0));
+        Assert.Equal(4, curve.length, 3);
+        (curve.startPosition, curve.endPosition) = (new Vector3(-2, 0, 0), new Vector3(6, 0, 0));
+        Assert.Equal(8, curve.length, 3);
+        Assert.Equal(new Vector3(4, 0, 0), curve.EvaluateDistance(6));
+    }
+
+    [Fact]
     public void AWaitHonoursTimeScaleUnlessUnscaled()
     {
         bool scaled = false, unscaled = false;
