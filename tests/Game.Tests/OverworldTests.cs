@@ -515,6 +515,35 @@ public class OverworldTests
     }
 
     [Fact]
+    public void AClimbAskedForWhileTheDuckIsHeldLeavesTheVinesToClimbOnceItIsFree()
+    {
+        var (duck, _) = PimplesWithTheDuckNearby();
+        var icon = OverworldHUD.instance.playerOverheadIcon = Go("player overhead icon", false);   // bubble, skill icon, question mark
+        foreach (var name in new[] { "bubble", "skill", "question mark" }) Child<UnityEngine.UI.RawImage>(icon, name);
+        SaveData.SetCharacterStatus(SaveData.OverworldCharacter.ClimbingTrainer, SaveData.OverworldCharacterStatus.Unlocked);
+        var vines = Make<Climbable>(c =>
+        {
+            (c.bottom, c.top) = (Go("vines bottom"), Go("vines top"));
+            c.bottom.AddComponent<BoxCollider>().isTrigger = c.top.AddComponent<BoxCollider>().isTrigger = true;
+            c.gameObject.AddComponent<Rigidbody>();
+            c.transform.position = new Vector3(-5, 1.5f, -2);   // between its ends, which tells the duck's end
+            (c.bottomPosition, c.topPosition, c.topEndPosition, c.climbDuration) = (new Vector3(-5, 0, -2), new Vector3(-5, 3, -2), new Vector3(-5, 3, 0), 0.5f);
+        });
+        var body = duck.GetComponent<Collider>();
+
+        duck.ToggleMovement(false);                           // held, as in a talk or a cutscene
+        Enter(vines.bottom.transform, body);
+        Keyboard.Press(KeyCode.Return);
+        Engine.Frames(2);
+        Assert.True(vines.bottom.GetComponent<Collider>().enabled && vines.top.GetComponent<Collider>().enabled);
+
+        duck.ToggleMovement(true);
+        Enter(vines.bottom.transform, body);
+        Keyboard.Press(KeyCode.Return);
+        Assert.True(Engine.RunUntil(() => Vector3.Distance(duck.rb.position, vines.topEndPosition) < 0.01f, 300));   // up and off the top
+    }
+
+    [Fact]
     public void AFiredArrowFollowsItsBallisticPath()
     {
         var arrow = Go("arrow").AddComponent<Rigidbody>().gameObject.AddComponent<Arrow>();
