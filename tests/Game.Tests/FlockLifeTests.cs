@@ -222,6 +222,32 @@ public class FlockLifeTests
         }
     }
 
+    [Fact]
+    public void ASavedBuildingStillUnderConstructionLoadsAsASiteWithItsRemainingTime()
+    {
+        WellRow();
+        Set(Row<FlockObject>(Category.Misc, 4).linkedFlockData.itemLevels[0], "buildTimeLengthPC", 60f); // a 60 s build
+        Prefab("Smoke Particles").AddComponent<ParticleSystem>();
+        // The "Building Site" prefab, with the countdown shown over it.
+        var site = Prefab("Building Site", ("Timer", new[] { typeof(UITimer), typeof(RectTransform), typeof(TextMeshProUGUI), typeof(Image), typeof(SpriteRenderer) })).AddComponent<BuildingSite>();
+        (site.boxCollider, site.meshFilter) = (site.gameObject.AddComponent<BoxCollider>(), site.gameObject.AddComponent<MeshFilter>());
+        site.constructionMeshes = new[] { new BuildingSite.ConstructionMesh { size = new Vector2Int(1, 1), mesh = new Mesh() } };
+        var timer = site.GetComponentInChildren<UITimer>(true);
+        (timer.timerText, timer.radialMask, timer.background) = (timer.GetComponent<TextMeshProUGUI>(), timer.GetComponent<Image>(), timer.GetComponent<SpriteRenderer>());
+        var building = Saved(Category.Misc, 4, 4, 4);
+        (building.isUnderConstruction, building.buildTimeRemaining) = (true, 40); // 20 s of 60 built, no duck on it
+        LoadFlock(new List<Duck> { Duck.RandomDuck(0) }, Saved(Category.ShopsTrainingCenter, 10, 0, 0, 2), building);
+
+        Engine.Frames(5);
+
+        // It comes back as a site with 40 s to go, and the flock's re-save on load keeps that.
+        var loaded = ConstructionManager.instance.spawnedFlockObjects.Single(b => b.id == 4);
+        Assert.True(loaded.isBuildingSiteActive);
+        Assert.Equal(40, loaded.GetConstructionTime(), 3);
+        var saved = SaveData.profile.theFlock.serialisedFlockObjects.Single(s => s.id == 4);
+        Assert.Equal((true, 40f), (saved.isUnderConstruction, saved.buildTimeRemaining));
+    }
+
     // A prefab the code instantiates by name: its parts are built under the shelf and it is registered
     // where ResourcesCache and the engine's Resources look it up.
     internal static GameObject Prefab(string name, params (string child, Type[] components)[] parts)
