@@ -228,6 +228,8 @@ public class FlockServicesTests
         var grades = Enumerable.Range(0, 7).Select(i => duck.stats.GetStat((Duck.Skill)i).grade).ToArray();
         Engine.Frames(60 * 310 - 30); // 309.5 s of the 359 s class
         Assert.Equal("49s remaining", capsule.time.text);
+        // Visuals paused as the game pauses them (inside a building, a shop): the class time still runs.
+        TimeManager.instance.pauseVisuals = true;
         Assert.True(Engine.RunUntil(() => capsule.state.text == "Ready to graduate", 60 * 60));
 
         Engine.Frames(30);
