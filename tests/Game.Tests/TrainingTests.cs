@@ -277,6 +277,29 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
+    public void RunningBlockEndsTheRunWhenTheDuckFallsIntoItsKillZoneAfterDebris()
+    {
+        Trainee("Running Beginner", Duck.Skill.Running, 20);
+        // The older course's duck, and a block of track with its kill zone below it.
+        var runner = new GameObject("Duck");
+        var body = Node(runner, "Body", typeof(Rigidbody), typeof(CapsuleCollider));
+        body.tag = "Player";
+        DuckAvatar(runner);
+        var graphic = Node(runner, "Graphic");
+        Node(graphic, "Pivot");
+        Make<DuckMovementRunningBeginner>(d => (d.rigidbody, d.running, d.swimming, d.graphic, d.frontGraphic, d.backGraphic) =
+            (body.GetComponent<Rigidbody>(), new() { velocityCurve = Flat(1) }, new(), graphic.transform, Node(graphic, "Front"), Node(graphic, "Back")), runner);
+        var block = Make<RunningBlock>(b => b.killZone = Node(b.gameObject, "Kill zone", typeof(Rigidbody), typeof(BoxCollider)));
+        var game = Play<TrainingGame>(g => g.skill = Duck.Skill.Running);
+
+        // A piece of debris lands in the kill zone first; the duck falls in after it.
+        var zone = block.killZone.GetComponent<CollisionHelper.CollisionEnterDetector>();
+        Contact(zone, "OnCollisionEnter", Hit(new GameObject("Debris")));
+        Contact(zone, "OnCollisionEnter", Hit(body));
+        Ended(game);
+    }
+
+    [Fact]
     public void RunningProPaysAsSectionsLoadAndKeepsTheDistanceWhenTheDuckFallsDownAHole()
     {
         var start = Trainee("Running Pro", Duck.Skill.Running, 50);
