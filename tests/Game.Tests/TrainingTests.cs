@@ -458,6 +458,7 @@ public class TrainingTests : IDisposable
         var barrel = cannon.AddComponent<FlyingBeginner.CannonBarrel>();
         (barrel.prizeChest, barrel.inGameTrainer, barrel.parentTransform, barrel.cannonFireParticles) = (chest, trainer, level.transform, new ParticleSystem[0]);
         var levels = new List<GameObject> { Shelved(level) };
+        Node(level, "Pendulum", typeof(FlyingBeginner.Pendulum));   // it swings from part 4 on
         var none = new List<GameObject>();
         Make<FlyingBeginnerArrow>(a => (a.arrow, a.duck) = (Child<Image>(a.gameObject).transform, flyer.transform), Node(canvas, "Arrow", typeof(Canvas)));
         var platform = Make<FlyingBeginner.StartingPlatform>(p => (p.duckAnimator, p.platformAnimator, p.breakSound) = (avatar.GetComponent<Animator>(), p.gameObject.AddComponent<Animator>(), new AudioClip()), With<BoxCollider2D>(new GameObject("Platform")));
@@ -475,7 +476,7 @@ public class TrainingTests : IDisposable
             }, flyer);
             Make<FlyingBeginner.LevelLoader>(l =>
             {
-                (l.player, l.playerRb, l.flyingBeginnerMovement) = (flyer, flyer.GetComponent<Rigidbody2D>(), movement);
+                (l.player, l.playerRb, l.flyingBeginnerMovement, l.initialObstacleActivationProbability) = (flyer, flyer.GetComponent<Rigidbody2D>(), movement, 1);
                 (l.beginnerLevels, l.easyLevels, l.mediumLevels, l.hardLevels) = (levels, levels, levels, levels);
                 l.easyVerticalLevels = l.mediumVerticalLevels = l.hardVerticalLevels = l.easyFanLevels = l.mediumFanLevels = l.hardFanLevels = none;
                 l.easyMovingObstacleLevels = l.mediumMovingObstacleLevels = l.hardMovingObstacleLevels = l.easyRocketBootsLevels = l.mediumRocketBootsLevels = l.hardRocketBootsLevels = none;
@@ -484,6 +485,8 @@ public class TrainingTests : IDisposable
             });
         });
 
+        // Obstacles are kept as often as the loader allows, but this is part 1: the level's pendulum is switched off.
+        Assert.Null(Object.FindObjectOfType<FlyingBeginner.Pendulum>());
         // The action key takes off from the platform and flaps.
         Hold(KeyCode.Space, 60);
         Assert.False(platform.isActive);
