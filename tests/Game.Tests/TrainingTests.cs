@@ -784,6 +784,16 @@ public class TrainingTests : IDisposable
         }
         for (int i = 0; i < 3; i++) Place();
         Assert.Equal("0 left", game.moveCountDownText.text);
+        // While the stack settles, the player pauses (message, title, then Exit, Retry and Cancel with labels) and cancels.
+        var pause = Node(null, "ThreeButtonTitle");
+        for (int i = 0; i < 2; i++) Child<TextMeshProUGUI>(pause);
+        for (int i = 0; i < 3; i++) Child<TextMeshProUGUI>(Child<Button>(pause).gameObject);
+        Prefab("ThreeButtonTitle", pause);
+        PopupManager.instance.enabled = true;
+        Keyboard.Press(KeyCode.Escape);
+        MenusTests.PopupButton(2).onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => !PopupManager.popupShowing, 120));
+        PopupManager.instance.enabled = false;
         // Out of moves with nothing fallen, the stack holds through the countdown: the level is passed.
         Assert.True(Engine.RunUntil(() => SaveData.profile.balancingBestScore == 1, 300));
         Assert.Equal(duck.stats.GetXp(5) - duck.stats.GetXp(4), (duck.stats.balancing.xp - start) / 0.8f, 2);
