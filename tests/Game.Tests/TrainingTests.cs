@@ -813,6 +813,8 @@ public class TrainingTests : IDisposable
         var start = Trainee("Balancing Pro", Duck.Skill.Balancing, 60);
         var slope = new GameObject("Slope");
         slope.AddComponent<BalancingPro.BalancingProSegment>().length = 20;
+        var longSlope = new GameObject("Long slope");
+        longSlope.AddComponent<BalancingPro.BalancingProSegment>().length = 40;
         var chestSlope = new GameObject("Chest slope");
         var segment = chestSlope.AddComponent<BalancingPro.BalancingProSegment>();
         (segment.length, segment.chestSegment, segment.chest, segment.chestTrigger) = (20, true, Chest(), Node(chestSlope, "Trigger", typeof(BoxCollider)));
@@ -834,8 +836,10 @@ public class TrainingTests : IDisposable
                 (body.GetComponent<Rigidbody>(), DuckAvatar(rider), board, Child<TrailRenderer>(rider), new AnimationCurve()), rider);
             Make<BalancingPro.BalancingProSegmentLoader>(l =>
             {
-                l.easySegments = l.mediumSegments = l.hardSegments = new List<GameObject> { Shelved(slope) };
-                l.chestSegment = Shelved(chestSlope);
+                // The first two slopes are easy ones, every later one a hard one.
+                l.easySegments = new() { Shelved(slope) };
+                l.mediumSegments = l.hardSegments = new() { Shelved(longSlope) };
+                (l.initialDifficultyBias, l.difficultyScalingRate, l.chestSegment) = (-2e6f, 1e6f + 1, Shelved(chestSlope));
             });
         });
 
@@ -847,6 +851,14 @@ public class TrainingTests : IDisposable
         // A slope pays its length at the xp rate.
         Assert.Equal(10, duck.stats.balancing.xp - start, 3);
         Assert.InRange(SaveData.profile.balancingProBestScore, 5, 6);   // 8 units a second for the 0.7 s ridden
+        // On down the second slope (20 long), then past the middle of the third (40 long) to its end: each pays its own length.
+        foreach (var x in new[] { 42, 63, 83 })
+        {
+            Engine.Frames(40);
+            body.transform.position = new Vector3(x, 0, 5);
+        }
+        Engine.Frames(2);
+        Assert.Equal(10 + 10 + 20, duck.stats.balancing.xp - start, 3);
 
         Make<BalancingPro.BalancingProObstacle>().OnCollisionEnter(Hit(body));
         Ended(game);
