@@ -277,6 +277,29 @@ public class TrainingTests : IDisposable
     }
 
     [Fact]
+    public void RunningBlockEndsTheRunWhenTheDuckFallsIntoItsKillZoneAfterDebris()
+    {
+        Trainee("Running Beginner", Duck.Skill.Running, 20);
+        // The older course's duck, and a block of track with its kill zone below it.
+        var runner = new GameObject("Duck");
+        var body = Node(runner, "Body", typeof(Rigidbody), typeof(CapsuleCollider));
+        body.tag = "Player";
+        DuckAvatar(runner);
+        var graphic = Node(runner, "Graphic");
+        Node(graphic, "Pivot");
+        Make<DuckMovementRunningBeginner>(d => (d.rigidbody, d.running, d.swimming, d.graphic, d.frontGraphic, d.backGraphic) =
+            (body.GetComponent<Rigidbody>(), new() { velocityCurve = Flat(1) }, new(), graphic.transform, Node(graphic, "Front"), Node(graphic, "Back")), runner);
+        var block = Make<RunningBlock>(b => b.killZone = Node(b.gameObject, "Kill zone", typeof(Rigidbody), typeof(BoxCollider)));
+        var game = Play<TrainingGame>(g => g.skill = Duck.Skill.Running);
+
+        // A piece of debris lands in the kill zone first; the duck falls in after it.
+        var zone = block.killZone.GetComponent<CollisionHelper.CollisionEnterDetector>();
+        Contact(zone, "OnCollisionEnter", Hit(new GameObject("Debris")));
+        Contact(zone, "OnCollisionEnter", Hit(body));
+        Ended(game);
+    }
+
+    [Fact]
     public void RunningProPaysAsSectionsLoadAndKeepsTheDistanceWhenTheDuckFallsDownAHole()
     {
         var start = Trainee("Running Pro", Duck.Skill.Running, 50);
@@ -435,6 +458,7 @@ public class TrainingTests : IDisposable
         var barrel = cannon.AddComponent<FlyingBeginner.CannonBarrel>();
         (barrel.prizeChest, barrel.inGameTrainer, barrel.parentTransform, barrel.cannonFireParticles) = (chest, trainer, level.transform, new ParticleSystem[0]);
         var levels = new List<GameObject> { Shelved(level) };
+        Node(level, "Pendulum", typeof(FlyingBeginner.Pendulum));   // it swings from part 4 on
         var none = new List<GameObject>();
         Make<FlyingBeginnerArrow>(a => (a.arrow, a.duck) = (Child<Image>(a.gameObject).transform, flyer.transform), Node(canvas, "Arrow", typeof(Canvas)));
         var platform = Make<FlyingBeginner.StartingPlatform>(p => (p.duckAnimator, p.platformAnimator, p.breakSound) = (avatar.GetComponent<Animator>(), p.gameObject.AddComponent<Animator>(), new AudioClip()), With<BoxCollider2D>(new GameObject("Platform")));
@@ -452,7 +476,7 @@ public class TrainingTests : IDisposable
             }, flyer);
             Make<FlyingBeginner.LevelLoader>(l =>
             {
-                (l.player, l.playerRb, l.flyingBeginnerMovement) = (flyer, flyer.GetComponent<Rigidbody2D>(), movement);
+                (l.player, l.playerRb, l.flyingBeginnerMovement, l.initialObstacleActivationProbability) = (flyer, flyer.GetComponent<Rigidbody2D>(), movement, 1);
                 (l.beginnerLevels, l.easyLevels, l.mediumLevels, l.hardLevels) = (levels, levels, levels, levels);
                 l.easyVerticalLevels = l.mediumVerticalLevels = l.hardVerticalLevels = l.easyFanLevels = l.mediumFanLevels = l.hardFanLevels = none;
                 l.easyMovingObstacleLevels = l.mediumMovingObstacleLevels = l.hardMovingObstacleLevels = l.easyRocketBootsLevels = l.mediumRocketBootsLevels = l.hardRocketBootsLevels = none;
@@ -461,6 +485,8 @@ public class TrainingTests : IDisposable
             });
         });
 
+        // Obstacles are kept as often as the loader allows, but this is part 1: the level's pendulum is switched off.
+        Assert.Null(Object.FindObjectOfType<FlyingBeginner.Pendulum>());
         // The action key takes off from the platform and flaps.
         Hold(KeyCode.Space, 60);
         Assert.False(platform.isActive);
@@ -758,6 +784,16 @@ public class TrainingTests : IDisposable
         }
         for (int i = 0; i < 3; i++) Place();
         Assert.Equal("0 left", game.moveCountDownText.text);
+        // While the stack settles, the player pauses (message, title, then Exit, Retry and Cancel with labels) and cancels.
+        var pause = Node(null, "ThreeButtonTitle");
+        for (int i = 0; i < 2; i++) Child<TextMeshProUGUI>(pause);
+        for (int i = 0; i < 3; i++) Child<TextMeshProUGUI>(Child<Button>(pause).gameObject);
+        Prefab("ThreeButtonTitle", pause);
+        PopupManager.instance.enabled = true;
+        Keyboard.Press(KeyCode.Escape);
+        MenusTests.PopupButton(2).onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => !PopupManager.popupShowing, 120));
+        PopupManager.instance.enabled = false;
         // Out of moves with nothing fallen, the stack holds through the countdown: the level is passed.
         Assert.True(Engine.RunUntil(() => SaveData.profile.balancingBestScore == 1, 300));
         Assert.Equal(duck.stats.GetXp(5) - duck.stats.GetXp(4), (duck.stats.balancing.xp - start) / 0.8f, 2);
@@ -777,6 +813,8 @@ public class TrainingTests : IDisposable
         var start = Trainee("Balancing Pro", Duck.Skill.Balancing, 60);
         var slope = new GameObject("Slope");
         slope.AddComponent<BalancingPro.BalancingProSegment>().length = 20;
+        var longSlope = new GameObject("Long slope");
+        longSlope.AddComponent<BalancingPro.BalancingProSegment>().length = 40;
         var chestSlope = new GameObject("Chest slope");
         var segment = chestSlope.AddComponent<BalancingPro.BalancingProSegment>();
         (segment.length, segment.chestSegment, segment.chest, segment.chestTrigger) = (20, true, Chest(), Node(chestSlope, "Trigger", typeof(BoxCollider)));
@@ -798,8 +836,10 @@ public class TrainingTests : IDisposable
                 (body.GetComponent<Rigidbody>(), DuckAvatar(rider), board, Child<TrailRenderer>(rider), new AnimationCurve()), rider);
             Make<BalancingPro.BalancingProSegmentLoader>(l =>
             {
-                l.easySegments = l.mediumSegments = l.hardSegments = new List<GameObject> { Shelved(slope) };
-                l.chestSegment = Shelved(chestSlope);
+                // The first two slopes are easy ones, every later one a hard one.
+                l.easySegments = new() { Shelved(slope) };
+                l.mediumSegments = l.hardSegments = new() { Shelved(longSlope) };
+                (l.initialDifficultyBias, l.difficultyScalingRate, l.chestSegment) = (-2e6f, 1e6f + 1, Shelved(chestSlope));
             });
         });
 
@@ -811,6 +851,14 @@ public class TrainingTests : IDisposable
         // A slope pays its length at the xp rate.
         Assert.Equal(10, duck.stats.balancing.xp - start, 3);
         Assert.InRange(SaveData.profile.balancingProBestScore, 5, 6);   // 8 units a second for the 0.7 s ridden
+        // On down the second slope (20 long), then past the middle of the third (40 long) to its end: each pays its own length.
+        foreach (var x in new[] { 42, 63, 83 })
+        {
+            Engine.Frames(40);
+            body.transform.position = new Vector3(x, 0, 5);
+        }
+        Engine.Frames(2);
+        Assert.Equal(10 + 10 + 20, duck.stats.balancing.xp - start, 3);
 
         Make<BalancingPro.BalancingProObstacle>().OnCollisionEnter(Hit(body));
         Ended(game);
