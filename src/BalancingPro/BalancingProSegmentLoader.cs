@@ -59,7 +59,8 @@ namespace BalancingPro
             loadedSegments = new List<GameObject>();
 
             // Three pieces are loaded up front so there is track ahead. This also makes sure index
-            // 0 exists for the read below and the piece after it exists for the first clear in Update.
+            // 0 exists for the read below and the piece after it exists for the first clear in
+            // Update.
             LoadSegment();
             LoadSegment();
             LoadSegment();

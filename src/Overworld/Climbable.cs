@@ -182,8 +182,8 @@ namespace Overworld
             insideClimbTrigger = false;
             if (!climbing && duckMovement.state != OverworldDuckMovement.State.Disabled) {
                 climbing = true;
-                // Both triggers are turned off for the whole climb so passing through the far trigger
-                // cannot start another climb; they come back on in the last step.
+                // Both triggers are turned off for the whole climb so passing through the far
+                // trigger cannot start another climb; they come back on in the last step.
                 this.bottom.GetComponent<Collider>().enabled = false;
                 this.top.GetComponent<Collider>().enabled = false;
                 duckMovement.ToggleMovement(false, false);
